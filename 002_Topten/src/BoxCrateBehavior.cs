@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Crate that reuses the openable behaviour with its own prototype id.
+/// </summary>
+public class BoxCrateBehavior : OpenableBehavior {
+	public BoxCrateBehavior() : base(PropPrototypeId.BoxCrate) {
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Canister rack that reuses the refreshable loot behaviour with its own prototype id.
+/// </summary>
+public class CanisterRackBehavior : RefreshableLootBehavior {
+	public CanisterRackBehavior() : base(PropPrototypeId.CanisterRack) {
+	}
+}

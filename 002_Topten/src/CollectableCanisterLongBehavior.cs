@@ -1,0 +1,14 @@
+using DG.Tweening;
+
+using Unity.VisualScripting;
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Deconstructable single item bound to the long canister prototype.
+/// </summary>
+public class CollectableCanisterLongBehavior : DeconstructableSingleItemBehavior {
+	public CollectableCanisterLongBehavior() : base(PropPrototypeId.CollectableCanisterLong) {
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Collectable item bound to the component prototype.
+/// </summary>
+public class CollectableComponentBehavior : CollectableItemBehavior {
+	public CollectableComponentBehavior() : base(PropPrototypeId.CollectableComponent) { }
+}

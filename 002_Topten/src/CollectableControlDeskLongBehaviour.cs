@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Multi-part collectable bound to the long control desk prototype.
+/// </summary>
+public class CollectableControlDeskLongBehaviour : MultiPartCollectable {
+	public CollectableControlDeskLongBehaviour() : base(PropPrototypeId.CollectableControlDeskLong) {
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Collectable item bound to the hack spike prototype.
+/// </summary>
+public class CollectableHackSpikeBehavior : CollectableItemBehavior {
+	public CollectableHackSpikeBehavior() : base(PropPrototypeId.CollectableHackSpike) { }
+}

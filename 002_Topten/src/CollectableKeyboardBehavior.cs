@@ -1,0 +1,14 @@
+using DG.Tweening;
+
+using Unity.VisualScripting;
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Deconstructable single item bound to the keyboard prototype.
+/// </summary>
+public class CollectableKeyboardBehavior : DeconstructableSingleItemBehavior {
+	public CollectableKeyboardBehavior() : base(PropPrototypeId.CollectableKeyboard) {
+	}
+}

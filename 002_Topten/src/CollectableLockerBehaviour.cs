@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Multi-part collectable bound to the locker prototype.
+/// </summary>
+public class CollectableLockerBehaviour : MultiPartCollectable {
+	public CollectableLockerBehaviour() : base(PropPrototypeId.CollectableLocker) {
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Multi-part collectable bound to the obtainium tank prototype.
+/// </summary>
+public class CollectableObtainiumTankBehavior : MultiPartCollectable {
+	public CollectableObtainiumTankBehavior() : base(PropPrototypeId.CollectableObtainiumTank) {
+	}
+}

@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Multi-part collectable bound to the rifle prototype.
+/// </summary>
+public class CollectableRifleBehaviour : MultiPartCollectable {
+	public CollectableRifleBehaviour() : base(PropPrototypeId.CollectableRifle) {
+	}
+}

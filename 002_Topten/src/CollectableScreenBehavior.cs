@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Deconstructable single item bound to the screen prototype.
+/// </summary>
+public class CollectableScreenBehavior : DeconstructableSingleItemBehavior {
+	public CollectableScreenBehavior() : base(PropPrototypeId.CollectableScreen) {
+	}
+}

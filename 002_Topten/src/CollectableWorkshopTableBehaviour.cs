@@ -1,0 +1,11 @@
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Multi-part collectable bound to the workshop table prototype.
+/// </summary>
+public class CollectableWorkshopTableBehaviour : MultiPartCollectable {
+	public CollectableWorkshopTableBehaviour() : base(PropPrototypeId.CollectableWorkshopTable) {
+	}
+}

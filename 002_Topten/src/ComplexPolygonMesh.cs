@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class ComplexPolygonMesh
+{
+    public List<Vector3> vertices = new List<Vector3>();
+    public List<List<short>> faces = new List<List<short>>();
+
+    /// <summary>
+    /// Only lines that start with v or f are read, with fields split on single spaces. Faces keep
+    /// any number of vertices, and indices are stored as short.
+    /// </summary>
+    public void loadFromObjString(string objString)
+    {
+        var lines = objString.Split('\n');
+        foreach (var line in lines)
+        {
+            // Any line starting with v is taken as a vertex, so a line starting with vn or vt
+            // would also match here.
+            if (line.StartsWith('v'))
+            {
+                var parts = line.Split(' ');
+                vertices.Add(new Vector3(float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3])));
+            }
+            else if (line.StartsWith('f'))
+            {
+                // We don't _actually_ have to preserve winding
+                List<short> list = new List<short>();
+                faces.Add(list);
+                
+                var parts = line.Split(' ');
+                for (int i=1; i<parts.Length; ++i)
+                    list.Add((short)(int.Parse(parts[i])-1));		// don't know why they're 1-indexed.
+            }
+        }
+        
+        // Negating z flips handedness, for example (1,2,3) becomes (1,2,-3). This runs on every
+        // vertex in the list, including ones loaded by earlier calls.
+        for (int x=0; x<vertices.Count; ++x)
+        {
+            var v = vertices[x];
+            v.z = -v.z;
+            vertices[x] = v;
+        }
+    }
+}

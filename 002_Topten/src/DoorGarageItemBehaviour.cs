@@ -1,0 +1,12 @@
+using Unity.VisualScripting;
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Door bound to the garage item prototype.
+/// </summary>
+public class DoorGarageItemBehaviour : DoorBehaviour {
+	public DoorGarageItemBehaviour() : base(PropPrototypeId.DoorGarageItem) {
+	}
+}

@@ -1,0 +1,12 @@
+using Unity.VisualScripting;
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Door bound to the hatch prototype.
+/// </summary>
+public class DoorHatchBehaviour : DoorBehaviour {
+	public DoorHatchBehaviour() : base(PropPrototypeId.DoorHatch) {
+	}
+}

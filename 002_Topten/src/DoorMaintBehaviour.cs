@@ -1,0 +1,12 @@
+using Unity.VisualScripting;
+using UnityEngine.UIElements;
+using UnityEngine;
+using Utils;
+
+/// <summary>
+/// Door bound to the maintenance prototype.
+/// </summary>
+public class DoorMaintBehaviour : DoorBehaviour {
+	public DoorMaintBehaviour() : base(PropPrototypeId.DoorMaint) {
+	}
+}

@@ -1,0 +1,129 @@
+using System;
+using DG.Tweening;
+using Unity.Mathematics;
+using Unity.VisualScripting;
+using UnityEngine;
+using UnityEngine.UIElements;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.RenderGraphModule;
+
+/// <summary>
+/// Shows live acceleration and the time left until cruise, recomputed from the upgrade bonuses on
+/// each update.
+/// </summary>
+public class EngineScreen : ScreenController
+{
+	/// <summary>
+	/// Initial values; BuildScreen recomputes both from the constants.
+	/// </summary>
+	double startDistance = 28.0325334400815;
+	double startSpeed = 0.486645512706169;
+	
+	/// <summary>
+	/// Fractions of the full upgrade; each scales its per-upgrade constant.
+	/// </summary>
+	[Range(0f, 1f)]
+	public float accelBonus = 0f;
+	[Range(0f, 1f)]
+	public float maxSpeedBonus = 0f;
+
+	private Tween blinkTween;
+	private float alpha = 0f;
+	
+	protected override void BuildScreen (string screenName = "")
+	{
+		base.BuildScreen ("engine.status");
+
+		var content = doc.rootVisualElement.Q<VisualElement>("content");
+		var blink = new Label { name = "accelWarning", text = "* UNDER ACCELERATION *" };
+		blink.AddToClassList("blink");
+		content.Add(blink);
+
+		var accelRate = new Label { name = "accelRate", text = "4,999,999,999" };
+		accelRate.AddToClassList("count");
+		content.Add(accelRate);
+
+		var label1 = new Label { text = "Acceleration" };
+		label1.AddToClassList("label");
+		content.Add(label1);
+
+		// Position and speed at the end of the captive journey time under base settings. Later
+		// calculations start from this point, so upgrades only change the rest of the trip.
+		startDistance = RelativisticVoyage.MetresToLightYears (
+			RelativisticVoyage.GetDistanceAtTime (
+				RelativisticVoyage.LightYearsToMetres (Constants.landingDistance), 
+				0, 
+				RelativisticVoyage.GravityToMs2(Constants.baseAcceleration), 
+				RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed, 
+				Constants.baseCaptiveJourneyTime));
+
+		startSpeed = RelativisticVoyage.GetSpeedAtTime (
+			RelativisticVoyage.LightYearsToMetres (Constants.landingDistance),
+			0,
+			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
+			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed,
+			Constants.baseCaptiveJourneyTime).SpeedFraction;
+			
+		var landingResult = RelativisticVoyage.Calculate (
+			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
+			RelativisticVoyage.SpeedOfLight * startSpeed,
+			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
+			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed);
+		
+		var cruiseETA = new Label { name = "cruiseETA", text = "4,999,999,999" };
+		cruiseETA.AddToClassList("count");
+		content.Add(cruiseETA);
+
+		var label2 = new Label { text = "Time until cruise" };
+		label2.AddToClassList("label");
+		content.Add(label2);
+
+		// Ramps alpha between 0 and 255 every half second, back and forth without end;
+		// UpdateScreen uses it to pick the warning colour.
+		blinkTween = DOTween.To (go, 0, 255, 0.5f)
+			.SetLoops (-1, LoopType.Yoyo);
+
+		blinkTween.Play();
+	}
+	
+	private void go(float x)
+	{
+		this.alpha = x;
+	}
+	
+	protected override void UpdateScreen ()
+	{
+		base.UpdateScreen();
+		
+		// Example: bonus 0.5 adds half of accelBonusPerUpgrade to the base value, in g.
+		double acceleration =
+			Constants.accelBonusPerUpgrade * this.accelBonus + Constants.baseAcceleration
+		;
+		
+		double cruiseSpeed =
+			Constants.maxSpeedBonusPerUpgrade * this.maxSpeedBonus + Constants.baseCruiseSpeed
+		;
+
+		var landingResult = RelativisticVoyage.Calculate (
+			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
+			RelativisticVoyage.SpeedOfLight * startSpeed,
+			RelativisticVoyage.GravityToMs2(acceleration),
+			RelativisticVoyage.SpeedOfLight * cruiseSpeed);
+
+		var td = doc.rootVisualElement.Q<Label> (name: "cruiseETA");
+		// currentTick / 60 treats 60 ticks as one second; it is integer division if the tick is an
+		// integer.
+		td.text = Utils.formatSecondsAsTime(landingResult.AccelDuration - PiperMain.p.game.world.data.currentTick / 60);
+
+		var sr = doc.rootVisualElement.Q<Label> (name: "accelRate");
+		sr.text = RelativisticVoyage.GravityToMs2 (acceleration).ToString ("F4") + " m/s/s";
+
+		var green = Color.lawnGreen;
+		var red = Color.darkGreen;
+
+		var label1 = doc.rootVisualElement.Q<Label> (name: "accelWarning");
+		// Switches between the two colours at the midpoint of the tween, giving a blink of about
+		// one second.
+		label1.style.color = new StyleColor (alpha < 125f ? green : red);
+	}
+}

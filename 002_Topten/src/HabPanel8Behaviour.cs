@@ -1,0 +1,25 @@
+/// <summary>
+/// Wall panel whose indicator follows whether part 0 has been collected.
+/// </summary>
+public class HabPanel8Behaviour : MultiPartCollectable
+{
+    public BaseIndicator panelRemovedIndicator;
+    
+    public HabPanel8Behaviour() : base(PropPrototypeId.HabPanel8)
+    {
+        
+    }
+    
+    public override unsafe void updateVisualisation()
+    {
+        base.updateVisualisation();
+        panelRemovedIndicator.SetState(this.propHandle.p->data.multiPart.getCollected(0));
+    }
+
+    public override unsafe void resetVisualisation(bool isNewlyPlacedByPlayer)
+    {
+        base.resetVisualisation(isNewlyPlacedByPlayer);
+        panelRemovedIndicator.Init();
+        panelRemovedIndicator.OverrideState(this.propHandle.p->data.multiPart.getCollected(0));
+    }
+}

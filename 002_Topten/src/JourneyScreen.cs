@@ -1,0 +1,167 @@
+using System;
+using DG.Tweening;
+using Unity.VisualScripting;
+using UnityEngine;
+using UnityEngine.UIElements;
+using UnityEngine.Rendering;
+using UnityEngine.Rendering.RenderGraphModule;
+
+/// <summary>
+/// Shows journey phases as a proportional bar, plus remaining ship time and time until arrival,
+/// recomputed from the upgrade bonuses.
+/// </summary>
+public class JourneyScreen : ScreenController
+{
+	double startDistance = 28.0325334400815;
+	double startSpeed = 0.486645512706169;
+
+	[Range(0f, 1f)]
+	public float accelBonus = 0f;
+	[Range(0f, 1f)]
+	public float maxSpeedBonus = 0f;
+	double arrivalTimeStamp;
+
+	protected override void BuildScreen (string screenName = "")
+	{
+		base.BuildScreen ("journey.remaining");
+
+		var content = doc.rootVisualElement.Q<VisualElement>("content");
+
+		// The four phase children are found by name in UpdateScreen; the names must stay matched.
+		var journeyPlan = new VisualElement{ name = "journey-plan" };
+		content.Add (journeyPlan);
+
+		var priorJourneyElement = new VisualElement{ name = "prior" };
+		priorJourneyElement.AddToClassList ("phase");
+		journeyPlan.Add (priorJourneyElement);
+
+		var acceleratingElement = new VisualElement { name = "accel" };
+		acceleratingElement.AddToClassList ("phase");
+		journeyPlan.Add (acceleratingElement);
+
+		var cruisingElement = new VisualElement{ name = "cruise" };
+		cruisingElement.AddToClassList ("phase");
+		journeyPlan.Add (cruisingElement);
+
+		var deceleratingElement = new VisualElement { name = "decel" };
+		deceleratingElement.AddToClassList ("phase");
+		journeyPlan.Add (deceleratingElement);
+		
+		// Same captive-journey starting point as EngineScreen, so both screens work from the same
+		// remaining distance.
+		startDistance = RelativisticVoyage.MetresToLightYears (
+			RelativisticVoyage.GetDistanceAtTime (
+				RelativisticVoyage.LightYearsToMetres (Constants.landingDistance), 
+				0, 
+				RelativisticVoyage.GravityToMs2(Constants.baseAcceleration), 
+				RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed, 
+				Constants.baseCaptiveJourneyTime));
+
+		startSpeed = RelativisticVoyage.GetSpeedAtTime (
+			RelativisticVoyage.LightYearsToMetres (Constants.landingDistance),
+			0,
+			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
+			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed,
+			Constants.baseCaptiveJourneyTime).SpeedFraction;
+
+		var landingResult = RelativisticVoyage.Calculate (
+			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
+			RelativisticVoyage.SpeedOfLight * startSpeed,
+			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
+			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed);
+		
+		// Clock time counts the captive prior segment plus the remainder, so the four percentages
+		// add up to about 100.
+		double totalClockTime = landingResult.TimeUntilArrival + Constants.baseCaptiveJourneyTime;
+
+		double percentClockPrior = Constants.baseCaptiveJourneyTime / totalClockTime * 100;
+		double percentClockAccel = landingResult.AccelDuration / totalClockTime * 100;
+		double percentClockCruise = landingResult.CruiseDuration / totalClockTime * 100;
+		double percentClockDecel = landingResult.DecelDuration / totalClockTime * 100;
+
+		priorJourneyElement.style.width = new StyleLength (new Length ((float) percentClockPrior, LengthUnit.Percent));
+		acceleratingElement.style.width = new StyleLength (new Length ((float) percentClockAccel, LengthUnit.Percent));
+		cruisingElement.style.width = new StyleLength (new Length ((float) percentClockCruise, LengthUnit.Percent));
+		deceleratingElement.style.width = new StyleLength (new Length ((float) percentClockDecel, LengthUnit.Percent));
+		
+		var remainingShipTime = new Label { name = "shipTime", text = "4,999,999,999" };
+		remainingShipTime.AddToClassList("count");
+		content.Add(remainingShipTime);
+
+		var label1 = new Label { text = "Remaining ship time" };
+		label1.AddToClassList("label");
+		content.Add(label1);
+
+		var arrivalTime = new Label { name = "arrivalTime", text = "4,999,999,999" };
+		arrivalTime.AddToClassList("count");
+		content.Add(arrivalTime);
+
+		var label2 = new Label { text = "Time until arrival" };
+		label2.AddToClassList("label");
+		content.Add(label2);
+
+		// Overwritten on each update with a value that also includes the captive time.
+		arrivalTimeStamp = shipLaunchTime + landingResult.ShipElapsedTime;
+	}
+	
+	protected override void UpdateScreen ()
+	{
+		base.UpdateScreen ();
+
+		double acceleration =
+			Constants.accelBonusPerUpgrade * this.accelBonus + Constants.baseAcceleration
+		;
+
+		double cruiseSpeed =
+			Constants.maxSpeedBonusPerUpgrade * this.maxSpeedBonus + Constants.baseCruiseSpeed
+		;
+
+		var landingResult = RelativisticVoyage.Calculate (
+			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
+			RelativisticVoyage.SpeedOfLight * startSpeed,
+			RelativisticVoyage.GravityToMs2(acceleration),
+			RelativisticVoyage.SpeedOfLight * cruiseSpeed);
+		
+		// Arrival is the launch time, plus the captive segment, plus the clock time left from the
+		// start point.
+		arrivalTimeStamp = shipLaunchTime + 
+			Constants.baseCaptiveJourneyTime +
+			landingResult.TimeUntilArrival;
+		
+		double totalClockTime =
+			landingResult.TimeUntilArrival + Constants.baseCaptiveJourneyTime;
+
+		double percentClockPrior =
+			Constants.baseCaptiveJourneyTime / totalClockTime * 100;
+		double percentClockAccel =
+			landingResult.AccelDuration / totalClockTime * 100;
+		double percentClockCruise =
+			landingResult.CruiseDuration / totalClockTime * 100;
+		double percentClockDecel =
+			landingResult.DecelDuration / totalClockTime * 100;
+
+		var priorJourneyElement = doc.rootVisualElement.Q<VisualElement> (name: "prior");
+		priorJourneyElement.style.width = new StyleLength (new Length ((float)percentClockPrior, LengthUnit.Percent));
+
+		var acceleratingElement = doc.rootVisualElement.Q<VisualElement> (name: "accel");
+		acceleratingElement.style.width = new StyleLength (new Length ((float)percentClockAccel, LengthUnit.Percent));
+
+		var cruisingElement = doc.rootVisualElement.Q<VisualElement> (name: "cruise");
+		cruisingElement.style.width = new StyleLength (new Length ((float)percentClockCruise, LengthUnit.Percent));
+
+		var deceleratingElement = doc.rootVisualElement.Q<VisualElement> (name: "decel");
+		deceleratingElement.style.width = new StyleLength (new Length ((float)percentClockDecel, LengthUnit.Percent));
+		
+		var elapsedShipTime =
+			shipLaunchTime + Constants.baseCaptiveJourneyTime +
+			landingResult.ShipElapsedTime;
+
+		var tp = doc.rootVisualElement.Q<Label> (name: "arrivalTime");
+		// Subtracts the captive time again, on top of arrivalTimeStamp, which already includes it.
+		tp.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - Constants.baseCaptiveJourneyTime);
+		
+		var ts = doc.rootVisualElement.Q<Label> (name: "shipTime");
+		ts.text =
+			Utils.formatSecondsAsTime(landingResult.ShipElapsedTime - Constants.baseCaptiveJourneyTime - PiperMain.p.game.world.data.currentTick / 60);
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class LineToPipeImporter : MonoBehaviour
+{
+    public PipeType pipeType = PipeType.Normal;
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Refillable loot container for the overhead locker prop.
+/// </summary>
+public class OverheadLockerBehavior : RefreshableLootBehavior
+{
+    public OverheadLockerBehavior() : base(PropPrototypeId.OverheadLocker)
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using UnityEngine;
+
+#nullable disable
+public class ParticleMaterialChangeStepIndicator : BaseStep
+{
+  public Material[] materials;
+  public ParticleSystem target;
+
+  public void Awake()
+  {
+    Debug.Assert(this.materials.Length >= 2, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs at least 2 materials");
+    Debug.Assert((UnityEngine.Object) this.target != (UnityEngine.Object) null, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs a target");
+    // Same rule as the mesh version: the step index picks the material, and maxState is the last
+    // index.
+    this.maxState = this.materials.Length - 1;
+  }
+
+  protected override void UpdateSetStates()
+  {
+    ((Component) this.target).GetComponent<Renderer>().material = this.materials[this.state];
+  }
+}

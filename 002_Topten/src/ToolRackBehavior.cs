@@ -1,0 +1,4 @@
+public class ToolRackBehavior : RefreshableLootBehavior {
+    public ToolRackBehavior() : base(PropPrototypeId.ToolRack) {
+    }
+}
