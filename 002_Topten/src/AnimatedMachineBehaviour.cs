@@ -1,6 +1,6 @@
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Drives an Animator from the prop's state; subclasses override IsConnected and IsSatisfied to

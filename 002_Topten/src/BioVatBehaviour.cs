@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Bio vat that counts as satisfied only while one of its connections consumes Sludge.

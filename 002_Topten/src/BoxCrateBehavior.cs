@@ -1,6 +1,6 @@
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Crate that reuses the openable behaviour with its own prototype id.

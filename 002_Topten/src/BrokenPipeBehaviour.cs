@@ -1,6 +1,6 @@
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Pipe whose visible mesh is chosen by the world data, not by the meshIndex field here.

@@ -1,6 +1,6 @@
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Canister rack that reuses the refreshable loot behaviour with its own prototype id.

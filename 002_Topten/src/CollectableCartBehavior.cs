@@ -3,7 +3,7 @@ using DG.Tweening;
 using Unity.VisualScripting;
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Deconstructable single item bound to the cart prototype.

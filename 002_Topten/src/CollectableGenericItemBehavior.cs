@@ -1,6 +1,6 @@
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Shows the child object whose name matches the given item and hides child 0, the default model.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine.Serialization;
 using UnityEngine;
-using Utils;
+using static Utils;
 using UnityEngine.UIElements;
 
 /// <summary>

@@ -3,7 +3,7 @@ using DG.Tweening;
 using Unity.VisualScripting;
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Stool that needs a fixed one-second hold and shows the hold crosshair.

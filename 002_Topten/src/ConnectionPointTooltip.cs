@@ -1,4 +1,3 @@
-using Life.VisualElements;
 using UnityEngine.UIElements;
 
 public unsafe class ConnectionPointTooltip : TooltipElement

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UIElements;
-using PropHuntPrototype.Math;
 using System.Collections.Generic;
 
 public class CrafterRecipeTTP : MonoBehaviour, TooltipProvider

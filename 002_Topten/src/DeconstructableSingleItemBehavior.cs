@@ -3,7 +3,7 @@ using DG.Tweening;
 using Unity.VisualScripting;
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Pickup that needs a hold: a particle effect ramps up over removeTime and a copy is left to

@@ -1,7 +1,7 @@
 using Unity.VisualScripting;
 using UnityEngine.UIElements;
 using UnityEngine;
-using Utils;
+using static Utils;
 
 /// <summary>
 /// Door bound to the hatch prototype.

@@ -1,6 +1,5 @@
 using UnityEngine.UIElements;
 using System.Collections.Generic;
-using DV;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Life.VisualElements;
 using UnityEngine;
 using UnityEngine.UIElements;
 

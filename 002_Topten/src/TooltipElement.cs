@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Life.VisualElements;
 using UnityEngine;
 using UnityEngine.UIElements;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UIElements;
-using Util;
 
 /// <summary>
 /// Forwards every tooltip call to the TooltipProvider on another object.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DV.UIFramework;
 using UnityEngine;
 using UnityEngine.UIElements;
 using UnityEngine.UIElements.Experimental;
