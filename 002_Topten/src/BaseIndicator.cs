@@ -55,6 +55,11 @@ public class BaseIndicator : MonoBehaviour
         }
     }
 
+    public void Init()
+    {
+        Init(false);
+    }
+
     /**
      * Use this when you absolutely need to set the internal indicator state without calling the idemptotency and latching
      * check that comes with SetState(bool, bool) - DANGER!!!

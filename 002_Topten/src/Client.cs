@@ -236,6 +236,10 @@ public partial class Client : NetworkManager {
 		
 	}
 
+	private void connectionStatusChangedCallback(ConnectionStatusChangedEvent data) {
+		throw new NotImplementedException("Multiplayer: host, join and play together on this machine");
+	}
+
 	public override void update(World world, InputActionManager inputActionManager) {
 		
 		// Local inputs are queued only once an allocator player index exists; before that they are

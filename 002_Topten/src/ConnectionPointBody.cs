@@ -200,7 +200,7 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
             }
             else if (!endGoalOrResearch && prop->prototypeId != PropPrototypeId.HabPanel3
                      && cp->connectionType == ConnectionPointType.Input
-                     && cp->staticItemType != FluidPrototypeId.Nothing)
+                     && cp->staticItemType != FluidPrototypeId.None)
             {
                 tooltips.Add(FluidTooltip.Create(cp->staticItemType));
             }

@@ -26,7 +26,7 @@ public static class Constants {
         {FluidPrototypeId.UnstableMatter, 300}
     };
     public const int juicePerSubstrate = 1000;
-    public static Dictionary<PipeType, float> pipeTypeRadii = new Dictionary<PipeType, float>() { { PipeType.Main, 1f / 4f }, { PipeType.Small, 1f / 10f } };
+    public static Dictionary<PipeType, float> pipeTypeRadii = new Dictionary<PipeType, float>() { { PipeType.Normal, 1f / 4f }, { PipeType.Small, 1f / 10f } };
     public static Dictionary<ResearchId, ResearchInfo> researchDescriptions = new Dictionary<ResearchId, ResearchInfo>
     {
         { ResearchId.VendingMachinesFluid, new ResearchInfo {
@@ -56,7 +56,7 @@ public static class Constants {
         { ResearchId.LightMakerUnlock, new ResearchInfo {
             name = "Light Placement",
             description = "Vending Machines can now produce Light Units. These can be installed anywhere on a surface to illuminate dark areas.",
-            unlockedProps = new List<PropPrototypeId>{ PropPrototypeId.Light }
+            unlockedProps = new List<PropPrototypeId>{ PropPrototypeId.PlaceableLamp }
         }},
         { ResearchId.FixFoamHarvestingUnlock, new ResearchInfo {
             name = "Platform Construction",
@@ -65,12 +65,12 @@ public static class Constants {
         { ResearchId.SludgeScrubberMakerUnlock, new ResearchInfo {
             name = "Organics Processing",
             description = "Unlocks machines that process the Sludge output from the BioVat into more refined organic materials.",
-            unlockedProps = new List<PropPrototypeId>{ PropPrototypeId.SludgeScrubber }
+            unlockedProps = new List<PropPrototypeId>{ PropPrototypeId.Congealer }
         }},
         { ResearchId.NaniteMakerUnlock, new ResearchInfo {
             name = "Nanite Synthesis",
             description = "Unlocks the production of Nanites — a highly versatile fluid used as a catalyst in advanced manufacturing processes.",
-            unlockedProps = new List<PropPrototypeId>{ PropPrototypeId.NaniteMaker }
+            unlockedProps = new List<PropPrototypeId>{ PropPrototypeId.NanitePress }
         }},
         { ResearchId.ScrapFixFoamHarvestingUnlock, new ResearchInfo {
             name = "Scrap Recovery",
@@ -136,7 +136,7 @@ public static class Constants {
     public static Dictionary<InventoryItemPrototypeId, SlotCrafterRecipe> fabricatorRecipes = new Dictionary<InventoryItemPrototypeId, SlotCrafterRecipe>
     {
         {
-            InventoryItemPrototypeId.Charger, new SlotCrafterRecipe {
+            InventoryItemPrototypeId.HackSpike, new SlotCrafterRecipe {
                 outputId = InventoryItemPrototypeId.HackSpike,
                 outputAmount = 1,
                 inputId = InventoryItemPrototypeId.Obtainium,
@@ -147,7 +147,7 @@ public static class Constants {
             }
         },
         {
-            InventoryItemPrototypeId.Tinker, new SlotCrafterRecipe {
+            InventoryItemPrototypeId.Socket, new SlotCrafterRecipe {
                 outputId = InventoryItemPrototypeId.Socket,
                 outputAmount = 1,
                 inputId = InventoryItemPrototypeId.Obtainium,
@@ -158,7 +158,7 @@ public static class Constants {
             }
         },
         {
-            InventoryItemPrototypeId.PowerCellDischarged, new SlotCrafterRecipe {
+            InventoryItemPrototypeId.DisintegratorCharge, new SlotCrafterRecipe {
                 outputId = InventoryItemPrototypeId.DisintegratorCharge,
                 outputAmount = 1,
                 inputId = InventoryItemPrototypeId.Obtainium,
@@ -174,7 +174,7 @@ public static class Constants {
     public static Dictionary<PropPrototypeId, PropPlacementSettings> propPlacementSettings = new Dictionary<PropPrototypeId, PropPlacementSettings>
     {
         {
-            PropPrototypeId.End, new PropPlacementSettings
+            PropPrototypeId.EndGoalSink, new PropPlacementSettings
             {
                 anchorId = PropPrototypeId.SubstrateMaker,
                 anchorMaxDistance = 25f,
@@ -187,7 +187,7 @@ public static class Constants {
     };
     public static Dictionary<PropPrototypeId, CollectablePartData[]> multiPartCollectableMap = new Dictionary<PropPrototypeId, CollectablePartData[]> {
         {
-            PropPrototypeId.ComputerFull2, new CollectablePartData[] {
+            PropPrototypeId.CollectableControlDeskSingle, new CollectablePartData[] {
                 new CollectablePartData { name =  "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "terminal", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
@@ -200,7 +200,7 @@ public static class Constants {
             }
         },
         {
-            PropPrototypeId.VendingMachineBig, new CollectablePartData[] {
+            PropPrototypeId.HabPanel3, new CollectablePartData[] {
                 new CollectablePartData { name =  "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
@@ -209,20 +209,20 @@ public static class Constants {
             }
         },
         {
-            PropPrototypeId.ComputerLine2, new CollectablePartData[] {
+            PropPrototypeId.CollectableControlDeskLong, new CollectablePartData[] {
                 new CollectablePartData { name =  "table", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
             }
         },
         {
-            PropPrototypeId.VendingMachineSmall, new CollectablePartData[] {
+            PropPrototypeId.HabPanel2, new CollectablePartData[] {
                 new CollectablePartData { name =  "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "broken cell", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base }
             }
         },
         {
-            PropPrototypeId.DoorBlue, new CollectablePartData[] {
+            PropPrototypeId.HabPanel5, new CollectablePartData[] {
                 new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "lock", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData
@@ -236,22 +236,22 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.BatteryCharger, new CollectablePartData[] {
+            PropPrototypeId.HabPanel1, new CollectablePartData[] {
                 new CollectablePartData { name =  "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "pipe cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
             }
 
         },
         {
-            PropPrototypeId.Crate, new CollectablePartData[] {
-                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.FixFoamHarvesting },
+            PropPrototypeId.CollectableObtainiumTank, new CollectablePartData[] {
+                new CollectablePartData { name = "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.FixFoamHarvestingUnlock },
                 new CollectablePartData { name = "contents", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = consolidatorStorage, requiredResearchId = ResearchId.Base }
             }
 
         },
         {
-            PropPrototypeId.SuitStation, new CollectablePartData[] {
-                new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvesting },
+            PropPrototypeId.CollectableLocker, new CollectablePartData[] {
+                new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvestingUnlock },
                 new CollectablePartData { name =  "door", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "suit", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
@@ -260,8 +260,8 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.CanisterCrate, new CollectablePartData[] {
-                new CollectablePartData { name =  "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.FixFoamHarvesting },
+            PropPrototypeId.CollectableCanisterCrate, new CollectablePartData[] {
+                new CollectablePartData { name =  "crate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.FixFoamHarvestingUnlock },
                 new CollectablePartData { name =  "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.CanisterRecycling },
                 new CollectablePartData { name =  "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.CanisterRecycling },
                 new CollectablePartData { name =  "canister", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.CanisterRecycling },
@@ -272,16 +272,16 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.ToppledComputer1, new CollectablePartData[] {
-                new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvesting },
+            PropPrototypeId.HabPanel7, new CollectablePartData[] {
+                new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvestingUnlock },
                 new CollectablePartData { name =  "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.ConsoleDeconstruction },
                 new CollectablePartData { name =  "blades", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.ElectronicsRecycling }
             }
 
         },
         {
-            PropPrototypeId.ToppledComputer2, new CollectablePartData[] {
-                new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvesting },
+            PropPrototypeId.HabPanel4, new CollectablePartData[] {
+                new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.FixFoamHarvestingUnlock },
                 new CollectablePartData { name =  "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.ConsoleDeconstruction },
                 new CollectablePartData { name =  "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.ConsoleDeconstruction },
                 new CollectablePartData { name =  "blades", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.ElectronicsRecycling },
@@ -291,14 +291,14 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.CoreFull2, new CollectablePartData[] {
+            PropPrototypeId.CollectableOrbReactor, new CollectablePartData[] {
                 new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Base },
                 new CollectablePartData
                 {
                     name = "orb",
                     obtainedItem = InventoryItemPrototypeId.PowerCell,
                     obtainedAmount = 1,
-                    requiredResearchId = ResearchId.OrbProcessing
+                    requiredResearchId = ResearchId.OrbRecycling
                 },
                 new CollectablePartData { name =  "container", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "controls", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base }
@@ -307,7 +307,7 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.ComputerBanks, new CollectablePartData[] {
+            PropPrototypeId.CollectableSlideRack, new CollectablePartData[] {
                 new CollectablePartData { name =  "hull", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount =  25, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "head", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "panel", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
@@ -319,7 +319,7 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.WorkTableFull, new CollectablePartData[] {
+            PropPrototypeId.CollectableWorkshopTable, new CollectablePartData[] {
                 new CollectablePartData { name =  "table", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "drill", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
@@ -331,25 +331,25 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.RifleFrame, new CollectablePartData[] {
-                new CollectablePartData { name =  "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.Nanites },
+            PropPrototypeId.CollectableRifle, new CollectablePartData[] {
+                new CollectablePartData { name =  "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 15, requiredResearchId = ResearchId.NaniteMakerUnlock },
                 new CollectablePartData { name =  "clip", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 5, requiredResearchId = ResearchId.Base },
-                new CollectablePartData { name =  "scope", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 1, requiredResearchId = ResearchId.Nanites }
+                new CollectablePartData { name =  "scope", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 1, requiredResearchId = ResearchId.NaniteMakerUnlock }
             }
 
         },
         {
-            PropPrototypeId.BulletFrame, new CollectablePartData[] {
-                new CollectablePartData { name = "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 8, requiredResearchId = ResearchId.Nanites },
+            PropPrototypeId.CollectableCarbine, new CollectablePartData[] {
+                new CollectablePartData { name = "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 8, requiredResearchId = ResearchId.NaniteMakerUnlock },
                 new CollectablePartData { name =  "shell", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base }
             }
 
         },
         {
-            PropPrototypeId.DartFrame, new CollectablePartData[] {
-                new CollectablePartData { name = "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 8, requiredResearchId = ResearchId.Nanites },
+            PropPrototypeId.CollectableDrone, new CollectablePartData[] {
+                new CollectablePartData { name = "body", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 8, requiredResearchId = ResearchId.NaniteMakerUnlock },
                 new CollectablePartData { name =  "power cell", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base },
-                new CollectablePartData { name =  "chassis", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Nanites },
+                new CollectablePartData { name =  "chassis", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.NaniteMakerUnlock },
                 new CollectablePartData { name =  "engine", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "engine", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base },
                 new CollectablePartData { name =  "optics", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 2, requiredResearchId = ResearchId.Base }
@@ -357,17 +357,17 @@ public static class Constants {
 
         },
         {
-            PropPrototypeId.ClosetClosed, new CollectablePartData[] {
+            PropPrototypeId.SourceMultiOperations, new CollectablePartData[] {
                 new CollectablePartData { name = "cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 30, requiredResearchId = ResearchId.Base },
-                new CollectablePartData { name =  "plate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.AetherHacking, neededItem = InventoryItemPrototypeId.HackSpike},
-                new CollectablePartData { name =  "inner plate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.AetherHacking, neededItem = InventoryItemPrototypeId.DisintegratorCharge }
+                new CollectablePartData { name =  "plate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.AetherExtractionUnlock, neededItem = InventoryItemPrototypeId.HackSpike},
+                new CollectablePartData { name =  "inner plate", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.AetherExtractionUnlock, neededItem = InventoryItemPrototypeId.DisintegratorCharge }
             }
 
         },
         {
-            PropPrototypeId.PipeEndcapExpander, new CollectablePartData[] {
+            PropPrototypeId.SourceSpark, new CollectablePartData[] {
                 new CollectablePartData { name =  "top cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.Base },
-                new CollectablePartData { name =  "bottom cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.SparkHacking, neededItem = InventoryItemPrototypeId.DisintegratorCharge }
+                new CollectablePartData { name =  "bottom cover", obtainedItem = InventoryItemPrototypeId.Obtainium, obtainedAmount = 10, requiredResearchId = ResearchId.SparkExtractionUnlock, neededItem = InventoryItemPrototypeId.DisintegratorCharge }
             }
 
         }

@@ -5,7 +5,7 @@ public class ConvertLootableButton : MachinePart, IInteractable {
     /// <summary>
     /// Conversion stays unavailable until this research is unlocked.
     /// </summary>
-    ResearchId neededId = ResearchId.FixFoamHarvesting;
+    ResearchId neededId = ResearchId.FixFoamHarvestingUnlock;
     public BaseIndicator convertableIndicator;
     public override void resetVisualization() {
         base.resetVisualization();

@@ -17,6 +17,9 @@ public enum CrosshairStyle
     PropRemove,
     PlaceNotAllowed,
     AddPart,
+    Candle,
+    CandleError,
+    PointingAtConnect,
 }
 
 /// <summary>
@@ -50,6 +53,9 @@ public class CrosshairElement : VisualElement
         { CrosshairStyle.PropRemove, "Crosshairs/crosshair_prop_remove" },
         { CrosshairStyle.PlaceNotAllowed,  "Crosshairs/crosshair_not_allowed" },
         { CrosshairStyle.AddPart,  "Crosshairs/crosshair_add_part" },
+        { CrosshairStyle.Candle,  "Crosshairs/crosshair_prop_place" },
+        { CrosshairStyle.CandleError,  "Crosshairs/crosshair_not_allowed" },
+        { CrosshairStyle.PointingAtConnect,  "Crosshairs/crosshair_pipe_connect" },
     };
 
     /// <summary>

@@ -63,6 +63,10 @@ public partial class CutsceneBuilder {
 		}
 	}
 
+	private void takeSnapshot(World world) {
+		throw new NotImplementedException("World simulation: player actions, machines, research and goals");
+	}
+
 	private static bool isSource(PropPrototypeId id) {
 		switch (id) {
 			case PropPrototypeId.SourceSpark:

@@ -45,7 +45,7 @@ public class DebugMenu : MonoBehaviour
                     {
                         // INVALID and MAX_VALUE are sentinels, not real items, so they are
                         // skipped.
-                        if (itemId == InventoryItemPrototypeId.INVALID || itemId == InventoryItemPrototypeId.MAX_VALUE)
+                        if (itemId == InventoryItemPrototypeId.None || itemId == InventoryItemPrototypeId.MAX_VALUE)
                         {
                             continue;
                         }
@@ -68,7 +68,7 @@ public class DebugMenu : MonoBehaviour
                 {
                     foreach (InventoryItemPrototypeId itemId in Enum.GetValues(typeof(InventoryItemPrototypeId)))
                     {
-                        if (itemId == InventoryItemPrototypeId.INVALID || itemId == InventoryItemPrototypeId.MAX_VALUE)
+                        if (itemId == InventoryItemPrototypeId.None || itemId == InventoryItemPrototypeId.MAX_VALUE)
                         {
                             continue;
                         }

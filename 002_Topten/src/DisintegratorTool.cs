@@ -7,7 +7,7 @@ using UnityEngine.UIElements;
 /// </summary>
 public class DisintegratorTool : InteractionMode
 {
-    public override ResearchId requiredResearch { get { return ResearchId.DisintegrationTool; } }
+    public override ResearchId requiredResearch { get { return ResearchId.DisintegrationToolUnlock; } }
 
     public override string GetUIID()
     {

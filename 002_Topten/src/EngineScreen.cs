@@ -51,24 +51,24 @@ public class EngineScreen : ScreenController
 		// calculations start from this point, so upgrades only change the rest of the trip.
 		startDistance = RelativisticVoyage.MetresToLightYears (
 			RelativisticVoyage.GetDistanceAtTime (
-				RelativisticVoyage.LightYearsToMetres (Constants.landingDistance), 
+				RelativisticVoyage.LightYearsToMetres (Constants.originalTripDistance), 
 				0, 
-				RelativisticVoyage.GravityToMs2(Constants.baseAcceleration), 
-				RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed, 
-				Constants.baseCaptiveJourneyTime));
+				RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 
+				RelativisticVoyage.C * Constants.minSpeed, 
+				Constants.timeAlreadyUnderway));
 
 		startSpeed = RelativisticVoyage.GetSpeedAtTime (
-			RelativisticVoyage.LightYearsToMetres (Constants.landingDistance),
+			RelativisticVoyage.LightYearsToMetres (Constants.originalTripDistance),
 			0,
-			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
-			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed,
-			Constants.baseCaptiveJourneyTime).SpeedFraction;
+			RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
+			RelativisticVoyage.C * Constants.minSpeed,
+			Constants.timeAlreadyUnderway).SpeedFraction;
 			
 		var landingResult = RelativisticVoyage.Calculate (
-			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
-			RelativisticVoyage.SpeedOfLight * startSpeed,
-			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
-			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed);
+			RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+			RelativisticVoyage.C * startSpeed,
+			RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
+			RelativisticVoyage.C * Constants.minSpeed);
 		
 		var cruiseETA = new Label { name = "cruiseETA", text = "4,999,999,999" };
 		cruiseETA.AddToClassList("count");
@@ -97,18 +97,18 @@ public class EngineScreen : ScreenController
 		
 		// Example: bonus 0.5 adds half of accelBonusPerUpgrade to the base value, in g.
 		double acceleration =
-			Constants.accelBonusPerUpgrade * this.accelBonus + Constants.baseAcceleration
+			(Constants.maxAcceleration - Constants.minAcceleration) * this.accelBonus + Constants.minAcceleration
 		;
 		
 		double cruiseSpeed =
-			Constants.maxSpeedBonusPerUpgrade * this.maxSpeedBonus + Constants.baseCruiseSpeed
+			(Constants.maxSpeed - Constants.minSpeed) * this.maxSpeedBonus + Constants.minSpeed
 		;
 
 		var landingResult = RelativisticVoyage.Calculate (
-			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
-			RelativisticVoyage.SpeedOfLight * startSpeed,
+			RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+			RelativisticVoyage.C * startSpeed,
 			RelativisticVoyage.GravityToMs2(acceleration),
-			RelativisticVoyage.SpeedOfLight * cruiseSpeed);
+			RelativisticVoyage.C * cruiseSpeed);
 
 		var td = doc.rootVisualElement.Q<Label> (name: "cruiseETA");
 		// currentTick / 60 treats 60 ticks as one second; it is integer division if the tick is an

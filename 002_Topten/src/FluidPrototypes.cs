@@ -81,6 +81,12 @@ public class FluidPrototypes {
             new FluidPrototype(FluidPrototypeId.FixerFoam, new Vec3f(1, 1, 1)) {
                 englishName = "FixFoam"
             },
+            new FluidPrototype(FluidPrototypeId.Operium, new Vec3f(1, 1, 1)),
+            new FluidPrototype(FluidPrototypeId.SpookyMatter, new Vec3f(1, 1, 1)),
+            new FluidPrototype(FluidPrototypeId.NuclearMatter, new Vec3f(1, 1, 1)),
+            new FluidPrototype(FluidPrototypeId.Hydroxide, new Vec3f(1, 1, 1)),
+            new FluidPrototype(FluidPrototypeId.FragileMatter, new Vec3f(1, 1, 1)),
+            new FluidPrototype(FluidPrototypeId.UnstableMatter, new Vec3f(1, 1, 1)),
         };
         
         // setup array

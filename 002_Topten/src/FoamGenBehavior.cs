@@ -67,7 +67,7 @@ public class FoamGenBehavior : AnimatedMachineBehaviour
         for (int i = 0; i < node->connectionPointCount; i++)
         {
             ConnectionPoint* connectionPoint = PiperMain.p.game.world.get(node->getConnectionPoint(i));
-            if (connectionPoint->connectionType == ConnectionType.Input && connectionPoint->consuming)
+            if (connectionPoint->connectionType == ConnectionPointType.Input && connectionPoint->consuming)
             {
                 workingNodes++;
             }

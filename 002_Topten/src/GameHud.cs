@@ -251,7 +251,7 @@ public class GameHud : MonoBehaviour
             // While at least one substrate is available the countdown gives way to "READY".
             substrateProgressLabel.text = availableSubstrates > 0
                 ? "READY"
-                : FormatStatusTime(PropLogic.GetSecondsUntilNextSubstrate(world));
+                : FormatStatusTime((float)PropLogic.GetSecondsUntilNextSubstrate(world));
             // The label's parent is the readout root built by CreateStatusReadout, so this shows
             // or hides key and value together.
             substrateProgressLabel.parent.style.display = DisplayStyle.Flex;
@@ -263,7 +263,7 @@ public class GameHud : MonoBehaviour
 
         if (questLog.shouldShowLifeSupportProgress)
         {
-            lifeSupportLabel.text = FormatStatusTime(PropLogic.calculateLifeSupportSecondsRemaining(world));
+            lifeSupportLabel.text = FormatStatusTime((float)PropLogic.calculateLifeSupportSecondsRemaining(world));
             lifeSupportLabel.parent.style.display = DisplayStyle.Flex;
         }
         else

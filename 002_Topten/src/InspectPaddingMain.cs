@@ -42,7 +42,7 @@ public static class InspectPaddingMain
                     // after a 4-byte field at 0 gives padding 4.
                     lines[index - 1].padding = offset - prevOffset;
 
-                    SUtil.ReleaseAssert(line.padding >= 0);
+                    SUtil.ReleaseAssert(lines[index - 1].padding >= 0);
                 }
                 lines.Add(line);
             }

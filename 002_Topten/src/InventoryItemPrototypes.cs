@@ -50,23 +50,23 @@ public class InventoryItemPrototypes {
         var itemProtos = new[] {
             new Builder(InventoryItemPrototypeId.Obtainium, InventoryItemCategory.SpecialBuilding, "Obtainium")
                 .description("The most useful material in the universe. Made of everything you can get.")
-                .stackMod(5).recipe(new ItemRecipePrototype() { cost = 1, requiredResearch=ResearchId.Pipes}).build(),
-            new Builder(InventoryItemPrototypeId.Platform, InventoryItemCategory.SpecialBuilding, "Platform").stackMod(5).recipe(new ItemRecipePrototype() { cost = 1, requiredResearch=ResearchId.Platforms}).build(),
+                .stackMod(5).recipe(new ItemRecipePrototype() { cost = 1, requiredResearch=ResearchId.VendingMachinesFluid}).build(),
+            new Builder(InventoryItemPrototypeId.Platform, InventoryItemCategory.SpecialBuilding, "Platform").stackMod(5).recipe(new ItemRecipePrototype() { cost = 1, requiredResearch=ResearchId.FixFoamHarvestingUnlock}).build(),
             new Builder(InventoryItemPrototypeId.LightUnit, InventoryItemCategory.Building, "Light Unit")
-                .description("A placeable and self powered emergency lighting solution.").recipe(new ItemRecipePrototype() { cost = 5, requiredResearch=ResearchId.Lights}).build(),
+                .description("A placeable and self powered emergency lighting solution.").recipe(new ItemRecipePrototype() { cost = 5, requiredResearch=ResearchId.LightMakerUnlock}).build(),
             new Builder(InventoryItemPrototypeId.GreenSlate, InventoryItemCategory.UpgradeSlate, "Green upgrade slate").build(),
             new Builder(InventoryItemPrototypeId.Socket, InventoryItemCategory.UpgradeSlate, "Fluid Socket")
                 .description("An upgrade for various machines to output whichever fluids are inside. Made in the Fabricator.")
-                .recipe(new ItemRecipePrototype() { cost = 100, requiredResearch=ResearchId.WorkshopAccess}).build(),
+                .recipe(new ItemRecipePrototype() { cost = 100, requiredResearch=ResearchId.WorkbenchAccess}).build(),
             new Builder(InventoryItemPrototypeId.OverrideModule, InventoryItemCategory.UpgradeSlate, "Override Module")
-                .description("A hacking tool for opening high security things.").recipe(new ItemRecipePrototype() { cost = 100, requiredResearch=ResearchId.OverrideModules}).build(),
+                .description("A hacking tool for opening high security things.").recipe(new ItemRecipePrototype() { cost = 100, requiredResearch=ResearchId.OverrideModuleUnlock}).build(),
             new Builder(InventoryItemPrototypeId.HackSpike, InventoryItemCategory.UpgradeSlate, "Hack Spike")
-                .description("A simple hacking tool for opening things. Made in the Fabricator.").recipe(new ItemRecipePrototype() { cost = 60, requiredResearch=ResearchId.HackSpikes}).build(),
+                .description("A simple hacking tool for opening things. Made in the Fabricator.").recipe(new ItemRecipePrototype() { cost = 60, requiredResearch=ResearchId.HackSpikeUnlock}).build(),
             new Builder(InventoryItemPrototypeId.PowerCell, InventoryItemCategory.UpgradeSlate, "Power Cell")
-                .description("Used to upgrade machines.").recipe(new ItemRecipePrototype() { cost = 100, requiredResearch=ResearchId.PowerCellManufacture}).build(),
+                .description("Used to upgrade machines.").recipe(new ItemRecipePrototype() { cost = 100, requiredResearch=ResearchId.PowerCellMakerUnlock}).build(),
             new Builder(InventoryItemPrototypeId.CapacityBottle, InventoryItemCategory.UpgradeSlate, "Capacity bottle").build(),
             new Builder(InventoryItemPrototypeId.DisintegratorCharge, InventoryItemCategory.SpecialBuilding, "Disintegrator Charge")
-                .description("Packaged nanites which can recycle hardened objects. made in the Fabricator.").recipe(new ItemRecipePrototype() { cost = 10, requiredResearch=ResearchId.DisintegrationTool}).build(),
+                .description("Packaged nanites which can recycle hardened objects. made in the Fabricator.").recipe(new ItemRecipePrototype() { cost = 10, requiredResearch=ResearchId.DisintegrationToolUnlock}).build(),
             new Builder(InventoryItemPrototypeId.PlasmaCell, InventoryItemCategory.UpgradeSlate, "Plasma Cell").build(),
             new Builder(InventoryItemPrototypeId.Substrate, InventoryItemCategory.UpgradeSlate, "Tech Substrate").description("Unlocks new capabilities when placed into a Research Node.").build(),
         };

@@ -84,6 +84,12 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted {
         return true;
     }
 
+    public void HighlightOn() {
+        if (highlightGO != null) {
+            highlightGO.SetActive(true);
+        }
+    }
+
     public void HighlightOff() {
         if (highlightGO != null) {
             highlightGO.SetActive(false);

@@ -51,30 +51,30 @@ public class JourneyScreen : ScreenController
 		// remaining distance.
 		startDistance = RelativisticVoyage.MetresToLightYears (
 			RelativisticVoyage.GetDistanceAtTime (
-				RelativisticVoyage.LightYearsToMetres (Constants.landingDistance), 
+				RelativisticVoyage.LightYearsToMetres (Constants.originalTripDistance), 
 				0, 
-				RelativisticVoyage.GravityToMs2(Constants.baseAcceleration), 
-				RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed, 
-				Constants.baseCaptiveJourneyTime));
+				RelativisticVoyage.GravityToMs2(Constants.minAcceleration), 
+				RelativisticVoyage.C * Constants.minSpeed, 
+				Constants.timeAlreadyUnderway));
 
 		startSpeed = RelativisticVoyage.GetSpeedAtTime (
-			RelativisticVoyage.LightYearsToMetres (Constants.landingDistance),
+			RelativisticVoyage.LightYearsToMetres (Constants.originalTripDistance),
 			0,
-			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
-			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed,
-			Constants.baseCaptiveJourneyTime).SpeedFraction;
+			RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
+			RelativisticVoyage.C * Constants.minSpeed,
+			Constants.timeAlreadyUnderway).SpeedFraction;
 
 		var landingResult = RelativisticVoyage.Calculate (
-			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
-			RelativisticVoyage.SpeedOfLight * startSpeed,
-			RelativisticVoyage.GravityToMs2(Constants.baseAcceleration),
-			RelativisticVoyage.SpeedOfLight * Constants.baseCruiseSpeed);
+			RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+			RelativisticVoyage.C * startSpeed,
+			RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
+			RelativisticVoyage.C * Constants.minSpeed);
 		
 		// Clock time counts the captive prior segment plus the remainder, so the four percentages
 		// add up to about 100.
-		double totalClockTime = landingResult.TimeUntilArrival + Constants.baseCaptiveJourneyTime;
+		double totalClockTime = landingResult.TimeUntilArrival + Constants.timeAlreadyUnderway;
 
-		double percentClockPrior = Constants.baseCaptiveJourneyTime / totalClockTime * 100;
+		double percentClockPrior = Constants.timeAlreadyUnderway / totalClockTime * 100;
 		double percentClockAccel = landingResult.AccelDuration / totalClockTime * 100;
 		double percentClockCruise = landingResult.CruiseDuration / totalClockTime * 100;
 		double percentClockDecel = landingResult.DecelDuration / totalClockTime * 100;
@@ -109,30 +109,30 @@ public class JourneyScreen : ScreenController
 		base.UpdateScreen ();
 
 		double acceleration =
-			Constants.accelBonusPerUpgrade * this.accelBonus + Constants.baseAcceleration
+			(Constants.maxAcceleration - Constants.minAcceleration) * this.accelBonus + Constants.minAcceleration
 		;
 
 		double cruiseSpeed =
-			Constants.maxSpeedBonusPerUpgrade * this.maxSpeedBonus + Constants.baseCruiseSpeed
+			(Constants.maxSpeed - Constants.minSpeed) * this.maxSpeedBonus + Constants.minSpeed
 		;
 
 		var landingResult = RelativisticVoyage.Calculate (
-			RelativisticVoyage.LightYearsToMetres(Constants.landingDistance - startDistance),
-			RelativisticVoyage.SpeedOfLight * startSpeed,
+			RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
+			RelativisticVoyage.C * startSpeed,
 			RelativisticVoyage.GravityToMs2(acceleration),
-			RelativisticVoyage.SpeedOfLight * cruiseSpeed);
+			RelativisticVoyage.C * cruiseSpeed);
 		
 		// Arrival is the launch time, plus the captive segment, plus the clock time left from the
 		// start point.
 		arrivalTimeStamp = shipLaunchTime + 
-			Constants.baseCaptiveJourneyTime +
+			Constants.timeAlreadyUnderway +
 			landingResult.TimeUntilArrival;
 		
 		double totalClockTime =
-			landingResult.TimeUntilArrival + Constants.baseCaptiveJourneyTime;
+			landingResult.TimeUntilArrival + Constants.timeAlreadyUnderway;
 
 		double percentClockPrior =
-			Constants.baseCaptiveJourneyTime / totalClockTime * 100;
+			Constants.timeAlreadyUnderway / totalClockTime * 100;
 		double percentClockAccel =
 			landingResult.AccelDuration / totalClockTime * 100;
 		double percentClockCruise =
@@ -153,15 +153,15 @@ public class JourneyScreen : ScreenController
 		deceleratingElement.style.width = new StyleLength (new Length ((float)percentClockDecel, LengthUnit.Percent));
 		
 		var elapsedShipTime =
-			shipLaunchTime + Constants.baseCaptiveJourneyTime +
+			shipLaunchTime + Constants.timeAlreadyUnderway +
 			landingResult.ShipElapsedTime;
 
 		var tp = doc.rootVisualElement.Q<Label> (name: "arrivalTime");
 		// Subtracts the captive time again, on top of arrivalTimeStamp, which already includes it.
-		tp.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - Constants.baseCaptiveJourneyTime);
+		tp.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - Constants.timeAlreadyUnderway);
 		
 		var ts = doc.rootVisualElement.Q<Label> (name: "shipTime");
 		ts.text =
-			Utils.formatSecondsAsTime(landingResult.ShipElapsedTime - Constants.baseCaptiveJourneyTime - PiperMain.p.game.world.data.currentTick / 60);
+			Utils.formatSecondsAsTime(landingResult.ShipElapsedTime - Constants.timeAlreadyUnderway - PiperMain.p.game.world.data.currentTick / 60);
 	}
 }

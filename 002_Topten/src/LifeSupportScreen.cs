@@ -60,9 +60,9 @@ public class LifeSupportScreen : ScreenController
         // full timeline length.
         var initialResult = RelativisticVoyage.Calculate(
             RelativisticVoyage.LightYearsToMetres(163 - startDistance),
-            RelativisticVoyage.SpeedLightMs * startSpeed,
+            RelativisticVoyage.C * startSpeed,
             RelativisticVoyage.GravityToMs2(0.005),
-            RelativisticVoyage.SpeedLightMs * 0.5
+            RelativisticVoyage.C * 0.5
         );
 
         double totalVoyage = initialResult.TimeUntilArrival + 3405997728;
@@ -130,9 +130,9 @@ public class LifeSupportScreen : ScreenController
         // time at once.
         var result = RelativisticVoyage.Calculate(
              RelativisticVoyage.LightYearsToMetres(163 - startDistance),
-            RelativisticVoyage.SpeedLightMs * startSpeed,
+            RelativisticVoyage.C * startSpeed,
             RelativisticVoyage.GravityToMs2(accelGravity),
-            RelativisticVoyage.SpeedLightMs * maxVelocity
+            RelativisticVoyage.C * maxVelocity
         );
 
         arrivalTimeStamp = shipLaunchTime + 3405997728 + result.TimeUntilArrival;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class LightPlacerInteraction : InteractionMode
 {
-    public override ResearchId requiredResearch { get; } = ResearchId.Lights;
+    public override ResearchId requiredResearch { get; } = ResearchId.LightMakerUnlock;
 
     public override string GetUIID()
     {

@@ -66,6 +66,84 @@ public static unsafe partial class NodeLogic {
         world.data.dirty = true;
     }
     
+    /// <summary>
+    /// Links two free points with a pipe. Both must resolve, be different and not be linked yet.
+    /// </summary>
+    public static void connect(World world, ConnectionPointHandle a, ConnectionPointHandle b) {
+        var aPtr = world.get(a);
+        var bPtr = world.get(b);
+        SUtil.ReleaseAssert(a != b, "can't connect a point to itself");
+        SUtil.ReleaseAssert(aPtr->connectedTo == null && bPtr->connectedTo == null, "connection point is already connected");
+        aPtr->connectedTo = b;
+        bPtr->connectedTo = a;
+        world.data.dirty = true;
+    }
+
+    /// <summary>
+    /// Unlinks a point from whatever it is linked to. A null or unlinked point is left as it is.
+    /// </summary>
+    public static void disconnect(World world, ConnectionPoint* a) {
+        if (a == null) return;
+        var other = world.tryGet(a->connectedTo);
+        if (other != null) other->connectedTo = ConnectionPointHandle.Null;
+        if (a->connectedTo == ConnectionPointHandle.Null && other == null) return;
+        a->connectedTo = ConnectionPointHandle.Null;
+        world.data.dirty = true;
+    }
+
+    /// <summary>
+    /// Rebuilds world.directedConnections (one pair per pipe link, nearer the producer first) and
+    /// world.pipeLines (each run of pipe from end to end through intermediate spheres).
+    /// </summary>
+    public static void recalculateDirectedConnectionList(World world) {
+        world.directedConnections.Clear();
+        world.pipeLines.Clear();
+        var slabs = world.connectionPoints.slabs;
+
+        for (int i = 0; i < slabs.size; i++) {
+            var point = slabs.get(i);
+            if (!point->slabHeader.allocated) continue;
+            var other = world.tryGet(point->connectedTo);
+            if (other == null || other->slabHeader.index < point->slabHeader.index) continue;
+            world.directedConnections.Add(new ConnectionPair(world, point->getHandleToSelf(), point->connectedTo));
+        }
+
+        // A line starts at a linked non-intermediate point, or at an intermediate point whose own
+        // link is free; what is left afterwards are closed loops of spheres.
+        var visited = world.scratchIntSet1;
+        visited.Clear();
+        for (int i = 0; i < slabs.size; i++) {
+            var point = slabs.get(i);
+            if (!point->slabHeader.allocated || visited.Contains(i)) continue;
+            bool intermediate = point->connectionType == ConnectionPointType.IntermediateConnection;
+            if (intermediate ? point->connectedTo != null : point->connectedTo == null) continue;
+            addPipeLine(world, point, intermediate, visited);
+        }
+        for (int i = 0; i < slabs.size; i++) {
+            var point = slabs.get(i);
+            if (!point->slabHeader.allocated || visited.Contains(i)) continue;
+            if (point->connectionType != ConnectionPointType.IntermediateConnection) continue;
+            addPipeLine(world, point, true, visited);
+        }
+        visited.Clear();
+    }
+
+    private static void addPipeLine(World world, ConnectionPoint* start, bool throughSphereFirst, HashSet<int> visited) {
+        var line = new PipeLine { pipeType = start->pipeType };
+        var current = start;
+        bool throughSphere = throughSphereFirst;
+        while (current != null && visited.Add(current->slabHeader.index - 1)) {
+            line.points.Add(current->getHandleToSelf());
+            if (throughSphere) {
+                current = current->connectionType == ConnectionPointType.IntermediateConnection ? intermediateGetOtherSide(world, current) : null;
+            } else {
+                current = world.tryGet(current->connectedTo);
+            }
+            throughSphere = !throughSphere;
+        }
+        if (line.points.Count >= 2) world.pipeLines.Add(line);
+    }
+
     public static void connect(World world, ConnectionPoint* a, ConnectionPoint* b) {
         connect(world, a->getHandleToSelf(), b->getHandleToSelf());
     }

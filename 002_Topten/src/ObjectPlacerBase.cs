@@ -58,7 +58,7 @@ public abstract class ObjectPlacerBase : InteractionMode
                 float distance = Vector3.Distance(Camera.main.transform.position, attachmentSurface.position);
                 // The check runs up to the surface distance, so any prop between the camera and
                 // the point blocks placement.
-                Transform placementTransform = Utils.CheckPropUnderCursor(distance);
+                PropBehaviour placementTransform = Utils.CheckPropUnderCursor(distance);
                 if (placementTransform != null)
                 {
                     validPlacement = false;

@@ -812,4 +812,16 @@ public partial class PipeInteraction: InteractionMode
         public List<Vector3> waypoints;
         public string failReason;
     }
+
+    private bool InnerUpdate()
+    {
+        throw new System.NotImplementedException("Player controller and interaction modes");
+    }
+
+    private unsafe AltPathResult TryFindAltPath(Vector3 startPos, Vector3 endPos, Vector3 endNormal,
+        float placementHeight, float maxPlacementHeight, Vector3? prevPipePos, float pipeRadius,
+        ConnectionPoint* buildingFrom, ConnectionPoint* endCP, ConnectionPoint* prevCP)
+    {
+        throw new System.NotImplementedException("Player controller and interaction modes");
+    }
 }

@@ -19,6 +19,18 @@ public unsafe partial class PlatformBehaviour : PropBehaviour {
         updateVisuals();
     }
 
+    public void updateVisuals() {
+        var prop = this.tryGetPlatform(this.propHandle);
+        var prev = prop != null ? this.tryGetPlatform(prop->data.platform.previous) : null;
+        strip.SetActive(prev != null);
+        if (prev == null) return;
+
+        Vector3 prevPosition = (Vector3)prev->position;
+        strip.transform.position = transform.position;
+        strip.transform.LookAt(prevPosition);
+        strip.transform.localScale = new Vector3(1, 1, Vector3.Distance(transform.position, prevPosition));
+    }
+
     private Prop* tryGetPlatform(PropHandle handle) { 
         return PiperMain.p.game.world.tryGet(handle, PropPrototypeId.Platform);
     }

@@ -60,7 +60,7 @@ public class PlatformInteraction : InteractionMode
         platformHologramEnd.strip.SetActive(false);
     }
 
-    public override ResearchId requiredResearch { get => ResearchId.Platforms; }
+    public override ResearchId requiredResearch { get => ResearchId.FixFoamHarvestingUnlock; }
 
     public override string GetUIID()
     {

@@ -317,7 +317,7 @@ public static partial class PropLogic
 
                     // Latched flag. The debug cheat does not set it, because it uses the real
                     // satisfied value.
-                    if(satisfied && prop->data.researchNode.researchId == ResearchId.Pipes)
+                    if(satisfied && prop->data.researchNode.researchId == ResearchId.VendingMachinesFluid)
                         world.data.goalData.hasEverUnlockedPipes = true;
 
                     break;
@@ -346,6 +346,31 @@ public static partial class PropLogic
     public static double calculateLifeSupportSecondsRemaining(World world)
     {
         return world.data.goalData.lifeSupportPointsRemaining / calculateLifeSupportDecayPerSecond(world);
+    }
+
+    /// <summary>
+    /// Life support points drain at 1 per second with nothing feeding the first LifeSupport prop.
+    /// Goal juice fed to it slows the drain, down to the rate at which the initial points would
+    /// last lifeSupportMaxPossibleTime once lifeSupportMaxRequiredGoalJuice is reached. Never zero.
+    /// </summary>
+    public static unsafe double calculateLifeSupportDecayPerSecond(World world)
+    {
+        var lifeSupportHandle = PropHandle.Null;
+
+        for (int j = 0; j < world.goals.Count; j++)
+        {
+            var goalProp = world.tryGet(world.goals[j]);
+
+            if (goalProp is not null && goalProp->prototypeId == PropPrototypeId.LifeSupport)
+            {
+                lifeSupportHandle = world.goals[j];
+                break;
+            }
+        }
+
+        double juiceFraction = Math.Min(1.0, calculateGoalJuicePerSecond(world, lifeSupportHandle) / (double)Constants.lifeSupportMaxRequiredGoalJuice);
+        double slowestDecay = Constants.lifeSupportInitialTimeRemaining / Constants.lifeSupportMaxPossibleTime;
+        return 1.0 - juiceFraction * (1.0 - slowestDecay);
     }
 
     /// <summary>
@@ -888,7 +913,7 @@ public static partial class PropLogic
                 }
                 break;
 
-            case PropPrototypeId.LargeTankDebris or PropPrototypeId.HabPanel1:
+            case PropPrototypeId.CollectableObtainiumTank or PropPrototypeId.HabPanel1:
                 if (world.data.inventory.getCount(InventoryItemPrototypeId.DisintegratorCharge) > 0)
                 {
                     world.data.inventory.adjustCount(InventoryItemPrototypeId.DisintegratorCharge, -1);

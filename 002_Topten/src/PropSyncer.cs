@@ -87,6 +87,16 @@ public partial class PropSyncer {
         }
     }
 
+    /// <summary>
+    /// A live object stays while its handle resolves to a prop that still has the object's key,
+    /// i.e. the prop was not freed, moved or replaced.
+    /// </summary>
+    private unsafe bool isStillAlive(PropBehaviour behaviour) {
+        Prop* prop = world.tryGet(behaviour.propHandle);
+        if (prop == null) return false;
+        return liveObjects.TryGetValue(getLiveKey(prop), out var live) && live == behaviour;
+    }
+
     public struct LiveKey : IEquatable<LiveKey> {
         public PropPrototypeId id;
         public Vec3f position;

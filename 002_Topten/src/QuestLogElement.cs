@@ -218,11 +218,11 @@ public class QuestLogElement : VisualElement {
     /// into it is not animated.
     /// </summary>
     bool questExplore2() {
-        if (getOpenedGarageDoorCount(ResearchId.WorkshopAccess) > 0) return false;
+        if (getOpenedGarageDoorCount(ResearchId.WorkbenchAccess) > 0) return false;
 
-        addQuestItem("Research Workshop Access", "", world.data.researchData.getUnlocked(ResearchId.WorkshopAccess));
+        addQuestItem("Research Workshop Access", "", world.data.researchData.getUnlocked(ResearchId.WorkbenchAccess));
         addQuestItem("Craft a Hack spike", "Hack Spikes can be crafted in a Fabricator.", world.data.inventory.getSeen(InventoryItemPrototypeId.HackSpike));
-        addQuestItem("Open up the second workshop", "", getOpenedGarageDoorCount(ResearchId.WorkshopAccess) > 0);
+        addQuestItem("Open up the second workshop", "", getOpenedGarageDoorCount(ResearchId.WorkbenchAccess) > 0);
 
         return true;
     }
@@ -246,25 +246,25 @@ public class QuestLogElement : VisualElement {
     }
 
     bool researchPowerCells() {
-        if (world.data.researchData.getUnlocked(ResearchId.PowerCellManufacture)) return false;
+        if (world.data.researchData.getUnlocked(ResearchId.PowerCellMakerUnlock)) return false;
 
         SetHeading("Indie Game Fest Quest");
 
-        addQuestItem("Research Fix foam harvesting", "Found in the tunnels above Fabrication.", world.data.researchData.getUnlocked(ResearchId.FixFoamHarvesting));
-        addQuestItem("Research Organics processing", "Found in Green Conduits above Fabrication.", world.data.researchData.getUnlocked(ResearchId.OrganicsProcessing));
-        addQuestItem("Research Nanite processing", "Found under the crane in Storage.", world.data.researchData.getUnlocked(ResearchId.Nanites));
-        addQuestItem("Research Power Cell manufacture", "", world.data.researchData.getUnlocked(ResearchId.PowerCellManufacture));
+        addQuestItem("Research Fix foam harvesting", "Found in the tunnels above Fabrication.", world.data.researchData.getUnlocked(ResearchId.FixFoamHarvestingUnlock));
+        addQuestItem("Research Organics processing", "Found in Green Conduits above Fabrication.", world.data.researchData.getUnlocked(ResearchId.SludgeScrubberMakerUnlock));
+        addQuestItem("Research Nanite processing", "Found under the crane in Storage.", world.data.researchData.getUnlocked(ResearchId.NaniteMakerUnlock));
+        addQuestItem("Research Power Cell manufacture", "", world.data.researchData.getUnlocked(ResearchId.PowerCellMakerUnlock));
 
         return true;
     }
 
     bool igfStorageQuest() {
-        if (getOpenedHackSpikeDoorCount(ResearchId.StorageAccess) > 0) return false;
+        if (getOpenedHackSpikeDoorCount(ResearchId.StorageRoomAccess) > 0) return false;
 
         SetHeading("Taking inventory");
 
-        addQuestItem("Gain access to the Storage area", "", world.data.researchData.getUnlocked(ResearchId.StorageAccess));
-        addQuestItem("Explore the Storage area", "", getOpenedHackSpikeDoorCount(ResearchId.StorageAccess) > 2);
+        addQuestItem("Gain access to the Storage area", "", world.data.researchData.getUnlocked(ResearchId.StorageRoomAccess));
+        addQuestItem("Explore the Storage area", "", getOpenedHackSpikeDoorCount(ResearchId.StorageRoomAccess) > 2);
 
         return true;
     }
@@ -280,15 +280,15 @@ public class QuestLogElement : VisualElement {
     }
 
     bool questUpdateOpenDoor() {
-        if (getOpenedHackSpikeDoorCount(ResearchId.LifeSupportAccess) > 0 || world.data.goalData.hasBeenToLifeSupport) return false;
+        if (getOpenedHackSpikeDoorCount(ResearchId.LifeSupportUnlock) > 0 || world.data.goalData.hasBeenToLifeSupport) return false;
 
         SetHeading("Tackling security");
 
         addQuestItem("Craft and use a Hack Spike", "Hack Spikes can be made in the Fabricator", getOpenedHackSpikeDoorCount() > 5);
 
-        addQuestItem("Explore the Storage area", "", getOpenedHackSpikeDoorCount(ResearchId.StorageAccess) > 2);
+        addQuestItem("Explore the Storage area", "", getOpenedHackSpikeDoorCount(ResearchId.StorageRoomAccess) > 2);
         addQuestItem("Get into the Security checkpoint", "", world.data.goalData.hasBeenToSecurity);
-        addQuestItem("Gain access to Life Support", "", getOpenedHackSpikeDoorCount(ResearchId.LifeSupportAccess) > 0);
+        addQuestItem("Gain access to Life Support", "", getOpenedHackSpikeDoorCount(ResearchId.LifeSupportUnlock) > 0);
 
         return true;
     }

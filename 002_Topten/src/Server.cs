@@ -343,4 +343,9 @@ public partial class Server : NetworkManager
 
     Debug.Log("SERVER worker stopped");
   }
+
+  void updateLoopBody()
+  {
+    throw new NotImplementedException("Multiplayer: host, join and play together on this machine");
+  }
 }

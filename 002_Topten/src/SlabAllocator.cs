@@ -100,6 +100,10 @@ public struct SlabHandle : IEquatable<SlabHandle>
 
 
 
+public abstract class SlabAllocator
+{
+}
+
 /// <summary>
 /// T is unmanaged so that slots can live in raw memory and be cast to SlabHeader. Free slots are
 /// fully zeroed.

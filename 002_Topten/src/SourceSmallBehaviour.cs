@@ -7,7 +7,7 @@ public class SourceSmallBehaviour : PropBehaviour {
     /// FormerlySerializedAs keeps editor data saved under "fluidType". The default here is FixFoam,
     /// not Spark.
     /// </summary>
-    [FormerlySerializedAs("fluidType")] public FluidPrototypeId editorOnly_fluidType = FluidPrototypeId.FixFoam;
+    [FormerlySerializedAs("fluidType")] public FluidPrototypeId editorOnly_fluidType = FluidPrototypeId.FixerFoam;
 
     public SourceSmallBehaviour() : base(PropPrototypeId.SourceSmall) { }
     

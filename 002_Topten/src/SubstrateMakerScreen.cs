@@ -130,7 +130,7 @@ public class SubstrateMakerScreen : ScreenController
         effortCount.text = $"{prog}";
 
         // Time until completion
-        float seconds = PropLogic.GetSecondsUntilNextSubstrate(world);
+        float seconds = (float)PropLogic.GetSecondsUntilNextSubstrate(world);
         timeValue.text = Utils.formatSecondsAsTime(seconds);
     }
 

@@ -249,49 +249,49 @@ public class SystemSync {
                     break;
                 case PropPrototypeId.SourceMatter:
                     break;
-                case PropPrototypeId.PipeConsumer:
+                case PropPrototypeId.BioVat:
                     break;
-                case PropPrototypeId.PipePointToPoint:
+                case PropPrototypeId.IntermediatePipeSphere:
                     break;
-                case PropPrototypeId.PipeStraight:
+                case PropPrototypeId.Loom:
                     break;
                 case PropPrototypeId.Platform:
                     break;
                 case PropPrototypeId.VendingMachine:
                     break;
-                case PropPrototypeId.MedKiosk:
+                case PropPrototypeId.HabPanel1:
                     break;
-                case PropPrototypeId.AmmoVending:
+                case PropPrototypeId.DoubleSlideLocker:
                     break;
-                case PropPrototypeId.HoloSign:
+                case PropPrototypeId.HabPanel2:
                     break;
-                case PropPrototypeId.HiveskyLogo:
+                case PropPrototypeId.HabPanel3:
                     break;
                 case PropPrototypeId.PlaceableLamp:
                     break;
-                case PropPrototypeId.PlaceableWorkbench:
+                case PropPrototypeId.NanitePress:
                     break;
                 case PropPrototypeId.BoxCrate:
                     break;
                 case PropPrototypeId.Locker:
                     break;
-                case PropPrototypeId.OreCart:
+                case PropPrototypeId.Congealer:
                     break;
-                case PropPrototypeId.TripodCamera:
+                case PropPrototypeId.HabPanel4:
                     break;
-                case PropPrototypeId.HumanSculpture:
+                case PropPrototypeId.HabPanel5:
                     break;
-                case PropPrototypeId.SculptureRing:
+                case PropPrototypeId.HabPanel6:
                     break;
-                case PropPrototypeId.CavernCeilingMonolith:
+                case PropPrototypeId.HabPanel8:
                     break;
                 case PropPrototypeId.Refinery:
                     break;
-                case PropPrototypeId.OreExtractor:
+                case PropPrototypeId.Reducer:
                     break;
                 case PropPrototypeId.SubstrateMaker:
                     break;
-                case PropPrototypeId.EngineeringComputer:
+                case PropPrototypeId.Cauldron:
                     break;
                 case PropPrototypeId.LifeSupport:
                     break;

@@ -240,7 +240,7 @@ public static class Tests
         assert(intermediateNode0->getConnectionPoint(0).p->distanceFromProducer == -1);
         assert(intermediateNode0->getConnectionPoint(1).p->distanceFromProducer == -1);
         assert(intermediateNode1->getConnectionPoint(0).p->distanceFromProducer == -1);
-        assert(intermediateNode1->getConnectionPoint(0).p->distanceFromProducer == -1);
+        assert(intermediateNode1->getConnectionPoint(1).p->distanceFromProducer == -1);
         
         var outNode = world.get(NodeLogic.addNode(world, new List<ConnectionPointPrototype>()
         {
@@ -254,9 +254,9 @@ public static class Tests
         assert(intermediateNode0->getConnectionPoint(0).p->distanceFromProducer == -1);
         assert(intermediateNode0->getConnectionPoint(1).p->distanceFromProducer == -1);
         assert(intermediateNode1->getConnectionPoint(0).p->distanceFromProducer == -1);
-        assert(intermediateNode1->getConnectionPoint(0).p->distanceFromProducer == -1);
+        assert(intermediateNode1->getConnectionPoint(1).p->distanceFromProducer == -1);
         assert(outNode->getConnectionPoint(0).p->distanceFromProducer == -1);
-        assert(outNode->getConnectionPoint(0).p->distanceFromProducer == -1);
+        assert(outNode->getConnectionPoint(1).p->distanceFromProducer == -1);
     }
     
     /// <summary>

@@ -108,7 +108,7 @@ public class TooltipManagerElement : VisualElement {
         // skip if not on the right layer
         if (1 << h.collider.gameObject.layer == 64) return null;
         // skip if not TooltipProvider
-        if (!h.collider.GetComponent<TooltipProvider>()) return null;
+        if (h.collider.GetComponent<TooltipProvider>() == null) return null;
         return h.collider.GetComponent<TooltipProvider>();
     }
 

@@ -1,0 +1,5 @@
+public struct CanPlacePipeResult
+{
+    public bool canPlace;
+    public string errorMessage;
+}

@@ -1,0 +1,6 @@
+public struct Cell
+{
+    public bool visited;
+    public bool openRight;
+    public bool openBottom;
+}

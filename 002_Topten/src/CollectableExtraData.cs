@@ -1,0 +1,6 @@
+public struct CollectableExtraData
+{
+    public InventoryItemPrototypeId givenItem;
+    public int amount;
+    public ResearchId requiredId;
+}

@@ -1,0 +1,8 @@
+public enum ConnectionPointType : byte
+{
+    Input,
+    Output,
+    IntermediateConnection,
+    Reserved0,
+    Reserved1,
+}

@@ -1,0 +1,10 @@
+public enum ConnectionState
+{
+  None,
+  Connecting,
+  FindingRoute,
+  Connected,
+  ClosedByPeer,
+  ProblemDetectedLocally,
+  Other
+}

@@ -1,0 +1,8 @@
+public enum GameState
+{
+    MainMenu,
+    Local,
+    LocalLoad,
+    Join,
+    PlayReplay,
+}

@@ -1,0 +1,6 @@
+public enum InventoryItemCategory
+{
+    Building,
+    SpecialBuilding,
+    UpgradeSlate,
+}

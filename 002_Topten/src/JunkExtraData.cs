@@ -1,0 +1,6 @@
+public struct JunkExtraData
+{
+    public InventoryItemPrototypeId givenItem;
+    public InventoryItemPrototypeId neededItem;
+    public int meshIndex;
+}

@@ -1,0 +1,6 @@
+public enum MusicState
+{
+    Stopped,
+    PlayFirstTrack,
+    Playing,
+}

@@ -1,0 +1,5 @@
+public enum NetworkingBackendType
+{
+  NonSteam,
+  Steam
+}

@@ -1,0 +1,4 @@
+public enum PhysicsLayers
+{
+    Default = 1 << 0,
+}

@@ -1,0 +1,4 @@
+public struct ResearchNodeExtraData
+{
+    public ResearchId researchId;
+}

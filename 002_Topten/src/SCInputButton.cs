@@ -1,0 +1,6 @@
+public enum SCInputButton
+{
+    Left,
+    Right,
+    Scroll,
+}

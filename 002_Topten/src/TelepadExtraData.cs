@@ -1,0 +1,4 @@
+public struct TelepadExtraData
+{
+    public int group;
+}

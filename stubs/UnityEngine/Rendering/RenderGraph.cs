@@ -1,0 +1,124 @@
+// Stand-in for UnityEngine.Rendering.RenderGraphModule (Unity's render graph, not on this machine). Passes are recorded and their render functions kept; no graph is executed.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering.RenderGraphModule
+{
+    [Flags]
+    public enum AccessFlags
+    {
+        None = 0,
+        Read = 1,
+        Write = 2,
+        Discard = 4,
+        WriteAll = Write | Discard,
+        ReadWrite = Read | Write,
+    }
+
+    public struct TextureDesc
+    {
+        public int width;
+        public int height;
+        public RenderTextureFormat colorFormat;
+        public string name;
+    }
+
+    public struct TextureHandle
+    {
+        internal RTHandle handle;
+        internal bool valid;
+
+        public static TextureHandle nullHandle => default;
+
+        public bool IsValid() => valid;
+
+        public TextureDesc GetDescriptor(RenderGraph renderGraph)
+        {
+            var rt = handle?.rt;
+            return new TextureDesc { width = rt?.width ?? 0, height = rt?.height ?? 0, colorFormat = rt != null ? rt.descriptor.colorFormat : default, name = handle?.name };
+        }
+
+        public static implicit operator RTHandle(TextureHandle texture) => texture.handle;
+        public static implicit operator Texture(TextureHandle texture) => texture.handle?.rt;
+    }
+
+    public delegate void BaseRenderFunc<PassData, ContextType>(PassData data, ContextType renderGraphContext) where PassData : class, new();
+
+    public struct RasterGraphContext
+    {
+        public RasterCommandBuffer cmd;
+    }
+
+    public struct UnsafeGraphContext
+    {
+        public UnsafeCommandBuffer cmd;
+    }
+
+    public interface IBaseRenderGraphBuilder : IDisposable
+    {
+        void UseTexture(in TextureHandle input, AccessFlags flags = AccessFlags.Read);
+        void AllowPassCulling(bool value);
+    }
+
+    public interface IRasterRenderGraphBuilder : IBaseRenderGraphBuilder
+    {
+        void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write);
+        void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags = AccessFlags.Write);
+        void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new();
+    }
+
+    public interface IUnsafeRenderGraphBuilder : IBaseRenderGraphBuilder
+    {
+        void SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> renderFunc) where PassData : class, new();
+    }
+
+    public class RenderGraph
+    {
+        internal sealed class Pass
+        {
+            internal string name;
+            internal object data;
+            internal Delegate renderFunc;
+            internal bool allowCulling = true;
+        }
+
+        internal readonly List<Pass> passes = new List<Pass>();
+
+        public string name { get; }
+
+        public RenderGraph(string name = "RenderGraph") { this.name = name; }
+
+        public TextureHandle ImportTexture(RTHandle rt) => new TextureHandle { handle = rt, valid = rt != null };
+
+        public IRasterRenderGraphBuilder AddRasterRenderPass<PassData>(string passName, out PassData passData) where PassData : class, new()
+        {
+            passData = new PassData();
+            var pass = new Pass { name = passName, data = passData };
+            passes.Add(pass);
+            return new Builder(pass);
+        }
+
+        public IUnsafeRenderGraphBuilder AddUnsafePass<PassData>(string passName, out PassData passData) where PassData : class, new()
+        {
+            passData = new PassData();
+            var pass = new Pass { name = passName, data = passData };
+            passes.Add(pass);
+            return new Builder(pass);
+        }
+
+        private sealed class Builder : IRasterRenderGraphBuilder, IUnsafeRenderGraphBuilder
+        {
+            private readonly Pass pass;
+
+            internal Builder(Pass pass) { this.pass = pass; }
+
+            public void UseTexture(in TextureHandle input, AccessFlags flags = AccessFlags.Read) { }
+            public void AllowPassCulling(bool value) => pass.allowCulling = value;
+            public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write) { }
+            public void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags = AccessFlags.Write) { }
+            public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new() => pass.renderFunc = renderFunc;
+            void IUnsafeRenderGraphBuilder.SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> renderFunc) => pass.renderFunc = renderFunc;
+            public void Dispose() { }
+        }
+    }
+}

@@ -1,0 +1,127 @@
+// Stand-in for UnityEngine (Unity engine, not on this machine): the render pipeline core (UnityEngine.Rendering) and graphics settings. Inert: no camera renders, so nothing here draws.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+
+    public static class RenderSettings
+    {
+        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+    }
+
+    public static class GL
+    {
+        public static Matrix4x4 GetGPUProjectionMatrix(Matrix4x4 proj, bool renderIntoTexture) => proj;
+    }
+
+    public static class SystemInfo
+    {
+        public static bool usesReversedZBuffer => false;
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public struct ScriptableRenderContext
+    {
+    }
+
+    public static class RenderPipelineManager
+    {
+        public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
+    }
+
+    [Flags]
+    public enum RTClearFlags
+    {
+        None = 0,
+        Color = 1,
+        Depth = 2,
+        Stencil = 4,
+        DepthStencil = Depth | Stencil,
+        ColorDepth = Color | Depth,
+        ColorStencil = Color | Stencil,
+        All = Color | Depth | Stencil,
+    }
+
+    public class RTHandle
+    {
+        internal RenderTexture m_RT;
+
+        public RenderTexture rt => m_RT;
+        public string name { get; internal set; } = "";
+
+        internal RTHandle(RenderTexture rt) { m_RT = rt; }
+
+        public void Release()
+        {
+            m_RT?.Release();
+            m_RT = null;
+        }
+
+        public static implicit operator Texture(RTHandle handle) => handle?.m_RT;
+    }
+
+    public abstract class BaseCommandBuffer
+    {
+        internal CommandBuffer m_WrappedCommandBuffer = new CommandBuffer();
+    }
+
+    public class RasterCommandBuffer : BaseCommandBuffer
+    {
+        public void ClearRenderTarget(RTClearFlags clearFlags, Color backgroundColor, float depth = 1f, uint stencil = 0) { }
+        public void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, int shaderPass, GraphicsBuffer bufferWithArgs) { }
+        public void DrawProceduralIndirect(Matrix4x4 matrix, Material material, int shaderPass, MeshTopology topology, GraphicsBuffer bufferWithArgs) { }
+    }
+
+    public class UnsafeCommandBuffer : BaseCommandBuffer
+    {
+    }
+
+    public static class CommandBufferHelpers
+    {
+        public static CommandBuffer GetNativeCommandBuffer(UnsafeCommandBuffer baseBuffer) => baseBuffer.m_WrappedCommandBuffer;
+    }
+
+    public static class Blitter
+    {
+        public static void BlitTexture(RasterCommandBuffer cmd, RTHandle source, Vector4 scaleBias, Material material, int pass) { }
+        public static void BlitCameraTexture(CommandBuffer cmd, RTHandle source, RTHandle destination) { }
+    }
+
+    public abstract class ContextItem
+    {
+        public abstract void Reset();
+    }
+
+    public class ContextContainer : IDisposable
+    {
+        private readonly Dictionary<Type, ContextItem> items = new Dictionary<Type, ContextItem>();
+
+        public T Get<T>() where T : ContextItem, new()
+        {
+            if (!items.TryGetValue(typeof(T), out var item)) throw new InvalidOperationException($"Type {typeof(T).FullName} has not been created yet.");
+            return (T)item;
+        }
+
+        public T Create<T>() where T : ContextItem, new()
+        {
+            var item = new T();
+            items[typeof(T)] = item;
+            return item;
+        }
+
+        public bool Contains<T>() where T : ContextItem, new() => items.ContainsKey(typeof(T));
+
+        public void Dispose()
+        {
+            foreach (var item in items.Values) item.Reset();
+            items.Clear();
+        }
+    }
+}

@@ -1,0 +1,114 @@
+// Stand-in for UnityEngine.Rendering.Universal (Unity's Universal Render Pipeline package, not on this machine), including the per-camera light culling state field of the game's modified package. Inert: passes are queued, never run.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Rendering.RenderGraphModule;
+
+namespace UnityEngine.Rendering.Universal
+{
+    public enum RenderPassEvent
+    {
+        BeforeRendering = 0,
+        BeforeRenderingShadows = 50,
+        AfterRenderingShadows = 100,
+        BeforeRenderingPrePasses = 150,
+        AfterRenderingPrePasses = 200,
+        BeforeRenderingGbuffer = 210,
+        AfterRenderingGbuffer = 220,
+        BeforeRenderingDeferredLights = 230,
+        AfterRenderingDeferredLights = 240,
+        BeforeRenderingOpaques = 250,
+        AfterRenderingOpaques = 300,
+        BeforeRenderingSkybox = 350,
+        AfterRenderingSkybox = 400,
+        BeforeRenderingTransparents = 450,
+        AfterRenderingTransparents = 500,
+        BeforeRenderingPostProcessing = 550,
+        AfterRenderingPostProcessing = 600,
+        AfterRendering = 1000,
+    }
+
+    public abstract class ScriptableRenderPass
+    {
+        public RenderPassEvent renderPassEvent { get; set; } = RenderPassEvent.AfterRenderingOpaques;
+
+        public virtual void RecordRenderGraph(RenderGraph renderGraph, ContextContainer frameData) { }
+    }
+
+    public abstract class ScriptableRenderer : IDisposable
+    {
+        private readonly List<ScriptableRenderPass> activeRenderPassQueue = new List<ScriptableRenderPass>();
+
+        public void EnqueuePass(ScriptableRenderPass pass) => activeRenderPassQueue.Add(pass);
+
+        public void Dispose() => activeRenderPassQueue.Clear();
+    }
+
+    public sealed class UniversalRenderer : ScriptableRenderer
+    {
+    }
+
+    public abstract class ScriptableRendererFeature : ScriptableObject, IDisposable
+    {
+        public void Dispose() { }
+    }
+
+    public class FullScreenPassRendererFeature : ScriptableRendererFeature, ISerializationCallbackReceiver
+    {
+        void ISerializationCallbackReceiver.OnBeforeSerialize() { }
+        void ISerializationCallbackReceiver.OnAfterDeserialize() { }
+    }
+
+    public class UniversalResourceData : ContextItem
+    {
+        public TextureHandle cameraDepthTexture { get; internal set; }
+        public TextureHandle activeDepthTexture { get; internal set; }
+        public TextureHandle activeColorTexture { get; internal set; }
+
+        public override void Reset()
+        {
+            cameraDepthTexture = default;
+            activeDepthTexture = default;
+            activeColorTexture = default;
+        }
+    }
+
+    public class UniversalCameraData : ContextItem
+    {
+        public Camera camera;
+
+        public override void Reset() => camera = null;
+    }
+
+    public class UniversalAdditionalCameraData : MonoBehaviour
+    {
+        private ScriptableRenderer renderer;
+
+        // Field of the game's modified package: the per-camera light culling state, typed in the game (LightCullingCameraState).
+        [NonSerialized] public dynamic lightCullingState;
+
+        public ScriptableRenderer scriptableRenderer => renderer ??= new UniversalRenderer();
+    }
+
+    public static class CameraExtensions
+    {
+        public static UniversalAdditionalCameraData GetUniversalAdditionalCameraData(this Camera camera)
+        {
+            var data = camera.gameObject.GetComponent<UniversalAdditionalCameraData>();
+            if (data == null) data = camera.gameObject.AddComponent<UniversalAdditionalCameraData>();
+            return data;
+        }
+    }
+
+    public static class RenderingUtils
+    {
+        public static bool ReAllocateHandleIfNeeded(ref RTHandle handle, in RenderTextureDescriptor descriptor, FilterMode filterMode = FilterMode.Point, TextureWrapMode wrapMode = TextureWrapMode.Repeat, bool isShadowMap = false, int anisoLevel = 1, float mipMapBias = 0, string name = "")
+        {
+            var rt = handle?.rt;
+            if (rt != null && rt.width == descriptor.width && rt.height == descriptor.height && rt.descriptor.colorFormat == descriptor.colorFormat)
+                return false;
+            handle?.Release();
+            handle = new RTHandle(new RenderTexture(descriptor) { name = name, filterMode = filterMode, wrapMode = wrapMode }) { name = name };
+            return true;
+        }
+    }
+}
