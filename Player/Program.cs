@@ -1,10 +1,13 @@
 // The start: does the engine's part that Unity would do (DESIGN.md "The start"): points Resources at the
 // output folder, registers the scene builder, loads LoadingScene, runs frames at 60 per second until
-// Application.Quit(), and reads the device's commands (click, type, key, wait, show, quit) from standard input.
+// Application.Quit(), and reads the device's commands (click, type, key, hold, scroll, look, wait, show, quit) from
+// standard input.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,11 +16,17 @@ using UnityEngine.UIElements;
 public static class Program
 {
     static readonly BlockingCollection<string> commands = new();
+    static int holdFrames;
 
     public static int Main(string[] args)
     {
         EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-        EngineHost.sceneBuilder = SceneBuilder.build;
+        EngineHost.sceneBuilder = scene =>
+        {
+            SceneBuilder.build(scene);
+            Console.WriteLine("scene " + scene + ": " + string.Join(", ", UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include,
+                FindObjectsSortMode.None).Where(go => go.transform.parent == null).Select(go => go.name)));
+        };
         SceneManager.LoadScene("LoadingScene");
         // the first frame builds the scene, the second starts its objects: the device begins after them
         EngineHost.RunFrame();
@@ -39,7 +48,7 @@ public static class Program
         KeyCode? releaseKey = null;
         while (!EngineHost.quitRequested)
         {
-            if (releaseKey != null)
+            if (releaseKey != null && --holdFrames <= 0)
             {
                 EngineHost.SetKey(releaseKey.Value, false);
                 releaseKey = null;
@@ -77,18 +86,40 @@ public static class Program
                     UIDevice.Click(element);
                 break;
             case "type":
-                int split = rest.IndexOf(' ');
-                string name = split < 0 ? rest : rest.Substring(0, split);
-                if (!UIDevice.Type(name, split < 0 ? "" : rest.Substring(split + 1)))
-                    Console.WriteLine("device: no text field named " + name);
+                if (!UIDevice.Type(rest))
+                    Console.WriteLine("device: no text field for " + rest);
                 break;
             case "key":
                 if (Enum.TryParse<KeyCode>(rest, out var key))
                 {
                     EngineHost.SetKey(key, true);
+                    UIDevice.Key(key);
+                    holdFrames = 1;
                     return key;
                 }
                 Console.WriteLine("device: no key " + rest);
+                break;
+            case "hold":
+                var holdArgs = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (holdArgs.Length == 2 && Enum.TryParse<KeyCode>(holdArgs[0], out var heldKey) && int.TryParse(holdArgs[1], out holdFrames) && holdFrames > 0)
+                {
+                    EngineHost.SetKey(heldKey, true);
+                    waitFrames = holdFrames - 1;
+                    return heldKey;
+                }
+                Console.WriteLine("device: hold needs a key and a number of frames: " + rest);
+                break;
+            case "scroll":
+                float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out float notches);
+                EngineHost.mouseScrollDelta = new Vector2(0, notches);
+                break;
+            case "look":
+                var delta = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (delta.Length == 2 && float.TryParse(delta[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float dx)
+                    && float.TryParse(delta[1], NumberStyles.Float, CultureInfo.InvariantCulture, out float dy))
+                    EngineHost.mouseDelta = new Vector2(dx, dy);
+                else
+                    Console.WriteLine("device: look needs dx and dy: " + rest);
                 break;
             case "wait":
                 int.TryParse(rest, out waitFrames);

@@ -237,7 +237,25 @@ public partial class Client : NetworkManager {
 	}
 
 	private void connectionStatusChangedCallback(ConnectionStatusChangedEvent data) {
-		throw new NotImplementedException("Multiplayer: host, join and play together on this machine");
+		if (data.connection != clientConnection.asConnectionId()) return;
+
+		Debug.Log("Connection status change: " + data.newState.ToString());
+
+		if (data.newState == ConnectionState.Connected) {
+			// The host admits a Steam connection only once it has sent the secret from the join string.
+			if (clientConnection.type == NetworkingBackendType.Steam) {
+				var msg = NetworkingBackend.allocateMessage(clientConnection.type, authSecret.Length);
+				msg.writeData(authSecret, authSecret.Length);
+				msg.flags = PacketFlags.Reliable;
+				msg.connection = clientConnection.asConnectionId();
+				msg.lane = 0;
+				NetworkingBackend.sendMessage(msg);
+			}
+		}
+		else if (data.newState == ConnectionState.ClosedByPeer || data.newState == ConnectionState.ProblemDetectedLocally) {
+			Debug.Log("Disconnected from server, continuing in singleplayer");
+			PiperMain.p.game.GoSingleplayerDeferred();
+		}
 	}
 
 	public override void update(World world, InputActionManager inputActionManager) {

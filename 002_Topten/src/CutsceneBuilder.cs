@@ -63,8 +63,111 @@ public partial class CutsceneBuilder {
 		}
 	}
 
-	private void takeSnapshot(World world) {
-		throw new NotImplementedException("World simulation: player actions, machines, research and goals");
+	// Records every prop with its connection points and the pipes between them, then walks from the
+	// sources' outputs the way the rebuild does: what the walk reaches is torn down and rebuilt,
+	// everything else stays as it is.
+	private unsafe void takeSnapshot(World world) {
+		var propList = new List<PropRecord>();
+		var pointList = new List<ConnectionPointRecord>();
+		var pointHandles = new List<ConnectionPointHandle>();
+		var pointsOfProps = new List<List<int>>();
+		var pointIndexBySlab = new Dictionary<int, int>();
+		for (int i = 0; i < world.props.slabs.size; i++) {
+			Prop* prop = world.props.slabs.get(i);
+			if (!prop->slabHeader.allocated) {
+				continue;
+			}
+			int upgradeSlotCount = PropPrototypes.instance[prop->prototypeId].upgradeSlots.Count;
+			bool[] upgraded = null;
+			if (upgradeSlotCount > 0) {
+				upgraded = new bool[upgradeSlotCount];
+				for (int slot = 0; slot < upgradeSlotCount; slot++) {
+					upgraded[slot] = prop->getUpgraded(slot);
+				}
+			}
+			var points = new List<int>();
+			for (int n = 0; n < prop->nodeCount; n++) {
+				Node* node = world.get(prop->getNode(n));
+				for (int c = 0; c < node->connectionPointCount; c++) {
+					ConnectionPoint* point = world.get(node->getConnectionPoint(c));
+					pointIndexBySlab[point->slabHeader.index] = pointList.Count;
+					points.Add(pointList.Count);
+					pointHandles.Add(point->getHandleToSelf());
+					pointList.Add(new ConnectionPointRecord {
+						propIndex = propList.Count,
+						nodeIndex = n,
+						connectionIndex = c,
+						connectionType = point->connectionType,
+						segmentIndex = -1
+					});
+				}
+			}
+			pointsOfProps.Add(points);
+			propList.Add(new PropRecord {
+				prototypeId = prop->prototypeId,
+				position = prop->position,
+				eulerRotation = prop->eulerRotation,
+				data = prop->data,
+				upgraded = upgraded,
+				placed = true
+			});
+		}
+
+		var segmentList = new List<Segment>();
+		for (int i = 0; i < pointList.Count; i++) {
+			ConnectionPoint* other = world.tryGet(world.get(pointHandles[i])->connectedTo);
+			// Each pipe is recorded once, from its end recorded first; pipes to points outside any
+			// prop are left out.
+			if (other == null || !pointIndexBySlab.TryGetValue(other->slabHeader.index, out int j) || j < i) {
+				continue;
+			}
+			ConnectionPointRecord a = pointList[i];
+			a.segmentIndex = segmentList.Count;
+			pointList[i] = a;
+			ConnectionPointRecord b = pointList[j];
+			b.segmentIndex = segmentList.Count;
+			pointList[j] = b;
+			segmentList.Add(new Segment { connectionPointA = i, connectionPointB = j, built = true });
+		}
+
+		this.props = propList.ToArray();
+		this.connectionPoints = pointList.ToArray();
+		this.segments = segmentList.ToArray();
+		this.propConnectionPoints = pointsOfProps.ToArray();
+
+		var starts = new List<int>();
+		for (int i = 0; i < this.props.Length; i++) {
+			if (!isSource(this.props[i].prototypeId)) {
+				continue;
+			}
+			foreach (int point in this.propConnectionPoints[i]) {
+				if (this.connectionPoints[point].connectionType == ConnectionPointType.Output) {
+					starts.Add(point);
+				}
+			}
+		}
+
+		// The walk uses the queue as buildOneStep does; built is cleared on every segment it
+		// crosses, and the props it reaches, sources aside, are removed.
+		this.queue.Clear();
+		this.queue.AddRange(starts);
+		while (this.queue.Count > 0) {
+			int arrived = this.queue[0];
+			this.queue.RemoveAt(0);
+			int segmentIndex = this.connectionPoints[arrived].segmentIndex;
+			if (segmentIndex < 0 || !this.segments[segmentIndex].built) {
+				continue;
+			}
+			this.segments[segmentIndex].built = false;
+			int farConnectionPoint = this.segments[segmentIndex].connectionPointA == arrived ? this.segments[segmentIndex].connectionPointB : this.segments[segmentIndex].connectionPointA;
+			int farPropIndex = this.connectionPoints[farConnectionPoint].propIndex;
+			if (!isSource(this.props[farPropIndex].prototypeId)) {
+				this.props[farPropIndex].willDelete = true;
+				this.props[farPropIndex].placed = false;
+			}
+			enqueueOnward(farConnectionPoint);
+		}
+		this.queue.AddRange(starts);
 	}
 
 	private static bool isSource(PropPrototypeId id) {

@@ -43,7 +43,7 @@ public class DebugMenu : MonoBehaviour
                 {
                     foreach (InventoryItemPrototypeId itemId in Enum.GetValues(typeof(InventoryItemPrototypeId)))
                     {
-                        // INVALID and MAX_VALUE are sentinels, not real items, so they are
+                        // None and MAX_VALUE are sentinels, not real items, so they are
                         // skipped.
                         if (itemId == InventoryItemPrototypeId.None || itemId == InventoryItemPrototypeId.MAX_VALUE)
                         {
@@ -252,6 +252,19 @@ public class DebugMenu : MonoBehaviour
             // fires only when the user changes the toggle.
             FindFirstObjectByType<EscapeMenu>().saveLoadEnabled = saveLoadToggle.value;
             leftContainer.Add(saveLoadToggle);
+        }
+
+        {
+            Toggle recordReplayToggle = new Toggle { name = "recordReplay" };
+            recordReplayToggle.text = "Record Replay";
+            recordReplayToggle.RegisterCallback<ChangeEvent<bool>>(evt =>
+            {
+                if (evt.newValue)
+                    PiperMain.p.game.startRecordingReplay();
+                else
+                    PiperMain.p.game.stopRecordingReplay();
+            });
+            leftContainer.Add(recordReplayToggle);
         }
 
         {

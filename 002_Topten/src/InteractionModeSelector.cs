@@ -150,8 +150,7 @@ public class InteractionModeSelector : MonoBehaviour
             allModes[currentModeIndex].DeactivateMode();
         nextMode.ActivateMode();
         if (nextMode.visibleOnToolbar) {
-            // Uses the mode index, so toolbar entries are assumed to follow allModes order.
-            toolbar.SelectByIndex(mode);
+            toolbar.SelectByElementName("icon-" + nextMode.uiID);
         }
         currentModeIndex = mode % allModes.Count;
     }
@@ -180,7 +179,7 @@ public class InteractionModeSelector : MonoBehaviour
         currentMode.DeactivateMode();
         currentMode.ActivateMode();
         if (currentMode.visibleOnToolbar) {
-            toolbar.SelectByIndex(currentModeIndex);
+            toolbar.SelectByElementName("icon-" + currentMode.uiID);
         }
     }
 }

@@ -157,11 +157,12 @@ public class JourneyScreen : ScreenController
 			landingResult.ShipElapsedTime;
 
 		var tp = doc.rootVisualElement.Q<Label> (name: "arrivalTime");
-		// Subtracts the captive time again, on top of arrivalTimeStamp, which already includes it.
-		tp.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - Constants.timeAlreadyUnderway);
+		// arrivalTimeStamp and currentTime both include the captive time, so the difference is the
+		// time left.
+		tp.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime);
 		
 		var ts = doc.rootVisualElement.Q<Label> (name: "shipTime");
 		ts.text =
-			Utils.formatSecondsAsTime(landingResult.ShipElapsedTime - Constants.timeAlreadyUnderway - PiperMain.p.game.world.data.currentTick / 60);
+			Utils.formatSecondsAsTime(landingResult.ShipElapsedTime - PiperMain.p.game.world.data.currentTick / 60);
 	}
 }

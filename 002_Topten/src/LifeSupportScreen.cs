@@ -168,11 +168,11 @@ public class LifeSupportScreen : ScreenController
 
         var totalTime = shipLaunchTime + 3405997728 + result.ShipElapsedTime;
         
-        // currentTime already includes the prior phase, so subtracting it again puts both counts
-        // on the same base.
-        arrvialElem.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime - 3405997728);
+        // arrivalTimeStamp and currentTime both include the prior phase, so the difference is the
+        // time left.
+        arrvialElem.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime);
         // The tick count divided by 60 treats each second as 60 ticks; integer division drops any
         // partial second.
-        shipTimeElem.text = Utils.formatSecondsAsTime(result.ShipElapsedTime - 3405997728 - (PiperMain.p.game.world.data.currentTick / 60));
+        shipTimeElem.text = Utils.formatSecondsAsTime(result.ShipElapsedTime - (PiperMain.p.game.world.data.currentTick / 60));
     }
 }

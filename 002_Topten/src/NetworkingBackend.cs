@@ -82,6 +82,11 @@ public static class NetworkingBackend
       steam.sendMessage(msg);
   }
 
+  public static int receiveMessagesOnPollGroup(PollGroup g, IntPtr[] outMessages)
+  {
+    return g.type == NetworkingBackendType.NonSteam ? gns.receiveMessagesOnPollGroup(g, outMessages) : steam.receiveMessagesOnPollGroup(g, outMessages);
+  }
+
   public static int receiveMessagesOnConnection(ClientConnection c, IntPtr[] outMessages)
   {
     return c.type == NetworkingBackendType.NonSteam ? gns.receiveMessagesOnConnection(c, outMessages) : steam.receiveMessagesOnConnection(c, outMessages);

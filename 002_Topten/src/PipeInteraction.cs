@@ -813,15 +813,215 @@ public partial class PipeInteraction: InteractionMode
         public string failReason;
     }
 
-    private bool InnerUpdate()
+    private unsafe bool InnerUpdate()
     {
-        throw new System.NotImplementedException("Player controller and interaction modes");
+        World world = PiperMain.p.game.world;
+        temporaryPipeBody.invalidate();
+        for (int i = 0; i < altPathHolograms.Length; i++)
+            altPathHolograms[i].invalidate();
+        placementMarker.localScale = new(0f, 0f, 0f);
+        gameHud.ChangeLeftClickPrompt("");
+        gameHud.ChangeRightClickPrompt(cameFromSuperTool ? "Cancel" : "");
+        gameHud.ChangeScrollWheelPrompt("");
+
+        if (buildingFromHandle == null)
+        {
+            ConnectionPointBody pointBody = CheckPipeEndUnderCursor();
+            PipeHit pipeHit = CheckPipeUnderCursor();
+            ConnectionPoint* point = pointBody != null ? pointBody.getConnectionPoint() : null;
+            ConnectionPoint* disconnectPoint = null;
+            if (point != null && point->connectedTo != ConnectionPointHandle.Null)
+            {
+                disconnectPoint = point;
+                point = null;
+            }
+            if (pipeHit.actual)
+            {
+                disconnectPoint = pipeHit.closest.p;
+                // A pipe continues from the sphere at its nearer end when that sphere still has a free point.
+                if (disconnectPoint->connectionType == ConnectionPointType.IntermediateConnection)
+                {
+                    ConnectionPoint* otherSide = NodeLogic.intermediateGetOtherSide(world, disconnectPoint);
+                    if (otherSide->connectedTo == ConnectionPointHandle.Null)
+                        point = otherSide;
+                }
+            }
+
+            if (disconnectPoint != null)
+            {
+                gameHud.ChangeRightClickPrompt("Disconnect pipe");
+                gameHud.SetCrosshairStyle(CrosshairStyle.PipeRemove);
+                if (InputFixed.GetMouseButtonDown(1))
+                {
+                    PiperMain.p.game.inputActionManager.add(new DisconnectPipeData { point = new ConnectionPointNetworkIdentifier(disconnectPoint) });
+                    return false;
+                }
+            }
+            else if (cameFromSuperTool && InputFixed.GetMouseButtonDown(1))
+            {
+                FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
+                return false;
+            }
+
+            if (point != null)
+            {
+                gameHud.ChangeLeftClickPrompt(pipeHit.actual ? "Continue pipe" : "Start pipe");
+                gameHud.SetCrosshairStyle(CrosshairStyle.PipeStart);
+                if (InputFixed.GetMouseButtonDown(0))
+                {
+                    buildingFromHandle = new ConnectionPointNetworkIdentifier(point);
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        // Right after a placement the new end exists only once the action is applied, so the chain waits for it.
+        ConnectionPoint* buildingFrom = buildingFromHandle.Value.tryGet(world);
+        if (buildingFrom == null)
+            return false;
+        if (buildingFrom->connectedTo != ConnectionPointHandle.Null)
+        {
+            buildingFromHandle = null;
+            return false;
+        }
+        gameHud.ChangeRightClickPrompt("Cancel pipe");
+        if (InputFixed.GetMouseButtonDown(1))
+        {
+            buildingFromHandle = null;
+            return false;
+        }
+
+        float pipeRadius = Constants.pipeTypeRadii[buildingFrom->pipeType];
+        Vector3 startPos = buildingFrom->getPosition(world);
+        // The pipe already leading into a sphere gives the incoming direction and may be passed.
+        ConnectionPoint* prevCP = null;
+        Vector3? prevPipePos = null;
+        if (buildingFrom->connectionType == ConnectionPointType.IntermediateConnection)
+        {
+            ConnectionPoint* otherSide = NodeLogic.intermediateGetOtherSide(world, buildingFrom);
+            if (otherSide->connectedTo != ConnectionPointHandle.Null)
+            {
+                prevCP = otherSide;
+                prevPipePos = world.get(otherSide->connectedTo)->getPosition(world);
+            }
+        }
+
+        // Scrolling lifts a free end off its surface, in steps, up to maxPlacementHeight.
+        if (Input.mouseScrollDelta.y != 0)
+            pipePlacementStep = Mathf.Clamp(pipePlacementStep + (Input.mouseScrollDelta.y > 0 ? 1 : -1), 0, 4);
+        float placementHeight = Mathf.Min(pipeRadius * 2f + pipePlacementStep * 0.25f, maxPlacementHeight);
+
+        ConnectionPointBody endBody = CheckPipeEndUnderCursor();
+        ConnectionPoint* endCP = endBody != null ? endBody.getConnectionPoint() : null;
+        bool endIsExistingPoint = endCP != null && endCP->connectedTo == ConnectionPointHandle.Null && endCP->owner != buildingFrom->owner;
+        Vector3 endPos;
+        Vector3 endNormal;
+        if (endIsExistingPoint)
+        {
+            endPos = endCP->getPosition(world);
+            endNormal = FindNearestWallNormal(endPos, maxPlacementHeight * 2f);
+        }
+        else
+        {
+            Utils.PlacementInfo surface = Utils.GetAttachSurfaceAtCursor(interactDistance);
+            if (!surface.valid || (surface.placeTypes & PlacementTargetProvider.PlacementTypes.Pipes) == 0)
+            {
+                temporaryPipeBody.fromPos = startPos;
+                temporaryPipeBody.pipeScale = pipeRadius * 2f;
+                UpdateCurrentPipeEndpoint();
+                UpdatePipeMeshMaterial(false);
+                gameHud.ChangeLeftClickPrompt("Place pipe", false, "Can't place here", false);
+                gameHud.SetCrosshairStyle(CrosshairStyle.PipeNotAllowed);
+                return false;
+            }
+            gameHud.ChangeScrollWheelPrompt("Height");
+            endNormal = surface.normal.normalized;
+            endPos = surface.position + endNormal * placementHeight;
+            placementMarker.position = endPos;
+            placementMarker.localScale = Vector3.one * pipeRadius * 2f;
+        }
+
+        string verb = endIsExistingPoint ? "Connect" : "Place";
+        float length = Vector3.Distance(startPos, endPos);
+        bool straightClear = length <= maxPipeLength
+            && (!prevPipePos.HasValue || IsAngleAcceptable(prevPipePos.Value, startPos, endPos))
+            && IsSegmentClear(startPos, endPos, pipeRadius, buildingFrom, endIsExistingPoint ? endCP : null, prevCP);
+        bool actionTaken;
+        if (straightClear)
+        {
+            temporaryPipeBody.fromPos = startPos;
+            temporaryPipeBody.toPos = endPos;
+            temporaryPipeBody.pipeScale = pipeRadius * 2f;
+
+            int cost = InputActionManager.calculatePipeCost(startPos, endPos);
+            int availableObtainium = world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium);
+            bool canAfford = DEBUG_NO_COST || cost <= availableObtainium;
+            bool inReach = Vector3.SqrMagnitude(transform.position - endPos) < interactDistance * interactDistance;
+            bool ok = canAfford && inReach;
+            string invalidReason = inReach ? (canAfford ? null : $"Need {cost - availableObtainium} more Obtainium") : "Point out of range";
+            UpdatePipeMeshMaterial(ok);
+            gameHud.ChangeLeftClickPrompt($"{verb} pipe", ok, invalidReason, false);
+            gameHud.SetCrosshairStyle(ok ? (endIsExistingPoint ? CrosshairStyle.PointingAtConnect : CrosshairStyle.PipePlace) : CrosshairStyle.PipeNotAllowed);
+            if (!ok || !InputFixed.GetMouseButtonDown(0))
+                return false;
+
+            PipeTargetNetworkIdentifier end = endIsExistingPoint ? endCP : endPos;
+            ConnectionPointNetworkIdentifier newHandle = PiperMain.p.game.inputActionManager.addMultiplePipes(buildingFrom, new List<Vector3>(), end);
+            buildingFromHandle = endIsExistingPoint ? null : (ConnectionPointNetworkIdentifier?)newHandle;
+            PiperMain.p.game.soundEffectManager.playOnce("Ping");
+            return true;
+        }
+
+        // The straight pipe is blocked, too long or too sharp a bend: route along the walls instead.
+        if (TryFindAndShowAltPath(buildingFrom, startPos, endPos, endNormal, endIsExistingPoint, endCP,
+            placementHeight, pipeRadius, prevPipePos, prevCP, out actionTaken, out string failReason))
+            return actionTaken;
+        ShowDiagnosticAltPath(buildingFrom, startPos, endPos, endNormal, endIsExistingPoint, endCP,
+            placementHeight, pipeRadius, prevPipePos, prevCP, out actionTaken);
+        return actionTaken;
     }
 
     private unsafe AltPathResult TryFindAltPath(Vector3 startPos, Vector3 endPos, Vector3 endNormal,
         float placementHeight, float maxPlacementHeight, Vector3? prevPipePos, float pipeRadius,
         ConnectionPoint* buildingFrom, ConnectionPoint* endCP, ConnectionPoint* prevCP)
     {
-        throw new System.NotImplementedException("Player controller and interaction modes");
+        AltPathResult result = new AltPathResult { found = false, waypoints = new List<Vector3>() };
+        Vector3 startNormal = FindNearestWallNormal(startPos, maxPlacementHeight * 2f);
+        if (startNormal == Vector3.zero || endNormal == Vector3.zero)
+        {
+            result.failReason = "No wall to route along";
+            return result;
+        }
+
+        // Fewest walls first. A route that is blocked is kept only until a clear one turns up, so
+        // the caller can still show where it is blocked.
+        List<Vector3> firstFound = null;
+        float minSegLength = pipeRadius * 2f;
+        for (int walls = 0; walls <= 2; walls++)
+        {
+            var waypoints = new List<Vector3> { startPos };
+            if (!TryBuildPath(waypoints, startPos, startNormal, endPos, endNormal, walls, placementHeight,
+                maxPlacementHeight, pipeRadius, prevPipePos, minSegLength, buildingFrom, endCP, prevCP))
+                continue;
+            if (waypoints.Count - 1 > altPathHolograms.Length)
+                continue;
+            if (AreAllSegmentsClear(waypoints, buildingFrom, endCP, pipeRadius, prevCP))
+            {
+                result.found = true;
+                result.waypoints = waypoints;
+                return result;
+            }
+            firstFound ??= waypoints;
+        }
+
+        if (firstFound == null)
+        {
+            result.failReason = "No route along the walls";
+            return result;
+        }
+        result.found = true;
+        result.waypoints = firstFound;
+        return result;
     }
 }

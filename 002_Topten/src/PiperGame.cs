@@ -158,6 +158,7 @@ public class PiperGame : MonoBehaviour
         hud = UnityEngine.Object.FindFirstObjectByType<GameHud>();
         SUtil.ReleaseAssert(hud != null, "");
         hud.Setup(mainMenuMode);
+        UnityEngine.Object.FindFirstObjectByType<LocationChangeTracker>()?.Setup();
 
         debugMenu = UnityEngine.Object.FindFirstObjectByType<DebugMenu>();
         SUtil.ReleaseAssert(debugMenu != null, "");

@@ -138,6 +138,17 @@ public static partial class PropLogic
                     world.data.dirty = true;
                     break;
 
+                // Latched once a player has come within the overclockers' reach of the goal.
+                case PropPrototypeId.SubstrateMaker:
+                    if (isAnyPlayerNear(world, prop->position))
+                        world.data.goalData.hasBeenToSubstrateMaker = true;
+                    break;
+
+                case PropPrototypeId.LifeSupport:
+                    if (isAnyPlayerNear(world, prop->position))
+                        world.data.goalData.hasBeenToLifeSupport = true;
+                    break;
+
                 case PropPrototypeId.HabPanel5:
                     // Latches on. Nothing in this loop clears the override after the upgrade is
                     // removed.
@@ -330,6 +341,10 @@ public static partial class PropLogic
         {
             double decayPerSecond = calculateLifeSupportDecayPerSecond(world);
             world.data.goalData.lifeSupportPointsRemaining -= decayPerSecond;
+
+            // Latched, like hasEverUnlockedPipes.
+            if(calculateLifeSupportSecondsRemaining(world) >= Constants.lifeSupportFirstThresholdTime)
+                world.data.goalData.lifeSupportHasBeenOverFirstThreshold = true;
         }
 
         // Points stop accruing once they reach 1000, but the final step can go past 1000.
@@ -337,6 +352,24 @@ public static partial class PropLogic
         {
             world.data.goalData.researchPointsProduced += calculateResearchPointsProducedPerSecond(world);
         }
+    }
+
+    static bool isAnyPlayerNear(World world, Vec3f position)
+    {
+        float reach = Constants.propPlacementSettings[PropPrototypeId.EndGoalSink].anchorMaxDistance;
+
+        for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
+        {
+            var player = world.data.players.get(i);
+
+            if (player.id.Equals(NetUid.Empty) || player.id.Equals(Constants.spectatorGuid))
+                continue;
+
+            if ((player.position - position).magnitude <= reach)
+                return true;
+        }
+
+        return false;
     }
 
     /// <summary>
@@ -685,7 +718,7 @@ public static partial class PropLogic
                     if(definition.obtainedItem != InventoryItemPrototypeId.None)
                     {
                         PiperMain.p.game.world.data.inventory.adjustCount(definition.obtainedItem, definition.obtainedAmount);
-                        PiperMain.p.game.world.data.inventory.adjustCount(definition.neededItem, -1);
+                        if(definition.neededItem != InventoryItemPrototypeId.None) PiperMain.p.game.world.data.inventory.adjustCount(definition.neededItem, -1);
                     }
                 }
 
@@ -890,7 +923,7 @@ public static partial class PropLogic
     {
         switch (prop->prototypeId)
         {
-            case PropPrototypeId.JunkObject:
+            case PropPrototypeId.JunkObject or PropPrototypeId.PlaceableLamp:
                 if (prop->data.junk.neededItem == InventoryItemPrototypeId.None)
                 {
                     if (prop->data.junk.givenItem > 0)

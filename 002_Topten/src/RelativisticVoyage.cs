@@ -490,10 +490,9 @@ public static class RelativisticVoyage
     {
         double signedKick = a * t / C;
         double phi        = Math.Sinh(phi0) + (decelerating ? -signedKick : signedKick);
-        // The distance is (c²/a)·(gamma_now - gamma_start). For deceleration it is taken from the
-        // same formula, so it comes out negative or uses the turning point; callers add it to the
-        // distance already covered.
-        return (C * C / a) * (Math.Sqrt(1.0 + phi * phi) - Math.Cosh(phi0));
+        // The distance is (c²/a)·|gamma_now - gamma_start|: gamma falls while decelerating, so the
+        // difference is turned round there.
+        return (C * C / a) * (Math.Sqrt(1.0 + phi * phi) - Math.Cosh(phi0)) * (decelerating ? -1 : 1);
     }
 
     /// <summary>Constructs a fully computed <see cref="SpeedSample"/>.</summary>

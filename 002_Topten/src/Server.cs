@@ -30,6 +30,7 @@ public partial class Server : NetworkManager
 
   // DO NOT SHARE:
   private const long updateIntervalMs = 32;
+  private const long authTimeoutMs = 10000;
   bool newDumpRequested = false;
   byte[] lastDump = null;
 
@@ -344,8 +345,140 @@ public partial class Server : NetworkManager
     Debug.Log("SERVER worker stopped");
   }
 
-  void updateLoopBody()
+  unsafe void updateLoopBody()
   {
-    throw new NotImplementedException("Multiplayer: host, join and play together on this machine");
+    long nowMs = getTimeMs();
+
+    foreach (var pollGroup in pollGroups)
+    {
+      if (pollGroup.isInvalid)
+        continue;
+
+      int n = NetworkingBackend.receiveMessagesOnPollGroup(pollGroup, messagePtrs);
+      for (int i = 0; i < n; i++)
+      {
+        NetworkingBackend.readMessage(pollGroup.type, messagePtrs[i], out var buffer, out var length, out var sender);
+        NetworkingBackend.releaseMessage(pollGroup.type, messagePtrs[i]);
+        messagePtrs[i] = IntPtr.Zero;
+
+        // the only message of a pending connection is its auth secret
+        PendingConnection pending = pendingConnections.Find(p => p.connectionId == sender);
+        if (pending != null)
+        {
+          if (length == authSecret.Length && authSecret.AsSpan().SequenceEqual(buffer))
+            pending.skipAuth = true;
+          continue;
+        }
+
+        ClientData client = getClientByConnectionId(sender);
+        if (client == null || length < sizeof(ClientToServerPacket) + 4)
+          continue;
+
+        var packet = new PacketChunk(buffer);
+        if (!packet.checkValid() || packet.getPacketType() != PacketType.ClientToServer)
+          continue;
+
+        fixed (byte* bufferPtr = buffer)
+        {
+          client.lastReceivedPacket = *(ClientToServerPacket*)bufferPtr;
+        }
+        client.lastMessageReceivedMs = nowMs;
+      }
+    }
+
+    for (int i = 0; i < pendingConnections.Count; i++)
+    {
+      PendingConnection pending = pendingConnections[i];
+      if (pending.skipAuth)
+      {
+        Debug.Log("Client joined");
+        lock (clients) clients.Add(new ClientData { connectionId = pending.connectionId });
+      }
+      else if (nowMs - pending.connectionTimeMs > authTimeoutMs)
+      {
+        Debug.Log("Client auth timed out");
+        NetworkingBackend.closeConnection(pending.connectionId, "auth timeout");
+      }
+      else
+      {
+        continue;
+      }
+      pendingConnections.RemoveAt(i--);
+    }
+
+    if (nowMs - lastSendStartTimeMs < updateIntervalMs)
+      return;
+    lastSendStartTimeMs = nowMs;
+
+    BasicPlayerDataList playerDataList = default;
+    lock (mutex)
+    {
+      if (lastDump != null)
+      {
+        worldData = lastDump;
+        lastDump = null;
+        worldPackets = dataToPackets(worldData, ++packetIndex);
+      }
+
+      for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
+        playerDataList.set(i, lastPlayerDataList.get(i).basicData);
+    }
+
+    // a new world dump is made once every client has loaded the last one it was sent
+    bool allClientsLoadedLastWorld = true;
+    lock (clients)
+    {
+      foreach (var client in clients)
+      {
+        var packet = new PacketChunk(sizeof(ServerToClientPacket));
+        fixed (byte* packetPtr = &packet.bytes.GetPinnableReference())
+        {
+          *(ServerToClientPacket*)packetPtr = new ServerToClientPacket
+          {
+            packetType = PacketType.ServerToClient,
+            packetIndex = serverToClientPacketIndex,
+            lastActionReceivedByServerIndex = client.lastActionReceivedByServerIndex,
+            playerDataList = playerDataList,
+            serverCurrentTick = lastKnownServerTick
+          };
+        }
+        packet.addChecksum();
+        sendPacket(client.connectionId, packet);
+
+        if (worldPackets != null && client.lastWorldPacketSentIndex != packetIndex)
+        {
+          foreach (var chunk in worldPackets)
+          {
+            fixed (byte* chunkPtr = &chunk.bytes.GetPinnableReference())
+            {
+              PacketChunkHeader* header = (PacketChunkHeader*)chunkPtr;
+              header->packetType = PacketType.Chunk;
+              header->lastActionProcessedByServerIndex = client.lastActionProcessedByServerIndex;
+            }
+            chunk.addChecksum();
+            sendPacket(client.connectionId, chunk);
+          }
+          client.lastWorldPacketSentIndex = packetIndex;
+        }
+
+        if (client.lastReceivedPacket.lastWorldPacketIndex != client.lastWorldPacketSentIndex)
+          allClientsLoadedLastWorld = false;
+      }
+
+      if (clients.Count > 0 && allClientsLoadedLastWorld)
+        newDumpRequested = true;
+    }
+
+    serverToClientPacketIndex++;
+  }
+
+  void sendPacket(ConnectionId connection, PacketChunk packet)
+  {
+    var msg = NetworkingBackend.allocateMessage(connection.type, packet.allBytesTuple.Item2);
+    msg.writeData(packet.allBytesTuple.Item1, packet.allBytesTuple.Item2);
+    msg.flags = PacketFlags.NoNagle;
+    msg.connection = connection;
+    msg.lane = UNRELIABLE_LANE;
+    NetworkingBackend.sendMessage(msg);
   }
 }

@@ -44,6 +44,9 @@ namespace UnityEngine
 
         float tanHalf => MathF.Tan(fieldOfView * 0.5f * MathF.PI / 180f);
 
+        // Renders this camera now, as its end-of-frame render would.
+        public void Render() => Rendering.RenderPipelineManager.renderCamera(this);
+
         public Ray ViewportPointToRay(Vector3 pos)
         {
             var local = new Vector3((pos.x * 2f - 1f) * tanHalf * aspect, (pos.y * 2f - 1f) * tanHalf, 1f);

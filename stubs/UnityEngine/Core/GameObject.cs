@@ -117,6 +117,9 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>(bool includeInactive)
         {
+            foreach (var c in components)
+                if (c is T own)
+                    return own;
             var list = new List<T>();
             collectInChildren(includeInactive, list, true);
             return list.Count > 0 ? list[0] : default;

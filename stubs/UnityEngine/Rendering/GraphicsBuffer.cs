@@ -186,6 +186,15 @@ namespace UnityEngine.Rendering
             });
         }
 
+        // Completes every pending request now, oldest first.
+        public static void WaitAllRequests()
+        {
+            AsyncGPUReadbackRequest.State[] due;
+            lock (pending)
+                due = pending.ToArray();
+            foreach (var s in due) complete(s);
+        }
+
         private static AsyncGPUReadbackRequest add(AsyncGPUReadbackRequest.State s)
         {
             lock (pending)

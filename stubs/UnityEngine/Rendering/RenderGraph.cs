@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rendering.RenderGraphModule (Unity's render graph, not on this machine). Passes are recorded and their render functions kept; no graph is executed.
+// Stand-in for UnityEngine.Rendering.RenderGraphModule (Unity's render graph, not on this machine). Passes are recorded and their render functions kept; a camera's frame runs them in order (nothing is culled).
 using System;
 using System.Collections.Generic;
 
@@ -79,6 +79,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
             internal string name;
             internal object data;
             internal Delegate renderFunc;
+            internal Action run;
             internal bool allowCulling = true;
         }
 
@@ -106,6 +107,14 @@ namespace UnityEngine.Rendering.RenderGraphModule
             return new Builder(pass);
         }
 
+        // Runs the recorded passes' render functions in order; nothing is culled.
+        internal void execute()
+        {
+            foreach (var pass in passes)
+                pass.run?.Invoke();
+            passes.Clear();
+        }
+
         private sealed class Builder : IRasterRenderGraphBuilder, IUnsafeRenderGraphBuilder
         {
             private readonly Pass pass;
@@ -116,8 +125,16 @@ namespace UnityEngine.Rendering.RenderGraphModule
             public void AllowPassCulling(bool value) => pass.allowCulling = value;
             public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write) { }
             public void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags = AccessFlags.Write) { }
-            public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new() => pass.renderFunc = renderFunc;
-            void IUnsafeRenderGraphBuilder.SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> renderFunc) => pass.renderFunc = renderFunc;
+            public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new()
+            {
+                pass.renderFunc = renderFunc;
+                pass.run = () => renderFunc((PassData)pass.data, new RasterGraphContext { cmd = new RasterCommandBuffer() });
+            }
+            void IUnsafeRenderGraphBuilder.SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> renderFunc)
+            {
+                pass.renderFunc = renderFunc;
+                pass.run = () => renderFunc((PassData)pass.data, new UnsafeGraphContext { cmd = new UnsafeCommandBuffer() });
+            }
             public void Dispose() { }
         }
     }

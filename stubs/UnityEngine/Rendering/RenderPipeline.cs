@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine, not on this machine): the render pipeline core (UnityEngine.Rendering) and graphics settings. Inert: no camera renders, so nothing here draws.
+// Stand-in for UnityEngine (Unity engine, not on this machine): the render pipeline core (UnityEngine.Rendering) and graphics settings. No shader runs, so nothing here draws; a camera's frame runs the passes queued on it.
 using System;
 using System.Collections.Generic;
 
@@ -33,7 +33,37 @@ namespace UnityEngine.Rendering
 
     public static class RenderPipelineManager
     {
-        public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
+        private static Action<ScriptableRenderContext, Camera> beginCameraRenderingHandlers;
+        private static bool hooked;
+
+        // Once someone listens, every enabled camera renders at the end of each frame.
+        public static event Action<ScriptableRenderContext, Camera> beginCameraRendering
+        {
+            add
+            {
+                if (!hooked)
+                {
+                    hooked = true;
+                    EngineHost.frameTail += renderCameras;
+                }
+                beginCameraRenderingHandlers += value;
+            }
+            remove => beginCameraRenderingHandlers -= value;
+        }
+
+        private static void renderCameras()
+        {
+            foreach (var camera in EngineHost.cameras.ToArray())
+                if (camera.isActiveAndEnabled)
+                    renderCamera(camera);
+        }
+
+        // The camera's frame: listeners inject their passes, then the camera's renderer runs what is queued.
+        internal static void renderCamera(Camera camera)
+        {
+            beginCameraRenderingHandlers?.Invoke(new ScriptableRenderContext(), camera);
+            camera.GetComponent<Universal.UniversalAdditionalCameraData>()?.scriptableRenderer.render(camera);
+        }
     }
 
     [Flags]

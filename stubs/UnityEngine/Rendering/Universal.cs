@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rendering.Universal (Unity's Universal Render Pipeline package, not on this machine), including the per-camera light culling state field of the game's modified package. Inert: passes are queued, never run.
+// Stand-in for UnityEngine.Rendering.Universal (Unity's Universal Render Pipeline package, not on this machine), including the per-camera light culling state field of the game's modified package. A camera's frame records the passes queued on its renderer and runs them; no shader runs.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering.RenderGraphModule;
@@ -38,9 +38,32 @@ namespace UnityEngine.Rendering.Universal
     {
         private readonly List<ScriptableRenderPass> activeRenderPassQueue = new List<ScriptableRenderPass>();
 
+        private RTHandle cameraColor, cameraDepth;
+
         public void EnqueuePass(ScriptableRenderPass pass) => activeRenderPassQueue.Add(pass);
 
         public void Dispose() => activeRenderPassQueue.Clear();
+
+        // One camera's frame: the queued passes record into a render graph over the camera's colour and depth
+        // targets, the graph runs their render functions, and the queue empties.
+        internal void render(Camera camera)
+        {
+            if (activeRenderPassQueue.Count == 0)
+                return;
+            RenderingUtils.ReAllocateHandleIfNeeded(ref cameraColor, new RenderTextureDescriptor(camera.pixelWidth, camera.pixelHeight, RenderTextureFormat.ARGB32), name: "_CameraColor");
+            RenderingUtils.ReAllocateHandleIfNeeded(ref cameraDepth, new RenderTextureDescriptor(camera.pixelWidth, camera.pixelHeight, RenderTextureFormat.Depth), name: "_CameraDepth");
+            var renderGraph = new RenderGraph();
+            using var frameData = new ContextContainer();
+            var resourceData = frameData.Create<UniversalResourceData>();
+            resourceData.activeColorTexture = renderGraph.ImportTexture(cameraColor);
+            resourceData.cameraDepthTexture = resourceData.activeDepthTexture = renderGraph.ImportTexture(cameraDepth);
+            frameData.Create<UniversalCameraData>().camera = camera;
+            var passes = activeRenderPassQueue.ToArray();
+            activeRenderPassQueue.Clear();
+            foreach (var pass in passes)
+                pass.RecordRenderGraph(renderGraph, frameData);
+            renderGraph.execute();
+        }
     }
 
     public sealed class UniversalRenderer : ScriptableRenderer
@@ -83,8 +106,11 @@ namespace UnityEngine.Rendering.Universal
     {
         private ScriptableRenderer renderer;
 
-        // Field of the game's modified package: the per-camera light culling state, typed in the game (LightCullingCameraState).
-        [NonSerialized] public dynamic lightCullingState;
+        // Field of the game's modified package: the per-camera light culling state, typed in the game (LightCullingCameraState),
+        // made with the camera's data and released with it.
+        [NonSerialized] public dynamic lightCullingState = Activator.CreateInstance(Type.GetType("LightCullingCameraState, Game", true));
+
+        void OnDestroy() => lightCullingState.Dispose();
 
         public ScriptableRenderer scriptableRenderer => renderer ??= new UniversalRenderer();
     }

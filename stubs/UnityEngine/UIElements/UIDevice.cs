@@ -41,11 +41,39 @@ namespace UnityEngine.UIElements
             return false;
         }
 
-        // The first enabled, displayed element whose name or text is that, preferring one that a click reaches.
+        // The first enabled, displayed element whose name or text is that (".class" for an icon without either),
+        // preferring one that a click reaches; "A > B" is the first B after the element A, as a user picks the
+        // Reset of one row.
         public static VisualElement FindClickable(string nameOrText)
         {
-            var matches = DisplayedEnabled().Where(e => e.name == nameOrText || PlainText(e) == nameOrText).ToList();
+            var shown = DisplayedEnabled();
+            int scope = nameOrText.LastIndexOf(" > ");
+            if (scope >= 0)
+            {
+                var anchor = FindClickable(nameOrText.Substring(0, scope));
+                shown = shown.SkipWhile(e => e != anchor).Skip(1);
+                nameOrText = nameOrText.Substring(scope + 3);
+            }
+            var matches = shown.Where(e => e.name == nameOrText || PlainText(e) == nameOrText
+                || (nameOrText.StartsWith('.') && e.ClassListContains(nameOrText.Substring(1)))).ToList();
             return matches.FirstOrDefault(HandlesClick) ?? matches.FirstOrDefault();
+        }
+
+        // What a key gives the focused element besides the key state: the arrows navigate, Return submits.
+        public static void Key(KeyCode key)
+        {
+            var focused = Roots().Select(r => r.panel?.focusController.focusedElement).FirstOrDefault(f => f != null);
+            if (focused == null) return;
+            EventBase e = key switch
+            {
+                KeyCode.UpArrow => NavigationMoveEvent.GetPooled(NavigationMoveEvent.Direction.Up),
+                KeyCode.DownArrow => NavigationMoveEvent.GetPooled(NavigationMoveEvent.Direction.Down),
+                KeyCode.LeftArrow => NavigationMoveEvent.GetPooled(NavigationMoveEvent.Direction.Left),
+                KeyCode.RightArrow => NavigationMoveEvent.GetPooled(NavigationMoveEvent.Direction.Right),
+                KeyCode.Return => NavigationSubmitEvent.GetPooled(),
+                _ => null,
+            };
+            if (e != null) focused.SendEvent(e);
         }
 
         // What a real click delivers: pointer down (focusing the element), mouse up, click; a Button's or
@@ -59,17 +87,27 @@ namespace UnityEngine.UIElements
             using (var click = ClickEvent.GetPooled()) e.SendEvent(click);
         }
 
-        // Enters the text into the first enabled, displayed field of that name; false when there is none
-        // or the text is not a value of it.
-        public static bool Type(string name, string text)
+        // "<field> <text>": enters the text into the first enabled, displayed field whose name or caption (the
+        // label before it, as a user reads the screen) is <field>; false when there is none or the text is not
+        // a value of it.
+        public static bool Type(string fieldAndText)
         {
+            string caption = null;
+            var fields = new List<(VisualElement field, string caption)>();
             foreach (var e in DisplayedEnabled())
+                if (e is Label) caption = PlainText(e);
+                else if (e is ITypedInto) fields.Add((e, caption));
+            for (int i = fieldAndText.IndexOf(' '); ; i = fieldAndText.IndexOf(' ', i + 1))
             {
-                if (e.name != name || e is not ITypedInto field) continue;
-                e.Focus();
-                return field.TrySetText(text);
+                string name = i < 0 ? fieldAndText : fieldAndText.Substring(0, i);
+                var field = fields.FirstOrDefault(f => f.field.name == name || f.caption == name).field;
+                if (field != null)
+                {
+                    field.Focus();
+                    return ((ITypedInto)field).TrySetText(i < 0 ? "" : fieldAndText.Substring(i + 1));
+                }
+                if (i < 0) return false;
             }
-            return false;
         }
 
         // The displayed tree, one line per element: indent, type, #name, .classes, "text", value, state.
@@ -92,6 +130,7 @@ namespace UnityEngine.UIElements
             if (value != null) sb.Append(" value=\"").Append(Escape(value)).Append('"');
             if (!e.enabledSelf) sb.Append(" [disabled]");
             if (!e.visible) sb.Append(" [hidden]");
+            if (e.panel?.focusController.focusedElement == e) sb.Append(" [focused]");
             sb.Append('\n');
             foreach (var c in e.Children()) Show(c, depth + 1, sb);
         }

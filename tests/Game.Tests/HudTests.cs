@@ -1,0 +1,472 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+
+public class HudTests
+{
+    // ---- through the Player, as the user plays ----
+
+    static string shown(string output, int nth)
+    {
+        int at = -1;
+        for (int i = 0; i <= nth; i++)
+            at = output.IndexOf("> show", at + 1);
+        int end = output.IndexOf("\n> ", at + 1);
+        return end < 0 ? output.Substring(at) : output.Substring(at, end - at);
+    }
+
+    [Fact]
+    public void theHudShowsWhereThePlayerIsWhatTheyCarryAndTheirMode()
+    {
+        var run = PlayerProcess.run(PlayerProcess.newHome(),
+            "click New Game\nwait 5\nshow\nhold W 40\nwait 2\nshow\nkey F1\nwait 2\nclick Give Items\nwait 2\nkey F1\nwait 2\nshow\n" +
+            "wait 150\nkey F1\nwait 2\nclick Clear Inv\nwait 2\nclick placeAether\nwait 2\nshow\nquit\n");
+
+        var start = shown(run.output, 0);
+        Assert.Contains("LocationDisplayElement .toast", start);
+        Assert.Contains("Label #quest-heading .hudtext-large-bold \"WAKING UP\"", start);
+        Assert.Contains("Label #mode-label .hudtext \"Super interaction mode\"", start);
+        Assert.DoesNotContain("InventoryItemElement", start);
+
+        var walked = shown(run.output, 1);
+        Assert.Matches("LocationDisplayElement\n", walked);
+        Assert.Contains("Label #location .hudtext-large \"HABITATION DECK\"", walked);
+        Assert.Contains("Label #sub-location \"CRYOGENIC STORAGE\"", walked);
+
+        var given = shown(run.output, 2);
+        Assert.Contains("Label .inventory-header \"INVENTORY\"", given);
+        Assert.Equal(12, Regex.Matches(given, "InventoryItemElement #\\w+-item .up").Count);
+        Assert.Matches("#Obtainium-item .up\n(.*\n)*? +Label #count \"9001\"\n +Label #title \"Obtainium\"", given);
+        Assert.Matches("#Substrate-item .up\n(.*\n)*? +Label #count \"9001\"\n +Label #title \"Tech Substrate\"", given);
+
+        var cleared = shown(run.output, 3);
+        Assert.Contains("LocationDisplayElement .toast", cleared);
+        Assert.DoesNotContain("InventoryItemElement", cleared);
+        Assert.Contains("Label #mode-label .hudtext \"Object Placer mode\"", cleared);
+        Assert.Equal("", run.errors);
+    }
+
+    [Fact]
+    public void theDebugMenuOpensWithF1AndItsSwitchesTakeEffect()
+    {
+        var home = PlayerProcess.newHome();
+        var run = PlayerProcess.run(home,
+            "click New Game\nwait 5\nshow\nkey F1\nwait 2\nclick noclip\nclick unlockTechs\nclick debugHud\nclick vsync\nclick saveLoad\nwait 2\nshow\n" +
+            "click toggleUi\nwait 2\nkey F1\nwait 2\nkey Escape\nwait 2\nshow\nquit\n");
+
+        Assert.DoesNotContain(".menu .debug", shown(run.output, 0));
+        var menu = shown(run.output, 1);
+        Assert.Contains("Button #noclip \"Noclip: ON\"", menu);
+        Assert.Contains("Button #unlockTechs \"Toggle All Techs True\"", menu);
+        Assert.Contains("Button #debugHud \"Debug HUD: ON\"", menu);
+        Assert.Matches("DebugHudPanelElement\n(.*\n)*? +Label \"Shadow request count: 0 \\(0\\)\"", menu);
+        Assert.Contains("Toggle #vsync \"VSync\" value=\"false\"", menu);
+        var settings = File.ReadAllText(Path.Combine(home, "Documents", "PipeGame", "settings.json"));
+        Assert.Contains("\"debugHudPanelOpen\": true", settings);
+        Assert.Contains("\"vsyncEnabled\": false", settings);
+
+        var escape = shown(run.output, 2);
+        Assert.DoesNotContain(".menu .debug", escape);
+        Assert.DoesNotContain("#top-left", escape);
+        Assert.DoesNotContain("#mode-label", escape);
+        Assert.Contains("Button #save \"Save Game\" [disabled]", escape);
+        Assert.Equal("", run.errors);
+    }
+
+    [Fact]
+    public void aCutsceneFromSaveSlotRunsItsCameraPathAndLogsItsEnd()
+    {
+        var run = PlayerProcess.run(PlayerProcess.newHome(),
+            "click New Game\nwait 5\nkey Escape\nwait 2\nclick save\nwait 3\nkey Escape\nwait 2\nkey F1\nwait 2\nshow\nclick 1\nwait 90\nshow\nquit\n");
+
+        Assert.Matches("Label #cutsceneheading .heading \"Cutscene From Save\"\n +VisualElement #save0001.bin .replay-item\n +Label \"save0001.bin\"\n +Button \"0\"", shown(run.output, 0));
+        var after = run.output.Substring(run.output.IndexOf("> click 1"));
+        Assert.Matches("Setting Camera\n(.*\n)*Loading save file .*save0001.bin\n(.*\n)*Camera path complete after [\\d.]+s - recording would end here \\(recording off, cutscene finished\\)", after);
+        Assert.DoesNotContain("#top-left", shown(run.output, 1));
+        Assert.Equal("", run.errors);
+    }
+
+    // ---- the HUD's parts in process, on a world of their own ----
+
+    static GameHud placeHud()
+    {
+        GameWorld.fresh();
+        PiperMain.p.enabled = false;
+        PiperMain.p.game.enabled = false;
+        PiperMain.p.settings = new Settings();
+        PiperMain.p.game.liveListObject = new GameObject("LiveList");
+        PiperMain.p.game.musicManager = new MusicManager();
+        EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+        if (PropPrototypes.instance == null)
+            SystemInit.init();
+        foreach (var old in UnityEngine.Object.FindObjectsByType<ScreenUIHolder>(FindObjectsSortMode.None))
+            UnityEngine.Object.DestroyImmediate(old.gameObject);
+        var ui = new GameObject("UI");
+        ui.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/GameHud");
+        ui.AddComponent<ScreenUIHolder>();
+        ui.AddComponent<PipeVisionInteractionMode>().enabled = false;
+        var player = ui.AddComponent<FirstPersonController>();
+        player.characterCamera = new GameObject("Camera").AddComponent<Camera>();
+        player.characterCamera.transform.SetParent(ui.transform, false);
+        PiperMain.p.game.playerObject = player;
+        var hud = ui.AddComponent<GameHud>();
+        hud.Setup(false);
+        return hud;
+    }
+
+    static VisualElement hudRoot(GameHud hud) => hud.GetComponent<UIDocument>().rootVisualElement;
+
+    static void hudFrames(GameHud hud, int n)
+    {
+        for (int i = 0; i < n; i++)
+        {
+            hud.doUpdate();
+            EngineHost.RunFrame();
+        }
+    }
+
+    static string plain(string text) => Regex.Replace(text, "<[^>]*>", "").Replace("\u2002", " ");
+
+    [Fact]
+    public void inventoryCountsMarkTheirRiseAndFallAndCrosshairAndPromptsFollowTheHudCalls()
+    {
+        var hud = placeHud();
+        var world = PiperMain.p.game.world;
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 5);
+        hudFrames(hud, 2);
+        var item = hudRoot(hud).Q<InventoryItemElement>("Obtainium-item");
+        Assert.Equal(5, item.quantity);
+        Assert.Contains("up", item.GetClasses());
+        Assert.Null(hudRoot(hud).Q<InventoryItemElement>("HackSpike-item"));
+
+        hudFrames(hud, 60);
+        Assert.DoesNotContain("up", item.GetClasses());
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, -3);
+        hudFrames(hud, 1);
+        Assert.Equal(2, item.quantity);
+        Assert.Contains("down", item.GetClasses());
+        Assert.DoesNotContain("up", item.GetClasses());
+
+        hud.ChangeModeText("Pipe mode");
+        hud.ChangeLeftClickPrompt("Connect", true, "Too far", true);
+        hud.ChangeRightClickPrompt("");
+        hud.SetCrosshairProgress(0.25f);
+        Assert.Equal("Pipe mode", hudRoot(hud).Q<Label>("mode-label").text);
+        var left = hudRoot(hud).Q<InteractionPromptElement>("prompt-left-click");
+        Assert.Equal(DisplayStyle.Flex, left.style.display.value);
+        Assert.Equal(new[] { "(Hold)", "Connect", "Too far" }, left.Query<Label>().ToList().Where(displayed).Select(l => l.text).Where(t => t != null && t != "").ToArray());
+        Assert.Equal(DisplayStyle.None, hudRoot(hud).Q<InteractionPromptElement>("prompt-right-click").style.display.value);
+        Assert.Equal(1, hud.GetCrosshair().Children().Count(displayed) - 1);
+        hud.ClearCrosshairProgress();
+        Assert.Equal(0, hud.GetCrosshair().Children().Count(displayed) - 1);
+
+        hud.toggleHud();
+        Assert.False(hud.visible);
+        Assert.All(new[] { "top-left", "top-right", "top-center", "bottom-left", "bottom-right", "bottom-center", "crosshair-left", "crosshair-right" },
+            name => Assert.Equal(DisplayStyle.None, hudRoot(hud).Q(name).style.display.value));
+        hud.toggleHud();
+        Assert.Equal(DisplayStyle.Flex, hudRoot(hud).Q("top-left").style.display.value);
+    }
+
+    static unsafe PropHandle prop(World world, PropPrototypeId id)
+    {
+        var handle = world.props.allocate(GameWorld.allocator);
+        world.get(handle)->prototypeId = id;
+        return handle;
+    }
+
+    static unsafe void openDoor(World world, PropPrototypeId id, ResearchId access)
+    {
+        var door = world.get(prop(world, id));
+        door->data.door.accessLevel = access;
+        door->data.door.doorOpen = true;
+    }
+
+    [Fact]
+    public unsafe void theQuestLogWalksItsGoalsInOrderAsTheWorldChanges()
+    {
+        var hud = placeHud();
+        var world = PiperMain.p.game.world;
+        var quests = hud.questLog;
+        string heading() => hudRoot(hud).Q<Label>("quest-heading").text;
+        string[] items() => quests.Query<QuestItemElement>().ToList().Where(displayed).Select(q => plain(q.Q<Label>().text).Trim()).ToArray();
+        void step(Action change, string expected)
+        {
+            change();
+            hudFrames(hud, 120);
+            Assert.Equal(expected, heading());
+        }
+
+        hudFrames(hud, 2);
+        Assert.Equal("WAKING UP", heading());
+        Assert.Equal(new[] { "Leave the cryogenic storage room [  ]", "Pass through decontamination [  ]" }, items());
+        Assert.DoesNotContain("offscreen", quests.GetClasses());
+        openDoor(world, PropPrototypeId.DoorHatch, ResearchId.Base);
+        world.get(prop(world, PropPrototypeId.HabPanel5))->setUpgraded(0, true);
+        hudFrames(hud, 1);
+        Assert.Equal(new[] { "Leave the cryogenic storage room [✓]", "Pass through decontamination [✓]" }, items());
+        Assert.Contains("<s>", quests.Q<QuestItemElement>().Q<Label>().text);
+
+        step(() => { openDoor(world, PropPrototypeId.DoorSingleItem, ResearchId.Base); openDoor(world, PropPrototypeId.DoorMaint, ResearchId.Base); }, "ESCAPE THE HAB");
+        Assert.Equal(new[] { "Open service hatches (0/5) [  ]", "Build pipe connections (0/4) [  ]" }, items());
+        var panel = prop(world, PropPrototypeId.HabPanel3);
+        for (int i = 0; i < 4; i++)
+        {
+            var node = GameWorld.sphere(world);
+            world.get(panel)->addNode(node);
+            world.get(node)->satisfied = i < 3;
+        }
+        hudFrames(hud, 1);
+        Assert.Equal("Build pipe connections (3/4) [  ]", items()[1]);
+        step(() => world.get(world.get(panel)->getNode(3))->satisfied = true, "UNLOCK TECH");
+        hudFrames(hud, 1);
+        Assert.False(quests.shouldShowSubstrateProgress);
+        step(() => { world.data.goalData.hasBeenToSubstrateMaker = true; world.data.inventory.setSeen(InventoryItemPrototypeId.Substrate, true); }, "THE SECOND SUBSTRATE");
+        Assert.True(quests.shouldShowSubstrateProgress);
+        step(() => openDoor(world, PropPrototypeId.DoorMaint, ResearchId.MaintenanceAccess), "THE SECOND SUBSTRATE");
+        Assert.Equal("Research Workshop Access [  ]", items()[0]);
+        step(() => openDoor(world, PropPrototypeId.DoorGarageItem, ResearchId.WorkbenchAccess), "TAKING INVENTORY");
+        step(() => openDoor(world, PropPrototypeId.DoorHatch, ResearchId.StorageRoomAccess), "INDIE GAME FEST QUEST");
+        step(() => world.data.researchData.setUnlocked(ResearchId.PowerCellMakerUnlock, true), "THANK YOU FOR PLAYING");
+        Assert.Equal(new[] { "Ask for access to the public playtest [  ]" }, items());
+    }
+
+    [Fact]
+    public void theTooltipShowsWhatTheCrosshairRestsOn()
+    {
+        var hud = placeHud();
+        var player = PiperMain.p.game.playerObject;
+        var target = new GameObject("Crate");
+        target.transform.position = new Vector3(0, 0, 3);
+        target.AddComponent<BoxCollider>();
+        target.AddComponent<ItemTooltipProvider>().itemToShow = InventoryItemPrototypeId.HackSpike;
+        var tooltips = hudRoot(hud).Q<TooltipManagerElement>();
+
+        player.updateRaycast();
+        hudFrames(hud, 1);
+        var shownTexts = tooltips.Query<Label>().ToList().Select(l => l.text).ToArray();
+        Assert.Contains(InventoryItemPrototypes.instance[InventoryItemPrototypeId.HackSpike].name, shownTexts);
+        Assert.Contains("ITEM", shownTexts);
+
+        target.transform.position = new Vector3(0, 0, 30);
+        player.updateRaycast();
+        hudFrames(hud, 1);
+        Assert.Equal(0, tooltips.childCount);
+        UnityEngine.Object.DestroyImmediate(target);
+    }
+
+    [Fact]
+    public void theCutsceneCameraKeysCycleAndStopTheCamerasAndBTogglesPipeVision()
+    {
+        placeHud();
+        var player = PiperMain.p.game.playerObject;
+        var holder = new GameObject("CutsceneCameras");
+        holder.SetActive(false);
+        var switcher = holder.AddComponent<CameraSwitcherPiperspace>();
+        var cameras = new Camera[3];
+        for (int i = 0; i < 3; i++)
+        {
+            var shot = new GameObject("Shot" + i);
+            shot.transform.SetParent(holder.transform, false);
+            cameras[i] = shot.AddComponent<Camera>();
+            cameras[i].enabled = false;
+            shot.AddComponent<CutsceneCamera>().index = 2 - i;
+        }
+        var vision = cameras[0].gameObject.AddComponent<PipeVision>();
+        vision.enabled = false;
+        cameras[0].gameObject.AddComponent<CutscenePipeVisionController>();
+        holder.SetActive(true);
+        switcher.Init();
+
+        void press(KeyCode key)
+        {
+            EngineHost.SetKey(key, true);
+            frames(1);
+            EngineHost.SetKey(key, false);
+            frames(1);
+        }
+
+        press(KeyCode.L);
+        Assert.Equal(new[] { false, true, false }, cameras.Select(cam => cam.enabled));
+        Assert.False(player.characterCamera.enabled);
+        press(KeyCode.L);
+        Assert.Equal(new[] { true, false, false }, cameras.Select(cam => cam.enabled));
+        press(KeyCode.L);
+        Assert.Equal(new[] { false, false, true }, cameras.Select(cam => cam.enabled));
+        press(KeyCode.K);
+        Assert.Equal(new[] { false, false, false }, cameras.Select(cam => cam.enabled));
+
+        press(KeyCode.B);
+        Assert.True(vision.enabled);
+        press(KeyCode.B);
+        Assert.False(vision.enabled);
+        UnityEngine.Object.DestroyImmediate(holder);
+    }
+
+    // ---- in-world screens, placed in process on a world of their own ----
+
+    static T place<T>() where T : ScreenController
+    {
+        PiperMain.p.enabled = false;
+        PiperMain.p.game.enabled = false;
+        var go = new GameObject(typeof(T).Name);
+        go.AddComponent<UIDocument>();
+        var screen = go.AddComponent<T>();
+        frames(1);
+        return screen;
+    }
+
+    static void frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            EngineHost.RunFrame();
+    }
+
+    static VisualElement root(Component screen) => screen.GetComponent<UIDocument>().rootVisualElement;
+
+    static string[] texts(Component screen) =>
+        root(screen).Query<Label>().ToList().Where(l => displayed(l)).Select(l => l.text).ToArray();
+
+    static bool displayed(VisualElement e)
+    {
+        for (; e != null; e = e.parent)
+            if (e.style.display == DisplayStyle.None)
+                return false;
+        return true;
+    }
+
+    static string label(Component screen, string name) => root(screen).Q<Label>(name).text;
+
+    // "1y 2d 3h 4m 5s" back to seconds
+    static double seconds(string formatted)
+    {
+        double total = 0;
+        foreach (Match m in Regex.Matches(formatted, @"(-?[\d.]+)([ydhms])"))
+            total += double.Parse(m.Groups[1].Value) * m.Groups[2].Value switch
+            {
+                "y" => 31536000, "d" => 86400, "h" => 3600, "m" => 60, _ => 1,
+            };
+        return total;
+    }
+
+    // The voyage by hand: from rest at 0.005 g to a 0.5 c cap over 163 ly, cruise, and the same braking; the
+    // captive 3405997728 s lie inside the first burn (sinh(rapidity) = a·t/c there).
+    const double c = 299792458, a = 0.005 * 9.80665, captive = 3405997728, metres = 163 * 9.4607304725808e15;
+    static readonly double capRapidity = Math.Atanh(0.5);
+    static readonly double burnDistance = c * c / a * (Math.Cosh(capRapidity) - 1);
+    static readonly double cruiseDistance = metres - 2 * burnDistance;
+    static readonly double wholeTrip = 2 * c / a * Math.Sinh(capRapidity) + cruiseDistance / (0.5 * c);
+    static readonly double wholeShipTime = 2 * c / a * capRapidity + cruiseDistance / (0.5 * c) * Math.Sqrt(0.75);
+    static readonly double captiveShipTime = c / a * Math.Asinh(a * captive / c);
+
+    [Fact]
+    public void theJourneyAndLifeSupportScreensCountDownToTheHandComputedArrival()
+    {
+        var world = GameWorld.fresh();
+        world.data.currentTick = 6000;
+        foreach (var screen in new ScreenController[] { place<JourneyScreen>(), place<LifeSupportScreen>() })
+        {
+            frames(1);
+
+            Assert.InRange(seconds(label(screen, "arrivalTime")), wholeTrip - captive - 100 - 3600, wholeTrip - captive - 100 + 3600);
+            Assert.InRange(seconds(label(screen, "shipTime")), wholeShipTime - captiveShipTime - 100 - 3600, wholeShipTime - captiveShipTime - 100 + 3600);
+            Assert.Equal(captive / wholeTrip * 100, root(screen).Q("prior").style.width.value.value, 2);
+            var phases = new[] { "prior", "accel", "cruise", "decel" }.Sum(p => root(screen).Q(p).style.width.value.value);
+            Assert.Equal(100, phases, 2);
+            Assert.Contains(screen is JourneyScreen ? "journey.remaining" : "", texts(screen));
+            UnityEngine.Object.DestroyImmediate(screen.gameObject);
+        }
+    }
+
+    [Fact]
+    public void theDistanceFlownGrowsWhileBrakingAndIsTheWholeTripAtArrival()
+    {
+        double cap = 0.5 * c;
+        var plan = RelativisticVoyage.Calculate(metres, 0, a, cap);
+        double brakingStarts = plan.AccelDuration + plan.CruiseDuration;
+
+        double before = RelativisticVoyage.GetDistanceAtTime(metres, 0, a, cap, brakingStarts);
+        double during = RelativisticVoyage.GetDistanceAtTime(metres, 0, a, cap, brakingStarts + plan.DecelDuration / 2);
+        double atArrival = RelativisticVoyage.GetDistanceAtTime(metres, 0, a, cap, plan.TimeUntilArrival);
+
+        Assert.Equal(wholeTrip, plan.TimeUntilArrival, 1e-6 * wholeTrip);
+        Assert.True(before < during && during < atArrival);
+        Assert.Equal(metres, atArrival, 1e-9 * metres);
+
+        // too close to speed up: the ship only brakes, and still covers the distance it needs to stop
+        var braking = RelativisticVoyage.Calculate(burnDistance / 2, cap, a, 0.9 * c);
+        Assert.True(braking.ImmediateBraking);
+        Assert.Equal(burnDistance, RelativisticVoyage.GetDistanceAtTime(burnDistance / 2, cap, a, 0.9 * c, braking.TimeUntilArrival), 1e-9 * burnDistance);
+    }
+
+    [Fact]
+    public void theEngineCryogenicsSubstrateCrewAndWelcomeScreensShowTheWorld()
+    {
+        var world = GameWorld.fresh();
+        world.data.currentTick = 600;
+        world.data.humansWasted = 1000;
+
+        var engine = place<EngineScreen>();
+        Assert.Equal("0.0490 m/s/s", label(engine, "accelRate"));
+        Assert.InRange(seconds(label(engine, "cruiseETA")), c / a * Math.Sinh(capRapidity) - captive - 10 - 3600, c / a * Math.Sinh(capRapidity) - captive - 10 + 3600);
+
+        var cryo = place<CryogenicsScreen>();
+        Assert.Equal(new[] { "4,999,999,000", "Humans in storage", "0", "Humans active" }, texts(cryo).Skip(2).Take(4));
+        world.data.humansWasted = 2000;
+        frames(1);
+        Assert.Equal("4,999,998,000", texts(cryo)[2]);
+
+        world.data.goalData.researchPointsProduced = 250;
+        var substrate = place<SubstrateMakerScreen>();
+        Assert.Equal("25%", label(substrate, "percent"));
+        Assert.DoesNotContain("SUBSTRATE READY FOR COLLECTION", texts(substrate));
+        world.data.goalData.researchPointsProduced = 1000;
+        frames(1);
+        Assert.Contains("SUBSTRATE READY FOR COLLECTION", texts(substrate));
+
+        var crew = place<CrewScreen>();
+        Assert.Equal(19, texts(crew).Count(t => t == "[stored]"));
+
+        var welcome = place<WelcomeScreen>();
+        Assert.Contains("1 / 6", texts(welcome));
+        Assert.Equal("Change View", welcome.LeftClickVerb);
+        welcome.BasicInteraction(null, SCInputButton.Left);
+        frames(1);
+        Assert.Contains("2 / 6", texts(welcome));
+
+        foreach (var screen in new Component[] { engine, cryo, substrate, crew, welcome })
+            UnityEngine.Object.DestroyImmediate(screen.gameObject);
+    }
+
+    [Fact]
+    public void decontaminationFailsAfterItsRunUnlessTheWorldOverridesIt()
+    {
+        var world = GameWorld.fresh();
+        var screen = place<DecontamScreen>();
+        Assert.Contains("Begin Decontamination", texts(screen));
+        Assert.Equal("Begin", screen.LeftClickVerb);
+
+        screen.BasicInteraction(null, SCInputButton.Left);
+        frames(150);
+        Assert.Contains("Decontaminating...", texts(screen));
+        Assert.Equal("50%", label(screen, "decontam-percent-label"));
+        Assert.False(screen.LeftClickEnabled);
+        frames(151);
+        Assert.Contains("DECONTAMINATION\nFAILED", texts(screen));
+        Assert.Equal("Dismiss", screen.LeftClickVerb);
+
+        screen.BasicInteraction(null, SCInputButton.Left);
+        frames(1);
+        Assert.Contains("Begin Decontamination", texts(screen));
+
+        world.data.goalData.decontaminationOverridden = true;
+        frames(1);
+        Assert.Equal(new[] { "DECONTAMINATION\nSUCCESS" }, texts(screen).Where(t => t.StartsWith("DECONTAMINATION")));
+        Assert.False(screen.LeftClickEnabled);
+        UnityEngine.Object.DestroyImmediate(screen.gameObject);
+    }
+}

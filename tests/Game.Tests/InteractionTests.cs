@@ -1,0 +1,220 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class InteractionTests
+{
+    // ---- through the Player, in a new game ----
+
+    static string newGame(string commands) =>
+        PlayerProcess.run(PlayerProcess.newHome(), "click New Game\nwait 5\n" + commands + "quit\n").output;
+
+    // each `show` in order: the compass letters displayed, the mode label, the selected toolbar icon
+    static List<(string compass, string mode, string selected)> shows(string output) =>
+        output.Split("> show\n").Skip(1).Select(s => (
+            string.Concat(Regex.Matches(s, @"\.compass-dir ""(\w)""").Select(m => m.Groups[1].Value)),
+            Regex.Match(s, @"#mode-label \.hudtext ""([^""]*)""").Groups[1].Value,
+            Regex.Match(s, @"#icon-([\w-]+) \.square-icon \.selected").Groups[1].Value)).ToList();
+
+    [Fact]
+    public void theMouseTurnsTheViewUntilAMenuOpens()
+    {
+        var output = newGame("show\nlook 20 0\nwait 1\nshow\nlook 70 0\nwait 1\nshow\nkey Escape\nwait 2\nlook 45 0\nwait 1\nshow\n");
+
+        // sensitivity 2: 40° shows fore and starboard, 180° aft; the escape menu holds the view there
+        Assert.Equal(new[] { "F", "FS", "A", "A" }, shows(output).Select(s => s.compass));
+    }
+
+    [Fact]
+    public void numberKeysAndVSelectModesAndLockedModesStayHidden()
+    {
+        var output = newGame("show\nkey Alpha2\nwait 1\nshow\nkey Alpha7\nwait 1\nshow\nkey Alpha0\nwait 1\nshow\nkey V\nwait 2\nshow\nkey V\nwait 2\nshow\n");
+        var s = shows(output);
+
+        var toolbar = output.Split("> show\n")[1];
+        foreach (var shown in new[] { "super-mode", "finger-mode", "pipe-mode", "move-mode" })
+            Assert.Contains("#icon-" + shown, toolbar);
+        foreach (var locked in new[] { "light-mode", "disintegrator-mode", "platform-mode", "placer-mode", "pipevision-mode" })
+            Assert.DoesNotContain("#icon-" + locked, toolbar);
+        Assert.Matches(@"#icon-move-mode \.square-icon\n\s+Label ""10""", toolbar);
+
+        Assert.Equal(("Super interaction mode", "super-mode"), (s[0].mode, s[0].selected));
+        Assert.Equal(("Interaction mode", "finger-mode"), (s[1].mode, s[1].selected));
+        // Alpha7 is the light placer, locked until its research
+        Assert.Equal(("Interaction mode", "finger-mode"), (s[2].mode, s[2].selected));
+        // Alpha0 is the tenth mode; hidden modes before it do not shift the highlight
+        Assert.Equal(("Move Machine mode", "move-mode"), (s[3].mode, s[3].selected));
+        Assert.Equal("Pipe-Vision mode", s[4].mode);
+        Assert.Equal(("Super interaction mode", "super-mode"), (s[5].mode, s[5].selected));
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    // ---- the controller, in process ----
+
+    static FirstPersonController player(Vector3 at)
+    {
+        var body = new GameObject("TestPlayer");
+        body.transform.position = at;
+        var camera = new GameObject("TestCamera");
+        camera.transform.SetParent(body.transform, false);
+        var controller = body.AddComponent<FirstPersonController>();
+        controller.characterCamera = camera.AddComponent<Camera>();
+        return controller;
+    }
+
+    static void hold(KeyCode key, int frames)
+    {
+        EngineHost.SetKey(key, true);
+        for (int i = 0; i < frames; i++)
+            EngineHost.RunFrame();
+        EngineHost.SetKey(key, false);
+        EngineHost.RunFrame();
+    }
+
+    [Fact]
+    public void keysWalkAlongTheBodyNoclipFliesAlongTheViewAndMenusStopBoth()
+    {
+        var controller = player(new Vector3(0, 500, 0));
+        controller.moveSpeed = 6f;
+        EngineHost.RunFrame();
+
+        EngineHost.mouseDelta = new Vector2(45, 15); // yaw right 90°, pitch up 30°
+        EngineHost.RunFrame();
+        hold(KeyCode.W, 60);
+        Assert.Equal(new Vector3(6, 500, 0), controller.transform.position, new Vec3Comparer());
+
+        controller.noclip = true;
+        hold(KeyCode.W, 60);
+        Assert.Equal(new Vector3(6 + 6 * (float)System.Math.Cos(System.Math.PI / 6), 503, 0), controller.transform.position, new Vec3Comparer());
+
+        controller.SetMenuState(true);
+        var before = controller.transform.position;
+        EngineHost.mouseDelta = new Vector2(45, 0);
+        EngineHost.RunFrame();
+        hold(KeyCode.S, 30);
+        Assert.Equal(before, controller.transform.position);
+        Assert.Equal(90f, controller.transform.eulerAngles.y, 3);
+        Object.Destroy(controller.gameObject);
+        EngineHost.RunFrame();
+    }
+
+    [Fact]
+    public void theViewRayListsEveryColliderNearestFirstWithinItsReach()
+    {
+        var controller = player(new Vector3(2000, 0, 0));
+        controller.characterCamera.transform.localPosition = Vector3.zero;
+        var boxes = new[] { 20f, 4f, 40f, 12f }.Select(z =>
+        {
+            var box = new GameObject("Box" + z);
+            box.transform.position = new Vector3(2000, 0, z);
+            box.AddComponent<BoxCollider>();
+            return box;
+        }).ToArray();
+
+        controller.updateRaycast();
+
+        Assert.Equal(new[] { "Box4", "Box12", "Box20" }, controller.raycastHits.Take(controller.raycastHitsCount).Select(h => h.collider.name));
+        Assert.Equal(3.5f, controller.raycastHits[0].distance, 3);
+        foreach (var box in boxes)
+            Object.Destroy(box);
+        Object.Destroy(controller.gameObject);
+        EngineHost.RunFrame();
+    }
+
+    [Fact]
+    public void everyConnectionPointOfAPropCanBeAimedAt()
+    {
+        EngineHost.resourcesPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
+        foreach (var id in System.Enum.GetValues<PropPrototypeId>())
+        {
+            var prefab = Resources.Load<GameObject>("PropPrefabs/" + id);
+            foreach (var point in prefab.GetComponentsInChildren<ConnectionPointBody>(true))
+            {
+                var aim = point.GetComponent<ConnectionInteractionCollider>();
+                Assert.True(aim != null && aim.body == point && point.GetComponent<SphereCollider>() != null, id + " " + point.name);
+            }
+            if (id == PropPrototypeId.IntermediatePipeSphere)
+                Assert.NotNull(prefab.GetComponent<SphereCollider>());
+        }
+    }
+
+    // ---- the pipe auto-route, in process, against walls on the wall layer ----
+
+    class Vec3Comparer : IEqualityComparer<Vector3>
+    {
+        public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-3f;
+        public int GetHashCode(Vector3 v) => 0;
+    }
+
+    static GameObject box(Vector3 centre, Vector3 size, int layer)
+    {
+        var go = new GameObject("Wall");
+        go.layer = layer;
+        go.transform.position = centre;
+        go.AddComponent<BoxCollider>().size = size;
+        return go;
+    }
+
+    static unsafe (bool found, List<Vector3> waypoints, string failReason) route(Vector3 start, Vector3 end, Vector3 endNormal)
+    {
+        var holder = new GameObject("PipeTool");
+        var pipe = holder.AddComponent<PipeInteraction>();
+        pipe.placementMarker = new GameObject("Marker").transform;
+        pipe.pipeHologramPrefab = new GameObject("Hologram");
+        new GameObject("Mesh").transform.SetParent(pipe.pipeHologramPrefab.transform, false);
+        pipe.pipeHologramPrefab.AddComponent<FakePipeBody>().pipeMesh = pipe.pipeHologramPrefab.transform.GetChild(0);
+        pipe.SetupMode(null);
+
+        var method = typeof(PipeInteraction).GetMethod("TryFindAltPath", BindingFlags.NonPublic | BindingFlags.Instance);
+        object result = method.Invoke(pipe, new object[] { start, end, endNormal, 0.5f, 1f, null, 0.25f, null, null, null });
+        var type = result.GetType();
+        Object.Destroy(holder);
+        return ((bool)type.GetField("found").GetValue(result), (List<Vector3>)type.GetField("waypoints").GetValue(result),
+            (string)type.GetField("failReason").GetValue(result));
+    }
+
+    [Fact]
+    public void theAutoRouteBendsWhereTwoWallsMeet()
+    {
+        var o = new Vector3(1000, 0, 0);
+        var walls = new[] { box(o + new Vector3(0, -0.5f, 0), new Vector3(20, 1, 20), 6), box(o + new Vector3(5.5f, 5, 0), new Vector3(1, 10, 20), 15) };
+
+        var r = route(o + new Vector3(0, 0.5f, 0), o + new Vector3(4.5f, 2, 0), Vector3.left);
+
+        Assert.True(r.found, r.failReason);
+        Assert.Equal(new[] { o + new Vector3(0, 0.5f, 0), o + new Vector3(4.5f, 0.5f, 0), o + new Vector3(4.5f, 2, 0) }, r.waypoints, new Vec3Comparer());
+        foreach (var wall in walls)
+            Object.Destroy(wall);
+        EngineHost.RunFrame();
+    }
+
+    [Fact]
+    public void theAutoRouteGoesAroundWhatBlocksItsWallAndNeedsAWall()
+    {
+        var o = new Vector3(1100, 0, 0);
+        var floor = box(o + new Vector3(0, -0.5f, 0), new Vector3(20, 1, 20), 6);
+        var crate = box(o + new Vector3(3, 0.5f, 0), new Vector3(1, 1, 1), 0);
+
+        var r = route(o + new Vector3(0, 0.5f, 0), o + new Vector3(6, 0.5f, 0), Vector3.up);
+
+        Assert.True(r.found, r.failReason);
+        Assert.Equal(3, r.waypoints.Count);
+        var bend = r.waypoints[1] - o;
+        Assert.True(Mathf.Abs(bend.z) > 0.5f || bend.y > 1f, "the bend passes beside or over the crate: " + bend);
+        for (int i = 0; i < 2; i++)
+        {
+            var d = r.waypoints[i + 1] - r.waypoints[i];
+            Assert.DoesNotContain(Physics.SphereCastAll(r.waypoints[i], 0.125f, d.normalized, d.magnitude), h => h.collider.gameObject == crate);
+        }
+
+        var nowhere = route(new Vector3(1200, 50, 0), new Vector3(1203, 50, 0), Vector3.up);
+        Assert.False(nowhere.found);
+        Assert.Equal("No wall to route along", nowhere.failReason);
+        Object.Destroy(floor);
+        Object.Destroy(crate);
+        EngineHost.RunFrame();
+    }
+}
