@@ -67,6 +67,13 @@ public static class SceneBuilder
         player.GetComponent<MoveObjectInteraction>().hologramInstance = new GameObject("MoveHologram").AddComponent<HologramProp>().gameObject;
         superTool.controlledModes = new InteractionMode[] { selector.allModes[1], pipe, selector.allModes.Find(m => m is MoveObjectInteraction) };
 
+        // The level is not in the repository: a floor to stand on, build on and lay pipes on.
+        var floor = new GameObject("Floor");
+        floor.layer = LayerMask.NameToLayer("Terrain");
+        floor.transform.position = new Vector3(0, -0.5f, 0);
+        floor.AddComponent<BoxCollider>().size = new Vector3(200, 1, 200);
+        floor.AddComponent<PlacementTargetProvider>().AllowedPlacementTypes = PlacementTargetProvider.PlacementTypes.Pipes | PlacementTargetProvider.PlacementTypes.Buildings;
+
         var locations = new GameObject("Locations");
         locations.AddComponent<LocationChangeTracker>();
         location(locations, "Habitation Deck", false, new Vector3(0, 1, 7), new Vector3(20, 4, 10));

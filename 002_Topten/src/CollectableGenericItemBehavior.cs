@@ -10,9 +10,16 @@ public class CollectableGenericItemBehavior : CollectableItemBehavior {
 
 	public CollectableGenericItemBehavior() : base(PropPrototypeId.CollectableGeneric) { }
 
+	public override void resetVisualisation(bool isNewlyPlacedByPlayer) {
+		base.resetVisualisation(isNewlyPlacedByPlayer);
+		visSet = false;
+		for (int i = 0; i < transform.childCount; i++)
+			transform.GetChild(i).gameObject.SetActive(i == 0);
+	}
+
 	public override unsafe void Update() {
 		base.Update();
-		// Runs once; after the first Update the model never changes even if the item does.
+		// Runs once per spawn; after the first Update the model never changes even if the item does.
 		if (visSet) return;
 		Prop* prop = propHandle.p;
 		var item = prop->data.collectable.givenItem;

@@ -18,10 +18,6 @@ public unsafe class LevelGeneratorSystem {
         // Fixed seed, so the same width and height always give the same maze.
         System.Random random = new System.Random(12345);
 
-        // This array is shared across every recursion level and reshuffled each call, so an outer
-        // loop's foreach sees the order a deeper call left.
-        Direction[] directions = {Direction.Up, Direction.Down, Direction.Left, Direction.Right};
-
         // Recursive depth-first carve from each cell into unvisited neighbours, which gives a
         // spanning tree where all cells are connected. The recursion can reach one call per cell,
         // so large maps can overflow the stack.
@@ -30,6 +26,7 @@ public unsafe class LevelGeneratorSystem {
             map.get(x, y)->visited = true;
 
             // shuffle new order
+            Direction[] directions = {Direction.Up, Direction.Down, Direction.Left, Direction.Right};
             SUtil.shuffle(directions, random);
 
             foreach (var d in directions) {

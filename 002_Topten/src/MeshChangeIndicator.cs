@@ -17,8 +17,7 @@ public class MeshChangeIndicator : BaseIndicator
   protected override void SetStateOn(bool skip = false)
   {
     this.target.mesh = this.onMesh;
-    // Both branches call the base SetStateOff.
-    base.SetStateOff(false);
+    base.SetStateOn(false);
   }
 
   protected override void SetStateOff(bool skip = false)

@@ -90,6 +90,106 @@ public class MoveObjectInteraction : InteractionMode
         return Vector3.Distance(transform.position, hologramInstance.transform.position) < interactionRange;
     }
 
+    public override unsafe bool ModeUpdate()
+    {
+        UpdateHighlight();
+        gameHud.ChangeLeftClickPrompt("");
+        gameHud.ChangeRightClickPrompt(cameFromSuperTool ? "Cancel" : "");
+        gameHud.ChangeScrollWheelPrompt("");
+
+        if (!selectedSomething)
+        {
+            IAmMovable movable = CheckMovableEndUnderCursor();
+            if (_deleteHoldTarget != null && (movable != _deleteHoldTarget || !InputFixed.GetMouseButton(1)))
+            {
+                _deleteHoldTarget = null;
+                _deleteHoldTimer = 0f;
+                gameHud.ClearCrosshairProgress();
+            }
+            if (movable == null)
+            {
+                if (cameFromSuperTool && InputFixed.GetMouseButtonDown(1))
+                    FindObjectOfType<InteractionModeSelector>().SkipToMode(0);
+                return false;
+            }
+
+            gameHud.ChangeLeftClickPrompt("Move");
+            if (movable.CanBeDeletedViaMove())
+                gameHud.ChangeRightClickPrompt("Delete", true, "", true);
+            if (InputFixed.GetMouseButtonDown(0))
+            {
+                _movingPropBehaviour = Utils.getPropBehaviour(movable.GetGameObject().transform);
+                StartMovingPropByHandle(movable.GetHandle());
+                return true;
+            }
+            if (_deleteHoldTarget == null && movable.CanBeDeletedViaMove() && InputFixed.GetMouseButtonDown(1))
+                _deleteHoldTarget = movable;
+            if (_deleteHoldTarget != null)
+            {
+                _deleteHoldTimer += Time.deltaTime;
+                gameHud.SetCrosshairProgress(_deleteHoldTimer / deleteHoldTime);
+                if (_deleteHoldTimer >= deleteHoldTime)
+                {
+                    PiperMain.p.game.inputActionManager.add(new DeletePropData { prop = new PropNetworkIdentifier(PiperMain.p.game.world.get(movable.GetHandle())) });
+                    _deleteHoldTarget = null;
+                    _deleteHoldTimer = 0f;
+                    gameHud.ClearCrosshairProgress();
+                }
+            }
+            return false;
+        }
+
+        gameHud.ChangeRightClickPrompt("Cancel");
+        if (InputFixed.GetMouseButtonDown(1))
+        {
+            selectedSomething = false;
+            hologramInstance.GetComponentInChildren<HologramProp>().DestroyHologram();
+            distanceVisuals.Cleanup();
+            return false;
+        }
+
+        Utils.PlacementInfo surface = Utils.GetAttachSurfaceAtCursor(interactionRange);
+        if (!surface.valid)
+        {
+            distanceVisuals.Cleanup();
+            hologramInstance.SetActive(false);
+            gameHud.ChangeLeftClickPrompt("Place", false, "Can't place here");
+            return false;
+        }
+
+        gameHud.ChangeScrollWheelPrompt("Rotate", true, "");
+        rotationAmount += Input.mouseScrollDelta.y * rotateSpeed;
+        hologramInstance.SetActive(true);
+        hologramInstance.transform.position = surface.position + surface.normal * 0.01f;
+        hologramInstance.transform.LookAt(surface.position + surface.normal);
+        hologramInstance.transform.Rotate(new Vector3(90f, 0f, 0f));
+        hologramInstance.transform.Rotate(new Vector3(0f, rotationAmount, 0f));
+
+        distanceVisuals.Update(surface.position, surface.normal, _settings, _movingPropBehaviour);
+        bool allowed = distanceVisuals.IsPlacementAllowed(surface.position, _settings, out string reason);
+        if (allowed && !HologramInInteractionRange())
+        {
+            allowed = false;
+            reason = "Point out of range";
+        }
+        gameHud.ChangeLeftClickPrompt("Place", allowed, reason);
+        hologramInstance.GetComponentInChildren<HologramProp>().SetState(allowed);
+        if (!allowed || !InputFixed.GetMouseButtonDown(0))
+            return false;
+
+        PiperMain.p.game.inputActionManager.add(new DeletePropData { prop = currentlyMoving });
+        PiperMain.p.game.inputActionManager.add(new PlacePropData
+        {
+            propPrototypeId = currentlyMoving.propPrototypeId,
+            position = (Vec3f)surface.position,
+            eulerRotation = (Vec3f)hologramInstance.transform.eulerAngles
+        });
+        selectedSomething = false;
+        hologramInstance.GetComponentInChildren<HologramProp>().DestroyHologram();
+        distanceVisuals.Cleanup();
+        return false;
+    }
+
     public override bool ObjectOfInterestUnderCursor()
     {
         FirstPersonController fpc = PiperMain.p.game.playerObject;

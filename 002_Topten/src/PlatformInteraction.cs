@@ -84,6 +84,51 @@ public class PlatformInteraction : InteractionMode
         platformHologramEnd.strip.SetActive(false);
     }
 
+    public override unsafe bool ModeUpdate()
+    {
+        PlatformBehaviour targetPlatformBehaviour = getPlatformUnderCursor();
+        Prop* targetPlatform = targetPlatformBehaviour != null ? targetPlatformBehaviour.propHandle.p : null;
+        Utils.PlacementInfo attachSurface = Utils.GetAttachSurfaceAtCursor(currentInteractionRange);
+        bool targetPlatformIsInvalidConnectionTarget = targetPlatform != null && startPosition.isPlatform && startPosition.platform.tryGet(PiperMain.p.game.world) == targetPlatform;
+
+        Vector3 finalStart = startPosition.isInvalid() ? Utils.INVALID_VECTOR3 : (Vector3)startPosition.position;
+        Vector3 finalEnd = targetPlatform != null ? (Vector3)targetPlatform->position : attachSurface.valid ? calculateOffsetPosition(attachSurface) : Utils.INVALID_VECTOR3;
+        bool segmentTooLong = !startPosition.isInvalid() && finalEnd != Utils.INVALID_VECTOR3 && Vector3.Distance(finalStart, finalEnd) > maxSegmentLength;
+        bool tryingToPlaceSecondFloatingPlatform = startPosition.isPlatform && targetPlatform == null && attachSurface.valid && Mathf.Abs(attachSurface.normal.y) < 0.5f;
+        updateToolLabels(targetPlatform, targetPlatformIsInvalidConnectionTarget, attachSurface, segmentTooLong, tryingToPlaceSecondFloatingPlatform);
+        updateHolograms(targetPlatformBehaviour, startPosition.isInvalid() ? finalEnd : finalStart, startPosition.isInvalid() ? Utils.INVALID_VECTOR3 : finalEnd, segmentTooLong || tryingToPlaceSecondFloatingPlatform);
+
+        if (startPosition.isInvalid())
+        {
+            if (targetPlatform != null && InputFixed.GetMouseButtonDown(1))
+            {
+                PiperMain.p.game.inputActionManager.add(new DeletePropData { prop = new PropNetworkIdentifier(targetPlatform) });
+                return true;
+            }
+            if (InputFixed.GetMouseButtonDown(0) && finalEnd != Utils.INVALID_VECTOR3 && !targetPlatformIsInvalidConnectionTarget)
+            {
+                startPosition = new PlatformPointNetworkIdentifier { isValid = true, isPlatform = targetPlatform != null, platform = targetPlatform != null ? new PropNetworkIdentifier(targetPlatform) : default, position = (Vec3f)finalEnd };
+                return true;
+            }
+            return false;
+        }
+
+        if (InputFixed.GetMouseButtonDown(1))
+        {
+            startPosition = PlatformPointNetworkIdentifier.INVALID;
+            return false;
+        }
+        if (!InputFixed.GetMouseButtonDown(0) || finalEnd == Utils.INVALID_VECTOR3 || segmentTooLong || tryingToPlaceSecondFloatingPlatform || targetPlatformIsInvalidConnectionTarget)
+            return false;
+
+        if (!startPosition.isPlatform)
+            PiperMain.p.game.inputActionManager.add(new PlacePropData { propPrototypeId = PropPrototypeId.Platform, position = startPosition.position });
+        if (targetPlatform == null)
+            PiperMain.p.game.inputActionManager.add(new PlacePropData { propPrototypeId = PropPrototypeId.Platform, position = (Vec3f)finalEnd });
+        startPosition = new PlatformPointNetworkIdentifier { isValid = true, isPlatform = true, platform = targetPlatform != null ? new PropNetworkIdentifier(targetPlatform) : new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Platform, position = (Vec3f)finalEnd }, position = (Vec3f)finalEnd };
+        return true;
+    }
+
     /// <summary>
     /// Prompt priority once a start exists: segment too long, then a floating follow-up, then
     /// connect or place. RMB always reads cancel in that state.

@@ -14,6 +14,11 @@ public class TeleportPadBehavior : PropBehaviour, IInteractable {
     private bool matSet = false;
 
     public TeleportPadBehavior() : base(PropPrototypeId.TeleportPad) { }
+
+    public override void resetVisualisation(bool isNewlyPlacedByPlayer) {
+        base.resetVisualisation(isNewlyPlacedByPlayer);
+        matSet = false;
+    }
     
     
 
@@ -58,7 +63,7 @@ public class TeleportPadBehavior : PropBehaviour, IInteractable {
     public override unsafe void Update() {
         base.Update();
         Prop* prop = propHandle.p;
-        // Materials are set once, because the group is fixed for the life of this object. The
+        // Materials are set once per spawn, because the group is fixed for the life of the prop. The
         // group must be a valid index into groupMaterials.
         if (!matSet) {
             matSet = true;

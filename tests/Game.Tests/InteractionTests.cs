@@ -52,6 +52,59 @@ public class InteractionTests
         Assert.DoesNotContain("Exception", output);
     }
 
+    // ---- on the scene's floor, with props placed through the debug menu (F1) ----
+
+    // each `show` in order: the Obtainium count and the left click prompt with its error
+    static List<(string obtainium, string left)> prompts(string output) =>
+        output.Split("> show\n").Skip(1).Select(s => (
+            Regex.Match(s, @"#Obtainium-item(?:.*\n)*?\s+Label #count ""(\d+)""").Groups[1].Value,
+            Regex.Match(s, @"#prompt-left-click\n(?:\s+(?:VisualElement|Label #hold) .*\n)*\s+Label #action \.prompttext ""([^""]*)""(?:\n\s+Label #error [^""\n]*""([^""]*)"")?") is var m && m.Success
+                ? (m.Groups[2].Value == "" ? m.Groups[1].Value : m.Groups[1].Value + ": " + m.Groups[2].Value) : "")).ToList();
+
+    [Fact]
+    public void thePlacerPutsAPropOnTheFloorAndIsBlockedByIt()
+    {
+        var output = newGame("key F1\nwait 2\nclick Place Spark\nkey F1\nwait 2\nlook 0 -15\nwait 2\nshow\nkey Mouse0\nwait 3\nshow\n");
+
+        Assert.Equal(new[] { "Place", "Place: Placement blocked" }, prompts(output).Select(p => p.left));
+        Assert.Contains("Gives 10x Obtainium when removed", output.Split("> show\n")[2]);
+        Assert.DoesNotContain("Exception", output);
+    }
+
+    [Fact]
+    public void theSuperToolHandsAPartToTheFingerWhichTakesItAfterTheHold()
+    {
+        var output = newGame("key F1\nwait 2\nclick Give Items\nclick Place Spark\nkey F1\nwait 2\nlook 0 -15\nwait 2\nkey Mouse0\nwait 3\nkey Mouse1\nwait 2\n"
+            + "show\nhold Mouse0 10\nwait 2\nshow\nhold Mouse0 20\nwait 3\nshow\n");
+        var p = prompts(output);
+
+        Assert.Equal(("9001", "Remove"), p[0]);
+        Assert.Contains("#mode-label .hudtext \"Super interaction mode\"", output.Split("> show\n")[1]);
+        // a hold shorter than the part's 0.25 s takes nothing; a longer one takes the cover and its Obtainium
+        Assert.Equal("9001", p[1].obtainium);
+        Assert.Equal("9011", p[2].obtainium);
+    }
+
+    [Fact]
+    public void pipesRunFromAPointToTheFloorAndOnPayingPerSegmentAndComeApartWithTheRightButton()
+    {
+        var output = newGame("key F1\nwait 2\nclick Place Aether\nkey F1\nwait 2\nlook 0 -15\nwait 2\nkey Mouse0\nwait 3\nkey Mouse1\nwait 2\nkey Alpha3\nwait 2\n"
+            + "look 10.1 2.3\nwait 1\nshow\nkey Mouse0\nwait 2\nlook -20 -2.3\nwait 1\nshow\nkey F1\nwait 2\nclick Give Items\nkey F1\nwait 2\nshow\nkey Mouse0\nwait 3\n"
+            + "look 0 -5\nwait 1\nshow\nkey Mouse0\nwait 3\nkey Mouse1\nwait 2\nshow\nkey Mouse1\nwait 3\nshow\n");
+        var p = prompts(output);
+
+        Assert.Equal(("", "Start pipe"), p[0]);
+        Assert.Equal(("", "Place pipe: Need 2 more Obtainium"), p[1]);
+        Assert.Equal(("9001", "Place pipe"), p[2]);
+        // the free end paid 2; building goes on from it, around the bend in two segments
+        Assert.Equal(("8999", "Place pipe (2 segments)"), p[3]);
+        Assert.Equal(("8997", ""), p[4]);
+        Assert.Contains("Label #action .prompttext \"Disconnect pipe\"", output.Split("> show\n")[5]);
+        // the disconnected end sphere is gone with its segment
+        Assert.DoesNotContain("Disconnect pipe", output.Split("> show\n")[6]);
+        Assert.DoesNotContain("Exception", output);
+    }
+
     // ---- the controller, in process ----
 
     static FirstPersonController player(Vector3 at)

@@ -205,6 +205,8 @@ public class MenuTests : IDisposable
         Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
         if (PiperMain.p == null)
             PiperMain.p = new GameObject("PiperMain").AddComponent<PiperMain>();
+        // a game left by another in-process test would take the change too
+        PiperMain.p.game = null;
         return PiperMain.p.settings = settings;
     }
 

@@ -331,6 +331,7 @@ public unsafe class MultiplayerTests
         var avatar = Assert.Single(PiperMain.p.game.liveListObject.GetComponentsInChildren<OtherPlayerBehaviour>());
         Assert.Equal("Guest", avatar.playerText.textMesh.text);
         Assert.Equal(new Vector3(1, 2, 3), avatar.transform.position);
+        UnityEngine.Object.DestroyImmediate(PiperMain.p.game.liveListObject);
     }
 
     [Fact]

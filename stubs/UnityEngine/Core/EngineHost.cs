@@ -71,6 +71,8 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.beginFrame();
+            // what the device's input destroyed between frames goes first, as Unity ends it in the frame of the input
+            processDestroyQueue();
             var list = behaviours.ToArray();
             foreach (var b in list)
                 if (ready(b) && !b.started)

@@ -96,7 +96,8 @@ namespace UnityEngine
 
         internal void collectInChildren<T>(bool includeInactive, List<T> results, bool firstOnly)
         {
-            if (!includeInactive && !activeInHierarchy)
+            // activity counts inside the searched hierarchy: a copy kept under an inactive holder is still searched
+            if (!includeInactive && !activeSelf)
                 return;
             foreach (var c in components)
                 if (c is T t)
