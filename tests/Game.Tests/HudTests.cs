@@ -10,15 +10,6 @@ public class HudTests
 {
     // ---- through the Player, as the user plays ----
 
-    static string shown(string output, int nth)
-    {
-        int at = -1;
-        for (int i = 0; i <= nth; i++)
-            at = output.IndexOf("> show", at + 1);
-        int end = output.IndexOf("\n> ", at + 1);
-        return end < 0 ? output.Substring(at) : output.Substring(at, end - at);
-    }
-
     [Fact]
     public void theHudShowsWhereThePlayerIsWhatTheyCarryAndTheirMode()
     {
@@ -26,24 +17,24 @@ public class HudTests
             "click New Game\nwait 5\nshow\nhold W 40\nwait 2\nshow\nkey F1\nwait 2\nclick Give Items\nwait 2\nkey F1\nwait 2\nshow\n" +
             "wait 150\nkey F1\nwait 2\nclick Clear Inv\nwait 2\nclick placeAether\nwait 2\nshow\nquit\n");
 
-        var start = shown(run.output, 0);
+        var start = run.shown(0);
         Assert.Contains("LocationDisplayElement .toast", start);
         Assert.Contains("Label #quest-heading .hudtext-large-bold \"WAKING UP\"", start);
         Assert.Contains("Label #mode-label .hudtext \"Super interaction mode\"", start);
         Assert.DoesNotContain("InventoryItemElement", start);
 
-        var walked = shown(run.output, 1);
+        var walked = run.shown(1);
         Assert.Matches("LocationDisplayElement\n", walked);
         Assert.Contains("Label #location .hudtext-large \"HABITATION DECK\"", walked);
         Assert.Contains("Label #sub-location \"CRYOGENIC STORAGE\"", walked);
 
-        var given = shown(run.output, 2);
+        var given = run.shown(2);
         Assert.Contains("Label .inventory-header \"INVENTORY\"", given);
         Assert.Equal(12, Regex.Matches(given, "InventoryItemElement #\\w+-item .up").Count);
         Assert.Matches("#Obtainium-item .up\n(.*\n)*? +Label #count \"9001\"\n +Label #title \"Obtainium\"", given);
         Assert.Matches("#Substrate-item .up\n(.*\n)*? +Label #count \"9001\"\n +Label #title \"Tech Substrate\"", given);
 
-        var cleared = shown(run.output, 3);
+        var cleared = run.shown(3);
         Assert.Contains("LocationDisplayElement .toast", cleared);
         Assert.DoesNotContain("InventoryItemElement", cleared);
         Assert.Contains("Label #mode-label .hudtext \"Object Placer mode\"", cleared);
@@ -58,8 +49,8 @@ public class HudTests
             "click New Game\nwait 5\nshow\nkey F1\nwait 2\nclick noclip\nclick unlockTechs\nclick debugHud\nclick vsync\nclick saveLoad\nwait 2\nshow\n" +
             "click toggleUi\nwait 2\nkey F1\nwait 2\nkey Escape\nwait 2\nshow\nquit\n");
 
-        Assert.DoesNotContain(".menu .debug", shown(run.output, 0));
-        var menu = shown(run.output, 1);
+        Assert.DoesNotContain(".menu .debug", run.shown(0));
+        var menu = run.shown(1);
         Assert.Contains("Button #noclip \"Noclip: ON\"", menu);
         Assert.Contains("Button #unlockTechs \"Toggle All Techs True\"", menu);
         Assert.Contains("Button #debugHud \"Debug HUD: ON\"", menu);
@@ -69,7 +60,7 @@ public class HudTests
         Assert.Contains("\"debugHudPanelOpen\": true", settings);
         Assert.Contains("\"vsyncEnabled\": false", settings);
 
-        var escape = shown(run.output, 2);
+        var escape = run.shown(2);
         Assert.DoesNotContain(".menu .debug", escape);
         Assert.DoesNotContain("#top-left", escape);
         Assert.DoesNotContain("#mode-label", escape);
@@ -83,10 +74,10 @@ public class HudTests
         var run = PlayerProcess.run(PlayerProcess.newHome(),
             "click New Game\nwait 5\nkey Escape\nwait 2\nclick save\nwait 3\nkey Escape\nwait 2\nkey F1\nwait 2\nshow\nclick 1\nwait 90\nshow\nquit\n");
 
-        Assert.Matches("Label #cutsceneheading .heading \"Cutscene From Save\"\n +VisualElement #save0001.bin .replay-item\n +Label \"save0001.bin\"\n +Button \"0\"", shown(run.output, 0));
+        Assert.Matches("Label #cutsceneheading .heading \"Cutscene From Save\"\n +VisualElement #save0001.bin .replay-item\n +Label \"save0001.bin\"\n +Button \"0\"", run.shown(0));
         var after = run.output.Substring(run.output.IndexOf("> click 1"));
         Assert.Matches("Setting Camera\n(.*\n)*Loading save file .*save0001.bin\n(.*\n)*Camera path complete after [\\d.]+s - recording would end here \\(recording off, cutscene finished\\)", after);
-        Assert.DoesNotContain("#top-left", shown(run.output, 1));
+        Assert.DoesNotContain("#top-left", run.shown(1));
         Assert.Equal("", run.errors);
     }
 

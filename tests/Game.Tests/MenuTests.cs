@@ -12,15 +12,6 @@ public class MenuTests : IDisposable
 
     public void Dispose() => Environment.SetEnvironmentVariable("HOME", oldHome);
 
-    // The n-th printed UI tree of a run (0 is the first `show`).
-    static string shown(PlayerRun run, int n)
-    {
-        var parts = run.output.Split("> show\n");
-        string tree = parts[n + 1];
-        int next = tree.IndexOf("\n> ");
-        return next < 0 ? tree : tree.Substring(0, next);
-    }
-
     static string focused(string tree) => tree.Split('\n').Single(l => l.EndsWith("[focused]")).Trim();
 
     static string sceneLine(PlayerRun run, int n) => Regex.Matches(run.output, "^scene .*$", RegexOptions.Multiline)[n].Value;
@@ -33,9 +24,9 @@ public class MenuTests : IDisposable
             "click .menu-social-icon-btn--reddit\nclick .menu-social-icon-btn--discord\nclick Wishlist on Steam\n" +
             "click Quit\nshow\n");
 
-        Assert.Equal("Button \"Quit\" [focused]", focused(shown(run, 0)));
-        Assert.Equal("Button \"Join Game\" [focused]", focused(shown(run, 1)));
-        Assert.Contains("Label .menu-version-label \"v" + Application.version + "\"", shown(run, 0));
+        Assert.Equal("Button \"Quit\" [focused]", focused(run.shown(0)));
+        Assert.Equal("Button \"Join Game\" [focused]", focused(run.shown(1)));
+        Assert.Contains("Label .menu-version-label \"v" + Application.version + "\"", run.shown(0));
         Assert.Contains("OpenURL: https://reddit.com/r/example_community", run.output);
         Assert.Contains("OpenURL: https://discord.gg/EXAMPLE_INVITE", run.output);
         Assert.Contains("OpenURL: https://store.steampowered.com/app/STEAM_APP_ID/", run.output);
@@ -53,7 +44,7 @@ public class MenuTests : IDisposable
         Assert.StartsWith("scene LoadingScene: ", sceneLine(run, 1));
         Assert.Contains("DecontamHab(Clone), SpawnArea(Clone), TutorialRooms(Clone)", sceneLine(run, 1));
         Assert.DoesNotContain("MainMenuRoom", sceneLine(run, 1));
-        var tree = shown(run, 0);
+        var tree = run.shown(0);
         Assert.Contains("ToolbarElement #mode-toolbar", tree);
         Assert.Contains("QuestLogElement", tree);
         Assert.DoesNotContain("New Game", tree);
@@ -68,7 +59,7 @@ public class MenuTests : IDisposable
         var scene = sceneLine(run, 1);
         Assert.StartsWith("scene AnimationTestScene: ", scene);
         Assert.DoesNotContain("(Clone)", scene);
-        Assert.Contains("ToolbarElement #mode-toolbar", shown(run, 0));
+        Assert.Contains("ToolbarElement #mode-toolbar", run.shown(0));
         Assert.Equal("", run.errors);
     }
 
@@ -78,18 +69,18 @@ public class MenuTests : IDisposable
         var run = PlayerProcess.run(PlayerProcess.newHome(),
             "click Credits\nshow\nclick Back\nshow\nclick Settings\nkey Escape\nwait 1\nshow\nquit\n");
 
-        var open = shown(run, 0);
+        var open = run.shown(0);
         Assert.Contains("Button .menu-button--active \"Back\"", open);
         Assert.Contains("Button #newGame \"New Game\" [disabled]", open);
         Assert.Contains("Button \"Settings\" [disabled]", open);
         Assert.Contains("CreditsPanel .menu-view-panel .menu-view-panel--credits .visible", open);
-        foreach (var closed in new[] { shown(run, 1), shown(run, 2) })
+        foreach (var closed in new[] { run.shown(1), run.shown(2) })
         {
             Assert.DoesNotContain("Back", closed);
             Assert.DoesNotContain("[disabled]\n", closed.Replace("Button \"Load\" [disabled]\n", ""));
             Assert.DoesNotContain(".visible", closed);
         }
-        Assert.Contains("Button \"Settings\" [focused]", shown(run, 2));
+        Assert.Contains("Button \"Settings\" [focused]", run.shown(2));
     }
 
     [Fact]
@@ -100,10 +91,10 @@ public class MenuTests : IDisposable
             "click Settings\nclick Graphics\nshow\ntype VSync false\nshow\ntype Limit Framerate true\ntype Target Framerate 0\n" +
             "type Music Volume 0.25\nclick Controls\ntype Field of View 90\nshow\nquit\n");
 
-        Assert.DoesNotContain("Limit Framerate", shown(run, 0));
-        Assert.Contains("Limit Framerate", shown(run, 1));
-        Assert.DoesNotContain("Target Framerate", shown(run, 1));
-        var changed = shown(run, 2);
+        Assert.DoesNotContain("Limit Framerate", run.shown(0));
+        Assert.Contains("Limit Framerate", run.shown(1));
+        Assert.DoesNotContain("Target Framerate", run.shown(1));
+        var changed = run.shown(2);
         Assert.Contains("Label .settings-row-label \"Target Framerate\"\n              IntegerField value=\"1\"", changed);
         Assert.Contains("Slider value=\"0.25\"", changed);
         Assert.Contains("Label .settings-row-value \"90°\"", changed);
@@ -112,7 +103,7 @@ public class MenuTests : IDisposable
         Assert.Contains("\"vsyncEnabled\": false", saved);
 
         var next = PlayerProcess.run(home, "show\nquit\n");
-        var tree = shown(next, 0);
+        var tree = next.shown(0);
         Assert.Contains("Label .settings-row-label \"Music Volume\"\n              Slider value=\"0.25\"", tree);
         Assert.Contains("Label .settings-row-label \"Limit Framerate\"\n              Toggle value=\"true\"", tree);
         Assert.Contains("Label .settings-row-label \"Field of View\"\n              Slider value=\"90\"", tree);
@@ -127,11 +118,11 @@ public class MenuTests : IDisposable
             "click Join Game\nshow\ntype Direct Connect  \nclick Join\ntype Enable Steam false\nshow\n" +
             "type Direct Connect 127.0.0.1\nclick Join\nwait 3\nquit\n");
 
-        var open = shown(run, 0);
+        var open = run.shown(0);
         Assert.Contains("Label .join-steam-status .join-steam-status--unavailable \"Steam unavailable\"", open);
         Assert.Contains("TextField value=\"localhost\"", open);
         Assert.Contains("Label .load-game-empty \"Steam not available.\"", open);
-        var after = shown(run, 1);
+        var after = run.shown(1);
         Assert.Contains("Label .join-error-label \"Please enter an address.\"", after);
         Assert.Contains("Label .join-restart-notice .join-restart-notice--visible", after);
         Assert.Contains("Label .join-steam-status .join-steam-status--disabled \"Steam disabled\"", after);
@@ -144,7 +135,7 @@ public class MenuTests : IDisposable
     {
         var run = PlayerProcess.run(PlayerProcess.newHome(), "click Credits\nwait 10\ntype SEARCH developer\nshow\nquit\n");
 
-        var tree = shown(run, 0);
+        var tree = run.shown(0);
         foreach (var text in new[] { "\"Piperspace\"", "\"DEVELOPMENT\"", "\"Alex Example\"", "\"Sam Sample\"", "\"ART\"", "\"Jordan Placeholder\"",
                                      "\"SPECIAL THANKS\"", "\"SPONSORS & SUPPORTERS\"", "\"Galactic Industries\"" })
             Assert.Contains(text, tree);
@@ -161,20 +152,20 @@ public class MenuTests : IDisposable
             "click Back\nclick Begin Hosting\nwait 3\nshow\nclick End Hosting\nwait 3\nkey Escape\nwait 1\nlook 45 0\nwait 2\nshow\n" +
             "key Escape\nwait 1\nclick Quit to Desktop\nshow\n");
 
-        var open = shown(run, 0);
+        var open = run.shown(0);
         Assert.Contains("Label .compass-dir \"F\"", open);
         Assert.Contains("Label #status-value .status-single \"Singleplayer\"", open);
         Assert.Contains("Button #host \"Begin Hosting\"", open);
         Assert.DoesNotContain("End Hosting", open);
-        Assert.Contains("SettingsPanel .menu-view-panel .menu-view-panel--settings .visible", shown(run, 1));
-        Assert.Contains("VisualElement .escape-menu-content .has-panel", shown(run, 1));
-        Assert.Contains("LoadGamePanel .menu-view-panel .menu-view-panel--load-game .visible", shown(run, 2));
-        Assert.Contains("Label .load-game-empty \"No save files found.\"", shown(run, 2));
-        var hosting = shown(run, 3);
+        Assert.Contains("SettingsPanel .menu-view-panel .menu-view-panel--settings .visible", run.shown(1));
+        Assert.Contains("VisualElement .escape-menu-content .has-panel", run.shown(1));
+        Assert.Contains("LoadGamePanel .menu-view-panel .menu-view-panel--load-game .visible", run.shown(2));
+        Assert.Contains("Label .load-game-empty \"No save files found.\"", run.shown(2));
+        var hosting = run.shown(3);
         Assert.Contains("Label #status-value .status-hosting \"Hosting server\"", hosting);
         Assert.Contains("Button #stophosting \"End Hosting\"", hosting);
         Assert.DoesNotContain("Begin Hosting", hosting);
-        var closed = shown(run, 4);
+        var closed = run.shown(4);
         Assert.DoesNotContain("escape-menu", closed);
         Assert.DoesNotContain("Label .compass-dir \"F\"", closed);
         Assert.Equal(5, run.output.Split("> show\n").Length - 1);
@@ -191,10 +182,10 @@ public class MenuTests : IDisposable
                      sceneLine(run, 3).Replace("RespawnTransform, ", "").Replace("PiperMain, ", ""));
         Assert.Equal(sceneLine(run, 0).Replace("RespawnTransform, ", "").Replace("PiperMain, ", ""),
                      sceneLine(run, 2).Replace("RespawnTransform, ", "").Replace("PiperMain, ", ""));
-        Assert.Contains("Button #newGame \"New Game\"", shown(run, 0));
-        Assert.DoesNotContain("mode-toolbar", shown(run, 0));
-        Assert.Single(Regex.Matches(shown(run, 1), "mode-toolbar"));
-        Assert.Single(Regex.Matches(shown(run, 1), "QuestLogElement"));
+        Assert.Contains("Button #newGame \"New Game\"", run.shown(0));
+        Assert.DoesNotContain("mode-toolbar", run.shown(0));
+        Assert.Single(Regex.Matches(run.shown(1), "mode-toolbar"));
+        Assert.Single(Regex.Matches(run.shown(1), "QuestLogElement"));
         Assert.Equal("", run.errors);
     }
 

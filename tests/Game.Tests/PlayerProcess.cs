@@ -10,6 +10,15 @@ public class PlayerRun
     public string output;
     public string errors;
     public int exitCode;
+
+    // The n-th printed UI tree of a run (0 is the first `show`).
+    public string shown(int n)
+    {
+        var parts = output.Split("> show\n");
+        string tree = parts[n + 1];
+        int next = tree.IndexOf("\n> ");
+        return next < 0 ? tree : tree.Substring(0, next);
+    }
 }
 
 /// <summary>
