@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-public class InteractionTests
+public class InteractionTests : System.IDisposable
 {
     // ---- through the Player, in a new game ----
 
@@ -269,5 +269,170 @@ public class InteractionTests
         Object.Destroy(floor);
         Object.Destroy(crate);
         EngineHost.RunFrame();
+    }
+
+    // ---- the whole game in process (SceneBuilder's scene, New Game), where a test sets what a new game can't reach ----
+
+    bool inGame;
+
+    static void clearScene()
+    {
+        foreach (var old in Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            if (old && old.transform.parent == null)
+                Object.DestroyImmediate(old);
+    }
+
+    public void Dispose()
+    {
+        if (!inGame)
+            return;
+        clearScene();
+        EngineHost.sceneBuilder = null;
+    }
+
+    World game()
+    {
+        inGame = true;
+        clearScene();
+        PiperMain.p = null;
+        System.Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
+        EngineHost.resourcesPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
+        EngineHost.sceneBuilder = SceneBuilder.build;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
+        frames(2);
+        UnityEngine.UIElements.UIDevice.Click(UnityEngine.UIElements.UIDevice.FindClickable("New Game"));
+        frames(5);
+        return PiperMain.p.game.world;
+    }
+
+    static void frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            EngineHost.RunFrame();
+    }
+
+    static void press(KeyCode key)
+    {
+        EngineHost.SetKey(key, true);
+        EngineHost.RunFrame();
+        EngineHost.SetKey(key, false);
+        frames(2);
+    }
+
+    // turns the player's view to look at a point
+    static void aim(Vector3 at)
+    {
+        var camera = PiperMain.p.game.playerObject.characterCamera.transform;
+        var d = at - camera.position;
+        var look = Quaternion.LookRotation(at - camera.position).eulerAngles;
+        EngineHost.mouseDelta = new Vector2(Mathf.DeltaAngle(camera.eulerAngles.y, look.y) * 0.5f, Mathf.DeltaAngle(look.x, camera.eulerAngles.x) * 0.5f);
+        frames(2);
+    }
+
+    static PropBehaviour[] props(PropPrototypeId id) =>
+        Object.FindObjectsByType<PropBehaviour>(FindObjectsSortMode.None).Where(p => p.PropPrototypeId == id).ToArray();
+
+    static int count(World world, PropPrototypeId id) => props(id).Length;
+
+    static PropBehaviour place(PropPrototypeId id, Vector3 at, float yaw = 0)
+    {
+        var before = props(id);
+        PiperMain.p.game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = (Vec3f)at, eulerRotation = (Vec3f)new Vector3(0, yaw, 0) });
+        frames(3);
+        return Assert.Single(props(id).Except(before));
+    }
+
+    // research is rebuilt each tick from the research nodes: a node far off, switched on by the debug cheat, unlocks it
+    static unsafe void unlock(World world, ResearchId id)
+    {
+        var node = place(PropPrototypeId.ResearchNode, new Vector3(-40, 0, -40));
+        world.get(node.propHandle)->data.researchNode.researchId = id;
+        world.data.goalData.debugTechCheat = true;
+        frames(2);
+    }
+
+    [Fact]
+    public void lampsArePlacedForALightUnitAndComeOffWithTheRightButton()
+    {
+        var world = game();
+        unlock(world, ResearchId.LightMakerUnlock);
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.LightUnit, 1);
+        press(KeyCode.Alpha7);
+        aim(new Vector3(0, 0, 3));
+        press(KeyCode.Mouse0);
+        Assert.Equal(1, count(world, PropPrototypeId.PlaceableLamp));
+        Assert.Equal(0, world.data.inventory.getCount(InventoryItemPrototypeId.LightUnit));
+        press(KeyCode.Mouse0);
+        Assert.Equal(1, count(world, PropPrototypeId.PlaceableLamp));
+
+        press(KeyCode.Mouse1);
+        Assert.Equal(0, count(world, PropPrototypeId.PlaceableLamp));
+    }
+
+    static string leftPrompt() => prompts("> show\n" + UnityEngine.UIElements.UIDevice.Show())[0].left;
+
+    [Fact]
+    public void theDisintegratorRecyclesWhatItIsAimedAt()
+    {
+        var world = game();
+        unlock(world, ResearchId.DisintegrationToolUnlock);
+        place(PropPrototypeId.PlaceableLamp, new Vector3(0, 0, 3));
+        press(KeyCode.Alpha8);
+        aim(new Vector3(0, 0.2f, 3));
+        Assert.Equal("Recycle", leftPrompt());
+
+        press(KeyCode.Mouse0);
+        Assert.Equal(0, count(world, PropPrototypeId.PlaceableLamp));
+        Assert.Equal("", leftPrompt());
+    }
+
+    [Fact]
+    public void theDistancePlacerKeepsOverclockersNearASubstrateMakerApartAndRefusesWhatCantBePaid()
+    {
+        var world = game();
+        var placer = Object.FindObjectOfType<DistanceBasedOPI>();
+        placer.currentlyPlacing = PropPrototypeId.EndGoalSink;
+        Object.FindObjectOfType<InteractionModeSelector>().SkipToMode(placer);
+        aim(new Vector3(0, 0, 4));
+        Assert.Equal("Place: Can't afford", leftPrompt());
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 50);
+        frames(2);
+        Assert.Equal("Place: Too far from Substrate Maker", leftPrompt());
+
+        place(PropPrototypeId.SubstrateMaker, new Vector3(0, 0, 20));
+        Assert.Equal("Place", leftPrompt());
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, -1);
+        frames(2);
+        Assert.Equal("Place: Can't afford", leftPrompt());
+        press(KeyCode.Mouse0);
+        Assert.Equal(0, count(world, PropPrototypeId.EndGoalSink));
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 1);
+        frames(2);
+        Assert.Equal("Place", leftPrompt());
+        press(KeyCode.Mouse0);
+        Assert.Equal(1, count(world, PropPrototypeId.EndGoalSink));
+        Assert.Equal(0, world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
+
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 50);
+        aim(new Vector3(2, 0, 5));
+        Assert.Equal("Place: Too close to Overclocker", leftPrompt());
+    }
+
+    [Fact]
+    public void platformsArePlacedAtBothEndsOfASegmentAndBuiltOnFromTheLast()
+    {
+        var world = game();
+        unlock(world, ResearchId.FixFoamHarvestingUnlock);
+        press(KeyCode.Alpha9);
+        aim(new Vector3(0, 0, 3));
+        press(KeyCode.Mouse0);
+        Assert.Equal(0, count(world, PropPrototypeId.Platform));
+        aim(new Vector3(3, 0, 3));
+        press(KeyCode.Mouse0);
+        Assert.Equal(2, count(world, PropPrototypeId.Platform));
+        aim(new Vector3(3, 0, 6));
+        press(KeyCode.Mouse0);
+        Assert.Equal(3, count(world, PropPrototypeId.Platform));
+        press(KeyCode.Mouse1);
     }
 }

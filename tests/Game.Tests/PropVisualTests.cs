@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 /// <summary>
 /// The scene objects that stand for world props: spawned and pooled by PropSyncer, set up by resetVisualisation,
@@ -14,29 +13,42 @@ public unsafe class PropVisualTests : IDisposable
 {
     World world;
     PropSyncer syncer;
-    readonly ITestOutputHelper log;
+    readonly List<GameObject> made = new();
+    readonly (bool, bool, Settings, GameObject, GameObject, FirstPersonController, SystemSync) before;
 
-    public PropVisualTests(ITestOutputHelper log)
+    public PropVisualTests()
     {
-        this.log = log;
         EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
         if (PropPrototypes.instance == null)
             SystemInit.init();
         world = GameWorld.fresh();
+        var game = PiperMain.p.game;
+        before = (PiperMain.p.enabled, game.enabled, PiperMain.p.settings, game.liveListObject, game.freeListObject, game.playerObject, game.syncer);
         PiperMain.p.enabled = false;
-        PiperMain.p.game.enabled = false;
-        PiperMain.p.game.liveListObject = new GameObject("LiveList");
-        PiperMain.p.game.freeListObject = new GameObject("FreeList");
-        PiperMain.p.game.playerObject = new GameObject("Player").AddComponent<FirstPersonController>();
-        PiperMain.p.game.playerObject.enabled = false;
-        PiperMain.p.game.syncer = new SystemSync(world);
-        syncer = PiperMain.p.game.syncer.propSyncer;
+        game.enabled = false;
+        PiperMain.p.settings = new Settings { musicVolume = 0.5f };
+        game.liveListObject = make("LiveList");
+        game.freeListObject = make("FreeList");
+        game.playerObject = make("Player").AddComponent<FirstPersonController>();
+        game.playerObject.enabled = false;
+        game.syncer = new SystemSync(world);
+        syncer = game.syncer.propSyncer;
     }
 
     public void Dispose()
     {
-        foreach (var o in new GameObject[] { PiperMain.p.game.liveListObject, PiperMain.p.game.freeListObject, PiperMain.p.game.playerObject.gameObject })
+        foreach (var o in made)
             UnityEngine.Object.DestroyImmediate(o);
+        var game = PiperMain.p.game;
+        (PiperMain.p.enabled, game.enabled, PiperMain.p.settings, game.liveListObject, game.freeListObject, game.playerObject, game.syncer) = before;
+    }
+
+    GameObject make(string name, bool active = true)
+    {
+        var o = new GameObject(name);
+        o.SetActive(active);
+        made.Add(o);
+        return o;
     }
 
     Prop* prop(PropPrototypeId id, float x, float z = 0)
@@ -48,30 +60,248 @@ public unsafe class PropVisualTests : IDisposable
         return prop;
     }
 
+    PropBehaviour shown(Prop* prop) => syncer.tryGet(prop->getHandleToSelf());
+
+    static bool active(PropBehaviour behaviour, string child) => behaviour.transform.Find(child).gameObject.activeSelf;
+
+    bool inFrame;
+
     void frames(int n)
     {
         for (int i = 0; i < n; i++)
         {
             world.update();
             syncer.sync(false);
+            inFrame = true;
             EngineHost.RunFrame();
+            inFrame = false;
         }
     }
 
+    static float motion(PropBehaviour door) => door.transform.Find("Door").GetComponent<Animator>().GetFloat("motion");
+
     [Fact]
-    public void scratchEveryPrototype()
+    public void everyPrototypeSpawnsFromItsPrefabWithoutErrors()
     {
-        var errors = new List<string>();
-        string current = "";
-        Application.logMessageReceived += (c, s, t) => { if (t != LogType.Log) { var k = c + " @ " + (s ?? "").Split('\n')[0]; if (!errors.Any(e => e.EndsWith(k))) errors.Add(current + " " + k); } };
-        float x = 0;
-        foreach (var proto in PropPrototypes.instance.prototypes.Where(p => p != null))
+        var logged = new List<(string text, string trace, bool inFrame)>();
+        Application.LogCallback record = (text, trace, type) => { if (type != LogType.Log) logged.Add((text, trace + Environment.StackTrace, inFrame)); };
+        Application.logMessageReceived += record;
+        var ids = PropPrototypes.instance.prototypes.Where(p => p != null).Select(p => p.id).ToList();
+        try
         {
-            var id = proto.id; current = id.ToString(); try { prop(id, x += 3); frames(1); }
-            catch (Exception e) { errors.Add(id + ": " + e.GetType().Name + " " + e.Message + "\n" + e.StackTrace.Split('\n')[0]); }
+            for (int i = 0; i < ids.Count; i++)
+                prop(ids[i], i % 10 * 4, i / 10 * 4);
+            frames(5);
         }
-        frames(5);
-        File.WriteAllLines("/tmp/h9/errs.txt", errors.Distinct());
-        Assert.Empty(errors);
+        finally { Application.logMessageReceived -= record; }
+
+        // what the engine's frame logs counts only when it comes from a component of these props
+        var ours = PiperMain.p.game.liveListObject.GetComponentsInChildren<MonoBehaviour>(true)
+            .SelectMany(c => { var t = new List<string>(); for (var b = c.GetType(); b != typeof(MonoBehaviour); b = b.BaseType) t.Add(b.FullName); return t; })
+            .Distinct().ToList();
+        Assert.Empty(logged.Where(e => !e.inFrame || ours.Any(t => e.trace.Contains(" " + t + "."))).Select(e => e.text));
+        Assert.Equal(ids.Count, syncer.liveObjects.Count);
+    }
+
+    [Fact]
+    public void aPropShowsAsItsPrefabWhereItStandsWithPartsDoorsAndOutputsAsTheWorldHasThem()
+    {
+        var locker = prop(PropPrototypeId.CollectableLocker, 1);
+        locker->eulerRotation = new Vec3f(0, 90, 0);
+        locker->data.multiPart.setCollected(1, true);
+        locker->data.multiPart.setCollected(3, true);
+        var panel = prop(PropPrototypeId.HabPanel1, 4);
+        panel->data.multiPart.setCollected(1, true);
+        var open = prop(PropPrototypeId.DoorMaint, 8);
+        open->data.door.doorOpen = true;
+        var shut = prop(PropPrototypeId.DoorMaint, 12);
+        var source = prop(PropPrototypeId.SourceSpark, 16);
+        source->setUpgraded(1, true);
+        source->data.multiPart.setCollected(0, true);
+        var pipe = prop(PropPrototypeId.BrokenPipe, 20);
+        pipe->data.junk.meshIndex = 2;
+        frames(2);
+
+        var shownLocker = shown(locker);
+        Assert.Equal("CollectableLocker(Clone)", shownLocker.name);
+        Assert.Equal(new Vector3(1, 0, 0), shownLocker.transform.position);
+        Assert.Equal(90, shownLocker.transform.eulerAngles.y, 3);
+        Assert.Equal(new[] { true, false, true, false, true }, Enumerable.Range(0, 5).Select(i => active(shownLocker, "Part" + i)));
+        Assert.False(active(shown(panel), "Part1"));
+        Assert.True(shown(panel).transform.Find("TerminalRemoved").GetComponent<MeshRenderer>().enabled);
+        Assert.Equal(1, motion(shown(open)));
+        Assert.Equal(0, motion(shown(shut)));
+        Assert.Equal(new[] { false, true, false, true }, new[] { "Node0/Out0", "Node0/Out1", "Cover0", "Cover1" }.Select(c => active(shown(source), c)));
+        Assert.Equal(new[] { false, false, true }, new[] { "Pipe0", "Pipe1", "Pipe2" }.Select(c => active(shown(pipe), c)));
+    }
+
+    [Fact]
+    public void removedPropsGoBackToThePoolAndComeBackWithTheNewPropsLook()
+    {
+        var item = prop(PropPrototypeId.CollectableGeneric, 2);
+        item->data.collectable.givenItem = InventoryItemPrototypeId.HackSpike;
+        var pad = prop(PropPrototypeId.TeleportPad, 6);
+        pad->data.telepad.group = 1;
+        frames(2);
+        var itemObject = shown(item);
+        var padObject = shown(pad);
+        Assert.True(active(itemObject, "HackSpike"));
+        Assert.Equal("Materials/TeleportGroup1", padObject.transform.Find("Pad").GetComponent<MeshRenderer>().material.name);
+
+        world.free(item->getHandleToSelf());
+        world.free(pad->getHandleToSelf());
+        frames(1);
+        Assert.False(itemObject.gameObject.activeSelf);
+        Assert.Same(PiperMain.p.game.freeListObject.transform, itemObject.transform.parent);
+        Assert.Empty(syncer.liveObjects);
+
+        var newItem = prop(PropPrototypeId.CollectableGeneric, 10, 3);
+        newItem->data.collectable.givenItem = InventoryItemPrototypeId.PowerCell;
+        var newPad = prop(PropPrototypeId.TeleportPad, 14, 3);
+        newPad->data.telepad.group = 3;
+        frames(2);
+        Assert.Same(itemObject, shown(newItem));
+        Assert.Same(padObject, shown(newPad));
+        Assert.Equal(new Vector3(10, 0, 3), itemObject.transform.position);
+        Assert.Equal(new[] { "PowerCell" }, Enumerable.Range(0, itemObject.transform.childCount)
+            .Select(i => itemObject.transform.GetChild(i).gameObject).Where(c => c.activeSelf).Select(c => c.name));
+        Assert.Equal("Materials/TeleportGroup3", padObject.transform.Find("Pad").GetComponent<MeshRenderer>().material.name);
+    }
+
+    [Fact]
+    public void aDoorOpensOverItsTweenAndAShutterScalesBeforeItsChildrenChange()
+    {
+        var door = prop(PropPrototypeId.DoorMaint, 2);
+        frames(2);
+        door->data.door.doorOpen = true;
+        frames(30);
+        Assert.InRange(motion(shown(door)), 0.4f, 0.6f);
+        frames(40);
+        Assert.Equal(1, motion(shown(door)));
+        door->data.door.doorOpen = false;
+        frames(30);
+        Assert.InRange(motion(shown(door)), 0.4f, 0.6f);
+        frames(40);
+        Assert.Equal(0, motion(shown(door)));
+
+        var shutter = make("Shutter", false);
+        var light = make("Light", false);
+        light.transform.SetParent(shutter.transform);
+        var lamp = light.AddComponent<MeshEnableIndicator>();
+        lamp.target = light.AddComponent<MeshRenderer>();
+        var scaler = shutter.AddComponent<ScaleTweenIndicator>();
+        (scaler.controlledTransform, scaler.onScale, scaler.scaleTime, scaler.ease, scaler.childIndicators) = (shutter.transform, 2, 1, DG.Tweening.Ease.Linear, new BaseIndicator[] { lamp });
+        light.SetActive(true);
+        shutter.SetActive(true);
+        scaler.Init();
+        scaler.SetState(true);
+        frames(30);
+        Assert.InRange(shutter.transform.localScale.x, 1.4f, 1.6f);
+        Assert.False(lamp.target.enabled);
+        frames(40);
+        Assert.Equal(new Vector3(2, 2, 2), shutter.transform.localScale);
+        Assert.True(lamp.target.enabled);
+    }
+
+    [Fact]
+    public void musicFollowsItsStateAndTheMusicVolume()
+    {
+        var music = new MusicManager();
+        var ambient = PiperMain.p.game.liveListObject.transform.Find("AmbientAudioSource").GetComponent<AudioSource>();
+        var track = PiperMain.p.game.liveListObject.transform.Find("MusicAudioSource").GetComponent<AudioSource>();
+        music.doUpdate();
+        Assert.Equal(0.5f, ambient.volume, 3);
+        music.SetMusicVolume(0.25f);
+        music.doUpdate();
+        Assert.Equal(0.25f, ambient.volume, 3);
+        music.SetMusicVolume(0);
+        music.doUpdate();
+        Assert.Equal(0, ambient.volume);
+
+        music.SetMusicVolume(1);
+        music.setState(MusicState.PlayFirstTrack);
+        Assert.Equal("Sound/Music/MyVeryOwnDeadShip", track.clip.name);
+        Assert.Equal(SoundEffect.decibelToLinear(-7), track.volume, 4);
+    }
+
+    [Fact]
+    public void soundEffectsPlayOnPooledSourcesWhereTheirCodeSays()
+    {
+        var sounds = new SoundEffectManager();
+        sounds.playOnce("PlacePipe", new Vector3(1, 2, 3));
+        var source = PiperMain.p.game.liveListObject.GetComponentInChildren<AudioSource>();
+        Assert.Equal("Sound/PlacePipe", source.clip.name);
+        Assert.Equal((1f, new Vector3(1, 2, 3), 1f), (source.spatialBlend, source.transform.position, source.volume));
+
+        sounds.doUpdate();
+        Assert.False(source.gameObject.activeSelf);
+        sounds.playOnce("Ping");
+        Assert.Same(source, PiperMain.p.game.liveListObject.GetComponentInChildren<AudioSource>());
+        Assert.Equal("Sound/Ping", source.clip.name);
+        Assert.Equal((0f, Vector3.zero), (source.spatialBlend, source.transform.position));
+        Assert.Equal(SoundEffect.decibelToLinear(-18), source.volume, 4);
+        Assert.Throws<KeyNotFoundException>(() => sounds.playOnce("NoSuchSound"));
+    }
+
+    [Fact]
+    public void placedComponentsWorkByThemselvesMeshIndicatorTestControllerAndDecorations()
+    {
+        var screen = make("Screen", false);
+        var light = make("Light", false);
+        var lamp = light.AddComponent<MeshEnableIndicator>();
+        lamp.target = light.AddComponent<MeshRenderer>();
+        var changer = screen.AddComponent<MeshChangeIndicator>();
+        (changer.target, changer.onMesh, changer.childIndicators) = (screen.AddComponent<MeshFilter>(), new Mesh(), new BaseIndicator[] { lamp });
+        light.SetActive(true);
+        screen.SetActive(true);
+        changer.Init();
+        changer.SetState(true);
+        Assert.Same(changer.onMesh, changer.target.mesh);
+        Assert.True(lamp.target.enabled);
+
+        var machine = make("Machine", false);
+        var animator = machine.AddComponent<Animator>();
+        machine.AddComponent<AnimationTestController>();
+        machine.SetActive(true);
+        string press(KeyCode key)
+        {
+            EngineHost.SetKey(key, true);
+            EngineHost.RunFrame();
+            EngineHost.SetKey(key, false);
+            EngineHost.RunFrame();
+            return string.Concat(new[] { "constructed", "connected", "satisfied" }.Select(p => animator.GetBool(p) ? "1" : "0")) + animator.GetFloat("constructionDirection");
+        }
+        Assert.Equal("1001", press(KeyCode.E));
+        Assert.Equal("1101", press(KeyCode.E));
+        Assert.Equal("100-1", press(KeyCode.Q));
+
+        var deck = make("Deck");
+        for (int i = 0; i < 5; i++)
+            new GameObject("Decoration" + i).transform.SetParent(deck.transform);
+        deck.AddComponent<RandomDecoration>().MakeRandomSelection();
+        Assert.Single(Enumerable.Range(0, 5), i => deck.transform.GetChild(i).gameObject.activeSelf);
+    }
+
+    [Theory]
+    [InlineData(1, 1)]
+    [InlineData(2, 3)]
+    [InlineData(8, 8)]
+    [InlineData(13, 7)]
+    public void theGeneratedMazeConnectsEveryCell(int width, int height)
+    {
+        var maze = new LevelGeneratorSystem();
+        maze.generate(width, height);
+
+        var reached = new HashSet<(int, int)> { (0, 0) };
+        var open = new Queue<(int x, int y)>(reached);
+        var steps = new[] { (Direction.Up, 0, -1), (Direction.Down, 0, 1), (Direction.Left, -1, 0), (Direction.Right, 1, 0) };
+        while (open.Count > 0)
+        {
+            var (x, y) = open.Dequeue();
+            foreach (var (d, dx, dy) in steps)
+                if (maze.getOpen(x, y, d) && reached.Add((x + dx, y + dy)))
+                    open.Enqueue((x + dx, y + dy));
+        }
+        Assert.Equal(width * height, reached.Count);
     }
 }
