@@ -435,4 +435,99 @@ public class InteractionTests : System.IDisposable
         Assert.Equal(3, count(world, PropPrototypeId.Platform));
         press(KeyCode.Mouse1);
     }
+
+    static string modeLabel() => Regex.Match(UnityEngine.UIElements.UIDevice.Show(), @"#mode-label \.hudtext ""([^""]*)""").Groups[1].Value;
+
+    [Fact]
+    public void theMoveModeCarriesAMachineTurnedByTheWheelAndDeletesItOnAHeldRightButton()
+    {
+        game();
+        place(PropPrototypeId.Refinery, new Vector3(0, 0, 3));
+        press(KeyCode.Alpha0);
+        aim(new Vector3(0, 1.5f, 3));
+        Assert.Equal("Move", leftPrompt());
+        press(KeyCode.Mouse0);
+        aim(new Vector3(2, 0, 4));
+        EngineHost.mouseScrollDelta = new Vector2(0, 1);
+        frames(1);
+        EngineHost.mouseScrollDelta = Vector2.zero;
+        Assert.Equal("Place", leftPrompt());
+        press(KeyCode.Mouse0);
+
+        var moved = Assert.Single(props(PropPrototypeId.Refinery));
+        Assert.Equal(new Vector3(2, 0, 4), moved.transform.position, new Vec3Comparer());
+        Assert.Equal(43f, moved.transform.eulerAngles.y, 2);
+
+        aim(new Vector3(2, 1.5f, 4));
+        hold(KeyCode.Mouse1, 80);
+        Assert.Single(props(PropPrototypeId.Refinery));
+        hold(KeyCode.Mouse1, 95);
+        Assert.Empty(props(PropPrototypeId.Refinery));
+    }
+
+    [Fact]
+    public unsafe void aPipeConnectsTwoPointsPayingForItsLength()
+    {
+        var world = game();
+        place(PropPrototypeId.SourceSingle, new Vector3(-2, 0, 3.5f));
+        var refinery = place(PropPrototypeId.Refinery, new Vector3(2, 0, 3.5f));
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 10);
+        press(KeyCode.Alpha3);
+        aim(new Vector3(-1, 0.5f, 3.5f));
+        Assert.Equal("Start pipe", leftPrompt());
+        press(KeyCode.Mouse0);
+        aim(new Vector3(1, 0.5f, 3.5f));
+        Assert.Equal("Connect pipe", leftPrompt());
+        press(KeyCode.Mouse0);
+
+        Assert.Equal(8, world.data.inventory.getCount(InventoryItemPrototypeId.Obtainium));
+        Assert.Single(Object.FindObjectsByType<PipeBody>(FindObjectsSortMode.None));
+        Assert.NotEqual(ConnectionPointHandle.Null, refinery.transform.Find("Node0/In0/Point").GetComponent<ConnectionPointBody>().getConnectionPoint()->connectedTo);
+    }
+
+    [Fact]
+    public void theSuperToolHandsAPointToThePipeModeAndAMachineToTheMoveMode()
+    {
+        game();
+        place(PropPrototypeId.Refinery, new Vector3(0, 0, 3));
+        aim(new Vector3(-1, 0.5f, 3));
+        Assert.Equal("Start pipe", leftPrompt());
+        press(KeyCode.Mouse0);
+        Assert.Equal("Pipe manipulation mode", modeLabel());
+        press(KeyCode.Mouse1);
+        press(KeyCode.Mouse1);
+        Assert.Equal("Super interaction mode", modeLabel());
+
+        aim(new Vector3(0, 1.5f, 3));
+        Assert.Equal("Move", leftPrompt());
+        press(KeyCode.Mouse0);
+        Assert.Equal("Move Machine mode", modeLabel());
+    }
+
+    [Fact]
+    public void pipeVisionShowsTheTooltipOfThePropItsReadbackPicks()
+    {
+        game();
+        var refinery = place(PropPrototypeId.Refinery, new Vector3(0, 0, 30));
+        press(KeyCode.V);
+        var pass = Object.FindFirstObjectByType<PipeVision>(FindObjectsInactive.Include).renderPass;
+        var target = ((UnityEngine.Rendering.RTHandle)typeof(PipeVisionRenderPass).GetField("renderBufferRTHandle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pass)).rt;
+
+        // what the shader writes: handle index, player and generation, pick type 2 (a prop) at the screen's centre
+        var pixels = new uint[target.width * target.height * 4];
+        int centre = (target.height / 2 * target.width + target.width / 2) * 4;
+        pixels[centre] = (uint)refinery.propHandle.real.v;
+        pixels[centre + 1] = refinery.propHandle.real._playerIndexAndGeneration;
+        pixels[centre + 3] = 2;
+        var bytes = new byte[pixels.Length * 4];
+        System.Buffer.BlockCopy(pixels, 0, bytes, 0, bytes.Length);
+        Assert.DoesNotContain("PropTooltip", UnityEngine.UIElements.UIDevice.Show());
+        var written = new Texture2D(target.width, target.height, TextureFormat.RGBAFloat, false);
+        written.LoadRawTextureData(bytes);
+        Graphics.CopyTexture(written, target);
+        frames(3);
+
+        Assert.Equal(refinery.propHandle, pass.lookingAtProp);
+        Assert.Contains("PropTooltip\n          VisualElement .tooltip-heading-row\n            Label #heading .hudtext-large \"Refinery\"", UnityEngine.UIElements.UIDevice.Show());
+    }
 }

@@ -18,7 +18,14 @@ public unsafe class SaveLoadTests : IDisposable
     string replays => Path.Combine(home, "Documents", "PipeGame", "Replays");
 
     public SaveLoadTests() => Environment.SetEnvironmentVariable("HOME", home);
-    public void Dispose() => Environment.SetEnvironmentVariable("HOME", oldHome);
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("HOME", oldHome);
+        if (!inScene)
+            return;
+        clearScene();
+        EngineHost.sceneBuilder = null;
+    }
 
     static PlayerData player(NetUid id, float x, float y, float z)
     {
@@ -203,6 +210,66 @@ public unsafe class SaveLoadTests : IDisposable
         invoke("SaveGame");
 
         Assert.Equal(world.save(), File.ReadAllBytes(Path.Combine(saves, "save0008.bin")));
+    }
+
+    bool inScene;
+
+    static void clearScene()
+    {
+        foreach (var old in UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            if (old && old.transform.parent == null)
+                UnityEngine.Object.DestroyImmediate(old);
+    }
+
+    static void frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            EngineHost.RunFrame();
+    }
+
+    // the last autosave 3 minutes before the play clock started: due as soon as that clock moves
+    static void threeMinutesSinceTheLastAutosave()
+    {
+        typeof(PiperGame).GetField("lastAutosaveTimeMs", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(PiperMain.p.game, -3 * 60 * 1000L);
+        System.Threading.Thread.Sleep(5);
+    }
+
+    string[] autosaves() => Directory.Exists(saves) ? Directory.GetFiles(saves).Select(Path.GetFileName).OrderBy(n => n).ToArray() : new string[0];
+
+    [Fact]
+    public void autosavesRotateThroughFiveSlotsButNotInTheMainMenuOrDuringACutscene()
+    {
+        inScene = true;
+        clearScene();
+        PiperMain.p = null;
+        EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+        EngineHost.sceneBuilder = SceneBuilder.build;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
+        frames(2);
+        threeMinutesSinceTheLastAutosave();
+        frames(3);
+        Assert.Empty(autosaves());
+
+        UnityEngine.UIElements.UIDevice.Click(UnityEngine.UIElements.UIDevice.FindClickable("New Game"));
+        frames(5);
+        PiperMain.p.game.cutsceneBuilder = new CutsceneBuilder(0.5f);
+        threeMinutesSinceTheLastAutosave();
+        frames(3);
+        Assert.Empty(autosaves());
+
+        PiperMain.p.game.cutsceneBuilder = null;
+        var expected = new List<string>();
+        for (int i = 0; i < 6; i++)
+        {
+            if (i > 0)
+                threeMinutesSinceTheLastAutosave();
+            frames(2);
+            if (i < 5)
+                expected.Add("autosave" + i + ".bin");
+            Assert.Equal(expected, autosaves());
+        }
+        var ticks = new[] { 1, 2, 3, 4, 0 }.Select(i => loaded(Path.Combine(saves, "autosave" + i + ".bin")).data.currentTick).ToArray();
+        Assert.Equal(ticks.OrderBy(t => t).Distinct(), ticks);
     }
 
     PiperGame loadingGame()

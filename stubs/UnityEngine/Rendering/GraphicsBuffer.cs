@@ -129,6 +129,8 @@ namespace UnityEngine.Rendering
         internal sealed class State
         {
             internal GraphicsBuffer buffer;
+            internal Texture texture;
+            internal int x, y;
             internal int offset;
             internal int size;
             internal int pixels;
@@ -157,7 +159,7 @@ namespace UnityEngine.Rendering
         {
             if (state == null || !state.done) throw new InvalidOperationException("Cannot access the data as it is not available");
             T[] result;
-            if (state.buffer == null)
+            if (state.bytes == null)
                 result = new T[state.pixels];
             else
                 result = MemoryMarshal.Cast<byte, T>(state.bytes).ToArray();
@@ -178,11 +180,11 @@ namespace UnityEngine.Rendering
             });
         }
 
-        // Textures have no CPU copy here: the data read back is zeroed pixels, one element of T per pixel.
+        // A texture reads back the window of the data last set on it from the CPU; without such data, zeroed pixels, one element of T per pixel.
         public static AsyncGPUReadbackRequest Request(Texture src, int mipIndex, int x, int width, int y, int height, int z, int depth, Action<AsyncGPUReadbackRequest> callback = null)
         {
             return add(new AsyncGPUReadbackRequest.State {
-                pixels = Math.Max(0, width) * Math.Max(0, height) * Math.Max(0, depth), width = width, height = height, depth = depth, callback = callback,
+                texture = src, x = x, y = y, pixels = Math.Max(0, width) * Math.Max(0, height) * Math.Max(0, depth), width = width, height = height, depth = depth, callback = callback,
             });
         }
 
@@ -232,6 +234,13 @@ namespace UnityEngine.Rendering
                 pending.Remove(s);
             }
             if (s.buffer != null) s.bytes = s.buffer.read(s.offset, s.size);
+            if (s.texture?.cpuData != null)
+            {
+                int row = s.texture.cpuData.Length / s.texture.height, pixel = row / s.texture.width;
+                s.bytes = new byte[s.pixels * pixel];
+                for (int j = 0; j < s.height; j++)
+                    Array.Copy(s.texture.cpuData, (s.y + j) * row + s.x * pixel, s.bytes, j * s.width * pixel, s.width * pixel);
+            }
             s.callback?.Invoke(new AsyncGPUReadbackRequest { state = s });
         }
     }

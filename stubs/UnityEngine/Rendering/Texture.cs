@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (Unity engine, not on this machine): textures, render textures, sprites and fonts. Pixels of a Texture2D are kept on the CPU; nothing is drawn.
+// Stand-in for UnityEngine (Unity engine, not on this machine): textures, render textures, sprites and fonts. Pixels of a Texture2D are kept on the CPU, and a copy carries them to another texture; nothing is drawn.
 using System;
 
 namespace UnityEngine
@@ -41,6 +41,7 @@ namespace UnityEngine
     {
         [SerializeField] private int m_Width;
         [SerializeField] private int m_Height;
+        internal byte[] cpuData;
 
         public Texture() { }
 
@@ -53,7 +54,6 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         private Color[] pixels;
-        private byte[] rawData;
 
         public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 
@@ -75,9 +75,14 @@ namespace UnityEngine
             pixels = (Color[])colors.Clone();
         }
 
-        public void LoadRawTextureData(byte[] data) => rawData = (byte[])data.Clone();
+        public void LoadRawTextureData(byte[] data) => cpuData = (byte[])data.Clone();
 
         public void Apply() { }
+    }
+
+    public static class Graphics
+    {
+        public static void CopyTexture(Texture src, Texture dst) => dst.cpuData = (byte[])src.cpuData?.Clone();
     }
 
     public struct RenderTextureDescriptor
