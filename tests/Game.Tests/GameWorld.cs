@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A fresh World installed as PiperMain.p.game.world, where handles resolve, without starting the engine.
+/// A fresh World installed as PiperMain.p.game.world, where handles resolve, without starting the engine; and the
+/// in-process engine's frames and scene clearing for the tests that run it.
 /// </summary>
 public static unsafe class GameWorld
 {
@@ -28,6 +29,19 @@ public static unsafe class GameWorld
     public static NodeHandle sphere(World world) => node(world,
         (ConnectionPointType.IntermediateConnection, FluidPrototypeId.None),
         (ConnectionPointType.IntermediateConnection, FluidPrototypeId.None));
+
+    public static void frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            EngineHost.RunFrame();
+    }
+
+    public static void clearScene()
+    {
+        foreach (var old in Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+            if (old && old.transform.parent == null)
+                Object.DestroyImmediate(old);
+    }
 
     public static ConnectionPoint* point(World world, NodeHandle node, int index) =>
         world.get(world.get(node)->getConnectionPoint(index));

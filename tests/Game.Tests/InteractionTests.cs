@@ -275,48 +275,37 @@ public class InteractionTests : System.IDisposable
 
     bool inGame;
 
-    static void clearScene()
-    {
-        foreach (var old in Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
-            if (old && old.transform.parent == null)
-                Object.DestroyImmediate(old);
-    }
 
     public void Dispose()
     {
         if (!inGame)
             return;
-        clearScene();
+        GameWorld.clearScene();
         EngineHost.sceneBuilder = null;
     }
 
     World game()
     {
         inGame = true;
-        clearScene();
+        GameWorld.clearScene();
         PiperMain.p = null;
         System.Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
         EngineHost.resourcesPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
         EngineHost.sceneBuilder = SceneBuilder.build;
         UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
-        frames(2);
+        GameWorld.frames(2);
         UnityEngine.UIElements.UIDevice.Click(UnityEngine.UIElements.UIDevice.FindClickable("New Game"));
-        frames(5);
+        GameWorld.frames(5);
         return PiperMain.p.game.world;
     }
 
-    static void frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            EngineHost.RunFrame();
-    }
 
     static void press(KeyCode key)
     {
         EngineHost.SetKey(key, true);
         EngineHost.RunFrame();
         EngineHost.SetKey(key, false);
-        frames(2);
+        GameWorld.frames(2);
     }
 
     // turns the player's view to look at a point
@@ -326,7 +315,7 @@ public class InteractionTests : System.IDisposable
         var d = at - camera.position;
         var look = Quaternion.LookRotation(at - camera.position).eulerAngles;
         EngineHost.mouseDelta = new Vector2(Mathf.DeltaAngle(camera.eulerAngles.y, look.y) * 0.5f, Mathf.DeltaAngle(look.x, camera.eulerAngles.x) * 0.5f);
-        frames(2);
+        GameWorld.frames(2);
     }
 
     static PropBehaviour[] props(PropPrototypeId id) =>
@@ -338,7 +327,7 @@ public class InteractionTests : System.IDisposable
     {
         var before = props(id);
         PiperMain.p.game.inputActionManager.add(new PlacePropData { propPrototypeId = id, position = (Vec3f)at, eulerRotation = (Vec3f)new Vector3(0, yaw, 0) });
-        frames(3);
+        GameWorld.frames(3);
         return Assert.Single(props(id).Except(before));
     }
 
@@ -348,7 +337,7 @@ public class InteractionTests : System.IDisposable
         var node = place(PropPrototypeId.ResearchNode, new Vector3(-40, 0, -40));
         world.get(node.propHandle)->data.researchNode.researchId = id;
         world.data.goalData.debugTechCheat = true;
-        frames(2);
+        GameWorld.frames(2);
     }
 
     [Fact]
@@ -396,18 +385,18 @@ public class InteractionTests : System.IDisposable
         aim(new Vector3(0, 0, 4));
         Assert.Equal("Place: Can't afford", leftPrompt());
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 50);
-        frames(2);
+        GameWorld.frames(2);
         Assert.Equal("Place: Too far from Substrate Maker", leftPrompt());
 
         place(PropPrototypeId.SubstrateMaker, new Vector3(0, 0, 20));
         Assert.Equal("Place", leftPrompt());
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, -1);
-        frames(2);
+        GameWorld.frames(2);
         Assert.Equal("Place: Can't afford", leftPrompt());
         press(KeyCode.Mouse0);
         Assert.Equal(0, count(world, PropPrototypeId.EndGoalSink));
         world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 1);
-        frames(2);
+        GameWorld.frames(2);
         Assert.Equal("Place", leftPrompt());
         press(KeyCode.Mouse0);
         Assert.Equal(1, count(world, PropPrototypeId.EndGoalSink));
@@ -449,7 +438,7 @@ public class InteractionTests : System.IDisposable
         press(KeyCode.Mouse0);
         aim(new Vector3(2, 0, 4));
         EngineHost.mouseScrollDelta = new Vector2(0, 1);
-        frames(1);
+        GameWorld.frames(1);
         EngineHost.mouseScrollDelta = Vector2.zero;
         Assert.Equal("Place", leftPrompt());
         press(KeyCode.Mouse0);
@@ -525,7 +514,7 @@ public class InteractionTests : System.IDisposable
         var written = new Texture2D(target.width, target.height, TextureFormat.RGBAFloat, false);
         written.LoadRawTextureData(bytes);
         Graphics.CopyTexture(written, target);
-        frames(3);
+        GameWorld.frames(3);
 
         Assert.Equal(refinery.propHandle, pass.lookingAtProp);
         Assert.Contains("PropTooltip\n          VisualElement .tooltip-heading-row\n            Label #heading .hudtext-large \"Refinery\"", UnityEngine.UIElements.UIDevice.Show());

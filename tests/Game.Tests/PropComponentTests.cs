@@ -54,11 +54,6 @@ public class PropComponentTests : IDisposable
     static GameObject[] clones(string name) =>
         UnityEngine.Object.FindObjectsOfType<GameObject>(true).Where(g => g.name == prefix + name + "(Clone)").ToArray();
 
-    static void frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            EngineHost.RunFrame();
-    }
 
     static bool sameRotation(Transform a, Transform b) => Mathf.Abs(Mathf.DeltaAngle(a.eulerAngles.y, b.eulerAngles.y)) < 0.01f;
 
@@ -161,7 +156,7 @@ public class PropComponentTests : IDisposable
             random.meshOptions = meshes;
             random.Generate();
         }
-        frames(1);
+        GameWorld.frames(1);
         Assert.All(filters, f => Assert.Null(f.GetComponent<RandomMeshOnStart>()));
         Assert.Equal(meshes, filters.Select(f => f.mesh).Distinct().OrderBy(m => m.name));
 
@@ -174,7 +169,7 @@ public class PropComponentTests : IDisposable
         spawning.prefabs = new[] { p, q };
         spawning.quantityOfEach = 3;
         spawning.Generate();
-        frames(1);
+        GameWorld.frames(1);
         Assert.All(old, o => Assert.True(o == null));
         Assert.Equal(7, spawner.transform.childCount);
         Assert.Same(kept.transform, spawner.transform.GetChild(0));
@@ -192,18 +187,18 @@ public class PropComponentTests : IDisposable
             make("l2", make("group", root.transform).transform).AddComponent<Light>() };
         lights.ForEach(l => l.enabled = false);
         root.AddComponent<LightTestHelper>();
-        frames(1);
+        GameWorld.frames(1);
         Assert.All(lights, l => Assert.True(l.enabled));
         EngineHost.SetKey(KeyCode.W, true);
-        frames(3);
+        GameWorld.frames(3);
         Assert.All(lights, l => Assert.False(l.enabled));
         lights.Add(make("late", root.transform).AddComponent<Light>());
         foreach (var expected in new[] { true, false })
         {
             EngineHost.SetKey(KeyCode.W, false);
-            frames(1);
+            GameWorld.frames(1);
             EngineHost.SetKey(KeyCode.W, true);
-            frames(1);
+            GameWorld.frames(1);
             Assert.All(lights, l => Assert.Equal(expected, l.enabled));
         }
         Assert.Empty(errors);
@@ -220,36 +215,36 @@ public class PropComponentTests : IDisposable
         test.maxParticles = 1000;
         test.interactionTime = 1;
         mesh.enabled = false;
-        frames(1);
+        GameWorld.frames(1);
         Assert.True(mesh.enabled);
         Assert.Equal(0, test.system.emission.rateOverTime.constant);
         Assert.Equal(new Color(1, 0, 0, 0.5f), test.system.main.startColor.color);
 
         EngineHost.SetKey(KeyCode.K, true);
-        frames(30);
+        GameWorld.frames(30);
         Assert.True(test.system.isPlaying);
         Assert.InRange(test.system.emission.rateOverTime.constant, 450, 500);
         var halfway = test.system.main.startColor.color;
         Assert.True(halfway.r == 1 && halfway.g > 0.9f && halfway.g < 1 && halfway.b == 0 && halfway.a == 0.5f);
         Assert.False(test.successSystem.isPlaying);
 
-        frames(35);
+        GameWorld.frames(35);
         Assert.False(test.system.isPlaying);
         Assert.True(test.successSystem.isPlaying);
         Assert.False(mesh.enabled);
         Assert.Equal(0, test.system.emission.rateOverTime.constant);
         test.successSystem.Stop();
-        frames(10);
+        GameWorld.frames(10);
         Assert.False(test.successSystem.isPlaying || test.system.isPlaying || mesh.enabled);
         EngineHost.SetKey(KeyCode.K, false);
-        frames(2);
+        GameWorld.frames(2);
         Assert.True(mesh.enabled);
 
         EngineHost.SetKey(KeyCode.K, true);
-        frames(20);
+        GameWorld.frames(20);
         Assert.True(test.system.isPlaying && test.system.emission.rateOverTime.constant > 0);
         EngineHost.SetKey(KeyCode.K, false);
-        frames(1);
+        GameWorld.frames(1);
         Assert.False(test.system.isPlaying || test.successSystem.isPlaying);
         Assert.Equal(0, test.system.emission.rateOverTime.constant);
         Assert.True(mesh.enabled);

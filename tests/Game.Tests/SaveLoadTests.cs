@@ -23,7 +23,7 @@ public unsafe class SaveLoadTests : IDisposable
         Environment.SetEnvironmentVariable("HOME", oldHome);
         if (!inScene)
             return;
-        clearScene();
+        GameWorld.clearScene();
         EngineHost.sceneBuilder = null;
     }
 
@@ -214,18 +214,7 @@ public unsafe class SaveLoadTests : IDisposable
 
     bool inScene;
 
-    static void clearScene()
-    {
-        foreach (var old in UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
-            if (old && old.transform.parent == null)
-                UnityEngine.Object.DestroyImmediate(old);
-    }
 
-    static void frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            EngineHost.RunFrame();
-    }
 
     // the last autosave 3 minutes before the play clock started: due as soon as that clock moves
     static void threeMinutesSinceTheLastAutosave()
@@ -240,21 +229,21 @@ public unsafe class SaveLoadTests : IDisposable
     public void autosavesRotateThroughFiveSlotsButNotInTheMainMenuOrDuringACutscene()
     {
         inScene = true;
-        clearScene();
+        GameWorld.clearScene();
         PiperMain.p = null;
         EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
         EngineHost.sceneBuilder = SceneBuilder.build;
         UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
-        frames(2);
+        GameWorld.frames(2);
         threeMinutesSinceTheLastAutosave();
-        frames(3);
+        GameWorld.frames(3);
         Assert.Empty(autosaves());
 
         UnityEngine.UIElements.UIDevice.Click(UnityEngine.UIElements.UIDevice.FindClickable("New Game"));
-        frames(5);
+        GameWorld.frames(5);
         PiperMain.p.game.cutsceneBuilder = new CutsceneBuilder(0.5f);
         threeMinutesSinceTheLastAutosave();
-        frames(3);
+        GameWorld.frames(3);
         Assert.Empty(autosaves());
 
         PiperMain.p.game.cutsceneBuilder = null;
@@ -263,7 +252,7 @@ public unsafe class SaveLoadTests : IDisposable
         {
             if (i > 0)
                 threeMinutesSinceTheLastAutosave();
-            frames(2);
+            GameWorld.frames(2);
             if (i < 5)
                 expected.Add("autosave" + i + ".bin");
             Assert.Equal(expected, autosaves());
