@@ -250,6 +250,177 @@ public class HudTests
         UnityEngine.Object.DestroyImmediate(target);
     }
 
+    static unsafe PropHandle built(World world, PropPrototypeId id, float x)
+    {
+        var handle = world.props.allocate(GameWorld.allocator);
+        world.get(handle)->prototypeId = id;
+        world.get(handle)->position = new Vec3f(x, 0, 10);
+        PropLogic.setupProp(world, world.get(handle), GameWorld.allocator);
+        return handle;
+    }
+
+    // a collider of its own above a prop, carrying the given part
+    static T part<T>(PropBehaviour body) where T : Component
+    {
+        var child = new GameObject(typeof(T).Name);
+        child.transform.SetParent(body.transform, false);
+        child.transform.localPosition = new Vector3(0, 8, 0);
+        child.AddComponent<BoxCollider>();
+        return child.AddComponent<T>();
+    }
+
+    // the game's way to hand a child collider's tooltip to the provider on another object
+    static void passOn(GameObject child, GameObject provider)
+    {
+        child.SetActive(false);
+        child.AddComponent<TooltipPassthrough>().target = provider;
+        child.SetActive(true);
+    }
+
+    [Fact]
+    public unsafe void eachKindOfThingAimedAtGetsItsOwnTooltipWhichFollowsTheWorld()
+    {
+        var hud = placeHud();
+        var world = PiperMain.p.game.world;
+        var player = PiperMain.p.game.playerObject;
+        var tooltips = hudRoot(hud).Q<TooltipManagerElement>();
+        world.data.currentTick = 100;
+        var refineryHandle = built(world, PropPrototypeId.Refinery, 0);
+        var fabricatorHandle = built(world, PropPrototypeId.Fabricator, 20);
+        var doorHandle = built(world, PropPrototypeId.DoorHatch, -20);
+        world.get(doorHandle)->data.door.accessLevel = ResearchId.MaintenanceAccess;
+        world.get(doorHandle)->data.door.requiredItem = InventoryItemPrototypeId.HackSpike;
+        var makerHandle = built(world, PropPrototypeId.SubstrateMaker, -40);
+        var researchHandle = built(world, PropPrototypeId.ResearchNode, 40);
+        world.get(researchHandle)->data.researchNode.researchId = ResearchId.MaintenanceAccess;
+        var syncer = new PropSyncer(world);
+        syncer.sync(true);
+
+        void aim(Collider target)
+        {
+            var centre = target is BoxCollider box ? box.center : ((SphereCollider)target).center;
+            player.characterCamera.transform.position = target.transform.TransformPoint(centre) - new Vector3(0, 0, 2);
+            player.characterCamera.transform.rotation = Quaternion.identity;
+            player.updateRaycast();
+            hudFrames(hud, 1);
+        }
+        string[] kinds() => tooltips.Children().Select(t => t.GetType().Name).ToArray();
+        string[] labels(int i) => tooltips.Children().ElementAt(i).Query<Label>().ToList().Where(displayed).Select(l => l.text).ToArray();
+
+        // a pipe: its mesh's collider passes on to the pipe body, which names the fluid of end a
+        var refinery = syncer.tryGet(refineryHandle);
+        var output = refinery.transform.Find("Node0/Out0/Point").GetComponent<ConnectionPointBody>().getConnectionPoint();
+        var input = syncer.tryGet(fabricatorHandle).transform.Find("Node0/In0/Point").GetComponent<ConnectionPointBody>().getConnectionPoint();
+        NodeLogic.connect(world, output->getHandleToSelf(), input->getHandleToSelf());
+        output->currentItemType = input->currentItemType = FluidPrototypeId.Matter;
+        var pipe = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PipePrefabRealNormal")).GetComponent<PipeBody>();
+        pipe.setup(new ConnectionPair(world, output->getHandleToSelf(), input->getHandleToSelf()), false);
+        passOn(pipe.pipeMesh.gameObject, pipe.gameObject);
+        aim(pipe.pipeMesh.GetComponent<Collider>());
+        Assert.Equal(new[] { "PipeTooltip" }, kinds());
+        Assert.Equal(new[] { "Matter Pipe", "Fluid: Matter" }, labels(0));
+        output->currentItemType = input->currentItemType = FluidPrototypeId.Flux;
+        hudFrames(hud, 1);
+        Assert.Equal(new[] { "Flux Pipe", "Fluid: Flux" }, labels(0));
+
+        // an input point with a fixed fluid: the point's own tooltip and the fluid's, with who makes it
+        var point = refinery.transform.Find("Node0/In0/Point");
+        var fluid = point.GetComponent<ConnectionPointBody>().getConnectionPoint()->staticItemType;
+        aim(point.GetComponent<Collider>());
+        Assert.Equal(new[] { "ConnectionPointTooltip", "FluidTooltip" }, kinds());
+        Assert.Equal(FluidPrototypes.instance[fluid].englishName, labels(1)[0]);
+        Assert.Equal("FLUID", labels(1)[1]);
+        Assert.Equal("Produced by:", labels(1)[2]);
+        Assert.True(labels(1).Length > 3);
+
+        // a closed door needing research and an item: its rows turn as the world grants them, and it
+        // drops its tooltips once opened and marked dirty, 20 ticks on
+        var door = syncer.tryGet(doorHandle);
+        passOn(door.transform.Find("Door").gameObject, door.gameObject);
+        aim(door.transform.Find("Door").GetComponent<Collider>());
+        Assert.Equal(new[] { "DoorTooltip", "ItemTooltip" }, kinds());
+        var access = Constants.researchDescriptions[ResearchId.MaintenanceAccess].name;
+        var spike = InventoryItemPrototypes.instance[InventoryItemPrototypeId.HackSpike].name;
+        Assert.Equal(new[] { "ACCESS DENIED", access, "LOCKED", "1x " + spike, "MISSING" }, labels(0));
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.HackSpike, 1);
+        hudFrames(hud, 1);
+        Assert.Equal(new[] { "ACCESS DENIED", access, "LOCKED", "1x " + spike, "OK" }, labels(0));
+        world.data.researchData.setUnlocked(ResearchId.MaintenanceAccess, true);
+        hudFrames(hud, 1);
+        Assert.Equal(new[] { "ACCESS GRANTED", access, "UNLOCKED", "1x " + spike, "OK" }, labels(0));
+        Assert.Contains("door-granted", tooltips.Children().First().GetClasses());
+        world.get(doorHandle)->data.door.doorOpen = true;
+        hud.MarkTooltipDirty();
+        world.data.currentTick = 120;
+        hudFrames(hud, 1);
+        Assert.Equal(new[] { "DoorTooltip", "ItemTooltip" }, kinds());
+        world.data.currentTick = 121;
+        hudFrames(hud, 1);
+        Assert.Empty(kinds());
+
+        // an upgrade slot of the substrate maker: needs, research pill and state follow the world
+        var upgrade = part<UpgradeTTP>(syncer.tryGet(makerHandle));
+        upgrade.owner = syncer.tryGet(makerHandle).gameObject;
+        aim(upgrade.GetComponent<Collider>());
+        Assert.Equal(new[] { "UpgradeTooltip" }, kinds());
+        var slot = tooltips.Q<UpgradeTooltip>();
+        Assert.Equal(new[] { "Overclocker workshop", "UPGRADE FOR SUBSTRATE MAKER" }, labels(0).Take(2));
+        Assert.Equal("0/20", slot.Q<StatusElement>("upgradeNeed").status);
+        Assert.Equal(DisplayStyle.Flex, slot.Q<Label>("upgradeResearchPill").style.display.value);
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.Obtainium, 20);
+        world.data.researchData.setUnlocked(ResearchId.MachineModification, true);
+        hudFrames(hud, 1);
+        Assert.Equal("Have 20", slot.Q<StatusElement>("upgradeNeed").status);
+        Assert.Equal(DisplayStyle.None, slot.Q<Label>("upgradeResearchPill").style.display.value);
+        Assert.Contains("upgrade-locked", slot.GetClasses());
+        world.get(makerHandle)->setUpgraded(0, true);
+        hudFrames(hud, 1);
+        Assert.Equal("Present", slot.Q<StatusElement>("upgradeNeed").status);
+        Assert.Contains("upgrade-unlocked", slot.GetClasses());
+        Assert.DoesNotContain("upgrade-locked", slot.GetClasses());
+
+        // a research node: the substrate row and the unlock state follow the world
+        var research = part<ResearchNodeTTP>(syncer.tryGet(researchHandle));
+        research.propBehaviour = syncer.tryGet(researchHandle);
+        world.data.researchData.setUnlocked(ResearchId.MaintenanceAccess, false);
+        aim(research.GetComponent<Collider>());
+        Assert.Equal(new[] { "ResearchTooltip" }, kinds());
+        var tech = tooltips.Q<ResearchTooltip>();
+        Assert.Equal(new[] { access, "RESEARCH" }, labels(0).Take(2));
+        Assert.Equal("Missing", tech.Q<StatusElement>("substrateNeed").status);
+        Assert.Contains("research-node-locked", tech.GetClasses());
+        world.get(researchHandle)->setUpgraded(0, true);
+        world.data.researchData.setUnlocked(ResearchId.MaintenanceAccess, true);
+        hudFrames(hud, 1);
+        Assert.Equal("Present", tech.Q<StatusElement>("substrateNeed").status);
+        Assert.Contains("research-node-unlocked", tech.GetClasses());
+        Assert.DoesNotContain("research-node-locked", tech.GetClasses());
+
+        // the fabricator's current recipe, from either recipe provider
+        var recipe = Constants.fabricatorRecipes[world.get(fabricatorHandle)->data.slotCrafter.recipe];
+        var made = InventoryItemPrototypes.instance[recipe.outputId].name + " x" + recipe.outputAmount;
+        var crafter = (SlotCrafterBehavior)syncer.tryGet(fabricatorHandle);
+        var recipeTip = part<CrafterRecipeTTP>(crafter);
+        recipeTip.crafter = crafter;
+        aim(recipeTip.GetComponent<Collider>());
+        Assert.Equal(new[] { "RecipeTooltip" }, kinds());
+        Assert.Equal(new[] { made, "RECIPE" }, labels(0).Take(2));
+        Assert.Contains("Craft time:", labels(0));
+        var slotTip = part<SlotCrafterRecipeTooltipProvider>(crafter);
+        slotTip.crafter = crafter;
+        slotTip.transform.localPosition = new Vector3(0, 12, 0);
+        aim(slotTip.GetComponent<Collider>());
+        Assert.Equal(new[] { "RecipeTooltip" }, kinds());
+        Assert.Equal(new[] { made, "RECIPE" }, labels(0).Take(2));
+
+        player.characterCamera.transform.position = new Vector3(0, 50, -50);
+        player.updateRaycast();
+        hudFrames(hud, 1);
+        Assert.Empty(kinds());
+        foreach (var body in new Component[] { refinery, crafter, door, syncer.tryGet(makerHandle), syncer.tryGet(researchHandle), pipe })
+            UnityEngine.Object.DestroyImmediate(body.gameObject);
+    }
+
     [Fact]
     public void theCutsceneCameraKeysCycleAndStopTheCamerasAndBTogglesPipeVision()
     {
