@@ -259,24 +259,6 @@ public class HudTests
         return handle;
     }
 
-    // a collider of its own above a prop, carrying the given part
-    static T part<T>(PropBehaviour body) where T : Component
-    {
-        var child = new GameObject(typeof(T).Name);
-        child.transform.SetParent(body.transform, false);
-        child.transform.localPosition = new Vector3(0, 8, 0);
-        child.AddComponent<BoxCollider>();
-        return child.AddComponent<T>();
-    }
-
-    // the game's way to hand a child collider's tooltip to the provider on another object
-    static void passOn(GameObject child, GameObject provider)
-    {
-        child.SetActive(false);
-        child.AddComponent<TooltipPassthrough>().target = provider;
-        child.SetActive(true);
-    }
-
     [Fact]
     public unsafe void eachKindOfThingAimedAtGetsItsOwnTooltipWhichFollowsTheWorld()
     {
@@ -315,7 +297,6 @@ public class HudTests
         output->currentItemType = input->currentItemType = FluidPrototypeId.Matter;
         var pipe = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("PipePrefabRealNormal")).GetComponent<PipeBody>();
         pipe.setup(new ConnectionPair(world, output->getHandleToSelf(), input->getHandleToSelf()), false);
-        passOn(pipe.pipeMesh.gameObject, pipe.gameObject);
         aim(pipe.pipeMesh.GetComponent<Collider>());
         Assert.Equal(new[] { "PipeTooltip" }, kinds());
         Assert.Equal(new[] { "Matter Pipe", "Fluid: Matter" }, labels(0));
@@ -336,7 +317,6 @@ public class HudTests
         // a closed door needing research and an item: its rows turn as the world grants them, and it
         // drops its tooltips once opened and marked dirty, 20 ticks on
         var door = syncer.tryGet(doorHandle);
-        passOn(door.transform.Find("Door").gameObject, door.gameObject);
         aim(door.transform.Find("Door").GetComponent<Collider>());
         Assert.Equal(new[] { "DoorTooltip", "ItemTooltip" }, kinds());
         var access = Constants.researchDescriptions[ResearchId.MaintenanceAccess].name;
@@ -359,8 +339,7 @@ public class HudTests
         Assert.Empty(kinds());
 
         // an upgrade slot of the substrate maker: needs, research pill and state follow the world
-        var upgrade = part<UpgradeTTP>(syncer.tryGet(makerHandle));
-        upgrade.owner = syncer.tryGet(makerHandle).gameObject;
+        var upgrade = syncer.tryGet(makerHandle).transform.Find("UpgradeAdder").GetComponent<UpgradeTTP>();
         aim(upgrade.GetComponent<Collider>());
         Assert.Equal(new[] { "UpgradeTooltip" }, kinds());
         var slot = tooltips.Q<UpgradeTooltip>();
@@ -380,8 +359,7 @@ public class HudTests
         Assert.DoesNotContain("upgrade-locked", slot.GetClasses());
 
         // a research node: the substrate row and the unlock state follow the world
-        var research = part<ResearchNodeTTP>(syncer.tryGet(researchHandle));
-        research.propBehaviour = syncer.tryGet(researchHandle);
+        var research = syncer.tryGet(researchHandle).GetComponentInChildren<ResearchNodeTTP>();
         world.data.researchData.setUnlocked(ResearchId.MaintenanceAccess, false);
         aim(research.GetComponent<Collider>());
         Assert.Equal(new[] { "ResearchTooltip" }, kinds());
@@ -400,15 +378,12 @@ public class HudTests
         var recipe = Constants.fabricatorRecipes[world.get(fabricatorHandle)->data.slotCrafter.recipe];
         var made = InventoryItemPrototypes.instance[recipe.outputId].name + " x" + recipe.outputAmount;
         var crafter = (SlotCrafterBehavior)syncer.tryGet(fabricatorHandle);
-        var recipeTip = part<CrafterRecipeTTP>(crafter);
-        recipeTip.crafter = crafter;
+        var recipeTip = crafter.transform.Find("Recipes/" + world.get(fabricatorHandle)->data.slotCrafter.recipe).GetComponent<CrafterRecipeTTP>();
         aim(recipeTip.GetComponent<Collider>());
         Assert.Equal(new[] { "RecipeTooltip" }, kinds());
         Assert.Equal(new[] { made, "RECIPE" }, labels(0).Take(2));
         Assert.Contains("Craft time:", labels(0));
-        var slotTip = part<SlotCrafterRecipeTooltipProvider>(crafter);
-        slotTip.crafter = crafter;
-        slotTip.transform.localPosition = new Vector3(0, 12, 0);
+        var slotTip = crafter.transform.Find("Slot0").GetComponent<SlotCrafterRecipeTooltipProvider>();
         aim(slotTip.GetComponent<Collider>());
         Assert.Equal(new[] { "RecipeTooltip" }, kinds());
         Assert.Equal(new[] { made, "RECIPE" }, labels(0).Take(2));
