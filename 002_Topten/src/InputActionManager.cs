@@ -95,7 +95,6 @@ public unsafe class InputActionManager
                     prop = action.u.removePropWithCraftCostRefund.prop.tryGet(world);
                     if (prop == null) break;
                     placementCost(prop->prototypeId, out var refundItem, out var refund);
-                    if (refund <= 0) break;
                     removeProp(world, prop);
                     world.data.inventory.adjustCount(refundItem, refund);
                     break;

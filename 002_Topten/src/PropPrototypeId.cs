@@ -85,4 +85,9 @@ public enum PropPrototypeId : byte
     SecretCompartment,
     DoubleSlideLocker,
     PumpCapBox,
+    PROP_CHAIR,
+    PROP_POT,
+    PROP_TREE,
+    PROP_ROCK,
+    PROP_ROCK_STAIRS,
 }

@@ -323,7 +323,12 @@ public class PropPrototypes
                 .build(),
             new Builder(PropPrototypeId.PumpCapBox)
                 .name("Pump Cap Box")
-                .build()
+                .build(),
+            new Builder(PropPrototypeId.PROP_CHAIR).name("Chair").build(),
+            new Builder(PropPrototypeId.PROP_POT).name("Pot").build(),
+            new Builder(PropPrototypeId.PROP_TREE).name("Tree").build(),
+            new Builder(PropPrototypeId.PROP_ROCK).name("Rock").build(),
+            new Builder(PropPrototypeId.PROP_ROCK_STAIRS).name("Rock Stairs").build()
         };
 
         // The table is sized by the largest enum value rather than by the entry count, so the

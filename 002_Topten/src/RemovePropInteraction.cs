@@ -26,6 +26,11 @@ public class RemovePropInteraction : InteractionMode
     public RemovePropInteraction()
     {
         allowedPropIds = new (){
+            PropPrototypeId.PROP_CHAIR,
+            PropPrototypeId.PROP_POT,
+            PropPrototypeId.PROP_TREE,
+            PropPrototypeId.PROP_ROCK,
+            PropPrototypeId.PROP_ROCK_STAIRS,
         };
         _holdTimer = 0f;
         _holdTarget = null;

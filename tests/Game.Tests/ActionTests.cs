@@ -375,7 +375,6 @@ public unsafe class ActionTests
     [Fact]
     public void aPropIsPlacedForItsCostAndRemovedForItsRefund()
     {
-        var door = id(prop(PropPrototypeId.DoorHatch, 5));
         give(InventoryItemPrototypeId.Obtainium, 60);
         int nodes = allocated(world.nodes), points = allocated(world.connectionPoints);
 
@@ -390,13 +389,11 @@ public unsafe class ActionTests
         Assert.Equal(10, count(InventoryItemPrototypeId.Obtainium));
 
         actions.add(new RemovePropWithCraftCostRefundData { prop = placed });
-        actions.add(new RemovePropWithCraftCostRefundData { prop = door });
         run();
         Assert.True(placed.tryGet(world) == null);
         Assert.Equal(60, count(InventoryItemPrototypeId.Obtainium));
         Assert.Equal(nodes, allocated(world.nodes));
         Assert.Equal(points, allocated(world.connectionPoints));
-        Assert.True(door.tryGet(world) != null);
     }
 
     [Fact]

@@ -455,6 +455,38 @@ public class InteractionTests : System.IDisposable
     }
 
     [Fact]
+    public void theRemoveModeTakesADecorationOnAFullHoldAndLeavesOtherProps()
+    {
+        game();
+        place(PropPrototypeId.PROP_CHAIR, new Vector3(0, 0, 3));
+        place(PropPrototypeId.Refinery, new Vector3(-3, 0, 3));
+        // the level's sign that hands the super tool to Remove mode
+        var sign = new GameObject("RemoveSign");
+        sign.AddComponent<BoxCollider>();
+        sign.AddComponent<RemoveModeTrigger>();
+        sign.transform.position = new Vector3(3, 0.5f, 3);
+        aim(sign.transform.position);
+        Assert.Equal("Remove", leftPrompt());
+        press(KeyCode.Mouse0);
+        Assert.Equal("Remove Mode", modeLabel());
+
+        aim(new Vector3(-3, 1.5f, 3));
+        Assert.Equal("", leftPrompt());
+        hold(KeyCode.Mouse0, 95);
+        Assert.Single(props(PropPrototypeId.Refinery));
+
+        aim(new Vector3(0, 0.5f, 3));
+        Assert.Equal("Remove Chair", leftPrompt());
+        hold(KeyCode.Mouse0, 80);
+        Assert.Single(props(PropPrototypeId.PROP_CHAIR));
+        hold(KeyCode.Mouse0, 95);
+        Assert.Empty(props(PropPrototypeId.PROP_CHAIR));
+
+        press(KeyCode.Mouse1);
+        Assert.Equal("Super interaction mode", modeLabel());
+    }
+
+    [Fact]
     public unsafe void aPipeConnectsTwoPointsPayingForItsLength()
     {
         var world = game();
