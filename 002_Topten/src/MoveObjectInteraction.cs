@@ -159,11 +159,7 @@ public class MoveObjectInteraction : InteractionMode
 
         gameHud.ChangeScrollWheelPrompt("Rotate", true, "");
         rotationAmount += Input.mouseScrollDelta.y * rotateSpeed;
-        hologramInstance.SetActive(true);
-        hologramInstance.transform.position = surface.position + surface.normal * 0.01f;
-        hologramInstance.transform.LookAt(surface.position + surface.normal);
-        hologramInstance.transform.Rotate(new Vector3(90f, 0f, 0f));
-        hologramInstance.transform.Rotate(new Vector3(0f, rotationAmount, 0f));
+        ObjectPlacerBase.ShowHologramOnSurface(hologramInstance, surface, rotationAmount);
 
         distanceVisuals.Update(surface.position, surface.normal, _settings, _movingPropBehaviour);
         bool allowed = distanceVisuals.IsPlacementAllowed(surface.position, _settings, out string reason);

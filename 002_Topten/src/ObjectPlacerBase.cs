@@ -88,12 +88,7 @@ public abstract class ObjectPlacerBase : InteractionMode
         // Scroll adds 6 degrees per notch; a delta of 2 turns the hologram 12 degrees.
         rotationAmount += Input.mouseScrollDelta.y*rotateSpeed;
 
-        hologramInstance.SetActive(true);
-        // Raised 0.01 along the normal so the hologram does not z-fight with the surface.
-        hologramInstance.transform.position = attachmentSurface.position + attachmentSurface.normal * 0.01f;
-        hologramInstance.transform.LookAt(attachmentSurface.position + attachmentSurface.normal);
-        hologramInstance.transform.Rotate(new Vector3(90f, 0f, 0f)); // no clue why model is rotated by default
-        hologramInstance.transform.Rotate(new Vector3(0f, rotationAmount, 0f));
+        ShowHologramOnSurface(hologramInstance, attachmentSurface, rotationAmount);
         hologramInstance.transform.localScale = Vector3.one;
             
         if (cameFromSuperTool) // no clue how to let go of super tools, so you can always right click to get back
@@ -122,6 +117,19 @@ public abstract class ObjectPlacerBase : InteractionMode
         }
 
         return false;
+    }
+
+    /// <summary>
+    /// Also used by the move mode for the prop it carries.
+    /// </summary>
+    public static void ShowHologramOnSurface(GameObject hologramInstance, Utils.PlacementInfo attachmentSurface, float rotationAmount)
+    {
+        hologramInstance.SetActive(true);
+        // Raised 0.01 along the normal so the hologram does not z-fight with the surface.
+        hologramInstance.transform.position = attachmentSurface.position + attachmentSurface.normal * 0.01f;
+        hologramInstance.transform.LookAt(attachmentSurface.position + attachmentSurface.normal);
+        hologramInstance.transform.Rotate(new Vector3(90f, 0f, 0f)); // no clue why model is rotated by default
+        hologramInstance.transform.Rotate(new Vector3(0f, rotationAmount, 0f));
     }
 
     protected virtual bool IsPlacementAllowed(Utils.PlacementInfo placement, out string reason)

@@ -28,17 +28,7 @@ sealed class LivePlayer : IDisposable
         File.WriteAllText(Path.Combine(home, "Documents", "PipeGame", "settings.json"),
             $"{{\"playerId\": \"{id}\", \"playerName\": \"{name}\", \"debugHudPanelOpen\": true}}");
 
-        var start = new ProcessStartInfo("dotnet")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            WorkingDirectory = home,
-        };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-        start.Environment["HOME"] = home;
-        start.Environment["PLAYER_UNPACED"] = "1";
-        process = Process.Start(start);
+        process = Process.Start(PlayerProcess.start(home));
         process.OutputDataReceived += (_, e) => { lock (printed) printed.Append(e.Data).Append('\n'); };
         process.ErrorDataReceived += (_, e) => { lock (printed) printed.Append(e.Data).Append('\n'); };
         process.BeginOutputReadLine();

@@ -33,7 +33,8 @@ public static class PlayerProcess
         return home;
     }
 
-    public static PlayerRun run(string home, string input, params string[] operation)
+    // the Player with its own HOME, unpaced, its standard streams redirected
+    public static ProcessStartInfo start(string home, params string[] operation)
     {
         var start = new ProcessStartInfo("dotnet")
         {
@@ -51,8 +52,12 @@ public static class PlayerProcess
         }
         start.Environment["HOME"] = home;
         start.Environment["PLAYER_UNPACED"] = "1";
+        return start;
+    }
 
-        using var process = Process.Start(start);
+    public static PlayerRun run(string home, string input, params string[] operation)
+    {
+        using var process = Process.Start(start(home, operation));
         Task<string> output = process.StandardOutput.ReadToEndAsync();
         Task<string> errors = process.StandardError.ReadToEndAsync();
         process.StandardInput.Write(input);
