@@ -64,6 +64,7 @@ public static class SceneBuilder
         foreach (var placer in player.GetComponents<ObjectPlacerBase>())
             placer.hologramInstance = new GameObject(placer.GetType().Name + "Hologram").AddComponent<HologramProp>().gameObject;
         player.GetComponent<RemovePropInteraction>().hologramInstance = new GameObject("RemoveHologram").AddComponent<HologramProp>().gameObject;
+        player.GetComponent<PlatformInteraction>().interactorTransform = camera.transform;
         player.GetComponent<MoveObjectInteraction>().hologramInstance = new GameObject("MoveHologram").AddComponent<HologramProp>().gameObject;
         superTool.controlledModes = new InteractionMode[] { selector.allModes[1], pipe, selector.allModes.Find(m => m is MoveObjectInteraction) };
 

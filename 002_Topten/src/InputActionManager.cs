@@ -167,6 +167,13 @@ public unsafe class InputActionManager
                 case InputActionType.PlacePipe:
                     placePipe(world, action.u.placePipe, allocatorFor(world, action));
                     break;
+                case InputActionType.PlacePlatform:
+                    placePlatform(world, action.u.placePlatform, allocatorFor(world, action));
+                    break;
+                case InputActionType.MoveProp:
+                    prop = action.u.moveProp.prop.tryGet(world);
+                    if (prop != null) moveProp(world, prop, action.u.moveProp.position, action.u.moveProp.eulerRotation);
+                    break;
                 default:
                     throw new Exception("unknown input action type " + action.type);
             }
@@ -246,6 +253,41 @@ public unsafe class InputActionManager
         for (int i = 0; i < prop->nodeCount; i++)
             NodeLogic.removeNode(world, world.get(handle)->getNode(i));
         world.free(handle);
+        world.data.dirty = true;
+    }
+
+    /// <summary>
+    /// The prop keeps its own data; pipes to it are disconnected, as when it is removed. Refused when
+    /// another prop of its type stands at exactly that position.
+    /// </summary>
+    private static void moveProp(World world, Prop* prop, Vec3f position, Vec3f eulerRotation)
+    {
+        var there = new PropNetworkIdentifier { propPrototypeId = prop->prototypeId, position = position }.tryGet(world);
+        if (there != null && there != prop) return;
+        for (int i = 0; i < prop->nodeCount; i++)
+        {
+            var node = world.get(prop->getNode(i));
+            for (int j = 0; j < node->connectionPointCount; j++)
+                NodeLogic.disconnect(world, node->getConnectionPoint(j));
+        }
+        prop->position = position;
+        prop->eulerRotation = eulerRotation;
+        world.data.dirty = true;
+    }
+
+    /// <summary>
+    /// An end that is not a platform yet gets a new one; then the end's platform follows the
+    /// start's, whose strip leads back to it.
+    /// </summary>
+    private static void placePlatform(World world, PlacePlatformData data, AllocatorContext allocator)
+    {
+        if (!data.start.isPlatform) placeProp(world, PropPrototypeId.Platform, data.start.position, default, allocator);
+        if (!data.end.isPlatform) placeProp(world, PropPrototypeId.Platform, data.end.position, default, allocator);
+        var start = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Platform, position = data.start.position }.tryGet(world);
+        var end = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Platform, position = data.end.position }.tryGet(world);
+        if (start == null || end == null) return;
+        start->data.platform.next = end->getHandleToSelf();
+        end->data.platform.previous = start->getHandleToSelf();
         world.data.dirty = true;
     }
 

@@ -25,4 +25,6 @@ public enum InputActionType
     Respawn,
     DisconnectPipe,
     PlacePipe,
+    PlacePlatform,
+    MoveProp,
 }

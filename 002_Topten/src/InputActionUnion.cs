@@ -24,4 +24,6 @@ public struct InputActionUnion
     [FieldOffset(0)] public RespawnData respawn;
     [FieldOffset(0)] public DisconnectPipeData disconnectPipe;
     [FieldOffset(0)] public PlacePipeData placePipe;
+    [FieldOffset(0)] public PlacePlatformData placePlatform;
+    [FieldOffset(0)] public MovePropData moveProp;
 }

@@ -173,10 +173,9 @@ public class MoveObjectInteraction : InteractionMode
         if (!allowed || !InputFixed.GetMouseButtonDown(0))
             return false;
 
-        PiperMain.p.game.inputActionManager.add(new DeletePropData { prop = currentlyMoving });
-        PiperMain.p.game.inputActionManager.add(new PlacePropData
+        PiperMain.p.game.inputActionManager.add(new MovePropData
         {
-            propPrototypeId = currentlyMoving.propPrototypeId,
+            prop = currentlyMoving,
             position = (Vec3f)surface.position,
             eulerRotation = (Vec3f)hologramInstance.transform.eulerAngles
         });

@@ -87,46 +87,75 @@ public class PlatformInteraction : InteractionMode
     public override unsafe bool ModeUpdate()
     {
         PlatformBehaviour targetPlatformBehaviour = getPlatformUnderCursor();
-        Prop* targetPlatform = targetPlatformBehaviour != null ? targetPlatformBehaviour.propHandle.p : null;
+        Prop* targetPlatform = null;
+        if (targetPlatformBehaviour != null)
+            targetPlatform = targetPlatformBehaviour.propHandle.p;
         Utils.PlacementInfo attachSurface = Utils.GetAttachSurfaceAtCursor(currentInteractionRange);
-        bool targetPlatformIsInvalidConnectionTarget = targetPlatform != null && startPosition.isPlatform && startPosition.platform.tryGet(PiperMain.p.game.world) == targetPlatform;
+        bool targetPlatformIsInvalidConnectionTarget = targetPlatform != null
+            && Vector3.Distance(interactorTransform.position, targetPlatform->position) > currentInteractionRange;
 
-        Vector3 finalStart = startPosition.isInvalid() ? Utils.INVALID_VECTOR3 : (Vector3)startPosition.position;
-        Vector3 finalEnd = targetPlatform != null ? (Vector3)targetPlatform->position : attachSurface.valid ? calculateOffsetPosition(attachSurface) : Utils.INVALID_VECTOR3;
-        bool segmentTooLong = !startPosition.isInvalid() && finalEnd != Utils.INVALID_VECTOR3 && Vector3.Distance(finalStart, finalEnd) > maxSegmentLength;
-        bool tryingToPlaceSecondFloatingPlatform = startPosition.isPlatform && targetPlatform == null && attachSurface.valid && Mathf.Abs(attachSurface.normal.y) < 0.5f;
+        FinalPositions positions = calculateFinalPositions(targetPlatform, attachSurface);
+        bool segmentTooLong = positions.start != Utils.INVALID_VECTOR3 && positions.end != Utils.INVALID_VECTOR3
+            && Vector3.Distance(positions.start, positions.end) > maxSegmentLength;
+        bool tryingToPlaceSecondFloatingPlatform = startPosition.isPlatform && targetPlatform == null
+            && attachSurface.valid && Mathf.Abs(attachSurface.normal.y) < 0.5f;
         updateToolLabels(targetPlatform, targetPlatformIsInvalidConnectionTarget, attachSurface, segmentTooLong, tryingToPlaceSecondFloatingPlatform);
-        updateHolograms(targetPlatformBehaviour, startPosition.isInvalid() ? finalEnd : finalStart, startPosition.isInvalid() ? Utils.INVALID_VECTOR3 : finalEnd, segmentTooLong || tryingToPlaceSecondFloatingPlatform);
 
         if (startPosition.isInvalid())
         {
+            updateHolograms(targetPlatformBehaviour, positions.end, Utils.INVALID_VECTOR3, false);
             if (targetPlatform != null && InputFixed.GetMouseButtonDown(1))
             {
                 PiperMain.p.game.inputActionManager.add(new DeletePropData { prop = new PropNetworkIdentifier(targetPlatform) });
                 return true;
             }
-            if (InputFixed.GetMouseButtonDown(0) && finalEnd != Utils.INVALID_VECTOR3 && !targetPlatformIsInvalidConnectionTarget)
+            if (InputFixed.GetMouseButtonDown(0) && positions.endIdentifier.isValid && !targetPlatformIsInvalidConnectionTarget)
             {
-                startPosition = new PlatformPointNetworkIdentifier { isValid = true, isPlatform = targetPlatform != null, platform = targetPlatform != null ? new PropNetworkIdentifier(targetPlatform) : default, position = (Vec3f)finalEnd };
+                startPosition = positions.endIdentifier;
                 return true;
             }
             return false;
         }
 
+        updateHolograms(targetPlatformBehaviour, positions.start, positions.end, segmentTooLong || tryingToPlaceSecondFloatingPlatform);
         if (InputFixed.GetMouseButtonDown(1))
         {
             startPosition = PlatformPointNetworkIdentifier.INVALID;
             return false;
         }
-        if (!InputFixed.GetMouseButtonDown(0) || finalEnd == Utils.INVALID_VECTOR3 || segmentTooLong || tryingToPlaceSecondFloatingPlatform || targetPlatformIsInvalidConnectionTarget)
+        if (!InputFixed.GetMouseButtonDown(0) || !positions.endIdentifier.isValid)
+            return false;
+        if (segmentTooLong || tryingToPlaceSecondFloatingPlatform || targetPlatformIsInvalidConnectionTarget)
             return false;
 
-        if (!startPosition.isPlatform)
-            PiperMain.p.game.inputActionManager.add(new PlacePropData { propPrototypeId = PropPrototypeId.Platform, position = startPosition.position });
-        if (targetPlatform == null)
-            PiperMain.p.game.inputActionManager.add(new PlacePropData { propPrototypeId = PropPrototypeId.Platform, position = (Vec3f)finalEnd });
-        startPosition = new PlatformPointNetworkIdentifier { isValid = true, isPlatform = true, platform = targetPlatform != null ? new PropNetworkIdentifier(targetPlatform) : new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Platform, position = (Vec3f)finalEnd }, position = (Vec3f)finalEnd };
+        PiperMain.p.game.inputActionManager.add(new PlacePlatformData { start = startPosition, end = positions.endIdentifier });
+        // The next segment starts from the platform this one ends on.
+        startPosition = positions.endIdentifier;
+        startPosition.isPlatform = true;
         return true;
+    }
+
+    /// <summary>
+    /// The start is the chosen start point; the end snaps onto a targeted platform, else sits on
+    /// the surface at the cursor. A missing point is INVALID_VECTOR3.
+    /// </summary>
+    private unsafe FinalPositions calculateFinalPositions(Prop* targetPlatform, Utils.PlacementInfo attachSurface)
+    {
+        FinalPositions positions = new FinalPositions { start = Utils.INVALID_VECTOR3, end = Utils.INVALID_VECTOR3 };
+        if (!startPosition.isInvalid())
+            positions.start = startPosition.position;
+
+        if (targetPlatform != null)
+        {
+            positions.end = targetPlatform->position;
+            positions.endIdentifier = new PlatformPointNetworkIdentifier { isValid = true, isPlatform = true, position = targetPlatform->position };
+        }
+        else if (attachSurface.valid)
+        {
+            positions.end = calculateOffsetPosition(attachSurface);
+            positions.endIdentifier = new PlatformPointNetworkIdentifier { isValid = true, position = (Vec3f)positions.end };
+        }
+        return positions;
     }
 
     /// <summary>

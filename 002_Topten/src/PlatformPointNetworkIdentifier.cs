@@ -1,11 +1,11 @@
 /// <summary>
-/// An end of a platform: on an existing platform prop, or at a position on a surface.
+/// An end of a platform segment: the position of an existing platform prop, or a position on a
+/// surface where a new one is placed.
 /// </summary>
 public struct PlatformPointNetworkIdentifier
 {
     public bool isValid;
     public bool isPlatform;
-    public PropNetworkIdentifier platform;
     public Vec3f position;
 
     public static PlatformPointNetworkIdentifier INVALID => default;

@@ -187,6 +187,28 @@ public unsafe class ActionTests
     }
 
     [Fact]
+    public void aMoveIsRefusedOntoAPropOfItsKindAndElseLeavesThePipesToIt()
+    {
+        var refinery = id(prop(PropPrototypeId.Refinery, 5));
+        prop(PropPrototypeId.Refinery, 10);
+        give(InventoryItemPrototypeId.Obtainium, 100);
+        actions.add(new PlacePipeData { from = point(refinery.tryGet(world), 0, 0), to = new Vector3(5, 0, 4) });
+        run();
+
+        actions.add(new MovePropData { prop = refinery, position = new Vec3f(10, 0, 0) });
+        run();
+        Assert.True(point(refinery.tryGet(world), 0, 0)->connectedTo != null);
+
+        actions.add(new MovePropData { prop = refinery, position = new Vec3f(20, 0, 0), eulerRotation = new Vec3f(0, 90, 0) });
+        run();
+        Assert.False(exists(PropPrototypeId.Refinery, 5));
+        var moved = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Refinery, position = new Vec3f(20, 0, 0) }.tryGet(world);
+        Assert.Equal(90, moved->eulerRotation.y);
+        Assert.True(point(moved, 0, 0)->connectedTo == null);
+        Assert.True(exists(PropPrototypeId.IntermediatePipeSphere, 5, 4));
+    }
+
+    [Fact]
     public void anUpgradeSlotIsBoughtWithItsItemAndRefundedWhenTakenOut()
     {
         var consolidator = prop(PropPrototypeId.Consolidator, 1);

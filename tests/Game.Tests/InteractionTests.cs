@@ -407,31 +407,59 @@ public class InteractionTests : System.IDisposable
         Assert.Equal("Place: Too close to Overclocker", leftPrompt());
     }
 
+    static unsafe Prop* platformAt(World world, Vector3 at) =>
+        props(PropPrototypeId.Platform).Single(p => Vector3.Distance(p.transform.position, at) < 0.2f).propHandle.p;
+
     [Fact]
-    public void platformsArePlacedAtBothEndsOfASegmentAndBuiltOnFromTheLast()
+    public unsafe void platformSegmentsLinkTheirEndsAreExtendedFromTheLastAndDeletedByAimingAtOne()
     {
         var world = game();
         unlock(world, ResearchId.FixFoamHarvestingUnlock);
         press(KeyCode.Alpha9);
         aim(new Vector3(0, 0, 3));
         press(KeyCode.Mouse0);
-        Assert.Equal(0, count(world, PropPrototypeId.Platform));
         aim(new Vector3(3, 0, 3));
         press(KeyCode.Mouse0);
-        Assert.Equal(2, count(world, PropPrototypeId.Platform));
-        aim(new Vector3(3, 0, 6));
-        press(KeyCode.Mouse0);
-        Assert.Equal(3, count(world, PropPrototypeId.Platform));
         press(KeyCode.Mouse1);
+        Prop* first = platformAt(world, new Vector3(0, 0, 3)), second = platformAt(world, new Vector3(3, 0, 3));
+        Assert.Equal(second->getHandleToSelf(), first->data.platform.next);
+        Assert.Equal(first->getHandleToSelf(), second->data.platform.previous);
+        var strips = props(PropPrototypeId.Platform).Cast<PlatformBehaviour>().OrderBy(p => p.transform.position.x).Select(p => p.strip.activeSelf);
+        Assert.Equal(new[] { false, true }, strips);
+
+        aim(new Vector3(3, 0.2f, 3));
+        Assert.Equal("LMB: extend platform", leftPrompt());
+        press(KeyCode.Mouse0);
+        aim(new Vector3(3, 0, 6));
+        Assert.Equal("LMB: place platform", leftPrompt());
+        press(KeyCode.Mouse0);
+        press(KeyCode.Mouse1);
+        Prop* third = platformAt(world, new Vector3(3, 0, 6));
+        Assert.Equal(platformAt(world, new Vector3(3, 0, 3))->getHandleToSelf(), third->data.platform.previous);
+
+        aim(new Vector3(3, 0.2f, 6));
+        press(KeyCode.Mouse1);
+        Assert.Equal(2, count(world, PropPrototypeId.Platform));
+        // its edge is within reach but the platform itself is not
+        place(PropPrototypeId.Platform, new Vector3(0, 0.1f, 15.5f));
+        aim(new Vector3(0, 0.15f, 14.5f));
+        Assert.Equal("", leftPrompt());
     }
 
     static string modeLabel() => Regex.Match(UnityEngine.UIElements.UIDevice.Show(), @"#mode-label \.hudtext ""([^""]*)""").Groups[1].Value;
 
+    static unsafe int allocatedProps(World world) =>
+        Enumerable.Range(0, world.props.slabs.size).Count(i => world.props.slabs.get(i)->slabHeader.allocated);
+
     [Fact]
-    public void theMoveModeCarriesAMachineTurnedByTheWheelAndDeletesItOnAHeldRightButton()
+    public unsafe void theMoveModeCarriesAMachineWithItsUpgradeTurnedByTheWheelAndDeletesItOnAHeldRightButton()
     {
-        game();
-        place(PropPrototypeId.Refinery, new Vector3(0, 0, 3));
+        var world = game();
+        var consolidator = place(PropPrototypeId.Consolidator, new Vector3(0, 0, 3));
+        world.data.inventory.adjustCount(InventoryItemPrototypeId.PowerCell, 1);
+        PiperMain.p.game.inputActionManager.add(new SetPropUpgradeSlotData { prop = new PropNetworkIdentifier(consolidator), index = 0, upgraded = true });
+        GameWorld.frames(2);
+        int propCount = allocatedProps(world);
         press(KeyCode.Alpha0);
         aim(new Vector3(0, 1.5f, 3));
         Assert.Equal("Move", leftPrompt());
@@ -443,15 +471,18 @@ public class InteractionTests : System.IDisposable
         Assert.Equal("Place", leftPrompt());
         press(KeyCode.Mouse0);
 
-        var moved = Assert.Single(props(PropPrototypeId.Refinery));
+        var moved = Assert.Single(props(PropPrototypeId.Consolidator));
         Assert.Equal(new Vector3(2, 0, 4), moved.transform.position, new Vec3Comparer());
         Assert.Equal(43f, moved.transform.eulerAngles.y, 2);
+        Assert.True(moved.propHandle.p->getUpgraded(0));
+        Assert.Equal(300, moved.propHandle.p->data.itemMaker.maxStored);
+        Assert.Equal(propCount, allocatedProps(world));
 
         aim(new Vector3(2, 1.5f, 4));
         hold(KeyCode.Mouse1, 80);
-        Assert.Single(props(PropPrototypeId.Refinery));
+        Assert.Single(props(PropPrototypeId.Consolidator));
         hold(KeyCode.Mouse1, 95);
-        Assert.Empty(props(PropPrototypeId.Refinery));
+        Assert.Empty(props(PropPrototypeId.Consolidator));
     }
 
     [Fact]
