@@ -95,7 +95,7 @@ public class EngineScreen : ScreenController
 	{
 		base.UpdateScreen();
 		
-		// Example: bonus 0.5 adds half of accelBonusPerUpgrade to the base value, in g.
+		// Example: bonus 0.5 is halfway from minAcceleration to maxAcceleration, in g.
 		double acceleration =
 			(Constants.maxAcceleration - Constants.minAcceleration) * this.accelBonus + Constants.minAcceleration
 		;

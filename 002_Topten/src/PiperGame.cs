@@ -158,7 +158,9 @@ public class PiperGame : MonoBehaviour
         hud = UnityEngine.Object.FindFirstObjectByType<GameHud>();
         SUtil.ReleaseAssert(hud != null, "");
         hud.Setup(mainMenuMode);
-        UnityEngine.Object.FindFirstObjectByType<LocationChangeTracker>()?.Setup();
+        var locationChangeTracker = UnityEngine.Object.FindFirstObjectByType<LocationChangeTracker>();
+        SUtil.ReleaseAssert(locationChangeTracker != null, "");
+        locationChangeTracker.Setup();
 
         debugMenu = UnityEngine.Object.FindFirstObjectByType<DebugMenu>();
         SUtil.ReleaseAssert(debugMenu != null, "");
