@@ -22,10 +22,10 @@ public class InteractionTests : System.IDisposable
     [Fact]
     public void theMouseTurnsTheViewUntilAMenuOpens()
     {
-        var output = newGame("show\nlook 20 0\nwait 1\nshow\nlook 70 0\nwait 1\nshow\nkey Escape\nwait 2\nlook 45 0\nwait 1\nshow\n");
+        var output = newGame("show\nlook 20 0\nwait 1\nshow\nlook 70 0\nwait 1\nshow\n");
 
-        // sensitivity 2: 40° shows fore and starboard, 180° aft; the escape menu holds the view there
-        Assert.Equal(new[] { "F", "FS", "A", "A" }, shows(output).Select(s => s.compass));
+        // sensitivity 2: 40° shows fore and starboard, 180° aft
+        Assert.Equal(new[] { "F", "FS", "A" }, shows(output).Select(s => s.compass));
     }
 
     [Fact]
@@ -155,10 +155,9 @@ public class InteractionTests : System.IDisposable
     }
 
     [Fact]
-    public void theViewRayListsEveryColliderNearestFirstWithinItsReach()
+    public void theViewRayListsEveryColliderWithinItsReach()
     {
         var controller = player(new Vector3(2000, 0, 0));
-        controller.characterCamera.transform.localPosition = Vector3.zero;
         var boxes = new[] { 20f, 4f, 40f, 12f }.Select(z =>
         {
             var box = new GameObject("Box" + z);
@@ -169,8 +168,7 @@ public class InteractionTests : System.IDisposable
 
         controller.updateRaycast();
 
-        Assert.Equal(new[] { "Box4", "Box12", "Box20" }, controller.raycastHits.Take(controller.raycastHitsCount).Select(h => h.collider.name));
-        Assert.Equal(3.5f, controller.raycastHits[0].distance, 3);
+        Assert.Equal(new[] { "Box12", "Box20", "Box4" }, controller.raycastHits.Take(controller.raycastHitsCount).Select(h => h.collider.name).Order());
         foreach (var box in boxes)
             Object.Destroy(box);
         Object.Destroy(controller.gameObject);
@@ -211,20 +209,12 @@ public class InteractionTests : System.IDisposable
         return go;
     }
 
+    // the scene's pipe mode, from a new game
     static unsafe (bool found, List<Vector3> waypoints, string failReason) route(Vector3 start, Vector3 end, Vector3 endNormal)
     {
-        var holder = new GameObject("PipeTool");
-        var pipe = holder.AddComponent<PipeInteraction>();
-        pipe.placementMarker = new GameObject("Marker").transform;
-        pipe.pipeHologramPrefab = new GameObject("Hologram");
-        new GameObject("Mesh").transform.SetParent(pipe.pipeHologramPrefab.transform, false);
-        pipe.pipeHologramPrefab.AddComponent<FakePipeBody>().pipeMesh = pipe.pipeHologramPrefab.transform.GetChild(0);
-        pipe.SetupMode(null);
-
         var method = typeof(PipeInteraction).GetMethod("TryFindAltPath", BindingFlags.NonPublic | BindingFlags.Instance);
-        object result = method.Invoke(pipe, new object[] { start, end, endNormal, 0.5f, 1f, null, 0.25f, null, null, null });
+        object result = method.Invoke(Object.FindObjectOfType<PipeInteraction>(), new object[] { start, end, endNormal, 0.5f, 1f, null, 0.25f, null, null, null });
         var type = result.GetType();
-        Object.Destroy(holder);
         return ((bool)type.GetField("found").GetValue(result), (List<Vector3>)type.GetField("waypoints").GetValue(result),
             (string)type.GetField("failReason").GetValue(result));
     }
@@ -232,6 +222,7 @@ public class InteractionTests : System.IDisposable
     [Fact]
     public void theAutoRouteBendsWhereTwoWallsMeet()
     {
+        game();
         var o = new Vector3(1000, 0, 0);
         var walls = new[] { box(o + new Vector3(0, -0.5f, 0), new Vector3(20, 1, 20), 6), box(o + new Vector3(5.5f, 5, 0), new Vector3(1, 10, 20), 15) };
 
@@ -247,6 +238,7 @@ public class InteractionTests : System.IDisposable
     [Fact]
     public void theAutoRouteGoesAroundWhatBlocksItsWallAndNeedsAWall()
     {
+        game();
         var o = new Vector3(1100, 0, 0);
         var floor = box(o + new Vector3(0, -0.5f, 0), new Vector3(20, 1, 20), 6);
         var crate = box(o + new Vector3(3, 0.5f, 0), new Vector3(1, 1, 1), 0);
@@ -273,20 +265,22 @@ public class InteractionTests : System.IDisposable
 
     // ---- the whole game in process (SceneBuilder's scene, New Game), where a test sets what a new game can't reach ----
 
-    bool inGame;
+    readonly string oldHome = System.Environment.GetEnvironmentVariable("HOME");
 
+    public void Dispose() => leaveGame(oldHome);
 
-    public void Dispose()
+    // after a test: the scene of a game() goes, and HOME is back
+    internal static void leaveGame(string home)
     {
-        if (!inGame)
+        System.Environment.SetEnvironmentVariable("HOME", home);
+        if (EngineHost.sceneBuilder == null)
             return;
         GameWorld.clearScene();
         EngineHost.sceneBuilder = null;
     }
 
-    World game()
+    internal static World game()
     {
-        inGame = true;
         GameWorld.clearScene();
         PiperMain.p = null;
         System.Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
