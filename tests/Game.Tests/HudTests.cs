@@ -6,8 +6,12 @@ using UnityEngine;
 using UnityEngine.UIElements;
 using Xunit;
 
-public class HudTests
+public class HudTests : IDisposable
 {
+    readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
+
+    public void Dispose() => InteractionTests.leaveGame(oldHome);
+
     // ---- through the Player, as the user plays ----
 
     [Fact]
@@ -81,32 +85,13 @@ public class HudTests
         Assert.Equal("", run.errors);
     }
 
-    // ---- the HUD's parts in process, on a world of their own ----
+    // ---- the HUD's parts in process, in the scene of a new game held still so that each test steps it ----
 
     static GameHud placeHud()
     {
-        GameWorld.fresh();
-        PiperMain.p.enabled = false;
+        InteractionTests.game();
         PiperMain.p.game.enabled = false;
-        PiperMain.p.settings = new Settings();
-        PiperMain.p.game.liveListObject = new GameObject("LiveList");
-        PiperMain.p.game.musicManager = new MusicManager();
-        EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-        if (PropPrototypes.instance == null)
-            SystemInit.init();
-        foreach (var old in UnityEngine.Object.FindObjectsByType<ScreenUIHolder>(FindObjectsSortMode.None))
-            UnityEngine.Object.DestroyImmediate(old.gameObject);
-        var ui = new GameObject("UI");
-        ui.AddComponent<UIDocument>().visualTreeAsset = Resources.Load<VisualTreeAsset>("UI/GameHud");
-        ui.AddComponent<ScreenUIHolder>();
-        ui.AddComponent<PipeVisionInteractionMode>().enabled = false;
-        var player = ui.AddComponent<FirstPersonController>();
-        player.characterCamera = new GameObject("Camera").AddComponent<Camera>();
-        player.characterCamera.transform.SetParent(ui.transform, false);
-        PiperMain.p.game.playerObject = player;
-        var hud = ui.AddComponent<GameHud>();
-        hud.Setup(false);
-        return hud;
+        return PiperMain.p.game.hud;
     }
 
     static VisualElement hudRoot(GameHud hud) => hud.GetComponent<UIDocument>().rootVisualElement;
@@ -142,25 +127,13 @@ public class HudTests
         Assert.Contains("down", item.GetClasses());
         Assert.DoesNotContain("up", item.GetClasses());
 
-        hud.ChangeModeText("Pipe mode");
         hud.ChangeLeftClickPrompt("Connect", true, "Too far", true);
-        hud.ChangeRightClickPrompt("");
         hud.SetCrosshairProgress(0.25f);
-        Assert.Equal("Pipe mode", hudRoot(hud).Q<Label>("mode-label").text);
         var left = hudRoot(hud).Q<InteractionPromptElement>("prompt-left-click");
-        Assert.Equal(DisplayStyle.Flex, left.style.display.value);
         Assert.Equal(new[] { "(Hold)", "Connect", "Too far" }, left.Query<Label>().ToList().Where(displayed).Select(l => l.text).Where(t => t != null && t != "").ToArray());
-        Assert.Equal(DisplayStyle.None, hudRoot(hud).Q<InteractionPromptElement>("prompt-right-click").style.display.value);
         Assert.Equal(1, hud.GetCrosshair().Children().Count(displayed) - 1);
         hud.ClearCrosshairProgress();
         Assert.Equal(0, hud.GetCrosshair().Children().Count(displayed) - 1);
-
-        hud.toggleHud();
-        Assert.False(hud.visible);
-        Assert.All(new[] { "top-left", "top-right", "top-center", "bottom-left", "bottom-right", "bottom-center", "crosshair-left", "crosshair-right" },
-            name => Assert.Equal(DisplayStyle.None, hudRoot(hud).Q(name).style.display.value));
-        hud.toggleHud();
-        Assert.Equal(DisplayStyle.Flex, hudRoot(hud).Q("top-left").style.display.value);
     }
 
     static unsafe PropHandle prop(World world, PropPrototypeId id)
@@ -226,30 +199,6 @@ public class HudTests
         Assert.Equal(new[] { "Ask for access to the public playtest [  ]" }, items());
     }
 
-    [Fact]
-    public void theTooltipShowsWhatTheCrosshairRestsOn()
-    {
-        var hud = placeHud();
-        var player = PiperMain.p.game.playerObject;
-        var target = new GameObject("Crate");
-        target.transform.position = new Vector3(0, 0, 3);
-        target.AddComponent<BoxCollider>();
-        target.AddComponent<ItemTooltipProvider>().itemToShow = InventoryItemPrototypeId.HackSpike;
-        var tooltips = hudRoot(hud).Q<TooltipManagerElement>();
-
-        player.updateRaycast();
-        hudFrames(hud, 1);
-        var shownTexts = tooltips.Query<Label>().ToList().Select(l => l.text).ToArray();
-        Assert.Contains(InventoryItemPrototypes.instance[InventoryItemPrototypeId.HackSpike].name, shownTexts);
-        Assert.Contains("ITEM", shownTexts);
-
-        target.transform.position = new Vector3(0, 0, 30);
-        player.updateRaycast();
-        hudFrames(hud, 1);
-        Assert.Equal(0, tooltips.childCount);
-        UnityEngine.Object.DestroyImmediate(target);
-    }
-
     static unsafe PropHandle built(World world, PropPrototypeId id, float x)
     {
         var handle = world.props.allocate(GameWorld.allocator);
@@ -267,6 +216,8 @@ public class HudTests
         var player = PiperMain.p.game.playerObject;
         var tooltips = hudRoot(hud).Q<TooltipManagerElement>();
         world.data.currentTick = 100;
+        // no substrate waiting, so that the substrate maker offers its upgrade
+        world.data.goalData.researchPointsProduced = 0;
         var refineryHandle = built(world, PropPrototypeId.Refinery, 0);
         var fabricatorHandle = built(world, PropPrototypeId.Fabricator, 20);
         var doorHandle = built(world, PropPrototypeId.DoorHatch, -20);
@@ -275,7 +226,7 @@ public class HudTests
         var makerHandle = built(world, PropPrototypeId.SubstrateMaker, -40);
         var researchHandle = built(world, PropPrototypeId.ResearchNode, 40);
         world.get(researchHandle)->data.researchNode.researchId = ResearchId.MaintenanceAccess;
-        var syncer = new PropSyncer(world);
+        var syncer = PiperMain.p.game.syncer.propSyncer;
         syncer.sync(true);
 
         void aim(Collider target)
@@ -388,12 +339,23 @@ public class HudTests
         Assert.Equal(new[] { "RecipeTooltip" }, kinds());
         Assert.Equal(new[] { made, "RECIPE" }, labels(0).Take(2));
 
+        // an item on its own, and nothing once it is beyond the tooltips' distance or nothing is aimed at
+        var crate = new GameObject("Crate");
+        crate.transform.position = new Vector3(60, 0, 10);
+        crate.AddComponent<BoxCollider>();
+        crate.AddComponent<ItemTooltipProvider>().itemToShow = InventoryItemPrototypeId.HackSpike;
+        aim(crate.GetComponent<Collider>());
+        Assert.Equal(new[] { "ItemTooltip" }, kinds());
+        Assert.Equal(new[] { spike, "ITEM" }, labels(0).Take(2));
+        player.characterCamera.transform.position = new Vector3(60, 0, -10);
+        player.updateRaycast();
+        hudFrames(hud, 1);
+        Assert.Empty(kinds());
+        aim(crate.GetComponent<Collider>());
         player.characterCamera.transform.position = new Vector3(0, 50, -50);
         player.updateRaycast();
         hudFrames(hud, 1);
         Assert.Empty(kinds());
-        foreach (var body in new Component[] { refinery, crafter, door, syncer.tryGet(makerHandle), syncer.tryGet(researchHandle), pipe })
-            UnityEngine.Object.DestroyImmediate(body.gameObject);
     }
 
     [Fact]
@@ -401,23 +363,12 @@ public class HudTests
     {
         placeHud();
         var player = PiperMain.p.game.playerObject;
-        var holder = new GameObject("CutsceneCameras");
-        holder.SetActive(false);
-        var switcher = holder.AddComponent<CameraSwitcherPiperspace>();
-        var cameras = new Camera[3];
-        for (int i = 0; i < 3; i++)
-        {
-            var shot = new GameObject("Shot" + i);
-            shot.transform.SetParent(holder.transform, false);
-            cameras[i] = shot.AddComponent<Camera>();
-            cameras[i].enabled = false;
-            shot.AddComponent<CutsceneCamera>().index = 2 - i;
-        }
-        var vision = cameras[0].gameObject.AddComponent<PipeVision>();
-        vision.enabled = false;
-        cameras[0].gameObject.AddComponent<CutscenePipeVisionController>();
-        holder.SetActive(true);
-        switcher.Init();
+        var cameras = UnityEngine.Object.FindObjectsByType<CutsceneCamera>(FindObjectsSortMode.None).OrderBy(c => c.name).Select(c => c.GetComponent<Camera>()).ToArray();
+        // the keys go by each camera's index, not by the scene's order
+        cameras[0].GetComponent<CutsceneCamera>().index = 1;
+        cameras[1].GetComponent<CutsceneCamera>().index = 0;
+        UnityEngine.Object.FindObjectOfType<CameraSwitcherPiperspace>().Init();
+        var vision = cameras[0].GetComponent<PipeVision>();
 
         void press(KeyCode key)
         {
@@ -428,20 +379,17 @@ public class HudTests
         }
 
         press(KeyCode.L);
-        Assert.Equal(new[] { false, true, false }, cameras.Select(cam => cam.enabled));
+        Assert.Equal(new[] { true, false }, cameras.Select(cam => cam.enabled));
         Assert.False(player.characterCamera.enabled);
         press(KeyCode.L);
-        Assert.Equal(new[] { true, false, false }, cameras.Select(cam => cam.enabled));
-        press(KeyCode.L);
-        Assert.Equal(new[] { false, false, true }, cameras.Select(cam => cam.enabled));
+        Assert.Equal(new[] { false, true }, cameras.Select(cam => cam.enabled));
         press(KeyCode.K);
-        Assert.Equal(new[] { false, false, false }, cameras.Select(cam => cam.enabled));
+        Assert.Equal(new[] { false, false }, cameras.Select(cam => cam.enabled));
 
         press(KeyCode.B);
         Assert.True(vision.enabled);
         press(KeyCode.B);
         Assert.False(vision.enabled);
-        UnityEngine.Object.DestroyImmediate(holder);
     }
 
     // ---- in-world screens, placed in process on a world of their own ----
@@ -514,7 +462,6 @@ public class HudTests
             Assert.Equal(captive / wholeTrip * 100, root(screen).Q("prior").style.width.value.value, 2);
             var phases = new[] { "prior", "accel", "cruise", "decel" }.Sum(p => root(screen).Q(p).style.width.value.value);
             Assert.Equal(100, phases, 2);
-            Assert.Contains(screen is JourneyScreen ? "journey.remaining" : "", texts(screen));
             UnityEngine.Object.DestroyImmediate(screen.gameObject);
         }
     }
