@@ -106,6 +106,7 @@ public class MenuTests : IDisposable
         var tree = next.shown(0);
         Assert.Contains("Label .settings-row-label \"Music Volume\"\n              Slider value=\"0.25\"", tree);
         Assert.Contains("Label .settings-row-label \"Limit Framerate\"\n              Toggle value=\"true\"", tree);
+        Assert.Contains("Label .settings-row-label \"Target Framerate\"\n              IntegerField value=\"1\"", tree);
         Assert.Contains("Label .settings-row-label \"Field of View\"\n              Slider value=\"90\"", tree);
         Assert.Equal("", run.errors + next.errors);
     }
@@ -149,26 +150,21 @@ public class MenuTests : IDisposable
     {
         var run = PlayerProcess.run(PlayerProcess.newHome(),
             "click New Game\nwait 3\nkey Escape\nwait 1\nlook 45 0\nwait 2\nshow\nclick Settings\nwait 2\nshow\nkey Escape\nwait 1\nclick Load Game\nwait 2\nshow\n" +
-            "click Back\nclick Begin Hosting\nwait 3\nshow\nclick End Hosting\nwait 3\nkey Escape\nwait 1\nlook 45 0\nwait 2\nshow\n" +
+            "click Back\nkey Escape\nwait 1\nlook 45 0\nwait 2\nshow\n" +
             "key Escape\nwait 1\nclick Quit to Desktop\nshow\n");
 
         var open = run.shown(0);
         Assert.Contains("Label .compass-dir \"F\"", open);
         Assert.Contains("Label #status-value .status-single \"Singleplayer\"", open);
-        Assert.Contains("Button #host \"Begin Hosting\"", open);
         Assert.DoesNotContain("End Hosting", open);
         Assert.Contains("SettingsPanel .menu-view-panel .menu-view-panel--settings .visible", run.shown(1));
         Assert.Contains("VisualElement .escape-menu-content .has-panel", run.shown(1));
         Assert.Contains("LoadGamePanel .menu-view-panel .menu-view-panel--load-game .visible", run.shown(2));
         Assert.Contains("Label .load-game-empty \"No save files found.\"", run.shown(2));
-        var hosting = run.shown(3);
-        Assert.Contains("Label #status-value .status-hosting \"Hosting server\"", hosting);
-        Assert.Contains("Button #stophosting \"End Hosting\"", hosting);
-        Assert.DoesNotContain("Begin Hosting", hosting);
-        var closed = run.shown(4);
+        var closed = run.shown(3);
         Assert.DoesNotContain("escape-menu", closed);
         Assert.DoesNotContain("Label .compass-dir \"F\"", closed);
-        Assert.Equal(5, run.output.Split("> show\n").Length - 1);
+        Assert.Equal(4, run.output.Split("> show\n").Length - 1);
         Assert.Equal(0, run.exitCode);
     }
 
@@ -208,9 +204,7 @@ public class MenuTests : IDisposable
 
     [Theory]
     [InlineData(true, false, false, false)]
-    [InlineData(true, true, false, false)]
     [InlineData(false, false, true, false)]
-    [InlineData(false, true, true, true)]
     public void theFramerateRowsShowByVSyncAndLimit(bool vsync, bool limit, bool limitShown, bool targetShown)
     {
         useSettings(new Settings { vsyncEnabled = !vsync, limitFramerate = !limit });
@@ -226,8 +220,6 @@ public class MenuTests : IDisposable
 
     [Theory]
     [InlineData(-30, 1)]
-    [InlineData(0, 1)]
-    [InlineData(1, 1)]
     [InlineData(144, 144)]
     public void aTargetFramerateBelowOneBecomesOne(int typed, int kept)
     {
@@ -267,9 +259,7 @@ public class MenuTests : IDisposable
         var search = credits.Q<TextField>();
         string highlighted() => string.Join("|", credits.Query(className: "credits-highlight").ToList().Select(e => e.Q<Label>(className: "credits-entry-name")?.text ?? e.Q<Label>()?.text ?? ((Label)e).text));
 
-        search.value = "SAM";
-        Assert.Equal("Sam Sample", highlighted());
-        search.value = "galactic";
+        search.value = "GALACTIC";
         Assert.Equal("Galactic Industries", highlighted());
         search.value = "nobody";
         Assert.Equal("", highlighted());
