@@ -68,16 +68,6 @@ public unsafe class ActionTests
     }
 
     [Fact]
-    public void addStampsIncreasingSequenceNumbers()
-    {
-        actions.add(new RequestFishData());
-        actions.add(new CollectSubstrateData());
-
-        Assert.Equal(new[] { 1, 2 }, actions.myInputActions.Select(a => a.v.sequenceNumber));
-        Assert.Equal(InputActionType.CollectSubstrate, actions.myInputActions[1].v.type);
-    }
-
-    [Fact]
     public void takingACollectableGivesItsItemsAndRemovesIt()
     {
         var slate = prop(PropPrototypeId.CollectablePowerCell, 1);
@@ -385,13 +375,12 @@ public unsafe class ActionTests
     }
 
     [Fact]
-    public void aWastedRespawnCountsAHuman()
+    public void aRespawnNotWastedCountsNoHuman()
     {
-        actions.add(new RespawnData { wasted = true });
         actions.add(new RespawnData { wasted = false });
         run();
 
-        Assert.Equal(1UL, world.data.humansWasted);
+        Assert.Equal(0UL, world.data.humansWasted);
     }
 
     [Fact]

@@ -43,6 +43,32 @@ public static unsafe class GameWorld
                 Object.DestroyImmediate(old);
     }
 
+    // the Player's start in process: SceneBuilder's loading scene up to the main menu
+    public static void mainMenu()
+    {
+        clearScene();
+        PiperMain.p = null;
+        EngineHost.resourcesPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
+        EngineHost.sceneBuilder = SceneBuilder.build;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
+        frames(2);
+    }
+
+    // a new game from the main menu, in the game's own PiperMain, PiperGame, scene objects and World
+    public static World newGame()
+    {
+        mainMenu();
+        UnityEngine.UIElements.UIDevice.Click(UnityEngine.UIElements.UIDevice.FindClickable("New Game"));
+        frames(5);
+        return PiperMain.p.game.world;
+    }
+
+    public static void endGame()
+    {
+        clearScene();
+        EngineHost.sceneBuilder = null;
+    }
+
     public static ConnectionPoint* point(World world, NodeHandle node, int index) =>
         world.get(world.get(node)->getConnectionPoint(index));
 }

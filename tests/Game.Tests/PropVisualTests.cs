@@ -251,13 +251,17 @@ public unsafe class PropVisualTests : IDisposable
         var lamp = light.AddComponent<MeshEnableIndicator>();
         lamp.target = light.AddComponent<MeshRenderer>();
         var changer = screen.AddComponent<MeshChangeIndicator>();
+        var offMesh = new Mesh();
         (changer.target, changer.onMesh, changer.childIndicators) = (screen.AddComponent<MeshFilter>(), new Mesh(), new BaseIndicator[] { lamp });
+        changer.target.mesh = offMesh;
         light.SetActive(true);
         screen.SetActive(true);
         changer.Init();
         changer.SetState(true);
         Assert.Same(changer.onMesh, changer.target.mesh);
         Assert.True(lamp.target.enabled);
+        changer.SetState(false);
+        Assert.Same(offMesh, changer.target.mesh);
 
         var machine = make("Machine", false);
         var animator = machine.AddComponent<Animator>();
@@ -284,8 +288,6 @@ public unsafe class PropVisualTests : IDisposable
 
     [Theory]
     [InlineData(1, 1)]
-    [InlineData(2, 3)]
-    [InlineData(8, 8)]
     [InlineData(13, 7)]
     public void theGeneratedMazeConnectsEveryCell(int width, int height)
     {

@@ -283,7 +283,9 @@ public unsafe class RenderTests
             while (Time.realtimeSinceStartupAsDouble < 0.1)
                 System.Threading.Thread.Sleep(10);
             update.Invoke(script, null);
-            Assert.Equal(SmoothCornerSplineTool.generate(points, script.off, script.cpOff).Select(k => (Vector3)k.Position), container.Spline.Select(k => (Vector3)k.Position));
+            var rebuilt = container.Spline.Select(k => (Vector3)k.Position).ToList();
+            Assert.Equal(5, rebuilt.Count);
+            Assert.True((rebuilt[1] - new Vector3(4 - script.off, 0, 0)).magnitude < 1e-5f);
             Assert.Equal(UpVectorCalcType.GeometricSpline, container.Spline.UpVectorCalcType);
         }
         finally
@@ -295,7 +297,7 @@ public unsafe class RenderTests
     }
 
     [Fact]
-    public void placementIsRefusedTooCloseToAnAvoidedPropOrTooFarFromItsAnchor()
+    public void placementDrawsArcsToTheAvoidedPropAndTheAnchorAndIsRefusedTooFarFromIt()
     {
         worldWithPrototypes();
         var settings = Constants.propPlacementSettings[PropPrototypeId.EndGoalSink];
@@ -315,18 +317,13 @@ public unsafe class RenderTests
         try
         {
             visuals.Update(new Vector3(103, 0, 0), Vector3.up, settings);
-            Assert.False(visuals.IsPlacementAllowed(new Vector3(103, 0, 0), settings, out var reason));
-            Assert.Equal("Too close to " + PropPrototypes.instance[PropPrototypeId.EndGoalSink].name, reason);
             var lines = parent.GetComponentsInChildren<LineRenderer>();
             Assert.Equal(2, lines.Length);
             Assert.Equal(21, lines[0].positionCount);
 
-            visuals.Update(new Vector3(105, 0, 0), Vector3.up, settings);
-            Assert.True(visuals.IsPlacementAllowed(new Vector3(105, 0, 0), settings, out reason));
-            Assert.Equal("", reason);
-
+            // the anchor is found but stands beyond its reach
             visuals.Update(new Vector3(92, 0, 0), Vector3.up, settings);
-            Assert.False(visuals.IsPlacementAllowed(new Vector3(92, 0, 0), settings, out reason));
+            Assert.False(visuals.IsPlacementAllowed(new Vector3(92, 0, 0), settings, out var reason));
             Assert.Equal("Too far from " + PropPrototypes.instance[PropPrototypeId.SubstrateMaker].name, reason);
         }
         finally

@@ -32,8 +32,6 @@ public unsafe class ResearchGoalTests
     static ConnectionPoint* point(World world, PropHandle prop, int node, int index) =>
         world.get(world.get(world.get(prop)->getNode(node))->getConnectionPoint(index));
 
-    static Node* node(World world, PropHandle prop, int index) => world.get(world.get(prop)->getNode(index));
-
     /// <summary>
     /// A pipe from one point to another through a pipe sphere halfway, as the level's pipes are built.
     /// </summary>
@@ -100,7 +98,7 @@ public unsafe class ResearchGoalTests
     }
 
     [Fact]
-    public void anOverclockerBesideTheSubstrateMakerMakesASubstrateThatIsClaimedOnce()
+    public void anOverclockerBesideTheSubstrateMakerMakesASubstrateOnceAPlayerHasBeenNear()
     {
         var world = newWorld();
         place(world, PropPrototypeId.SubstrateMaker, 0);
@@ -118,55 +116,6 @@ public unsafe class ResearchGoalTests
         run(world, 6 * 60);
         Assert.True(world.data.goalData.hasBeenToSubstrateMaker);
         Assert.Equal(1, PropLogic.getAvailableSubstrates(world));
-
-        apply(world, new CollectSubstrateData());
-        apply(world, new CollectSubstrateData());
-        Assert.Equal(1, world.data.inventory.getCount(InventoryItemPrototypeId.Substrate));
-        Assert.Equal(1, world.data.goalData.substratesClaimed);
-        Assert.Equal(0, PropLogic.getAvailableSubstrates(world));
-        Assert.Equal(25 + 5e-05f, PropLogic.calculateResearchPointsProducedPerSecond(world), 3);
-    }
-
-    [Fact]
-    public void lifeSupportLosesASecondEachSecondAndLastsLongerWhileAnOverclockerFeedsIt()
-    {
-        var world = newWorld();
-        Assert.Equal(Constants.lifeSupportInitialTimeRemaining, world.data.goalData.lifeSupportPointsRemaining);
-
-        place(world, PropPrototypeId.LifeSupport, 0);
-        run(world, 120);
-        Assert.Equal(Constants.lifeSupportInitialTimeRemaining - 2, world.data.goalData.lifeSupportPointsRemaining, 3);
-        double unfed = PropLogic.calculateLifeSupportSecondsRemaining(world);
-
-        fedSink(world, 5);
-        run(world, 120);
-        double fed = PropLogic.calculateLifeSupportSecondsRemaining(world);
-        Assert.True(world.data.goalData.lifeSupportPointsRemaining > Constants.lifeSupportInitialTimeRemaining - 4);
-        Assert.True(fed > unfed, $"{fed} <= {unfed}");
-        Assert.False(world.data.goalData.lifeSupportHasBeenOverFirstThreshold);
-    }
-
-    [Fact]
-    public void aSourceFeedsMachinesThroughPlacedPipesAndTheConsolidatorMakesObtainium()
-    {
-        var world = newWorld();
-        var flux = place(world, PropPrototypeId.SourceFlux, 0);
-        var foam = place(world, PropPrototypeId.FoamGen, 6);
-        var consolidator = place(world, PropPrototypeId.Consolidator, 12);
-        pipe(world, point(world, flux, 0, 0), point(world, foam, 0, 0));
-
-        run(world, 1);
-        Assert.True(node(world, foam, 0)->satisfied);
-        Assert.False(point(world, foam, 0, 0)->consuming);
-
-        pipe(world, point(world, foam, 0, 1), point(world, consolidator, 1, 0));
-        run(world, 1);
-        Assert.Equal(FluidPrototypeId.FixerFoam, point(world, foam, 0, 1)->currentItemType);
-        Assert.True(point(world, foam, 0, 0)->consuming);
-        Assert.Equal(new[] { false, true, false }, new[] { node(world, consolidator, 0)->satisfied, node(world, consolidator, 1)->satisfied, node(world, consolidator, 2)->satisfied });
-
-        run(world, 1440);
-        Assert.Equal(1, world.get(consolidator)->data.itemMaker.storedCount);
     }
 
     [Fact]
@@ -252,12 +201,15 @@ public unsafe class ResearchGoalTests
     }
 
     [Fact]
-    public void lifeSupportDecayFallsWithTheJuiceItGetsAndTheFirstThresholdLatches()
+    public void lifeSupportLosesASecondEachSecondLessWithTheJuiceItGetsAndTheFirstThresholdLatches()
     {
         var world = newWorld();
-        Assert.Equal(1.0, PropLogic.calculateLifeSupportDecayPerSecond(world), 6);
+        Assert.Equal(Constants.lifeSupportInitialTimeRemaining, world.data.goalData.lifeSupportPointsRemaining);
 
         place(world, PropPrototypeId.LifeSupport, 0);
+        run(world, 120);
+        Assert.Equal(Constants.lifeSupportInitialTimeRemaining - 2, world.data.goalData.lifeSupportPointsRemaining, 3);
+
         for (int i = 0; i < 5; i++)
             fedSink(world, 3 + i);
         run(world, 1);

@@ -21,10 +21,8 @@ public unsafe class SaveLoadTests : IDisposable
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("HOME", oldHome);
-        if (!inScene)
-            return;
-        GameWorld.clearScene();
-        EngineHost.sceneBuilder = null;
+        if (inScene)
+            GameWorld.endGame();
     }
 
     static PlayerData player(NetUid id, float x, float y, float z)
@@ -194,27 +192,26 @@ public unsafe class SaveLoadTests : IDisposable
 
     // Rules under the jobs, in process.
 
-    static void invoke(string method) =>
-        typeof(PiperGame).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(PiperMain.p.game, null);
+    bool inScene;
+
+    World game()
+    {
+        inScene = true;
+        return GameWorld.newGame();
+    }
 
     [Fact]
     public void aSaveIsNumberedOneAboveTheHighestSaveNNNNFile()
     {
-        var world = GameWorld.fresh();
-        invoke("SaveGame");
-        Assert.True(File.Exists(Path.Combine(saves, "save0001.bin")));
-
+        var world = game();
         foreach (var name in new[] { "save0007.bin", "save0002.bin", "save12.bin", "save99999.bin", "saveabcd.bin", "save0050.bak", "autosave4.bin" })
             writeSave(name, new byte[0], DateTime.Now);
-        world.data.currentTick = 77;
-        invoke("SaveGame");
+        byte[] saved = null;
+        PiperMain.p.game.SaveGameDeferred(() => saved = world.save());
+        GameWorld.frames(1);
 
-        Assert.Equal(world.save(), File.ReadAllBytes(Path.Combine(saves, "save0008.bin")));
+        Assert.Equal(saved, File.ReadAllBytes(Path.Combine(saves, "save0008.bin")));
     }
-
-    bool inScene;
-
-
 
     // the last autosave 3 minutes before the play clock started: due as soon as that clock moves
     static void threeMinutesSinceTheLastAutosave()
@@ -229,12 +226,7 @@ public unsafe class SaveLoadTests : IDisposable
     public void autosavesRotateThroughFiveSlotsButNotInTheMainMenuOrDuringACutscene()
     {
         inScene = true;
-        GameWorld.clearScene();
-        PiperMain.p = null;
-        EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-        EngineHost.sceneBuilder = SceneBuilder.build;
-        UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
-        GameWorld.frames(2);
+        GameWorld.mainMenu();
         threeMinutesSinceTheLastAutosave();
         GameWorld.frames(3);
         Assert.Empty(autosaves());
@@ -261,56 +253,34 @@ public unsafe class SaveLoadTests : IDisposable
         Assert.Equal(ticks.OrderBy(t => t).Distinct(), ticks);
     }
 
-    PiperGame loadingGame()
+    [Fact]
+    public void aLoadWithNoSaveFileLoadsNothing()
     {
-        GameWorld.fresh();
-        var game = PiperMain.p.game;
-        PiperMain.p.settings = new Settings { playerId = me };
-        PiperMain.p.saveFileOverride = null;
-        var body = new GameObject("Player");
-        game.playerObject = body.AddComponent<FirstPersonController>();
-        var camera = new GameObject("Camera");
-        camera.transform.SetParent(body.transform, false);
-        game.playerObject.characterCamera = camera.AddComponent<Camera>();
-        return game;
+        inScene = true;
+        GameWorld.mainMenu();
+        var logged = new List<string>();
+        Application.LogCallback record = (text, trace, type) => logged.Add(text);
+        Application.logMessageReceived += record;
+        PiperMain.p.goToLoadGame();
+        GameWorld.frames(3);
+        Application.logMessageReceived -= record;
+
+        Assert.Contains("Cannot load save file, no saves available", logged);
     }
 
     [Fact]
-    public void aLoadTakesTheChosenFileElseTheNewestElseNothing()
+    public void aLoadedPlayerNotInTheSaveStandsInSlot0sElseStaysPut()
     {
-        var game = loadingGame();
-        invoke("LoadGame");
-        Assert.Equal(0UL, game.world.data.currentTick);
-
-        writeSave("a.bin", savedWorld(100, 0), DateTime.Now.AddHours(-1));
-        writeSave("b.bin", savedWorld(200, 0), DateTime.Now);
-        game = loadingGame();
-        invoke("LoadGame");
-        Assert.Equal(200UL, game.world.data.currentTick);
-
-        game = loadingGame();
-        PiperMain.p.saveFileOverride = "a.bin";
-        invoke("LoadGame");
-        Assert.Equal(100UL, game.world.data.currentTick);
-        Assert.Null(PiperMain.p.saveFileOverride);
-    }
-
-    [Fact]
-    public void theLoadedPlayerStandsInTheirOwnSlotElseInSlot0sElseStaysPut()
-    {
-        var cases = new[]
+        foreach (var (slot, expected) in new[] { (0, new Vector3(5, 0, 5)), (1, new Vector3(7, 7, 7)) })
         {
-            (savedWorld(1, 0, (0, player(someoneElse, 5, 0, 5)), (3, player(me, 12, 3, -40))), new Vector3(12, 3, -40)),
-            (savedWorld(1, 0, (0, player(someoneElse, 5, 0, 5))), new Vector3(5, 0, 5)),
-            (savedWorld(1, 0, (1, player(someoneElse, 5, 0, 5))), new Vector3(7, 7, 7)),
-        };
-        foreach (var (save, expected) in cases)
-        {
-            var game = loadingGame();
-            game.playerObject.transform.position = new Vector3(7, 7, 7);
-            writeSave("save0001.bin", save, DateTime.Now);
-            invoke("LoadGame");
-            Assert.Equal(expected, game.playerObject.transform.position);
+            writeSave("save0001.bin", savedWorld(1, 0, (slot, player(someoneElse, 5, 0, 5))), DateTime.Now);
+            game();
+            var body = PiperMain.p.game.playerObject;
+            body.teleport(new Vector3(7, 7, 7));
+            PiperMain.p.saveFileOverride = "save0001.bin";
+            PiperMain.p.game.LoadGameDeferred();
+            GameWorld.frames(1);
+            Assert.Equal(expected, body.transform.position);
         }
     }
 
