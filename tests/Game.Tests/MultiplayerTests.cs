@@ -303,25 +303,26 @@ public unsafe class MultiplayerTests
     [Fact]
     public void everyOtherPlayerGetsAnAvatarWithItsNameAtItsPosition()
     {
-        var world = GameWorld.fresh();
-        EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-        PiperMain.p.settings = new Settings();
-        PiperMain.p.game.liveListObject = new GameObject("LiveList");
-        var guest = new NetUid(Guid.NewGuid());
-        Slots.assign(world, "Hostess", PiperMain.p.settings.playerId);
-        Slots.assign(world, "Guest", guest);
-        var guestData = world.data.players.get(1);
-        guestData.position = new Vec3f(1, 2, 3);
-        world.data.players.set(1, guestData);
+        var oldHome = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
+        var world = GameWorld.newGame();
+        try
+        {
+            Slots.assign(world, "Guest", new NetUid(Guid.NewGuid()));
+            var guestData = world.data.players.get(1);
+            guestData.position = new Vec3f(1, 2, 3);
+            world.data.players.set(1, guestData);
+            GameWorld.frames(2);
 
-        var syncer = new OtherPlayerSyncer(world);
-        syncer.sync();
-        syncer.sync();
-
-        var avatar = Assert.Single(PiperMain.p.game.liveListObject.GetComponentsInChildren<OtherPlayerBehaviour>());
-        Assert.Equal("Guest", avatar.playerText.textMesh.text);
-        Assert.Equal(new Vector3(1, 2, 3), avatar.transform.position);
-        UnityEngine.Object.DestroyImmediate(PiperMain.p.game.liveListObject);
+            var avatar = Assert.Single(PiperMain.p.game.liveListObject.GetComponentsInChildren<OtherPlayerBehaviour>());
+            Assert.Equal("Guest", avatar.playerText.textMesh.text);
+            Assert.Equal(new Vector3(1, 2, 3), avatar.transform.position);
+        }
+        finally
+        {
+            GameWorld.endGame();
+            Environment.SetEnvironmentVariable("HOME", oldHome);
+        }
     }
 
     [Fact]

@@ -14,33 +14,29 @@ public unsafe class PropVisualTests : IDisposable
     World world;
     PropSyncer syncer;
     readonly List<GameObject> made = new();
-    readonly (bool, bool, Settings, GameObject, GameObject, FirstPersonController, SystemSync) before;
+    readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
+    bool inGame;
 
-    public PropVisualTests()
+    // a new game of the game's own, its music at half volume in the settings it starts with
+    void game()
     {
-        EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
-        if (PropPrototypes.instance == null)
-            SystemInit.init();
-        world = GameWorld.fresh();
-        var game = PiperMain.p.game;
-        before = (PiperMain.p.enabled, game.enabled, PiperMain.p.settings, game.liveListObject, game.freeListObject, game.playerObject, game.syncer);
-        PiperMain.p.enabled = false;
-        game.enabled = false;
-        PiperMain.p.settings = new Settings { musicVolume = 0.5f };
-        game.liveListObject = make("LiveList");
-        game.freeListObject = make("FreeList");
-        game.playerObject = make("Player").AddComponent<FirstPersonController>();
-        game.playerObject.enabled = false;
-        game.syncer = new SystemSync(world);
-        syncer = game.syncer.propSyncer;
+        inGame = true;
+        var home = PlayerProcess.newHome();
+        Directory.CreateDirectory(Path.Combine(home, "Documents", "PipeGame"));
+        File.WriteAllText(Path.Combine(home, "Documents", "PipeGame", "settings.json"), "{ \"musicVolume\": 0.5 }");
+        Environment.SetEnvironmentVariable("HOME", home);
+        world = GameWorld.newGame();
+        syncer = PiperMain.p.game.syncer.propSyncer;
     }
 
     public void Dispose()
     {
         foreach (var o in made)
             UnityEngine.Object.DestroyImmediate(o);
-        var game = PiperMain.p.game;
-        (PiperMain.p.enabled, game.enabled, PiperMain.p.settings, game.liveListObject, game.freeListObject, game.playerObject, game.syncer) = before;
+        if (!inGame)
+            return;
+        GameWorld.endGame();
+        Environment.SetEnvironmentVariable("HOME", oldHome);
     }
 
     GameObject make(string name, bool active = true)
@@ -68,14 +64,9 @@ public unsafe class PropVisualTests : IDisposable
 
     void frames(int n)
     {
-        for (int i = 0; i < n; i++)
-        {
-            world.update();
-            syncer.sync(false);
-            inFrame = true;
-            EngineHost.RunFrame();
-            inFrame = false;
-        }
+        inFrame = true;
+        GameWorld.frames(n);
+        inFrame = false;
     }
 
     static float motion(PropBehaviour door) => door.transform.Find("Door").GetComponent<Animator>().GetFloat("motion");
@@ -83,6 +74,7 @@ public unsafe class PropVisualTests : IDisposable
     [Fact]
     public void everyPrototypeSpawnsFromItsPrefabWithoutErrors()
     {
+        game();
         var logged = new List<(string text, string trace, bool inFrame)>();
         Application.LogCallback record = (text, trace, type) => { if (type != LogType.Log) logged.Add((text, trace + Environment.StackTrace, inFrame)); };
         Application.logMessageReceived += record;
@@ -106,6 +98,7 @@ public unsafe class PropVisualTests : IDisposable
     [Fact]
     public void aPropShowsAsItsPrefabWhereItStandsWithPartsDoorsAndOutputsAsTheWorldHasThem()
     {
+        game();
         var locker = prop(PropPrototypeId.CollectableLocker, 1);
         locker->eulerRotation = new Vec3f(0, 90, 0);
         locker->data.multiPart.setCollected(1, true);
@@ -138,6 +131,7 @@ public unsafe class PropVisualTests : IDisposable
     [Fact]
     public void removedPropsGoBackToThePoolAndComeBackWithTheNewPropsLook()
     {
+        game();
         var item = prop(PropPrototypeId.CollectableGeneric, 2);
         item->data.collectable.givenItem = InventoryItemPrototypeId.HackSpike;
         var pad = prop(PropPrototypeId.TeleportPad, 6);
@@ -171,6 +165,7 @@ public unsafe class PropVisualTests : IDisposable
     [Fact]
     public void aDoorOpensOverItsTweenAndAShutterScalesBeforeItsChildrenChange()
     {
+        game();
         var door = prop(PropPrototypeId.DoorMaint, 2);
         frames(2);
         door->data.door.doorOpen = true;
@@ -206,7 +201,8 @@ public unsafe class PropVisualTests : IDisposable
     [Fact]
     public void musicFollowsItsStateAndTheMusicVolume()
     {
-        var music = new MusicManager();
+        game();
+        var music = PiperMain.p.game.musicManager;
         var ambient = PiperMain.p.game.liveListObject.transform.Find("AmbientAudioSource").GetComponent<AudioSource>();
         var track = PiperMain.p.game.liveListObject.transform.Find("MusicAudioSource").GetComponent<AudioSource>();
         music.doUpdate();
@@ -227,16 +223,17 @@ public unsafe class PropVisualTests : IDisposable
     [Fact]
     public void soundEffectsPlayOnPooledSourcesWhereTheirCodeSays()
     {
-        var sounds = new SoundEffectManager();
+        game();
+        var sounds = PiperMain.p.game.soundEffectManager;
         sounds.playOnce("PlacePipe", new Vector3(1, 2, 3));
-        var source = PiperMain.p.game.liveListObject.GetComponentInChildren<AudioSource>();
+        var source = PiperMain.p.game.liveListObject.GetComponentsInChildren<AudioSource>().Last();
         Assert.Equal("Sound/PlacePipe", source.clip.name);
         Assert.Equal((1f, new Vector3(1, 2, 3), 1f), (source.spatialBlend, source.transform.position, source.volume));
 
         sounds.doUpdate();
         Assert.False(source.gameObject.activeSelf);
         sounds.playOnce("Ping");
-        Assert.Same(source, PiperMain.p.game.liveListObject.GetComponentInChildren<AudioSource>());
+        Assert.Same(source, PiperMain.p.game.liveListObject.GetComponentsInChildren<AudioSource>().Last());
         Assert.Equal("Sound/Ping", source.clip.name);
         Assert.Equal((0f, Vector3.zero), (source.spatialBlend, source.transform.position));
         Assert.Equal(SoundEffect.decibelToLinear(-18), source.volume, 4);

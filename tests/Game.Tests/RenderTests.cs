@@ -228,16 +228,15 @@ public unsafe class RenderTests
     [Fact]
     public void pipeSyncerSpawnsOneSplinePerPipeLineEndingWhereItsPointsEnd()
     {
-        var world = worldWithPrototypes();
-        PiperMain.p.game.playerObject = new GameObject("Player").AddComponent<FirstPersonController>();
-        PiperMain.p.game.liveListObject = new GameObject("LiveList");
+        var oldHome = Environment.GetEnvironmentVariable("HOME");
+        Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
+        var world = GameWorld.newGame();
         var source = prop(world, PropPrototypeId.SourceSpark, Vector3.zero);
         var sphere = prop(world, PropPrototypeId.IntermediatePipeSphere, new Vector3(0, 0, 9));
         NodeLogic.connect(world, point(world, source, 0, 0), point(world, sphere, 0, 0));
-        NodeLogic.recalculateDirectedConnectionList(world);
         try
         {
-            new PipeSyncer(world).syncPipelineSplineMeshes();
+            GameWorld.frames(1);
 
             var spline = PiperMain.p.game.liveListObject.GetComponentsInChildren<PipeSplineBehaviour>().Single();
             Assert.Same(world.pipeLines.Single(), spline.pipeLine);
@@ -251,8 +250,8 @@ public unsafe class RenderTests
         }
         finally
         {
-            UnityEngine.Object.DestroyImmediate(PiperMain.p.game.liveListObject);
-            UnityEngine.Object.DestroyImmediate(PiperMain.p.game.playerObject.gameObject);
+            GameWorld.endGame();
+            Environment.SetEnvironmentVariable("HOME", oldHome);
         }
     }
 
