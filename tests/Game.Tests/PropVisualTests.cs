@@ -17,7 +17,7 @@ public unsafe class PropVisualTests : IDisposable
     readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
     bool inGame;
 
-    // a new game of the game's own, its music at half volume in the settings it starts with
+    // a new game as the Player starts it, with half the music volume in its settings
     void game()
     {
         inGame = true;
