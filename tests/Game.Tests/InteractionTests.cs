@@ -273,26 +273,15 @@ public class InteractionTests : System.IDisposable
     internal static void leaveGame(string home)
     {
         System.Environment.SetEnvironmentVariable("HOME", home);
-        if (EngineHost.sceneBuilder == null)
-            return;
-        GameWorld.clearScene();
-        EngineHost.sceneBuilder = null;
+        if (EngineHost.sceneBuilder != null)
+            GameWorld.endGame();
     }
 
     internal static World game()
     {
-        GameWorld.clearScene();
-        PiperMain.p = null;
         System.Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
-        EngineHost.resourcesPath = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources");
-        EngineHost.sceneBuilder = SceneBuilder.build;
-        UnityEngine.SceneManagement.SceneManager.LoadScene("LoadingScene");
-        GameWorld.frames(2);
-        UnityEngine.UIElements.UIDevice.Click(UnityEngine.UIElements.UIDevice.FindClickable("New Game"));
-        GameWorld.frames(5);
-        return PiperMain.p.game.world;
+        return GameWorld.newGame();
     }
-
 
     static void press(KeyCode key)
     {
