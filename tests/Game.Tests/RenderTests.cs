@@ -144,9 +144,8 @@ public unsafe class RenderTests
             Assert.Equal(from->pipeType == PipeType.Small ? 0.1f : 0.2f, spheres[0].radiusInMetres);
 
             // The pick window around the screen centre is read back; nothing was drawn into it, so nothing is picked.
-            AsyncGPUReadback.WaitAllRequests();
             var readback = (AsyncGPUReadbackRequest)field(pass, "currentReadbackRequest");
-            Assert.True(readback.done);
+            readback.WaitForCompletion();
             Assert.Equal((32, 32), (readback.width, readback.height));
             Assert.True(pass.lookingAtProp == PropHandle.Null && pass.lookingAtPipe.Equals(ConnectionPair.Null));
         }
@@ -204,7 +203,9 @@ public unsafe class RenderTests
             state.visibleFlagsBuffers[1].SetData(flags(true, false));
             state.visibleFlagsBuffers[2].SetData(flags(true, true));
             state.visibleFlagsBuffers[3].SetData(flags(false, false));
-            AsyncGPUReadback.WaitAllRequests();
+            // The readbacks complete on the frame after the one that follows their request.
+            EngineHost.RunFrame();
+            EngineHost.RunFrame();
             Assert.Equal(3, state.latestProcessedSequence);
             Assert.Equal(new HashSet<int> { near.GetInstanceID(), far.GetInstanceID() }, state.latestVisibleInstanceIDs);
             Assert.All(state.flagsBuffersInFlight, Assert.False);
@@ -214,7 +215,8 @@ public unsafe class RenderTests
             Assert.Equal(0, state.flagsBufferIndex);
             state.latestProcessedSequence = 6;
             state.visibleFlagsBuffers[0].SetData(flags(false, true));
-            AsyncGPUReadback.WaitAllRequests();
+            EngineHost.RunFrame();
+            EngineHost.RunFrame();
             Assert.Equal(new HashSet<int> { near.GetInstanceID(), far.GetInstanceID() }, state.latestVisibleInstanceIDs);
             Assert.False(state.flagsBuffersInFlight[0]);
         }

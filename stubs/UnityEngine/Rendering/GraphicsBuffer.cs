@@ -8,19 +8,10 @@ namespace UnityEngine
 {
     public sealed class GraphicsBuffer : IDisposable
     {
-        [Flags]
         public enum Target
         {
-            Vertex = 1,
-            Index = 2,
-            CopySource = 4,
-            CopyDestination = 8,
-            Structured = 16,
-            Raw = 32,
-            Append = 64,
-            Counter = 128,
-            IndirectArguments = 256,
-            Constant = 512,
+            Structured,
+            IndirectArguments,
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -37,31 +28,17 @@ namespace UnityEngine
 
         private byte[] data;
 
-        public Target target { get; }
-        public int count { get; }
-        public int stride { get; }
-
         public GraphicsBuffer(Target target, int count, int stride)
         {
-            this.target = target;
-            this.count = count;
-            this.stride = stride;
             data = new byte[count * stride];
         }
 
-        public bool IsValid() => data != null;
-
         public void SetData(Array data) => write(data, 0, 0, data.Length);
-
-        public void SetData(Array data, int managedBufferStartIndex, int graphicsBufferStartIndex, int count) =>
-            write(data, managedBufferStartIndex, graphicsBufferStartIndex, count);
 
         public void SetData<T>(List<T> data, int managedBufferStartIndex, int graphicsBufferStartIndex, int count) where T : struct =>
             write(data.ToArray(), managedBufferStartIndex, graphicsBufferStartIndex, count);
 
-        public void Release() => data = null;
-
-        public void Dispose() => Release();
+        public void Dispose() => data = null;
 
         internal void write(Array src, int srcStart, int dstStart, int n)
         {
@@ -91,18 +68,11 @@ namespace UnityEngine.Rendering
 {
     public struct RenderTargetIdentifier
     {
-        internal Texture texture;
-
-        public RenderTargetIdentifier(Texture tex) { texture = tex; }
-
-        public static implicit operator RenderTargetIdentifier(Texture tex) => new RenderTargetIdentifier(tex);
-        public static implicit operator RenderTargetIdentifier(RTHandle handle) => new RenderTargetIdentifier(handle?.rt);
+        public static implicit operator RenderTargetIdentifier(RTHandle handle) => default;
     }
 
-    public class CommandBuffer : IDisposable
+    public class CommandBuffer
     {
-        public string name { get; set; } = "";
-
         public void SetBufferData(GraphicsBuffer buffer, Array data) => buffer.write(data, 0, 0, data.Length);
 
         public void SetBufferData(GraphicsBuffer buffer, Array data, int managedBufferStartIndex, int graphicsBufferStartIndex, int count) =>
@@ -118,10 +88,6 @@ namespace UnityEngine.Rendering
 
         public void RequestAsyncReadback(GraphicsBuffer src, int size, int offset, Action<AsyncGPUReadbackRequest> callback) =>
             AsyncGPUReadback.Request(src, size, offset, callback);
-
-        public void Clear() { }
-        public void Release() { }
-        public void Dispose() { }
     }
 
     public struct AsyncGPUReadbackRequest
@@ -134,7 +100,7 @@ namespace UnityEngine.Rendering
             internal int offset;
             internal int size;
             internal int pixels;
-            internal int width, height, depth;
+            internal int width, height;
             internal Action<AsyncGPUReadbackRequest> callback;
             internal long requestedAt;
             internal byte[] bytes;
@@ -143,19 +109,13 @@ namespace UnityEngine.Rendering
 
         internal State state;
 
-        public bool done => state == null || state.done;
-        public bool hasError => state == null;
         public int width => state?.width ?? 0;
         public int height => state?.height ?? 0;
-        public int depth => state?.depth ?? 0;
-        public int layerCount => 1;
 
         // Completes now, running the callback, if it is still pending.
         public void WaitForCompletion() => AsyncGPUReadback.complete(state);
 
-        public void Update() { }
-
-        public NativeArray<T> GetData<T>(int layer = 0) where T : struct
+        public NativeArray<T> GetData<T>() where T : struct
         {
             if (state == null || !state.done) throw new InvalidOperationException("Cannot access the data as it is not available");
             T[] result;
@@ -176,7 +136,7 @@ namespace UnityEngine.Rendering
         public static AsyncGPUReadbackRequest Request(GraphicsBuffer src, int size, int offset, Action<AsyncGPUReadbackRequest> callback = null)
         {
             return add(new AsyncGPUReadbackRequest.State {
-                buffer = src, size = size, offset = offset, width = size, height = 1, depth = 1, callback = callback,
+                buffer = src, size = size, offset = offset, width = size, height = 1, callback = callback,
             });
         }
 
@@ -184,17 +144,8 @@ namespace UnityEngine.Rendering
         public static AsyncGPUReadbackRequest Request(Texture src, int mipIndex, int x, int width, int y, int height, int z, int depth, Action<AsyncGPUReadbackRequest> callback = null)
         {
             return add(new AsyncGPUReadbackRequest.State {
-                texture = src, x = x, y = y, pixels = Math.Max(0, width) * Math.Max(0, height) * Math.Max(0, depth), width = width, height = height, depth = depth, callback = callback,
+                texture = src, x = x, y = y, pixels = Math.Max(0, width) * Math.Max(0, height) * Math.Max(0, depth), width = width, height = height, callback = callback,
             });
-        }
-
-        // Completes every pending request now, oldest first.
-        public static void WaitAllRequests()
-        {
-            AsyncGPUReadbackRequest.State[] due;
-            lock (pending)
-                due = pending.ToArray();
-            foreach (var s in due) complete(s);
         }
 
         private static AsyncGPUReadbackRequest add(AsyncGPUReadbackRequest.State s)

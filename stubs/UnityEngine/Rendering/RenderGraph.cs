@@ -4,23 +4,17 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering.RenderGraphModule
 {
-    [Flags]
     public enum AccessFlags
     {
-        None = 0,
-        Read = 1,
-        Write = 2,
-        Discard = 4,
-        WriteAll = Write | Discard,
-        ReadWrite = Read | Write,
+        Read,
+        Write,
+        ReadWrite,
     }
 
     public struct TextureDesc
     {
         public int width;
         public int height;
-        public RenderTextureFormat colorFormat;
-        public string name;
     }
 
     public struct TextureHandle
@@ -28,14 +22,12 @@ namespace UnityEngine.Rendering.RenderGraphModule
         internal RTHandle handle;
         internal bool valid;
 
-        public static TextureHandle nullHandle => default;
-
         public bool IsValid() => valid;
 
         public TextureDesc GetDescriptor(RenderGraph renderGraph)
         {
             var rt = handle?.rt;
-            return new TextureDesc { width = rt?.width ?? 0, height = rt?.height ?? 0, colorFormat = rt != null ? rt.descriptor.colorFormat : default, name = handle?.name };
+            return new TextureDesc { width = rt?.width ?? 0, height = rt?.height ?? 0 };
         }
 
         public static implicit operator RTHandle(TextureHandle texture) => texture.handle;
@@ -56,14 +48,14 @@ namespace UnityEngine.Rendering.RenderGraphModule
 
     public interface IBaseRenderGraphBuilder : IDisposable
     {
-        void UseTexture(in TextureHandle input, AccessFlags flags = AccessFlags.Read);
+        void UseTexture(in TextureHandle input, AccessFlags flags);
         void AllowPassCulling(bool value);
     }
 
     public interface IRasterRenderGraphBuilder : IBaseRenderGraphBuilder
     {
-        void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write);
-        void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags = AccessFlags.Write);
+        void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags);
+        void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags);
         void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new();
     }
 
@@ -76,25 +68,18 @@ namespace UnityEngine.Rendering.RenderGraphModule
     {
         internal sealed class Pass
         {
-            internal string name;
             internal object data;
-            internal Delegate renderFunc;
             internal Action run;
-            internal bool allowCulling = true;
         }
 
         internal readonly List<Pass> passes = new List<Pass>();
-
-        public string name { get; }
-
-        public RenderGraph(string name = "RenderGraph") { this.name = name; }
 
         public TextureHandle ImportTexture(RTHandle rt) => new TextureHandle { handle = rt, valid = rt != null };
 
         public IRasterRenderGraphBuilder AddRasterRenderPass<PassData>(string passName, out PassData passData) where PassData : class, new()
         {
             passData = new PassData();
-            var pass = new Pass { name = passName, data = passData };
+            var pass = new Pass { data = passData };
             passes.Add(pass);
             return new Builder(pass);
         }
@@ -102,7 +87,7 @@ namespace UnityEngine.Rendering.RenderGraphModule
         public IUnsafeRenderGraphBuilder AddUnsafePass<PassData>(string passName, out PassData passData) where PassData : class, new()
         {
             passData = new PassData();
-            var pass = new Pass { name = passName, data = passData };
+            var pass = new Pass { data = passData };
             passes.Add(pass);
             return new Builder(pass);
         }
@@ -121,18 +106,16 @@ namespace UnityEngine.Rendering.RenderGraphModule
 
             internal Builder(Pass pass) { this.pass = pass; }
 
-            public void UseTexture(in TextureHandle input, AccessFlags flags = AccessFlags.Read) { }
-            public void AllowPassCulling(bool value) => pass.allowCulling = value;
-            public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags = AccessFlags.Write) { }
-            public void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags = AccessFlags.Write) { }
+            public void UseTexture(in TextureHandle input, AccessFlags flags) { }
+            public void AllowPassCulling(bool value) { }
+            public void SetRenderAttachment(TextureHandle tex, int index, AccessFlags flags) { }
+            public void SetRenderAttachmentDepth(TextureHandle tex, AccessFlags flags) { }
             public void SetRenderFunc<PassData>(BaseRenderFunc<PassData, RasterGraphContext> renderFunc) where PassData : class, new()
             {
-                pass.renderFunc = renderFunc;
                 pass.run = () => renderFunc((PassData)pass.data, new RasterGraphContext { cmd = new RasterCommandBuffer() });
             }
             void IUnsafeRenderGraphBuilder.SetRenderFunc<PassData>(BaseRenderFunc<PassData, UnsafeGraphContext> renderFunc)
             {
-                pass.renderFunc = renderFunc;
                 pass.run = () => renderFunc((PassData)pass.data, new UnsafeGraphContext { cmd = new UnsafeCommandBuffer() });
             }
             public void Dispose() { }

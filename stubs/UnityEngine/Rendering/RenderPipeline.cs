@@ -66,40 +66,29 @@ namespace UnityEngine.Rendering
         }
     }
 
-    [Flags]
     public enum RTClearFlags
     {
-        None = 0,
-        Color = 1,
-        Depth = 2,
-        Stencil = 4,
-        DepthStencil = Depth | Stencil,
-        ColorDepth = Color | Depth,
-        ColorStencil = Color | Stencil,
-        All = Color | Depth | Stencil,
+        All,
     }
 
     public class RTHandle
     {
-        internal RenderTexture m_RT;
+        public RenderTexture rt { get; private set; }
 
-        public RenderTexture rt => m_RT;
-        public string name { get; internal set; } = "";
-
-        internal RTHandle(RenderTexture rt) { m_RT = rt; }
+        internal RTHandle(RenderTexture rt) { this.rt = rt; }
 
         public void Release()
         {
-            m_RT?.Release();
-            m_RT = null;
+            rt?.Release();
+            rt = null;
         }
 
-        public static implicit operator Texture(RTHandle handle) => handle?.m_RT;
+        public static implicit operator Texture(RTHandle handle) => handle?.rt;
     }
 
     public abstract class BaseCommandBuffer
     {
-        internal CommandBuffer m_WrappedCommandBuffer = new CommandBuffer();
+        internal CommandBuffer commandBuffer = new CommandBuffer();
     }
 
     public class RasterCommandBuffer : BaseCommandBuffer
@@ -115,7 +104,7 @@ namespace UnityEngine.Rendering
 
     public static class CommandBufferHelpers
     {
-        public static CommandBuffer GetNativeCommandBuffer(UnsafeCommandBuffer baseBuffer) => baseBuffer.m_WrappedCommandBuffer;
+        public static CommandBuffer GetNativeCommandBuffer(UnsafeCommandBuffer baseBuffer) => baseBuffer.commandBuffer;
     }
 
     public static class Blitter
@@ -145,8 +134,6 @@ namespace UnityEngine.Rendering
             items[typeof(T)] = item;
             return item;
         }
-
-        public bool Contains<T>() where T : ContextItem, new() => items.ContainsKey(typeof(T));
 
         public void Dispose()
         {

@@ -7,34 +7,17 @@ namespace UnityEngine.Rendering.Universal
 {
     public enum RenderPassEvent
     {
-        BeforeRendering = 0,
-        BeforeRenderingShadows = 50,
-        AfterRenderingShadows = 100,
-        BeforeRenderingPrePasses = 150,
-        AfterRenderingPrePasses = 200,
-        BeforeRenderingGbuffer = 210,
-        AfterRenderingGbuffer = 220,
-        BeforeRenderingDeferredLights = 230,
-        AfterRenderingDeferredLights = 240,
-        BeforeRenderingOpaques = 250,
-        AfterRenderingOpaques = 300,
-        BeforeRenderingSkybox = 350,
-        AfterRenderingSkybox = 400,
-        BeforeRenderingTransparents = 450,
-        AfterRenderingTransparents = 500,
-        BeforeRenderingPostProcessing = 550,
-        AfterRenderingPostProcessing = 600,
-        AfterRendering = 1000,
+        AfterRendering,
     }
 
     public abstract class ScriptableRenderPass
     {
-        public RenderPassEvent renderPassEvent { get; set; } = RenderPassEvent.AfterRenderingOpaques;
+        public RenderPassEvent renderPassEvent { get; set; }
 
         public virtual void RecordRenderGraph(RenderGraph renderGraph, ContextContainer frameData) { }
     }
 
-    public abstract class ScriptableRenderer : IDisposable
+    public abstract class ScriptableRenderer
     {
         private readonly List<ScriptableRenderPass> activeRenderPassQueue = new List<ScriptableRenderPass>();
 
@@ -42,16 +25,14 @@ namespace UnityEngine.Rendering.Universal
 
         public void EnqueuePass(ScriptableRenderPass pass) => activeRenderPassQueue.Add(pass);
 
-        public void Dispose() => activeRenderPassQueue.Clear();
-
         // One camera's frame: the queued passes record into a render graph over the camera's colour and depth
         // targets, the graph runs their render functions, and the queue empties.
         internal void render(Camera camera)
         {
             if (activeRenderPassQueue.Count == 0)
                 return;
-            RenderingUtils.ReAllocateHandleIfNeeded(ref cameraColor, new RenderTextureDescriptor(camera.pixelWidth, camera.pixelHeight, RenderTextureFormat.ARGB32), name: "_CameraColor");
-            RenderingUtils.ReAllocateHandleIfNeeded(ref cameraDepth, new RenderTextureDescriptor(camera.pixelWidth, camera.pixelHeight, RenderTextureFormat.Depth), name: "_CameraDepth");
+            RenderingUtils.ReAllocateHandleIfNeeded(ref cameraColor, new RenderTextureDescriptor(camera.pixelWidth, camera.pixelHeight, RenderTextureFormat.ARGB32));
+            RenderingUtils.ReAllocateHandleIfNeeded(ref cameraDepth, new RenderTextureDescriptor(camera.pixelWidth, camera.pixelHeight, RenderTextureFormat.Depth));
             var renderGraph = new RenderGraph();
             using var frameData = new ContextContainer();
             var resourceData = frameData.Create<UniversalResourceData>();
@@ -70,9 +51,8 @@ namespace UnityEngine.Rendering.Universal
     {
     }
 
-    public abstract class ScriptableRendererFeature : ScriptableObject, IDisposable
+    public abstract class ScriptableRendererFeature : ScriptableObject
     {
-        public void Dispose() { }
     }
 
     public class FullScreenPassRendererFeature : ScriptableRendererFeature, ISerializationCallbackReceiver
@@ -127,13 +107,13 @@ namespace UnityEngine.Rendering.Universal
 
     public static class RenderingUtils
     {
-        public static bool ReAllocateHandleIfNeeded(ref RTHandle handle, in RenderTextureDescriptor descriptor, FilterMode filterMode = FilterMode.Point, TextureWrapMode wrapMode = TextureWrapMode.Repeat, bool isShadowMap = false, int anisoLevel = 1, float mipMapBias = 0, string name = "")
+        public static bool ReAllocateHandleIfNeeded(ref RTHandle handle, in RenderTextureDescriptor descriptor, FilterMode filterMode = FilterMode.Point, TextureWrapMode wrapMode = TextureWrapMode.Repeat)
         {
             var rt = handle?.rt;
             if (rt != null && rt.width == descriptor.width && rt.height == descriptor.height && rt.descriptor.colorFormat == descriptor.colorFormat)
                 return false;
             handle?.Release();
-            handle = new RTHandle(new RenderTexture(descriptor) { name = name, filterMode = filterMode, wrapMode = wrapMode }) { name = name };
+            handle = new RTHandle(new RenderTexture(descriptor) { filterMode = filterMode, wrapMode = wrapMode });
             return true;
         }
     }
