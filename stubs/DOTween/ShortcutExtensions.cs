@@ -10,7 +10,6 @@ namespace DG.Tweening
     public enum ShakeRandomnessMode
     {
         Full,
-        Harmonic,
     }
 
     public static class ShortcutExtensions
@@ -80,7 +79,7 @@ namespace DG.Tweening
         public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato,
             float randomness, bool snapping, bool fadeOut, ShakeRandomnessMode randomnessMode)
         {
-            var shake = new ShakeTweener(target, strength, vibrato, randomness, snapping, fadeOut, randomnessMode);
+            var shake = new ShakeTweener(target, strength, vibrato, randomness, snapping, fadeOut);
             shake.easeType = Ease.Linear;
             return TweenManager.add(shake, duration);
         }
@@ -109,12 +108,11 @@ namespace DG.Tweening
             readonly float randomness;
             readonly bool snapping;
             readonly bool fadeOut;
-            readonly ShakeRandomnessMode mode;
             Vector3 origin;
             Vector3[] offsets;
 
             internal ShakeTweener(Transform transform, Vector3 strength, int vibrato, float randomness, bool snapping,
-                bool fadeOut, ShakeRandomnessMode mode)
+                bool fadeOut)
             {
                 target = transform;
                 this.transform = transform;
@@ -123,7 +121,6 @@ namespace DG.Tweening
                 this.randomness = randomness;
                 this.snapping = snapping;
                 this.fadeOut = fadeOut;
-                this.mode = mode;
             }
 
             internal override void startUp()
@@ -138,7 +135,7 @@ namespace DG.Tweening
                     float fade = fadeOut ? 1 - i / (float)(count - 1) : 1;
                     var random = randomDirection();
                     var back = new Vector3(-direction.x, -direction.y, -direction.z);
-                    direction = normalize(lerp(back, random, mode == ShakeRandomnessMode.Harmonic ? blend * 0.5f : blend, false));
+                    direction = normalize(lerp(back, random, blend, false));
                     offsets[i] = new Vector3(direction.x * strength.x, direction.y * strength.y, direction.z * strength.z) * fade;
                 }
                 offsets[count - 1] = Vector3.zero;

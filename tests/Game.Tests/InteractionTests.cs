@@ -574,9 +574,7 @@ public class InteractionTests : System.IDisposable
         var bytes = new byte[pixels.Length * 4];
         System.Buffer.BlockCopy(pixels, 0, bytes, 0, bytes.Length);
         Assert.DoesNotContain("PropTooltip", UnityEngine.UIElements.UIDevice.Show());
-        var written = new Texture2D(target.width, target.height, TextureFormat.RGBAFloat, false);
-        written.LoadRawTextureData(bytes);
-        Graphics.CopyTexture(written, target);
+        typeof(Texture).GetField("cpuData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, bytes);
         GameWorld.frames(3);
 
         Assert.Equal(refinery.propHandle, pass.lookingAtProp);

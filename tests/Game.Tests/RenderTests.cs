@@ -170,8 +170,6 @@ public unsafe class RenderTests
         far.type = LightType.Point;
         far.range = 20;
         far.transform.position = new Vector3(-4, 5, 6);
-        var spot = new GameObject("SpotLight").AddComponent<Light>();
-        spot.type = LightType.Spot;
         void frame()
         {
             cameraData.scriptableRenderer.EnqueuePass(new LightCullingCaller());
@@ -222,7 +220,7 @@ public unsafe class RenderTests
         }
         finally
         {
-            foreach (var o in new UnityEngine.Object[] { cameraObject, near.gameObject, far.gameObject, spot.gameObject })
+            foreach (var o in new UnityEngine.Object[] { cameraObject, near.gameObject, far.gameObject })
                 UnityEngine.Object.DestroyImmediate(o);
         }
     }

@@ -42,13 +42,10 @@ namespace UnityEngine
     {
         internal readonly Dictionary<int, object> values = new Dictionary<int, object>();
 
-        public Shader shader { get; set; }
-
         public Material() { }
 
         public Material(Shader shader)
         {
-            this.shader = shader;
             name = shader != null ? shader.name : "";
         }
 

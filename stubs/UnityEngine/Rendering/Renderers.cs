@@ -7,10 +7,7 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode
     {
-        Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3,
+        Off,
     }
 }
 
@@ -18,34 +15,31 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        [SerializeField] private bool m_Enabled = true;
-        [SerializeField] private Material[] m_Materials = new Material[0];
-        [SerializeField] private ShadowCastingMode m_CastShadows = ShadowCastingMode.On;
-        [SerializeField] private bool m_ReceiveShadows = true;
+        private Material[] materials = new Material[0];
         private MaterialPropertyBlock block;
         private Dictionary<int, MaterialPropertyBlock> blocksPerMaterial;
 
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
+        public bool enabled { get; set; } = true;
 
-        public ShadowCastingMode shadowCastingMode { get => m_CastShadows; set => m_CastShadows = value; }
-        public bool receiveShadows { get => m_ReceiveShadows; set => m_ReceiveShadows = value; }
+        public ShadowCastingMode shadowCastingMode { get; set; }
+        public bool receiveShadows { get; set; } = true;
 
         public Material material {
-            get => m_Materials != null && m_Materials.Length > 0 ? m_Materials[0] : null;
+            get => materials != null && materials.Length > 0 ? materials[0] : null;
             set {
-                var m = m_Materials == null || m_Materials.Length == 0 ? new Material[1] : (Material[])m_Materials.Clone();
+                var m = materials == null || materials.Length == 0 ? new Material[1] : (Material[])materials.Clone();
                 m[0] = value;
-                m_Materials = m;
+                materials = m;
             }
         }
 
         public void GetMaterials(List<Material> m)
         {
             m.Clear();
-            if (m_Materials != null) m.AddRange(m_Materials);
+            if (materials != null) m.AddRange(materials);
         }
 
-        public void SetMaterials(List<Material> materials) => m_Materials = materials.ToArray();
+        public void SetMaterials(List<Material> materials) => this.materials = materials.ToArray();
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block = copy(properties);
 
@@ -90,78 +84,53 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        [SerializeField] private Vector3[] m_Positions = new Vector3[0];
-        [SerializeField] private bool m_UseWorldSpace = true;
-        [SerializeField] private float m_StartWidth = 1f;
-        [SerializeField] private float m_EndWidth = 1f;
+        private Vector3[] positions = new Vector3[0];
 
-        public bool useWorldSpace { get => m_UseWorldSpace; set => m_UseWorldSpace = value; }
-        public float startWidth { get => m_StartWidth; set => m_StartWidth = value; }
-        public float endWidth { get => m_EndWidth; set => m_EndWidth = value; }
+        public bool useWorldSpace { get; set; } = true;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
 
         public int positionCount {
-            get => m_Positions == null ? 0 : m_Positions.Length;
+            get => positions == null ? 0 : positions.Length;
             set {
-                var p = m_Positions ?? new Vector3[0];
+                var p = positions ?? new Vector3[0];
                 Array.Resize(ref p, Math.Max(0, value));
-                m_Positions = p;
+                positions = p;
             }
         }
 
-        public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
+        public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
-        public Vector3 GetPosition(int index) => m_Positions[index];
-
-        public void SetPositions(Vector3[] positions)
+        public int GetPositions(Vector3[] into)
         {
-            int n = Math.Min(positions.Length, positionCount);
-            Array.Copy(positions, m_Positions, n);
-        }
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, positionCount);
-            Array.Copy(m_Positions, positions, n);
+            int n = Math.Min(into.Length, positionCount);
+            Array.Copy(positions, into, n);
             return n;
         }
     }
 
     public sealed class MeshFilter : Component
     {
-        [SerializeField] private Mesh m_Mesh;
-
-        public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public Mesh mesh { get => m_Mesh; set => m_Mesh = value; }
+        public Mesh sharedMesh { get; set; }
+        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public sealed class TextMesh : Component
     {
-        [SerializeField] private string m_Text = "";
-        [SerializeField] private int m_FontSize;
-
-        public string text { get => m_Text; set => m_Text = value; }
-        public int fontSize { get => m_FontSize; set => m_FontSize = value; }
+        public string text { get; set; } = "";
+        public int fontSize { get; set; }
     }
 
     public enum LightType
     {
-        Spot = 0,
-        Directional = 1,
-        Point = 2,
-        Rectangle = 3,
-        Disc = 4,
+        Point,
     }
 
     public sealed class Light : Behaviour
     {
-        [SerializeField] private LightType m_Type = LightType.Point;
-        [SerializeField] private float m_Range = 10f;
-        [SerializeField] private float m_Intensity = 1f;
-        [SerializeField] private Color m_Color = Color.white;
-
-        public LightType type { get => m_Type; set => m_Type = value; }
-        public float range { get => m_Range; set => m_Range = value; }
-        public float intensity { get => m_Intensity; set => m_Intensity = value; }
-        public Color color { get => m_Color; set => m_Color = value; }
+        public LightType type { get; set; }
+        public float range { get; set; } = 10f;
+        public float intensity { get; set; } = 1f;
+        public Color color { get; set; } = Color.white;
     }
 }

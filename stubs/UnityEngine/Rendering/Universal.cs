@@ -113,7 +113,7 @@ namespace UnityEngine.Rendering.Universal
             if (rt != null && rt.width == descriptor.width && rt.height == descriptor.height && rt.descriptor.colorFormat == descriptor.colorFormat)
                 return false;
             handle?.Release();
-            handle = new RTHandle(new RenderTexture(descriptor) { filterMode = filterMode, wrapMode = wrapMode });
+            handle = new RTHandle(new RenderTexture(descriptor));
             return true;
         }
     }
