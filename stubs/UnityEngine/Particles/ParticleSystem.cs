@@ -1,81 +1,58 @@
-// Stand-in for UnityEngine (Unity engine, not on this machine): ParticleSystem. No particles exist; the modules write through to the system, which keeps what is set and whether it is playing.
+// Stand-in for UnityEngine (Unity engine, not on this machine): ParticleSystem. No particles exist; the modules write through to the system, which keeps what is set (bursts are not kept) and whether it is playing.
 namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
     {
         public struct MinMaxCurve
         {
-            private float m_Constant;
+            public MinMaxCurve(float constant) { this.constant = constant; }
 
-            public MinMaxCurve(float constant) { m_Constant = constant; }
-
-            public float constant { get => m_Constant; set => m_Constant = value; }
+            public float constant { get; set; }
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct MinMaxGradient
         {
-            private Color m_Color;
+            public MinMaxGradient(Color color) { this.color = color; }
 
-            public MinMaxGradient(Color color) { m_Color = color; }
-
-            public Color color { get => m_Color; set => m_Color = value; }
+            public Color color { get; set; }
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
 
         public struct Burst
         {
-            private float m_Time;
-            private MinMaxCurve m_Count;
-
-            public Burst(float _time, MinMaxCurve _count)
-            {
-                m_Time = _time;
-                m_Count = _count;
-            }
-
-            public float time { get => m_Time; set => m_Time = value; }
-            public MinMaxCurve count { get => m_Count; set => m_Count = value; }
+            public Burst(float _time, MinMaxCurve _count) { }
         }
 
         public struct MainModule
         {
-            private readonly ParticleSystem m_ParticleSystem;
+            private readonly ParticleSystem system;
 
-            internal MainModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
+            internal MainModule(ParticleSystem system) { this.system = system; }
 
-            public MinMaxGradient startColor { get => m_ParticleSystem.m_StartColor; set => m_ParticleSystem.m_StartColor = value; }
-            public MinMaxCurve startLifetime { get => m_ParticleSystem.m_StartLifetime; set => m_ParticleSystem.m_StartLifetime = value; }
-            public float startLifetimeMultiplier { get => m_ParticleSystem.m_StartLifetime.constant; set => m_ParticleSystem.m_StartLifetime.constant = value; }
-            public MinMaxCurve startSize { get => m_ParticleSystem.m_StartSize; set => m_ParticleSystem.m_StartSize = value; }
-            public float startSizeMultiplier { get => m_ParticleSystem.m_StartSize.constant; set => m_ParticleSystem.m_StartSize.constant = value; }
+            public MinMaxGradient startColor { get => system.startColor; set => system.startColor = value; }
+            public MinMaxCurve startLifetime => system.startLifetime;
+            public float startLifetimeMultiplier { get => system.startLifetime.constant; set => system.startLifetime.constant = value; }
+            public float startSizeMultiplier { get => system.startSize; set => system.startSize = value; }
         }
 
         public struct EmissionModule
         {
-            private readonly ParticleSystem m_ParticleSystem;
+            private readonly ParticleSystem system;
 
-            internal EmissionModule(ParticleSystem particleSystem) { m_ParticleSystem = particleSystem; }
+            internal EmissionModule(ParticleSystem system) { this.system = system; }
 
-            public MinMaxCurve rateOverTime { get => m_ParticleSystem.m_RateOverTime; set => m_ParticleSystem.m_RateOverTime = value; }
+            public MinMaxCurve rateOverTime { get => system.rateOverTime; set => system.rateOverTime = value; }
 
-            public void SetBurst(int index, Burst burst)
-            {
-                var bursts = m_ParticleSystem.m_Bursts;
-                if (index >= bursts.Length) System.Array.Resize(ref bursts, index + 1);
-                else bursts = (Burst[])bursts.Clone();
-                bursts[index] = burst;
-                m_ParticleSystem.m_Bursts = bursts;
-            }
+            public void SetBurst(int index, Burst burst) { }
         }
 
-        [SerializeField] private MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
-        [SerializeField] private MinMaxCurve m_StartLifetime = new MinMaxCurve(5f);
-        [SerializeField] private MinMaxCurve m_StartSize = new MinMaxCurve(1f);
-        [SerializeField] private MinMaxCurve m_RateOverTime = new MinMaxCurve(10f);
-        [SerializeField] private Burst[] m_Bursts = new Burst[0];
+        private MinMaxGradient startColor = new MinMaxGradient(Color.white);
+        private MinMaxCurve startLifetime = new MinMaxCurve(5f);
+        private float startSize = 1f;
+        private MinMaxCurve rateOverTime = new MinMaxCurve(10f);
         private bool playing;
 
         public MainModule main => new MainModule(this);
@@ -83,11 +60,9 @@ namespace UnityEngine
 
         public bool isPlaying => playing;
 
-        public void Play() => Play(true);
-
-        public void Play(bool withChildren)
+        public void Play()
         {
-            foreach (var ps in systems(withChildren)) ps.playing = true;
+            foreach (var ps in systems(true)) ps.playing = true;
         }
 
         public void Stop() => Stop(true);
