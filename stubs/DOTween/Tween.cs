@@ -10,7 +10,6 @@ namespace DG.Tweening
     {
         Restart,
         Yoyo,
-        Incremental,
     }
 
     public abstract class Tween

@@ -18,7 +18,7 @@ namespace DG.Tweening.Core
         // Reads the start value from the getter when the tween starts (shortcuts tween from the current value).
         internal Func<T1, T2> startFromCurrent;
         internal Func<T2, T2, T2> adjustEnd;
-        // Value at progress k (k may leave 0..1: overshooting eases, and whole loops added by Incremental).
+        // Value at progress k (k may leave 0..1 with overshooting eases).
         internal Func<T2, T2, float, T1> evaluate;
 
         internal TweenerCore()
@@ -35,10 +35,7 @@ namespace DG.Tweening.Core
 
         internal override void apply(int loopIndex, float loopPosition)
         {
-            float k = easedProgress(loopIndex, loopPosition);
-            if (loopType == LoopType.Incremental)
-                k += loopIndex;
-            setter(evaluate(startValue, endValue, k));
+            setter(evaluate(startValue, endValue, easedProgress(loopIndex, loopPosition)));
         }
     }
 }

@@ -25,65 +25,55 @@ namespace UnityEngine.Splines
     // Of the game's modified package: how up vectors along the spline are found.
     public enum UpVectorCalcType
     {
-        KnotRotation = 0,
-        GeometricSpline = 1,
+        KnotRotation,
+        GeometricSpline,
     }
 
     public interface ISpline : IReadOnlyList<BezierKnot>
     {
-        bool Closed { get; }
-        float GetLength();
     }
 
     [Serializable]
-    public class Spline : ISpline
+    public class Spline : IEnumerable<BezierKnot>
     {
-        [SerializeField] private List<BezierKnot> m_Knots = new List<BezierKnot>();
-        [SerializeField] private bool m_Closed;
+        private List<BezierKnot> knots = new List<BezierKnot>();
 
         public UpVectorCalcType UpVectorCalcType { get; set; }
 
-        public bool Closed { get => m_Closed; set => m_Closed = value; }
-        public int Count => m_Knots.Count;
-        public BezierKnot this[int index] { get => m_Knots[index]; set => m_Knots[index] = value; }
+        public void Add(BezierKnot item) => knots.Add(item);
+        public void Clear() => knots.Clear();
 
-        public void Add(BezierKnot item) => m_Knots.Add(item);
-        public void Clear() => m_Knots.Clear();
-        public float GetLength() => SplineMath.length(this);
-
-        public IEnumerator<BezierKnot> GetEnumerator() => m_Knots.GetEnumerator();
+        public IEnumerator<BezierKnot> GetEnumerator() => knots.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
+    // An open spline through its knots.
     public struct NativeSpline : ISpline, IDisposable
     {
-        private readonly BezierKnot[] m_Knots;
-        private readonly bool m_Closed;
+        private readonly BezierKnot[] knots;
 
-        public NativeSpline(IReadOnlyList<BezierKnot> knots, bool closed = false)
+        public NativeSpline(IReadOnlyList<BezierKnot> knots)
         {
-            m_Knots = new BezierKnot[knots.Count];
-            for (int i = 0; i < knots.Count; i++) m_Knots[i] = knots[i];
-            m_Closed = closed;
+            this.knots = new BezierKnot[knots.Count];
+            for (int i = 0; i < knots.Count; i++) this.knots[i] = knots[i];
         }
 
-        public bool Closed => m_Closed;
-        public int Count => m_Knots?.Length ?? 0;
-        public BezierKnot this[int index] => m_Knots[index];
+        public int Count => knots?.Length ?? 0;
+        public BezierKnot this[int index] => knots[index];
 
         public float GetLength() => SplineMath.length(this);
 
         public void Dispose() { }
 
-        public IEnumerator<BezierKnot> GetEnumerator() => ((IEnumerable<BezierKnot>)(m_Knots ?? new BezierKnot[0])).GetEnumerator();
+        public IEnumerator<BezierKnot> GetEnumerator() => ((IEnumerable<BezierKnot>)(knots ?? new BezierKnot[0])).GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class SplineContainer : MonoBehaviour
     {
-        [SerializeField] private Spline m_Spline = new Spline();
+        private Spline spline = new Spline();
 
-        public Spline Spline { get => m_Spline ??= new Spline(); set => m_Spline = value; }
+        public Spline Spline => spline ??= new Spline();
     }
 
     public class SplineExtrude : MonoBehaviour
@@ -129,7 +119,7 @@ namespace UnityEngine.Splines
             tangent = tan;
 
             var k0 = spline[index];
-            var k1 = spline[(index + 1) % spline.Count];
+            var k1 = spline[index + 1];
             Vector3 up0 = (Quaternion)k0.Rotation * Vector3.up;
             Vector3 up = Vector3.Lerp(up0, (Quaternion)k1.Rotation * Vector3.up, local);
             if (up.sqrMagnitude < 1e-8f) up = up0;
@@ -147,13 +137,12 @@ namespace UnityEngine.Splines
     {
         private const int Samples = 32;
 
-        internal static int curveCount(ISpline spline) =>
-            spline.Count < 2 ? 0 : (spline.Closed ? spline.Count : spline.Count - 1);
+        internal static int curveCount(ISpline spline) => Math.Max(0, spline.Count - 1);
 
         internal static void controlPoints(ISpline spline, int curve, out Vector3 p0, out Vector3 p1, out Vector3 p2, out Vector3 p3)
         {
             var a = spline[curve];
-            var b = spline[(curve + 1) % spline.Count];
+            var b = spline[curve + 1];
             p0 = a.Position;
             p1 = (Vector3)a.Position + (Quaternion)a.Rotation * (Vector3)a.TangentOut;
             p2 = (Vector3)b.Position + (Quaternion)b.Rotation * (Vector3)b.TangentIn;
