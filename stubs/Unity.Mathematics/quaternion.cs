@@ -7,11 +7,11 @@ namespace Unity.Mathematics
     [Serializable]
     public struct quaternion
     {
-        public float4 value;
+        private float x, y, z, w;
 
-        public quaternion(float x, float y, float z, float w) { value = new float4(x, y, z, w); }
+        public quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
-        public static implicit operator UnityEngine.Quaternion(quaternion q) => new UnityEngine.Quaternion(q.value.x, q.value.y, q.value.z, q.value.w);
+        public static implicit operator UnityEngine.Quaternion(quaternion q) => new UnityEngine.Quaternion(q.x, q.y, q.z, q.w);
         public static implicit operator quaternion(UnityEngine.Quaternion q) => new quaternion(q.x, q.y, q.z, q.w);
     }
 }
