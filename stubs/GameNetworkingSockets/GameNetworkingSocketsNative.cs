@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -39,8 +38,6 @@ namespace GameNetworkingSockets
             public TcpClient tcp;
             public NetworkStream stream;
             public readonly Queue<byte[]> inbox = new Queue<byte[]>();
-            public long nextSendNumber = 1;
-            public long nextReceiveNumber = 1;
         }
 
         static bool initialized;
@@ -51,7 +48,6 @@ namespace GameNetworkingSockets
         static readonly HashSet<uint> pollGroups = new HashSet<uint>();
         static readonly ConcurrentQueue<Event> events = new ConcurrentQueue<Event>();
         static readonly Queue<SteamNetConnectionStatusChangedCallback_t> pendingCallbacks = new Queue<SteamNetConnectionStatusChangedCallback_t>();
-        static readonly Stopwatch clock = Stopwatch.StartNew();
 
         public static bool GameNetworkingSockets_Init(IntPtr pIdentity, IntPtr errMsg)
         {
@@ -121,22 +117,13 @@ namespace GameNetworkingSockets
 
         public static void SteamAPI_SteamNetworkingIPAddr_SetIPv4(ref SteamNetworkingIPAddr self, uint nIP, ushort nPort)
         {
-            self = default;
-            self.m_ipv6[10] = 0xff;
-            self.m_ipv6[11] = 0xff;
-            self.m_ipv6[12] = (byte)(nIP >> 24);
-            self.m_ipv6[13] = (byte)(nIP >> 16);
-            self.m_ipv6[14] = (byte)(nIP >> 8);
-            self.m_ipv6[15] = (byte)nIP;
+            self.ipv4 = nIP;
             self.m_port = nPort;
         }
 
         static IPAddress toIPv4(ref SteamNetworkingIPAddr addr)
         {
-            var bytes = new byte[4];
-            for (int i = 0; i < 4; i++)
-                bytes[i] = addr.m_ipv6[12 + i];
-            return new IPAddress(bytes);
+            return new IPAddress(new[] { (byte)(addr.ipv4 >> 24), (byte)(addr.ipv4 >> 16), (byte)(addr.ipv4 >> 8), (byte)addr.ipv4 });
         }
 
         public static HSteamListenSocket SteamAPI_ISteamNetworkingSockets_CreateListenSocketIP(IntPtr sockets, ref SteamNetworkingIPAddr localAddress, int nOptions, IntPtr pOptions)
@@ -287,16 +274,13 @@ namespace GameNetworkingSockets
 
         public static void SteamAPI_ISteamNetworkingSockets_SendMessages(IntPtr sockets, int nMessages, IntPtr[] pMessages, long[] pOutMessageNumberOrResult)
         {
+            // the game does not read the message numbers or results put out
             for (int i = 0; i < nMessages; i++)
             {
                 var msg = (SteamNetworkingMessage_t*)pMessages[i];
-                long result = -(long)EResult.k_EResultNoConnection;
                 if (connections.TryGetValue(msg->m_conn.m_HSteamNetConnection, out var connection)
-                    && connection.state == ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_Connected
-                    && write(connection, FrameData, (byte*)msg->m_pData, msg->m_cbSize))
-                    result = connection.nextSendNumber++;
-                if (pOutMessageNumberOrResult != null)
-                    pOutMessageNumberOrResult[i] = result;
+                    && connection.state == ESteamNetworkingConnectionState.k_ESteamNetworkingConnectionState_Connected)
+                    write(connection, FrameData, (byte*)msg->m_pData, msg->m_cbSize);
                 SteamAPI_SteamNetworkingMessage_t_Release(pMessages[i]);
             }
         }
@@ -334,8 +318,6 @@ namespace GameNetworkingSockets
             if (data.Length > 0)
                 Marshal.Copy(data, 0, msg->m_pData, data.Length);
             msg->m_conn = new HSteamNetConnection(connection.handle);
-            msg->m_usecTimeReceived = clock.ElapsedTicks * 1000000 / Stopwatch.Frequency;
-            msg->m_nMessageNumber = connection.nextReceiveNumber++;
             return (IntPtr)msg;
         }
 

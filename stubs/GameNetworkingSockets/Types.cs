@@ -1,4 +1,4 @@
-// Stand-in for GameNetworkingSockets (Valve's networking library, not on this machine): the handles, structs and enums of its flat C API, with the real headers' values.
+// Stand-in for GameNetworkingSockets (Valve's networking library, not on this machine): the handles, structs and enums of its flat C API, with the members that the game or the replacement uses.
 using System;
 using System.Runtime.InteropServices;
 
@@ -8,39 +8,39 @@ namespace GameNetworkingSockets
 
     public enum EResult
     {
-        k_EResultOK = 1,
-        k_EResultNoConnection = 3,
-        k_EResultInvalidParam = 8,
-        k_EResultInvalidState = 11
+        k_EResultOK,
+        k_EResultNoConnection,
+        k_EResultInvalidParam,
+        k_EResultInvalidState
     }
 
     public enum ESteamNetworkingConnectionState
     {
-        k_ESteamNetworkingConnectionState_None = 0,
-        k_ESteamNetworkingConnectionState_Connecting = 1,
-        k_ESteamNetworkingConnectionState_FindingRoute = 2,
-        k_ESteamNetworkingConnectionState_Connected = 3,
-        k_ESteamNetworkingConnectionState_ClosedByPeer = 4,
-        k_ESteamNetworkingConnectionState_ProblemDetectedLocally = 5
+        k_ESteamNetworkingConnectionState_None,
+        k_ESteamNetworkingConnectionState_Connecting,
+        k_ESteamNetworkingConnectionState_FindingRoute,
+        k_ESteamNetworkingConnectionState_Connected,
+        k_ESteamNetworkingConnectionState_ClosedByPeer,
+        k_ESteamNetworkingConnectionState_ProblemDetectedLocally
     }
 
     public enum ESteamNetworkingConfigValue
     {
-        k_ESteamNetworkingConfig_SendBufferSize = 9,
-        k_ESteamNetworkingConfig_SendRateMin = 10,
-        k_ESteamNetworkingConfig_SendRateMax = 11,
-        k_ESteamNetworkingConfig_RecvBufferSize = 47,
-        k_ESteamNetworkingConfig_RecvBufferMessages = 48
+        k_ESteamNetworkingConfig_SendBufferSize,
+        k_ESteamNetworkingConfig_SendRateMin,
+        k_ESteamNetworkingConfig_SendRateMax,
+        k_ESteamNetworkingConfig_RecvBufferSize,
+        k_ESteamNetworkingConfig_RecvBufferMessages
     }
 
     public enum ESteamNetworkingConfigScope
     {
-        k_ESteamNetworkingConfig_Global = 1
+        k_ESteamNetworkingConfig_Global
     }
 
     public enum ESteamNetworkingConfigDataType
     {
-        k_ESteamNetworkingConfig_Int32 = 1
+        k_ESteamNetworkingConfig_Int32
     }
 
     public struct HSteamNetConnection
@@ -87,20 +87,11 @@ namespace GameNetworkingSockets
         }
     }
 
-    // an IPv6 address (IPv4 as ::ffff:a.b.c.d) and a port in host order
-    [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public unsafe struct SteamNetworkingIPAddr
+    // an IPv4 address and a port, both in host order
+    public struct SteamNetworkingIPAddr
     {
-        public fixed byte m_ipv6[16];
+        internal uint ipv4;
         public ushort m_port;
-    }
-
-    [StructLayout(LayoutKind.Sequential)]
-    public unsafe struct SteamNetworkingIdentity
-    {
-        public int m_eType;
-        public int m_cbSize;
-        public fixed byte m_reserved[128];
     }
 
     [StructLayout(LayoutKind.Sequential)]
@@ -118,23 +109,14 @@ namespace GameNetworkingSockets
         public ESteamNetworkingConnectionState m_eOldState;
     }
 
-    // the field layout of the native message
+    // a message in native memory, with the fields the game and the replacement use
     [StructLayout(LayoutKind.Sequential)]
     public struct SteamNetworkingMessage_t
     {
         public IntPtr m_pData;
         public int m_cbSize;
         public HSteamNetConnection m_conn;
-        public SteamNetworkingIdentity m_identityPeer;
-        public long m_nConnUserData;
-        public long m_usecTimeReceived;
-        public long m_nMessageNumber;
-        public IntPtr m_pfnFreeData;
-        public IntPtr m_pfnRelease;
-        public int m_nChannel;
         public int m_nFlags;
-        public long m_nUserData;
         public ushort m_idxLane;
-        public ushort _pad1__;
     }
 }
