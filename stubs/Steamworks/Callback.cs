@@ -7,27 +7,18 @@ namespace Steamworks
     {
         public delegate void DispatchDelegate(T param);
 
-        private DispatchDelegate m_Func;
-
-        private Callback(DispatchDelegate func)
-        {
-            m_Func = func;
-        }
-
         public static Callback<T> Create(DispatchDelegate func)
         {
-            return new Callback<T>(func);
+            return new Callback<T>();
         }
 
         public void Dispose()
         {
-            m_Func = null;
         }
     }
 
     public struct GameRichPresenceJoinRequested_t
     {
-        public CSteamID m_steamIDFriend;
         public string m_rgchConnect;
     }
 }

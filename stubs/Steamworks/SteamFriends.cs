@@ -20,11 +20,6 @@ namespace Steamworks
     {
         public uint m_AppId;
 
-        public AppId_t(uint value)
-        {
-            m_AppId = value;
-        }
-
         public static bool operator ==(AppId_t a, AppId_t b) => a.m_AppId == b.m_AppId;
         public static bool operator !=(AppId_t a, AppId_t b) => a.m_AppId != b.m_AppId;
 
@@ -34,11 +29,9 @@ namespace Steamworks
 
     public struct CGameID
     {
-        public ulong m_GameID;
-
         public AppId_t AppID()
         {
-            return new AppId_t((uint)(m_GameID & 0xFFFFFF));
+            return default;
         }
     }
 

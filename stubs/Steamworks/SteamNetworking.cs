@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace Steamworks
 {
+    // not the value a call without Steam answers (default), so the game sees those calls fail
     public enum EResult
     {
         k_EResultOK = 1
@@ -11,31 +12,31 @@ namespace Steamworks
 
     public enum ESteamNetworkingConnectionState
     {
-        k_ESteamNetworkingConnectionState_None = 0,
-        k_ESteamNetworkingConnectionState_Connecting = 1,
-        k_ESteamNetworkingConnectionState_FindingRoute = 2,
-        k_ESteamNetworkingConnectionState_Connected = 3,
-        k_ESteamNetworkingConnectionState_ClosedByPeer = 4,
-        k_ESteamNetworkingConnectionState_ProblemDetectedLocally = 5
+        k_ESteamNetworkingConnectionState_None,
+        k_ESteamNetworkingConnectionState_Connecting,
+        k_ESteamNetworkingConnectionState_FindingRoute,
+        k_ESteamNetworkingConnectionState_Connected,
+        k_ESteamNetworkingConnectionState_ClosedByPeer,
+        k_ESteamNetworkingConnectionState_ProblemDetectedLocally
     }
 
     public enum ESteamNetworkingConfigValue
     {
-        k_ESteamNetworkingConfig_SendBufferSize = 9,
-        k_ESteamNetworkingConfig_SendRateMin = 10,
-        k_ESteamNetworkingConfig_SendRateMax = 11,
-        k_ESteamNetworkingConfig_RecvBufferSize = 47,
-        k_ESteamNetworkingConfig_RecvBufferMessages = 48
+        k_ESteamNetworkingConfig_SendBufferSize,
+        k_ESteamNetworkingConfig_SendRateMin,
+        k_ESteamNetworkingConfig_SendRateMax,
+        k_ESteamNetworkingConfig_RecvBufferSize,
+        k_ESteamNetworkingConfig_RecvBufferMessages
     }
 
     public enum ESteamNetworkingConfigScope
     {
-        k_ESteamNetworkingConfig_Global = 1
+        k_ESteamNetworkingConfig_Global
     }
 
     public enum ESteamNetworkingConfigDataType
     {
-        k_ESteamNetworkingConfig_Int32 = 1
+        k_ESteamNetworkingConfig_Int32
     }
 
     public struct HSteamNetConnection
@@ -67,10 +68,9 @@ namespace Steamworks
         public uint m_HSteamNetPollGroup;
     }
 
-    [StructLayout(LayoutKind.Sequential)]
-    public unsafe struct SteamNetworkingIPAddr
+    // nothing reads an address or an identity without Steam, so only the port the game sets is kept
+    public struct SteamNetworkingIPAddr
     {
-        public fixed byte m_ipv6[16];
         public ushort m_port;
 
         public void Clear()
@@ -80,30 +80,14 @@ namespace Steamworks
 
         public void SetIPv4(uint nIP, ushort nPort)
         {
-            this = default;
-            m_ipv6[10] = 0xff;
-            m_ipv6[11] = 0xff;
-            m_ipv6[12] = (byte)(nIP >> 24);
-            m_ipv6[13] = (byte)(nIP >> 16);
-            m_ipv6[14] = (byte)(nIP >> 8);
-            m_ipv6[15] = (byte)nIP;
             m_port = nPort;
         }
     }
 
-    [StructLayout(LayoutKind.Sequential)]
-    public unsafe struct SteamNetworkingIdentity
+    public struct SteamNetworkingIdentity
     {
-        public int m_eType;
-        public int m_cbSize;
-        public fixed byte m_reserved[128];
-
         public void SetSteamID(CSteamID steamID)
         {
-            m_eType = 16;
-            m_cbSize = 8;
-            fixed (byte* r = m_reserved)
-                *(ulong*)r = steamID.m_SteamID;
         }
     }
 
@@ -124,24 +108,15 @@ namespace Steamworks
         public ESteamNetworkingConnectionState m_eOldState;
     }
 
-    // the field layout of the native message
+    // the message fields the game reads and writes by name (Marshal.OffsetOf)
     [StructLayout(LayoutKind.Sequential)]
     public struct SteamNetworkingMessage_t
     {
         public IntPtr m_pData;
         public int m_cbSize;
         public HSteamNetConnection m_conn;
-        public SteamNetworkingIdentity m_identityPeer;
-        public long m_nConnUserData;
-        public long m_usecTimeReceived;
-        public long m_nMessageNumber;
-        public IntPtr m_pfnFreeData;
-        public IntPtr m_pfnRelease;
-        public int m_nChannel;
         public int m_nFlags;
-        public long m_nUserData;
         public ushort m_idxLane;
-        public ushort _pad1__;
 
         public static SteamNetworkingMessage_t FromIntPtr(IntPtr msg)
         {
