@@ -31,7 +31,6 @@ namespace UnityEngine.Rendering.RenderGraphModule
         }
 
         public static implicit operator RTHandle(TextureHandle texture) => texture.handle;
-        public static implicit operator Texture(TextureHandle texture) => texture.handle?.rt;
     }
 
     public delegate void BaseRenderFunc<PassData, ContextType>(PassData data, ContextType renderGraphContext) where PassData : class, new();
