@@ -101,10 +101,10 @@ namespace UnityEngine
 
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
-        public int GetPositions(Vector3[] into)
+        public int GetPositions(Vector3[] positions)
         {
-            int n = Math.Min(into.Length, positionCount);
-            Array.Copy(positions, into, n);
+            int n = Math.Min(positions.Length, positionCount);
+            Array.Copy(this.positions, positions, n);
             return n;
         }
     }
