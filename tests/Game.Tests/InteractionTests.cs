@@ -20,7 +20,7 @@ public class InteractionTests : System.IDisposable
             Regex.Match(s, @"#icon-([\w-]+) \.square-icon \.selected").Groups[1].Value)).ToList();
 
     [Fact]
-    public void theMouseTurnsTheViewUntilAMenuOpens()
+    public void theMouseTurnsTheViewAndTheCompassFollows()
     {
         var output = newGame("show\nlook 20 0\nwait 1\nshow\nlook 70 0\nwait 1\nshow\n");
 
