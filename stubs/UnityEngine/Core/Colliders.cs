@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         public Rigidbody attachedRigidbody
         {
@@ -51,19 +50,6 @@ namespace UnityEngine
         internal virtual Shape? shape() => null;
 
         internal static float maxAbs(float a, float b) => Math.Max(Math.Abs(a), Math.Abs(b));
-
-        internal Shape capsule(Vector3 center, float radius, float height, int direction)
-        {
-            var t = transform;
-            var s = t.lossyScale;
-            float axisScale = Math.Abs(direction == 0 ? s.x : direction == 1 ? s.y : s.z);
-            float radiusScale = direction == 0 ? maxAbs(s.y, s.z) : direction == 1 ? maxAbs(s.x, s.z) : maxAbs(s.x, s.y);
-            float r = radius * radiusScale;
-            float half = Math.Max(height * axisScale * 0.5f - r, 0f);
-            var axis = t.rotation * (direction == 0 ? Vector3.right : direction == 1 ? Vector3.up : Vector3.forward);
-            var c = t.TransformPoint(center);
-            return new Shape { kind = Shape.Capsule, a = c - axis * half, b = c + axis * half, r = r };
-        }
     }
 
     public class BoxCollider : Collider
@@ -96,30 +82,21 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        public int direction { get; set; } = 1;
-
-        internal override Shape? shape() => capsule(center, radius, height, direction);
-    }
-
-    public class MeshCollider : Collider
-    {
-    }
-
-    [Flags]
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+    public enum CollisionFlags { None }
 
     public class CharacterController : Collider
     {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-
-        internal override Shape? shape() => capsule(center, radius, height, 1);
+        /// Unity's default capsule: radius 0.5 and height 2, upright, centred on the transform.
+        internal override Shape? shape()
+        {
+            var t = transform;
+            var s = t.lossyScale;
+            float r = 0.5f * maxAbs(s.x, s.z);
+            float half = Math.Max(Math.Abs(s.y) - r, 0f);
+            var axis = t.rotation * Vector3.up;
+            var c = t.position;
+            return new Shape { kind = Shape.Capsule, a = c - axis * half, b = c + axis * half, r = r };
+        }
 
         public CollisionFlags Move(Vector3 motion)
         {
@@ -128,20 +105,7 @@ namespace UnityEngine
         }
     }
 
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezePosition = 14,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezeRotation = 112,
-        FreezeAll = 126
-    }
+    public enum RigidbodyConstraints { None, FreezeRotation }
 
     public class Rigidbody : Component
     {

@@ -1,27 +1,14 @@
 // Stand-in for UnityEngine (Unity engine, not on this machine): physics queries (no simulation). Rays, sphere casts
-// and overlaps test the enabled box, sphere and capsule colliders (and character controllers) from their transforms
-// and sizes, honouring layers, masks and triggers, nearest first; mesh colliders are never hit.
+// and overlaps test the enabled box and sphere colliders and character controllers from their transforms and sizes,
+// honouring layers and masks, nearest first.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-
     public struct LayerMask
     {
-        static readonly string[] layerNames = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", "Terrain" };
-
-        int m_Mask;
-
-        public int value { get => m_Mask; set => m_Mask = value; }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
-        public static int NameToLayer(string layerName) => layerName == null ? -1 : Array.IndexOf(layerNames, layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < layerNames.Length ? layerNames[layer] ?? "" : "";
+        public static int NameToLayer(string layerName) => layerName == "Terrain" ? 6 : -1;
 
         public static int GetMask(params string[] layerNames)
         {
@@ -38,22 +25,16 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        internal Vector3 m_Point;
-        internal Vector3 m_Normal;
-        internal float m_Distance;
-        internal Collider m_Collider;
-
-        public Vector3 point { get => m_Point; set => m_Point = value; }
-        public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-        public float distance { get => m_Distance; set => m_Distance = value; }
-        public Collider collider => m_Collider;
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
+        public float distance { get; internal set; }
+        public Collider collider { get; internal set; }
         public Transform transform
         {
             get
             {
-                var body = rigidbody;
-                return body != null ? body.transform : m_Collider != null ? m_Collider.transform : null;
+                var body = collider != null ? collider.attachedRigidbody : null;
+                return body != null ? body.transform : collider != null ? collider.transform : null;
             }
         }
     }
@@ -71,72 +52,28 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
-        public static bool queriesHitTriggers { get; set; } = true;
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
+            int layerMask = DefaultRaycastLayers)
+            => first(cast(origin, direction, 0f, maxDistance, layerMask, false), out hitInfo);
 
-        const float inf = float.PositiveInfinity;
+        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask = DefaultRaycastLayers)
+            => fill(cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, false), results);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = inf, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false).Count > 0;
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
+            int layerMask = DefaultRaycastLayers)
+            => first(cast(origin, direction, radius, maxDistance, layerMask, false), out hitInfo);
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = inf,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => first(cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance,
+            int layerMask = DefaultRaycastLayers)
+            => cast(origin, direction, radius, maxDistance, layerMask, true).ToArray();
 
-        public static bool Raycast(Ray ray, float maxDistance = inf, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = inf, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = inf, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false).ToArray();
-
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = inf, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false).ToArray();
-
-        public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance = inf, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => fill(cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false), results);
-
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = inf,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => fill(cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false), results);
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = inf,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => first(cast(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);
-
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = inf,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = inf,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => cast(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction, true).ToArray();
-
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = inf, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => SphereCastAll(ray.origin, radius, ray.direction, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = inf,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => fill(cast(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction, true), results);
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static Collider[] OverlapSphere(Vector3 position, float radius)
         {
             var found = new List<(float, Collider)>();
             foreach (var c in EngineHost.colliders)
-                if (eligible(c, layerMask, queryTriggerInteraction) && c.shape() is Shape s)
+                if (eligible(c, -1) && c.shape() is Shape s)
                 {
                     float d = distance(s, position);
                     if (d <= radius)
@@ -145,10 +82,6 @@ namespace UnityEngine
             found.Sort((x, y) => x.Item1.CompareTo(y.Item1));
             return found.ConvertAll(x => x.Item2).ToArray();
         }
-
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapSphere(position, radius, layerMask, queryTriggerInteraction).Length > 0;
 
         static bool first(List<RaycastHit> hits, out RaycastHit hitInfo)
         {
@@ -164,16 +97,14 @@ namespace UnityEngine
             return n;
         }
 
-        static bool eligible(Collider c, int layerMask, QueryTriggerInteraction q)
+        static bool eligible(Collider c, int layerMask)
         {
             var go = c.gameObject;
-            if (!c.enabled || c.destroyed || go.isAsset || !go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0)
-                return false;
-            return !c.isTrigger || q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            return c.enabled && !c.destroyed && !go.isAsset && go.activeInHierarchy && (layerMask & (1 << go.layer)) != 0;
         }
 
         static List<RaycastHit> cast(Vector3 origin, Vector3 direction, float radius, float maxDistance, int layerMask,
-            QueryTriggerInteraction q, bool reportInitialOverlaps)
+            bool reportInitialOverlaps)
         {
             var hits = new List<RaycastHit>();
             float len = direction.magnitude;
@@ -182,22 +113,22 @@ namespace UnityEngine
             var d = direction / len;
             foreach (var c in EngineHost.colliders)
             {
-                if (!eligible(c, layerMask, q) || !(c.shape() is Shape s))
+                if (!eligible(c, layerMask) || !(c.shape() is Shape s))
                     continue;
                 if (distance(s, origin) <= radius)
                 {
                     if (reportInitialOverlaps && radius > 0f)
-                        hits.Add(new RaycastHit { m_Point = Vector3.zero, m_Normal = -d, m_Distance = 0f, m_Collider = c });
+                        hits.Add(new RaycastHit { point = Vector3.zero, normal = -d, distance = 0f, collider = c });
                     continue;
                 }
                 if (sweep(s, origin, d, radius, out float t) && t <= maxDistance)
                 {
                     var centre = origin + d * t;
                     surface(s, centre, out var point, out var normal);
-                    hits.Add(new RaycastHit { m_Point = point, m_Normal = normal, m_Distance = t, m_Collider = c });
+                    hits.Add(new RaycastHit { point = point, normal = normal, distance = t, collider = c });
                 }
             }
-            hits.Sort((x, y) => x.m_Distance.CompareTo(y.m_Distance));
+            hits.Sort((x, y) => x.distance.CompareTo(y.distance));
             return hits;
         }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
         public TextAsset(string text) { this.text = text; }
 
         public string text { get; }
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(text);
     }
 
     public static class Resources
@@ -81,7 +80,7 @@ namespace UnityEngine
         }
     }
 
-    /// A prefab file: {"name", "active", "tag", "layer", "position", "rotation", "scale", "components": [{"type", fields...}],
+    /// A prefab file: {"name", "active", "position", "rotation", "scale", "components": [{"type", fields...}],
     /// "children": [...]}. Field values: numbers, strings, booleans, enum names, arrays, [x,y,z] vectors,
     /// {"asset": "Path"} for an asset, {"child": "Path/To/Child"} for an object inside the prefab, objects for
     /// serializable classes.
@@ -108,10 +107,6 @@ namespace UnityEngine
             var go = parent == null ? Resources.newTemplate(name) : new GameObject(name, true);
             if (parent != null)
                 go.transform.SetParent(parent, false);
-            if (e.TryGetProperty("tag", out var tag))
-                go.tag = tag.GetString();
-            if (e.TryGetProperty("layer", out var layer))
-                go.layer = layer.ValueKind == JsonValueKind.String ? LayerMask.NameToLayer(layer.GetString()) : layer.GetInt32();
             if (e.TryGetProperty("position", out var pos))
                 go.transform.localPosition = (Vector3)convert(pos, typeof(Vector3), null);
             if (e.TryGetProperty("rotation", out var rot))
@@ -188,15 +183,6 @@ namespace UnityEngine
                 return v.GetBoolean();
             if (t.IsPrimitive)
                 return t == typeof(float) || t == typeof(double) ? Convert.ChangeType(v.GetDouble(), t) : Convert.ChangeType(v.GetInt64(), t);
-            if (t == typeof(LayerMask))
-            {
-                if (v.ValueKind == JsonValueKind.Number)
-                    return (LayerMask)v.GetInt32();
-                var names = new List<string>();
-                foreach (var s in v.EnumerateArray())
-                    names.Add(s.GetString());
-                return (LayerMask)LayerMask.GetMask(names.ToArray());
-            }
             if (typeof(Object).IsAssignableFrom(t))
             {
                 if (v.TryGetProperty("asset", out var asset))
