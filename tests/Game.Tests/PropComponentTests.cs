@@ -15,7 +15,7 @@ public class PropComponentTests : IDisposable
         "RandomCompassRotationOnStart", "PrefabSpawner", "LightTestHelper", "InteractionParticleTest" };
     readonly List<string> errors = new List<string>();
 
-    public PropComponentTests() => Application.logMessageReceived += collect;
+    public PropComponentTests() => Application.logMessageReceivedThreaded += collect;
 
     void collect(string message, string stackTrace, LogType type)
     {
@@ -25,7 +25,7 @@ public class PropComponentTests : IDisposable
 
     public void Dispose()
     {
-        Application.logMessageReceived -= collect;
+        Application.logMessageReceivedThreaded -= collect;
         foreach (var key in new[] { KeyCode.W, KeyCode.K })
             EngineHost.SetKey(key, false);
         EngineHost.RunFrame();

@@ -85,7 +85,7 @@ public unsafe class PropVisualTests : IDisposable
     {
         var logged = new List<(string text, string trace, bool inFrame)>();
         Application.LogCallback record = (text, trace, type) => { if (type != LogType.Log) logged.Add((text, trace + Environment.StackTrace, inFrame)); };
-        Application.logMessageReceived += record;
+        Application.logMessageReceivedThreaded += record;
         var ids = PropPrototypes.instance.prototypes.Where(p => p != null).Select(p => p.id).ToList();
         try
         {
@@ -93,7 +93,7 @@ public unsafe class PropVisualTests : IDisposable
                 prop(ids[i], i % 10 * 4, i / 10 * 4);
             frames(5);
         }
-        finally { Application.logMessageReceived -= record; }
+        finally { Application.logMessageReceivedThreaded -= record; }
 
         // what the engine's frame logs counts only when it comes from a component of these props
         var ours = PiperMain.p.game.liveListObject.GetComponentsInChildren<MonoBehaviour>(true)

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (Unity engine, not on this machine): Camera. Its view values and plain perspective
-// projections on the Screen size are real; drawing is inert.
+// projection on the Screen size are real; drawing is inert.
 using System;
 
 namespace UnityEngine
@@ -42,32 +42,7 @@ namespace UnityEngine
             }
         }
 
-        float tanHalf => MathF.Tan(fieldOfView * 0.5f * MathF.PI / 180f);
-
         // Renders this camera now, as its end-of-frame render would.
         public void Render() => Rendering.RenderPipelineManager.renderCamera(this);
-
-        public Ray ViewportPointToRay(Vector3 pos)
-        {
-            var local = new Vector3((pos.x * 2f - 1f) * tanHalf * aspect, (pos.y * 2f - 1f) * tanHalf, 1f);
-            var rot = transform.rotation;
-            return new Ray(transform.position + rot * (local * nearClipPlane), rot * local);
-        }
-
-        public Ray ScreenPointToRay(Vector3 pos) => ViewportPointToRay(new Vector3(pos.x / pixelWidth, pos.y / pixelHeight, 0f));
-
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            var l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            if (l.z == 0f)
-                return new Vector3(0.5f, 0.5f, 0f);
-            return new Vector3((l.x / (l.z * tanHalf * aspect) + 1f) * 0.5f, (l.y / (l.z * tanHalf) + 1f) * 0.5f, l.z);
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            var v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
     }
 }

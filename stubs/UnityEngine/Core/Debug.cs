@@ -24,29 +24,13 @@ namespace UnityEngine
         static string trace(LogType type) => type == LogType.Log || type == LogType.Warning ? "" : Environment.StackTrace;
 
         public static void Log(object message) => write(LogType.Log, text(message), "");
-        public static void Log(object message, Object context) => write(LogType.Log, text(message), "");
-        public static void LogFormat(string format, params object[] args) => write(LogType.Log, string.Format(format, args), "");
         public static void LogWarning(object message) => write(LogType.Warning, text(message), "");
-        public static void LogWarning(object message, Object context) => write(LogType.Warning, text(message), "");
         public static void LogError(object message) => write(LogType.Error, text(message), trace(LogType.Error));
-        public static void LogError(object message, Object context) => write(LogType.Error, text(message), trace(LogType.Error));
 
-        public static void LogException(Exception exception) => LogException(exception, null);
-
-        public static void LogException(Exception exception, Object context) =>
+        public static void LogException(Exception exception) =>
             write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
 
-        public static void Assert(bool condition) { if (!condition) write(LogType.Assert, "Assertion failed", trace(LogType.Assert)); }
-        public static void Assert(bool condition, object message) { if (!condition) write(LogType.Assert, text(message), trace(LogType.Assert)); }
         public static void Assert(bool condition, string message) { if (!condition) write(LogType.Assert, message, trace(LogType.Assert)); }
-        public static void Assert(bool condition, object message, Object context) { if (!condition) write(LogType.Assert, text(message), trace(LogType.Assert)); }
         public static void Assert(bool condition, string message, Object context) { if (!condition) write(LogType.Assert, message, trace(LogType.Assert)); }
-
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 }

@@ -136,7 +136,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                Debug.LogException(e, b);
+                Debug.LogException(e);
             }
         }
 
