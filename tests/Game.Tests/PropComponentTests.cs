@@ -29,7 +29,7 @@ public class PropComponentTests : IDisposable
         foreach (var key in new[] { KeyCode.W, KeyCode.K })
             EngineHost.SetKey(key, false);
         EngineHost.RunFrame();
-        foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>(true))
+        foreach (var go in UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
             if (go != null && go.transform.parent == null && go.name.StartsWith(prefix))
                 UnityEngine.Object.DestroyImmediate(go);
     }
@@ -52,7 +52,7 @@ public class PropComponentTests : IDisposable
     }
 
     static GameObject[] clones(string name) =>
-        UnityEngine.Object.FindObjectsOfType<GameObject>(true).Where(g => g.name == prefix + name + "(Clone)").ToArray();
+        UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).Where(g => g.name == prefix + name + "(Clone)").ToArray();
 
 
     static bool sameRotation(Transform a, Transform b) => Mathf.Abs(Mathf.DeltaAngle(a.eulerAngles.y, b.eulerAngles.y)) < 0.01f;

@@ -61,8 +61,7 @@ namespace UnityEngine
             var go = new GameObject(source.name)
             {
                 tag = source.tag,
-                layer = source.layer,
-                hideFlags = source.hideFlags
+                layer = source.layer
             };
             go.activeFlag = source.activeFlag;
             map[source] = go;

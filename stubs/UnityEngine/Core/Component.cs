@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity engine, not on this machine): Component, Behaviour, MonoBehaviour, ScriptableObject.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -10,7 +9,6 @@ namespace UnityEngine
 
         public GameObject gameObject => gameObjectRef;
         public Transform transform => gameObjectRef?.transform;
-        public string tag { get => gameObjectRef.tag; set => gameObjectRef.tag = value; }
 
         internal override string getName() => gameObjectRef != null ? gameObjectRef.name : base.getName();
         internal override void setName(string value)
@@ -21,17 +19,12 @@ namespace UnityEngine
                 base.setName(value);
         }
 
-        public bool CompareTag(string tag) => gameObjectRef.tag == tag;
-
         public Component GetComponent(Type type) => gameObjectRef.GetComponent(type);
         public T GetComponent<T>() => gameObjectRef.GetComponent<T>();
-        public T[] GetComponents<T>() => gameObjectRef.GetComponents<T>();
         public T GetComponentInChildren<T>() => gameObjectRef.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObjectRef.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObjectRef.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObjectRef.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => gameObjectRef.GetComponentInParent<T>(includeInactive);
     }
 
     public class Behaviour : Component
@@ -69,13 +62,5 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Serializer.fillEmpty(so);
-            return so;
-        }
     }
 }

@@ -1,26 +1,11 @@
 // Stand-in for UnityEngine (Unity engine, not on this machine): the base of every engine object.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FindObjectsInactive { Exclude = 0, Include = 1 }
+    public enum FindObjectsInactive { Exclude, Include }
 
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -31,7 +16,6 @@ namespace UnityEngine
         internal bool destroyed;
 
         public string name { get => getName(); set => setName(value); }
-        public HideFlags hideFlags { get; set; }
 
         internal virtual string getName() => objectName;
         internal virtual void setName(string value) => objectName = value;
@@ -61,8 +45,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj) => EngineHost.destroyNow(obj);
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineHost.destroyNow(obj);
-
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -81,9 +63,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Cloner.instantiate(original, null, false, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-            => (T)Cloner.instantiate(original, parent, false, position, rotation);
 
         static IEnumerable<T> findAll<T>(bool includeInactive) where T : Object
         {
@@ -109,15 +88,11 @@ namespace UnityEngine
         static T[] all<T>(bool includeInactive) where T : Object => new List<T>(findAll<T>(includeInactive)).ToArray();
 
         public static T FindObjectOfType<T>() where T : Object => first<T>(false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => first<T>(includeInactive);
         public static T FindFirstObjectByType<T>() where T : Object => first<T>(false);
         public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
             => first<T>(findObjectsInactive == FindObjectsInactive.Include);
         public static T FindAnyObjectByType<T>() where T : Object => first<T>(false);
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
-            => first<T>(findObjectsInactive == FindObjectsInactive.Include);
         public static T[] FindObjectsOfType<T>() where T : Object => all<T>(false);
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => all<T>(includeInactive);
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => all<T>(false);
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
             => all<T>(findObjectsInactive == FindObjectsInactive.Include);
