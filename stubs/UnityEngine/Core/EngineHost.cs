@@ -51,7 +51,6 @@ namespace UnityEngine
         public static bool quitRequested;
         public static event Action frameTail;
 
-        public static Vector3 mousePosition;
         public static Vector2 mouseScrollDelta;
         public static Vector2 mouseDelta;
 
@@ -77,14 +76,12 @@ namespace UnityEngine
             foreach (var b in list)
                 if (ready(b) && !b.started)
                     start(b);
-            Time.inFixedStep = true;
             foreach (var b in list)
                 if (ready(b))
                 {
                     start(b);
                     call(b, b.messages.FixedUpdate);
                 }
-            Time.inFixedStep = false;
             foreach (var b in list)
                 if (ready(b))
                 {

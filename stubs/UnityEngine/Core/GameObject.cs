@@ -58,9 +58,8 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null)
-                        AddComponent(t);
+                if (GetComponent(req.required) == null)
+                    AddComponent(req.required);
             var c = (Component)Activator.CreateInstance(componentType, true);
             Serializer.fillEmpty(c);
             attach(c);

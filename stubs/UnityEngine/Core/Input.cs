@@ -12,31 +12,21 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => held(key) && !heldBefore(key);
         public static bool GetKeyUp(KeyCode key) => !held(key) && heldBefore(key);
 
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-
-        public static bool anyKey => Array.IndexOf(EngineHost.keysHeld, true) >= 0;
-
-        public static Vector3 mousePosition => EngineHost.mousePosition;
         public static Vector2 mouseScrollDelta => EngineHost.mouseScrollDelta;
 
         static float keyAxis(KeyCode positive, KeyCode negative, KeyCode altPositive, KeyCode altNegative) =>
             (held(positive) || held(altPositive) ? 1f : 0f) - (held(negative) || held(altNegative) ? 1f : 0f);
 
-        public static float GetAxisRaw(string axisName)
+        public static float GetAxis(string axisName)
         {
             switch (axisName)
             {
                 case "Mouse X": return EngineHost.mouseDelta.x;
                 case "Mouse Y": return EngineHost.mouseDelta.y;
-                case "Mouse ScrollWheel": return EngineHost.mouseScrollDelta.y;
                 case "Horizontal": return keyAxis(KeyCode.D, KeyCode.A, KeyCode.RightArrow, KeyCode.LeftArrow);
                 case "Vertical": return keyAxis(KeyCode.W, KeyCode.S, KeyCode.UpArrow, KeyCode.DownArrow);
                 default: throw new ArgumentException("Input Axis " + axisName + " is not setup.");
             }
         }
-
-        public static float GetAxis(string axisName) => GetAxisRaw(axisName);
     }
 }
