@@ -6,19 +6,19 @@ namespace UnityEngine
     [Serializable]
     public struct Bounds
     {
-        private Vector3 m_Center;
-        private Vector3 m_Extents;
+        private Vector3 center;
+        private Vector3 extents;
 
         public Bounds(Vector3 center, Vector3 size)
         {
-            m_Center = center;
-            m_Extents = size * 0.5f;
+            this.center = center;
+            extents = size * 0.5f;
         }
 
         public bool Contains(Vector3 point)
         {
-            Vector3 d = point - m_Center;
-            return MathF.Abs(d.x) <= m_Extents.x && MathF.Abs(d.y) <= m_Extents.y && MathF.Abs(d.z) <= m_Extents.z;
+            Vector3 d = point - center;
+            return MathF.Abs(d.x) <= extents.x && MathF.Abs(d.y) <= extents.y && MathF.Abs(d.z) <= extents.z;
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine (Unity engine, not on this machine): Color.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -32,8 +31,5 @@ namespace UnityEngine
         }
 
         public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 }

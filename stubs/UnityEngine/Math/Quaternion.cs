@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine (Unity engine, not on this machine): Quaternion (Euler angles in the engine's
 // Z, then X, then Y order; left-handed, y up, z forward).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -33,15 +32,6 @@ namespace UnityEngine
             float sqr = Dot(q, q);
             if (sqr < float.Epsilon) return identity;
             return new Quaternion(-q.x / sqr, -q.y / sqr, -q.z / sqr, q.w / sqr);
-        }
-
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            Vector3 n = axis.normalized;
-            if (n.sqrMagnitude == 0f) return identity;
-            float half = angle * Mathf.Deg2Rad * 0.5f;
-            float s = MathF.Sin(half);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, MathF.Cos(half));
         }
 
         // Rotates z degrees around z, then x degrees around x, then y degrees around y.
@@ -171,8 +161,5 @@ namespace UnityEngine
             Vector3 t = Vector3.Cross(u, v) * 2f;
             return v + t * q.w + Vector3.Cross(u, t);
         }
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
     }
 }

@@ -1,24 +1,8 @@
-// Stand-in for UnityEngine (Unity engine, not on this machine): Rect.
-using System;
-
+// Stand-in for UnityEngine (Unity engine, not on this machine): Rect. Only made for Sprite.Create; no caller reads it.
 namespace UnityEngine
 {
-    [Serializable]
     public struct Rect
     {
-        private float m_XMin;
-        private float m_YMin;
-        private float m_Width;
-        private float m_Height;
-
-        public Rect(float x, float y, float width, float height)
-        {
-            m_XMin = x; m_YMin = y; m_Width = width; m_Height = height;
-        }
-
-        public float x { get => m_XMin; set => m_XMin = value; }
-        public float y { get => m_YMin; set => m_YMin = value; }
-        public float width { get => m_Width; set => m_Width = value; }
-        public float height { get => m_Height; set => m_Height = value; }
+        public Rect(float x, float y, float width, float height) { }
     }
 }
