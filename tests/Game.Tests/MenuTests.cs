@@ -202,7 +202,7 @@ public class MenuTests : IDisposable
     }
 
     static VisualElement row(VisualElement panel, string label) =>
-        panel.Query(className: "settings-row").Where(r => r.Q<Label>().text == label).First();
+        panel.Query<VisualElement>(className: "settings-row").Where(r => r.Q<Label>().text == label).First();
 
     static string savedSettings() => File.ReadAllText(Path.Combine(Constants.profileFolder, "settings.json"));
 
@@ -265,7 +265,7 @@ public class MenuTests : IDisposable
     {
         var credits = new CreditsPanel();
         var search = credits.Q<TextField>();
-        string highlighted() => string.Join("|", credits.Query(className: "credits-highlight").ToList().Select(e => e.Q<Label>(className: "credits-entry-name")?.text ?? e.Q<Label>()?.text ?? ((Label)e).text));
+        string highlighted() => string.Join("|", credits.Query<VisualElement>(className: "credits-highlight").ToList().Select(e => e.Q<Label>(className: "credits-entry-name")?.text ?? e.Q<Label>()?.text ?? ((Label)e).text));
 
         search.value = "SAM";
         Assert.Equal("Sam Sample", highlighted());

@@ -17,42 +17,15 @@ namespace UnityEngine.UIElements
         public Label(string text) { this.text = text; }
     }
 
-    // Fires its action when a click ends on its target (the MouseUpEvent of a click bubbles to it).
-    public class Clickable
-    {
-        public event Action clicked;
-
-        public Clickable(Action handler) { clicked = handler; }
-
-        internal void Attach(VisualElement target) => target.RegisterCallback<MouseUpEvent>(_ => clicked?.Invoke());
-    }
-
+    // Fires its action when a click ends on it (the MouseUpEvent of a click bubbles to it).
     public class Button : TextElement
     {
-        Clickable m_Clickable;
-
         public Button() : this(null) { }
 
         public Button(Action clickEvent)
         {
             focusable = true;
-            clickable = new Clickable(clickEvent);
-        }
-
-        public Clickable clickable
-        {
-            get => m_Clickable;
-            set
-            {
-                m_Clickable = value;
-                value?.Attach(this);
-            }
-        }
-
-        public event Action clicked
-        {
-            add => m_Clickable.clicked += value;
-            remove => m_Clickable.clicked -= value;
+            RegisterCallback<MouseUpEvent>(_ => clickEvent?.Invoke());
         }
     }
 
@@ -63,7 +36,7 @@ namespace UnityEngine.UIElements
 
     public abstract class BaseField<TValueType> : VisualElement, INotifyValueChanged<TValueType>, ITypedInto
     {
-        TValueType m_Value;
+        TValueType current;
 
         protected BaseField() { focusable = true; }
 
@@ -71,18 +44,17 @@ namespace UnityEngine.UIElements
 
         public virtual TValueType value
         {
-            get => m_Value;
+            get => current;
             set
             {
-                if (EqualityComparer<TValueType>.Default.Equals(m_Value, value)) return;
-                var previous = m_Value;
+                if (EqualityComparer<TValueType>.Default.Equals(current, value)) return;
                 SetValueWithoutNotify(value);
-                using (var evt = ChangeEvent<TValueType>.GetPooled(previous, m_Value))
+                using (var evt = new ChangeEvent<TValueType> { newValue = current })
                     SendEvent(evt);
             }
         }
 
-        public virtual void SetValueWithoutNotify(TValueType newValue) => m_Value = newValue;
+        public virtual void SetValueWithoutNotify(TValueType newValue) => current = newValue;
 
         // What the device's `type` command enters; false when the text is not a value of this field.
         internal virtual bool TrySetText(string text) => false;
@@ -92,7 +64,6 @@ namespace UnityEngine.UIElements
     public class TextField : BaseField<string>
     {
         public TextField() { SetValueWithoutNotify(""); }
-        public TextField(string label) : this() { this.label = label; }
 
         internal override bool TrySetText(string text)
         {
@@ -103,9 +74,6 @@ namespace UnityEngine.UIElements
 
     public class IntegerField : BaseField<int>
     {
-        public IntegerField() { }
-        public IntegerField(string label) { this.label = label; }
-
         internal override bool TrySetText(string text)
         {
             if (!int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v)) return false;
@@ -116,12 +84,9 @@ namespace UnityEngine.UIElements
 
     public class Toggle : BaseField<bool>
     {
-        public Toggle() : this(null) { }
-
-        public Toggle(string label)
+        public Toggle()
         {
-            this.label = label;
-            new Clickable(() => value = !value).Attach(this);
+            RegisterCallback<MouseUpEvent>(_ => value = !value);
         }
 
         public string text { get; set; }
@@ -136,12 +101,8 @@ namespace UnityEngine.UIElements
 
     public class Slider : BaseField<float>
     {
-        public Slider() : this(0f, 10f) { }
-        public Slider(float start, float end) { lowValue = start; highValue = end; }
-        public Slider(string label, float start = 0f, float end = 10f) : this(start, end) { this.label = label; }
-
         public float lowValue { get; set; }
-        public float highValue { get; set; }
+        public float highValue { get; set; } = 10f;
 
         float Clamp(float v)
         {
@@ -167,9 +128,6 @@ namespace UnityEngine.UIElements
 
     public class DropdownField : BaseField<string>
     {
-        public DropdownField() { }
-        public DropdownField(string label) { this.label = label; }
-
         public List<string> choices { get; set; } = new List<string>();
 
         internal override bool TrySetText(string text)
@@ -180,36 +138,23 @@ namespace UnityEngine.UIElements
         }
     }
 
-    public enum ScrollViewMode { Vertical = 0, Horizontal = 1, VerticalAndHorizontal = 2 }
-    public enum ScrollerVisibility { Auto = 0, AlwaysVisible = 1, Hidden = 2 }
-    public enum SliderDirection { Horizontal = 0, Vertical = 1 }
+    public enum ScrollViewMode { Vertical }
+    public enum ScrollerVisibility { AlwaysVisible, Hidden }
 
     public class Scroller : VisualElement
     {
-        float m_Value;
-
-        public Scroller() { }
-
-        public Scroller(float lowValue, float highValue, Action<float> valueChanged, SliderDirection direction = SliderDirection.Vertical)
-        {
-            this.lowValue = lowValue;
-            this.highValue = highValue;
-            this.valueChanged += valueChanged;
-            this.direction = direction;
-        }
+        float current;
 
         public event Action<float> valueChanged;
-        public float lowValue { get; set; }
         public float highValue { get; set; }
-        public SliderDirection direction { get; set; }
 
         public float value
         {
-            get => m_Value;
+            get => current;
             set
             {
-                if (m_Value == value) return;
-                m_Value = value;
+                if (current == value) return;
+                current = value;
                 valueChanged?.Invoke(value);
             }
         }
@@ -219,30 +164,22 @@ namespace UnityEngine.UIElements
     // and ScrollTo leaves the offset where it is.
     public class ScrollView : VisualElement
     {
-        readonly VisualElement m_ContentContainer;
-
-        public ScrollView() : this(ScrollViewMode.Vertical) { }
+        readonly VisualElement content = new VisualElement();
 
         public ScrollView(ScrollViewMode scrollViewMode)
         {
-            mode = scrollViewMode;
-            contentViewport = new VisualElement { name = "unity-content-viewport" };
-            m_ContentContainer = new VisualElement { name = "unity-content-container" };
-            contentViewport.hierarchy.Add(m_ContentContainer);
+            contentViewport.hierarchy.Add(content);
             hierarchy.Add(contentViewport);
-            horizontalScroller = new Scroller(0f, 0f, null, SliderDirection.Horizontal) { name = "unity-horizontal-scroller" };
-            verticalScroller = new Scroller(0f, 0f, null, SliderDirection.Vertical) { name = "unity-vertical-scroller" };
             hierarchy.Add(horizontalScroller);
             hierarchy.Add(verticalScroller);
         }
 
-        public ScrollViewMode mode { get; set; }
-        public VisualElement contentViewport { get; }
-        public Scroller horizontalScroller { get; }
-        public Scroller verticalScroller { get; }
+        public VisualElement contentViewport { get; } = new VisualElement();
+        public Scroller horizontalScroller { get; } = new Scroller();
+        public Scroller verticalScroller { get; } = new Scroller();
         public ScrollerVisibility horizontalScrollerVisibility { get; set; }
         public ScrollerVisibility verticalScrollerVisibility { get; set; }
-        public override VisualElement contentContainer => m_ContentContainer;
+        public override VisualElement contentContainer => content;
 
         public Vector2 scrollOffset
         {

@@ -4,13 +4,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
-    public enum TrickleDown { NoTrickleDown = 0, TrickleDown = 1 }
+    public enum TrickleDown { NoTrickleDown }
 
     public delegate void EventCallback<in TEventType>(TEventType evt);
 
     public interface IEventHandler
     {
-        void SendEvent(EventBase e);
     }
 
     public abstract class CallbackEventHandler : IEventHandler
@@ -20,7 +19,6 @@ namespace UnityEngine.UIElements
             public Type eventType;
             public Delegate callback;
             public Action<EventBase> invoke;
-            public bool trickleDown;
         }
 
         List<Registration> callbacks;
@@ -32,18 +30,9 @@ namespace UnityEngine.UIElements
             where TEventType : EventBase<TEventType>, new()
         {
             callbacks ??= new List<Registration>();
-            bool trickle = useTrickleDown == TrickleDown.TrickleDown;
             foreach (var r in callbacks)
-                if (r.eventType == typeof(TEventType) && r.trickleDown == trickle && Equals(r.callback, callback)) return;
-            callbacks.Add(new Registration { eventType = typeof(TEventType), callback = callback, invoke = e => callback((TEventType)e), trickleDown = trickle });
-        }
-
-        public void UnregisterCallback<TEventType>(EventCallback<TEventType> callback, TrickleDown useTrickleDown = TrickleDown.NoTrickleDown)
-            where TEventType : EventBase<TEventType>, new()
-        {
-            if (callbacks == null) return;
-            bool trickle = useTrickleDown == TrickleDown.TrickleDown;
-            callbacks.RemoveAll(r => r.eventType == typeof(TEventType) && r.trickleDown == trickle && Equals(r.callback, callback));
+                if (r.eventType == typeof(TEventType) && Equals(r.callback, callback)) return;
+            callbacks.Add(new Registration { eventType = typeof(TEventType), callback = callback, invoke = e => callback((TEventType)e) });
         }
 
         internal bool HasCallback(Type eventType)
@@ -54,7 +43,7 @@ namespace UnityEngine.UIElements
             return false;
         }
 
-        // Delivers to the target (trickle-down callbacks along the way), then bubbles to the ancestors.
+        // Delivers to the target, then bubbles to the ancestors.
         public void SendEvent(EventBase e)
         {
             if (e.pointerEvent && !acceptsPointerEvents) return;
@@ -62,53 +51,34 @@ namespace UnityEngine.UIElements
             var path = new List<CallbackEventHandler>();
             for (var p = eventParent; p != null; p = p.eventParent) path.Add(p);
 
-            if (e.tricklesDown)
-                for (int i = path.Count - 1; i >= 0 && !e.isPropagationStopped; i--)
-                    path[i].Invoke(e, true, false);
-            if (!e.isPropagationStopped) Invoke(e, true, true);
-            if (e.bubbles)
+            Invoke(e);
+            if (e.propagatesUp)
                 for (int i = 0; i < path.Count && !e.isPropagationStopped; i++)
-                    path[i].Invoke(e, false, true);
-            e.currentTarget = null;
+                    path[i].Invoke(e);
         }
 
-        void Invoke(EventBase e, bool trickle, bool bubble)
+        void Invoke(EventBase e)
         {
             if (callbacks == null) return;
-            e.currentTarget = this;
             var type = e.GetType();
             foreach (var r in callbacks.ToArray())
             {
-                if (r.eventType != type || (r.trickleDown ? !trickle : !bubble)) continue;
+                if (r.eventType != type) continue;
                 try { r.invoke(e); }
                 catch (Exception ex) { Debug.LogException(ex); }
-                if (e.isImmediatePropagationStopped) return;
             }
         }
     }
 
     public abstract class EventBase : IDisposable
     {
-        public IEventHandler target { get; set; }
-        public IEventHandler currentTarget { get; internal set; }
+        public IEventHandler target { get; internal set; }
         public bool isPropagationStopped { get; private set; }
-        public bool isImmediatePropagationStopped { get; private set; }
-        public bool isDefaultPrevented { get; private set; }
-        public bool bubbles => propagatesUp;
-        public bool tricklesDown => propagatesUp;
 
         internal virtual bool propagatesUp => true;
         internal virtual bool pointerEvent => false;
 
         public void StopPropagation() => isPropagationStopped = true;
-
-        public void StopImmediatePropagation()
-        {
-            isPropagationStopped = true;
-            isImmediatePropagationStopped = true;
-        }
-
-        public void PreventDefault() => isDefaultPrevented = true;
         public void Dispose() { }
     }
 
@@ -139,7 +109,7 @@ namespace UnityEngine.UIElements
 
     public class NavigationMoveEvent : EventBase<NavigationMoveEvent>
     {
-        public enum Direction { None = 0, Left = 1, Up = 2, Right = 3, Down = 4, Next = 5, Previous = 6 }
+        public enum Direction { Left, Up, Right, Down }
 
         public Direction direction { get; private set; }
 
@@ -160,22 +130,11 @@ namespace UnityEngine.UIElements
 
     public class ChangeEvent<T> : EventBase<ChangeEvent<T>>
     {
-        public T previousValue { get; private set; }
-        public T newValue { get; private set; }
-
-        public static ChangeEvent<T> GetPooled(T previousValue, T newValue)
-        {
-            var e = GetPooled();
-            e.previousValue = previousValue;
-            e.newValue = newValue;
-            return e;
-        }
+        public T newValue { get; internal set; }
     }
 
     public interface INotifyValueChanged<T>
     {
-        T value { get; set; }
-        void SetValueWithoutNotify(T newValue);
     }
 
     public static class INotifyValueChangedExtensions

@@ -57,21 +57,10 @@ namespace UnityEngine.UIElements
             return found;
         }
 
-        public T Last()
-        {
-            var all = ToList();
-            return all.Count > 0 ? all[all.Count - 1] : null;
-        }
-
         public T AtIndex(int index)
         {
             var all = ToList();
             return index >= 0 && index < all.Count ? all[index] : null;
-        }
-
-        public void ForEach(Action<T> funcCall)
-        {
-            foreach (var e in ToList()) funcCall(e);
         }
     }
 
@@ -81,12 +70,6 @@ namespace UnityEngine.UIElements
         readonly List<T> matches;
 
         internal UQueryState(List<T> matches) { this.matches = matches; }
-
-        public T First() => matches.Count > 0 ? matches[0] : null;
-        public T Last() => matches.Count > 0 ? matches[matches.Count - 1] : null;
-        public T AtIndex(int index) => index >= 0 && index < matches.Count ? matches[index] : null;
-        public List<T> ToList() => new List<T>(matches);
-        public void ForEach(Action<T> funcCall) { foreach (var e in matches) funcCall(e); }
 
         public IEnumerator<T> GetEnumerator() => matches.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -5,82 +5,62 @@ using System.Runtime.CompilerServices;
 
 namespace UnityEngine.UIElements
 {
-    public enum StyleKeyword { Undefined = 0, Null = 1, Auto = 2, None = 3, Initial = 4 }
-    public enum DisplayStyle { Flex = 0, None = 1 }
-    public enum Visibility { Visible = 0, Hidden = 1 }
-    public enum Position { Relative = 0, Absolute = 1 }
-    public enum Overflow { Visible = 0, Hidden = 1 }
-    public enum Align { Auto = 0, FlexStart = 1, Center = 2, FlexEnd = 3, Stretch = 4 }
-    public enum LengthUnit { Pixel = 0, Percent = 1 }
+    public enum DisplayStyle { Flex, None }
+    public enum Visibility { Visible, Hidden }
+    public enum Position { Relative, Absolute }
+    public enum Overflow { Hidden }
+    public enum Align { FlexStart }
+    public enum LengthUnit { Pixel, Percent }
 
     public struct Length
     {
-        public float value { get; set; }
-        public LengthUnit unit { get; set; }
+        public float value { get; }
+        public LengthUnit unit { get; }
 
-        public Length(float value) : this(value, LengthUnit.Pixel) { }
         public Length(float value, LengthUnit unit) { this.value = value; this.unit = unit; }
-
-        public static Length Percent(float value) => new Length(value, LengthUnit.Percent);
-        public static implicit operator Length(float value) => new Length(value);
-        public override string ToString() => unit == LengthUnit.Percent ? value + "%" : value + "px";
     }
 
     public struct StyleLength
     {
-        public Length value { get; set; }
-        public StyleKeyword keyword { get; set; }
+        public Length value { get; }
 
-        public StyleLength(float v) : this(new Length(v)) { }
-        public StyleLength(Length v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleLength(StyleKeyword keyword) { value = default; this.keyword = keyword; }
+        public StyleLength(float v) : this(new Length(v, LengthUnit.Pixel)) { }
+        public StyleLength(Length v) { value = v; }
 
         public static implicit operator StyleLength(float v) => new StyleLength(v);
         public static implicit operator StyleLength(Length v) => new StyleLength(v);
-        public static implicit operator StyleLength(StyleKeyword keyword) => new StyleLength(keyword);
     }
 
     public struct StyleFloat
     {
-        public float value { get; set; }
-        public StyleKeyword keyword { get; set; }
+        public float value { get; }
 
-        public StyleFloat(float v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleFloat(StyleKeyword keyword) { value = 0; this.keyword = keyword; }
+        public StyleFloat(float v) { value = v; }
 
         public static implicit operator StyleFloat(float v) => new StyleFloat(v);
-        public static implicit operator StyleFloat(StyleKeyword keyword) => new StyleFloat(keyword);
     }
 
     public struct StyleColor
     {
-        public Color value { get; set; }
-        public StyleKeyword keyword { get; set; }
+        public Color value { get; }
 
-        public StyleColor(Color v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleColor(StyleKeyword keyword) { value = default; this.keyword = keyword; }
+        public StyleColor(Color v) { value = v; }
 
         public static implicit operator StyleColor(Color v) => new StyleColor(v);
-        public static implicit operator StyleColor(StyleKeyword keyword) => new StyleColor(keyword);
     }
 
     public struct StyleEnum<T> where T : struct, IConvertible
     {
-        public T value { get; set; }
-        public StyleKeyword keyword { get; set; }
+        public T value { get; }
 
-        public StyleEnum(T v) { value = v; keyword = StyleKeyword.Undefined; }
-        public StyleEnum(StyleKeyword keyword) { value = default; this.keyword = keyword; }
+        public StyleEnum(T v) { value = v; }
 
         public static implicit operator StyleEnum<T>(T v) => new StyleEnum<T>(v);
-        public static implicit operator StyleEnum<T>(StyleKeyword keyword) => new StyleEnum<T>(keyword);
 
-        public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b)
-            => a.keyword == b.keyword && EqualityComparer<T>.Default.Equals(a.value, b.value);
+        public static bool operator ==(StyleEnum<T> a, StyleEnum<T> b) => EqualityComparer<T>.Default.Equals(a.value, b.value);
         public static bool operator !=(StyleEnum<T> a, StyleEnum<T> b) => !(a == b);
         public override bool Equals(object obj) => obj is StyleEnum<T> other && this == other;
-        public override int GetHashCode() => value.GetHashCode() ^ keyword.GetHashCode();
-        public override string ToString() => keyword == StyleKeyword.Undefined ? value.ToString() : keyword.ToString();
+        public override int GetHashCode() => value.GetHashCode();
     }
 
     public struct Background
@@ -91,14 +71,10 @@ namespace UnityEngine.UIElements
 
     public struct StyleBackground
     {
-        public Background value { get; set; }
-        public StyleKeyword keyword { get; set; }
+        public Background value { get; }
 
-        public StyleBackground(Texture2D v) { value = new Background { texture = v }; keyword = StyleKeyword.Undefined; }
-        public StyleBackground(Sprite v) { value = new Background { sprite = v }; keyword = StyleKeyword.Undefined; }
-        public StyleBackground(StyleKeyword keyword) { value = default; this.keyword = keyword; }
-
-        public static implicit operator StyleBackground(StyleKeyword keyword) => new StyleBackground(keyword);
+        public StyleBackground(Texture2D v) { value = new Background { texture = v }; }
+        public StyleBackground(Sprite v) { value = new Background { sprite = v }; }
     }
 
     public struct FontDefinition
@@ -110,11 +86,9 @@ namespace UnityEngine.UIElements
 
     public struct StyleFontDefinition
     {
-        public FontDefinition value { get; set; }
-        public StyleKeyword keyword { get; set; }
+        public FontDefinition value { get; }
 
-        public StyleFontDefinition(FontDefinition f) { value = f; keyword = StyleKeyword.Undefined; }
-        public StyleFontDefinition(StyleKeyword keyword) { value = default; this.keyword = keyword; }
+        public StyleFontDefinition(FontDefinition f) { value = f; }
     }
 
     public interface IStyle
@@ -146,18 +120,13 @@ namespace UnityEngine.UIElements
         StyleLength width { get; set; }
     }
 
-    // The values set inline on one element; a value set to StyleKeyword.Null is removed again.
+    // The values set inline on one element.
     internal class InlineStyle : IStyle
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
-        T Get<T>(string name) => values.TryGetValue(name, out var v) ? (T)v : default;
-
-        void Set(string name, object v, StyleKeyword keyword)
-        {
-            if (keyword == StyleKeyword.Null) values.Remove(name);
-            else values[name] = v;
-        }
+        T Get<T>([CallerMemberName] string name = null) => values.TryGetValue(name, out var v) ? (T)v : default;
+        void Set(object v, [CallerMemberName] string name = null) => values[name] = v;
 
         internal bool TryGet<T>(string name, out T v)
         {
@@ -166,42 +135,38 @@ namespace UnityEngine.UIElements
             return found;
         }
 
-        StyleLength L([CallerMemberName] string n = null) => Get<StyleLength>(n);
-        void L(StyleLength v, [CallerMemberName] string n = null) => Set(n, v, v.keyword);
+        public StyleEnum<Align> alignSelf { get => Get<StyleEnum<Align>>(); set => Set(value); }
+        public StyleColor backgroundColor { get => Get<StyleColor>(); set => Set(value); }
+        public StyleBackground backgroundImage { get => Get<StyleBackground>(); set => Set(value); }
+        public StyleColor color { get => Get<StyleColor>(); set => Set(value); }
+        public StyleEnum<DisplayStyle> display { get => Get<StyleEnum<DisplayStyle>>(); set => Set(value); }
+        public StyleFloat flexGrow { get => Get<StyleFloat>(); set => Set(value); }
+        public StyleFloat opacity { get => Get<StyleFloat>(); set => Set(value); }
+        public StyleEnum<Overflow> overflow { get => Get<StyleEnum<Overflow>>(); set => Set(value); }
+        public StyleEnum<Position> position { get => Get<StyleEnum<Position>>(); set => Set(value); }
+        public StyleFontDefinition unityFontDefinition { get => Get<StyleFontDefinition>(); set => Set(value); }
+        public StyleEnum<Visibility> visibility { get => Get<StyleEnum<Visibility>>(); set => Set(value); }
 
-        public StyleEnum<Align> alignSelf { get => Get<StyleEnum<Align>>(nameof(alignSelf)); set => Set(nameof(alignSelf), value, value.keyword); }
-        public StyleColor backgroundColor { get => Get<StyleColor>(nameof(backgroundColor)); set => Set(nameof(backgroundColor), value, value.keyword); }
-        public StyleBackground backgroundImage { get => Get<StyleBackground>(nameof(backgroundImage)); set => Set(nameof(backgroundImage), value, value.keyword); }
-        public StyleColor color { get => Get<StyleColor>(nameof(color)); set => Set(nameof(color), value, value.keyword); }
-        public StyleEnum<DisplayStyle> display { get => Get<StyleEnum<DisplayStyle>>(nameof(display)); set => Set(nameof(display), value, value.keyword); }
-        public StyleFloat flexGrow { get => Get<StyleFloat>(nameof(flexGrow)); set => Set(nameof(flexGrow), value, value.keyword); }
-        public StyleFloat opacity { get => Get<StyleFloat>(nameof(opacity)); set => Set(nameof(opacity), value, value.keyword); }
-        public StyleEnum<Overflow> overflow { get => Get<StyleEnum<Overflow>>(nameof(overflow)); set => Set(nameof(overflow), value, value.keyword); }
-        public StyleEnum<Position> position { get => Get<StyleEnum<Position>>(nameof(position)); set => Set(nameof(position), value, value.keyword); }
-        public StyleFontDefinition unityFontDefinition { get => Get<StyleFontDefinition>(nameof(unityFontDefinition)); set => Set(nameof(unityFontDefinition), value, value.keyword); }
-        public StyleEnum<Visibility> visibility { get => Get<StyleEnum<Visibility>>(nameof(visibility)); set => Set(nameof(visibility), value, value.keyword); }
-
-        public StyleLength bottom { get => L(); set => L(value); }
-        public StyleLength height { get => L(); set => L(value); }
-        public StyleLength left { get => L(); set => L(value); }
-        public StyleLength marginBottom { get => L(); set => L(value); }
-        public StyleLength marginLeft { get => L(); set => L(value); }
-        public StyleLength marginRight { get => L(); set => L(value); }
-        public StyleLength marginTop { get => L(); set => L(value); }
-        public StyleLength paddingBottom { get => L(); set => L(value); }
-        public StyleLength paddingLeft { get => L(); set => L(value); }
-        public StyleLength paddingRight { get => L(); set => L(value); }
-        public StyleLength paddingTop { get => L(); set => L(value); }
-        public StyleLength right { get => L(); set => L(value); }
-        public StyleLength top { get => L(); set => L(value); }
-        public StyleLength width { get => L(); set => L(value); }
+        public StyleLength bottom { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength height { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength left { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength marginBottom { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength marginLeft { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength marginRight { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength marginTop { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength paddingBottom { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength paddingLeft { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength paddingRight { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength paddingTop { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength right { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength top { get => Get<StyleLength>(); set => Set(value); }
+        public StyleLength width { get => Get<StyleLength>(); set => Set(value); }
     }
 
     public interface IResolvedStyle
     {
         DisplayStyle display { get; }
         float height { get; }
-        float opacity { get; }
         Visibility visibility { get; }
         float width { get; }
     }
@@ -217,7 +182,7 @@ namespace UnityEngine.UIElements
         float Pixels(string name)
         {
             var s = element.inline;
-            if (s != null && s.TryGet(name, out StyleLength v) && v.keyword == StyleKeyword.Undefined && v.value.unit == LengthUnit.Pixel)
+            if (s != null && s.TryGet(name, out StyleLength v) && v.value.unit == LengthUnit.Pixel)
                 return v.value.value;
             return float.NaN;
         }
@@ -226,16 +191,13 @@ namespace UnityEngine.UIElements
         public float height => Pixels(nameof(height));
 
         public DisplayStyle display
-            => element.inline != null && element.inline.TryGet(nameof(display), out StyleEnum<DisplayStyle> v) && v.keyword == StyleKeyword.Undefined ? v.value : DisplayStyle.Flex;
-
-        public float opacity
-            => element.inline != null && element.inline.TryGet(nameof(opacity), out StyleFloat v) && v.keyword == StyleKeyword.Undefined ? v.value : 1f;
+            => element.inline != null && element.inline.TryGet(nameof(display), out StyleEnum<DisplayStyle> v) ? v.value : DisplayStyle.Flex;
 
         public Visibility visibility
         {
             get
             {
-                if (element.inline != null && element.inline.TryGet(nameof(visibility), out StyleEnum<Visibility> v) && v.keyword == StyleKeyword.Undefined)
+                if (element.inline != null && element.inline.TryGet(nameof(visibility), out StyleEnum<Visibility> v))
                     return v.value;
                 return element.parent != null ? element.parent.resolvedStyle.visibility : Visibility.Visible;
             }

@@ -27,7 +27,6 @@ namespace UnityEngine.UIElements
         public int tabIndex { get; set; }
 
         public virtual void Focus() { }
-        public virtual void Blur() { }
     }
 
     public struct VisualElementStyleSheetSet
@@ -36,19 +35,16 @@ namespace UnityEngine.UIElements
 
         internal VisualElementStyleSheetSet(VisualElement element) { this.element = element; }
 
-        public int count => element.styleSheetList.Count;
         public void Add(StyleSheet styleSheet) => element.styleSheetList.Add(styleSheet);
         public void Clear() => element.styleSheetList.Clear();
     }
 
     public abstract class UxmlFactory<TCreatedType> where TCreatedType : VisualElement, new()
     {
-        public virtual VisualElement Create() => new TCreatedType();
     }
 
     public class TemplateContainer : VisualElement
     {
-        public TemplateContainer() { }
         public TemplateContainer(string templateId) { name = templateId; }
     }
 
@@ -62,11 +58,7 @@ namespace UnityEngine.UIElements
 
             internal Hierarchy(VisualElement owner) { this.owner = owner; }
 
-            public VisualElement parent => owner.hierarchyParent;
-            public int childCount => owner.childList.Count;
-            public VisualElement this[int index] => owner.childList[index];
             public IEnumerable<VisualElement> Children() => owner.childList;
-            public int IndexOf(VisualElement element) => owner.childList.IndexOf(element);
 
             public void Add(VisualElement child) => Insert(owner.childList.Count, child);
 
@@ -174,7 +166,6 @@ namespace UnityEngine.UIElements
             else RemoveFromClassList(className);
         }
 
-        public void ToggleInClassList(string className) => EnableInClassList(className, !ClassListContains(className));
         public bool ClassListContains(string cls) => classList.Contains(cls);
         public IEnumerable<string> GetClasses() => classList;
 
@@ -223,13 +214,6 @@ namespace UnityEngine.UIElements
             if (p != null) p.focusController.focusedElement = this;
         }
 
-        public override void Blur()
-        {
-            var p = panel;
-            if (p != null && p.focusController.focusedElement == this)
-                p.focusController.focusedElement = null;
-        }
-
         // scheduling and drawing
         public IVisualElementScheduler schedule => scheduler ??= new Scheduler(this);
         public void MarkDirtyRepaint() { }
@@ -250,9 +234,6 @@ namespace UnityEngine.UIElements
 
         public UQueryBuilder<T> Query<T>(string name = null, string className = null) where T : VisualElement
             => new UQueryBuilder<T>(this, name, className, null);
-
-        public UQueryBuilder<VisualElement> Query(string name = null, string className = null)
-            => Query<VisualElement>(name, className);
 
         internal static bool Visit(VisualElement e, Func<VisualElement, bool> visitor)
         {
