@@ -1,25 +1,19 @@
 // Stand-in for UnityEngine.UIElements (Unity UI Toolkit, not on this machine): custom drawing, inert (nothing is drawn).
 namespace UnityEngine.UIElements
 {
-    public enum LineCap { Butt = 0, Round = 1 }
-    public enum AngleUnit { Degree = 0, Gradian = 1, Radian = 2, Turn = 3 }
+    public enum LineCap { Round }
 
     public struct Angle
     {
-        public float value { get; set; }
-        public AngleUnit unit { get; set; }
-
-        public Angle(float value, AngleUnit unit = AngleUnit.Degree) { this.value = value; this.unit = unit; }
-
-        public static Angle Degrees(float value) => new Angle(value, AngleUnit.Degree);
-        public static implicit operator Angle(float value) => new Angle(value, AngleUnit.Degree);
+        public static Angle Degrees(float value) => new Angle();
+        public static implicit operator Angle(float value) => new Angle();
     }
 
     public class Painter2D
     {
-        public float lineWidth { get; set; } = 1f;
+        public float lineWidth { get; set; }
         public LineCap lineCap { get; set; }
-        public Color strokeColor { get; set; } = new Color(0f, 0f, 0f, 1f);
+        public Color strokeColor { get; set; }
 
         public void BeginPath() { }
         public void Arc(Vector2 center, float radius, Angle startAngle, Angle endAngle) { }

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.UIElements.Experimental (Unity UI Toolkit, not on this machine): imported by the game, nothing of it is used.
 namespace UnityEngine.UIElements.Experimental
 {
-    public static class Easing
+    internal static class Namespace
     {
     }
 }

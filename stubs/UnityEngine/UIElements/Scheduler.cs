@@ -11,14 +11,8 @@ namespace UnityEngine.UIElements
 
     public interface IVisualElementScheduledItem
     {
-        VisualElement element { get; }
-        bool isActive { get; }
         IVisualElementScheduledItem StartingIn(long delayMs);
         IVisualElementScheduledItem Every(long intervalMs);
-        IVisualElementScheduledItem Until(Func<bool> stopCondition);
-        void ExecuteLater(long delayMs);
-        void Pause();
-        void Resume();
     }
 
     internal class Scheduler : IVisualElementScheduler
@@ -26,15 +20,11 @@ namespace UnityEngine.UIElements
         static readonly List<ScheduledItem> items = new List<ScheduledItem>();
         static bool hooked;
 
-        readonly VisualElement element;
-
-        internal Scheduler(VisualElement element) { this.element = element; }
-
         internal static long nowMs => (long)(Time.unscaledTime * 1000.0);
 
         public IVisualElementScheduledItem Execute(Action updateEvent)
         {
-            var item = new ScheduledItem(element, updateEvent);
+            var item = new ScheduledItem(updateEvent);
             item.Resume();
             return item;
         }
@@ -67,16 +57,10 @@ namespace UnityEngine.UIElements
         long delayMs;
         long intervalMs;
         long lastRunMs = -1;
-        Func<bool> until;
 
-        internal ScheduledItem(VisualElement element, Action action)
-        {
-            this.element = element;
-            this.action = action;
-        }
+        internal ScheduledItem(Action action) { this.action = action; }
 
-        public VisualElement element { get; }
-        public bool isActive { get; private set; }
+        internal bool isActive { get; private set; }
 
         public IVisualElementScheduledItem StartingIn(long delayMs)
         {
@@ -90,25 +74,13 @@ namespace UnityEngine.UIElements
             return this;
         }
 
-        public IVisualElementScheduledItem Until(Func<bool> stopCondition)
-        {
-            until = stopCondition;
-            return this;
-        }
-
-        public void ExecuteLater(long delayMs)
-        {
-            this.delayMs = delayMs;
-            Resume();
-        }
-
-        public void Pause()
+        internal void Pause()
         {
             isActive = false;
             Scheduler.Remove(this);
         }
 
-        public void Resume()
+        internal void Resume()
         {
             startMs = Scheduler.nowMs;
             lastRunMs = -1;
@@ -120,11 +92,6 @@ namespace UnityEngine.UIElements
         {
             if (now - startMs < delayMs) return;
             if (lastRunMs >= 0 && now - lastRunMs < intervalMs) return;
-            if (until != null && until())
-            {
-                Pause();
-                return;
-            }
             lastRunMs = now;
             try { action(); }
             catch (Exception ex) { Debug.LogException(ex); }

@@ -1,71 +1,44 @@
-// Stand-in for UnityEngine.UIElements (Unity UI Toolkit, not on this machine): UI documents and panel settings.
+// Stand-in for UnityEngine.UIElements (Unity UI Toolkit, not on this machine): UI documents.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
-    public class PanelSettings : ScriptableObject
-    {
-        [NonSerialized] internal Panel panel;
-    }
-
     public class UIDocument : MonoBehaviour
     {
         internal static readonly List<UIDocument> enabledDocuments = new List<UIDocument>();
-        static readonly Panel defaultPanel = new Panel();
+        static readonly Panel panel = new Panel();
 
-        [SerializeField] PanelSettings m_PanelSettings;
-        [SerializeField] VisualTreeAsset m_VisualTreeAsset;
-        [SerializeField] float m_SortingOrder;
-        [NonSerialized] TemplateContainer m_Root;
-
-        public PanelSettings panelSettings
-        {
-            get => m_PanelSettings;
-            set
-            {
-                m_PanelSettings = value;
-                if (m_Root != null) m_Root.ownPanel = PanelFor(value);
-            }
-        }
+        [SerializeField] VisualTreeAsset treeAsset;
+        [NonSerialized] TemplateContainer root;
 
         public VisualTreeAsset visualTreeAsset
         {
-            get => m_VisualTreeAsset;
+            get => treeAsset;
             set
             {
-                m_VisualTreeAsset = value;
-                if (m_Root == null) return;
-                m_Root.Clear();
-                if (value != null) value.CloneTree(m_Root);
+                treeAsset = value;
+                if (root == null) return;
+                root.Clear();
+                if (value != null) value.CloneTree(root);
             }
         }
 
-        public float sortingOrder
-        {
-            get => m_SortingOrder;
-            set => m_SortingOrder = value;
-        }
+        public float sortingOrder { get; set; }
 
         // The document's own tree: a clone of its visualTreeAsset, made when first asked for.
         public VisualElement rootVisualElement
         {
             get
             {
-                if (m_Root == null)
+                if (root == null)
                 {
-                    m_Root = new TemplateContainer(gameObject.name + "-container");
-                    m_Root.ownPanel = PanelFor(m_PanelSettings);
-                    if (m_VisualTreeAsset != null) m_VisualTreeAsset.CloneTree(m_Root);
+                    root = new TemplateContainer(gameObject.name + "-container");
+                    root.ownPanel = panel;
+                    if (treeAsset != null) treeAsset.CloneTree(root);
                 }
-                return m_Root;
+                return root;
             }
-        }
-
-        static Panel PanelFor(PanelSettings settings)
-        {
-            if (ReferenceEquals(settings, null)) return defaultPanel;
-            return settings.panel ??= new Panel();
         }
 
         void OnEnable()

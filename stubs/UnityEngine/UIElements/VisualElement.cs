@@ -215,7 +215,7 @@ namespace UnityEngine.UIElements
         }
 
         // scheduling and drawing
-        public IVisualElementScheduler schedule => scheduler ??= new Scheduler(this);
+        public IVisualElementScheduler schedule => scheduler ??= new Scheduler();
         public void MarkDirtyRepaint() { }
 
         // queries: depth first, pre-order, the element itself first
