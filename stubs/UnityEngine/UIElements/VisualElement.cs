@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.UIElements
 {
-    public enum PickingMode { Position = 0, Ignore = 1 }
+    public enum PickingMode { Position, Ignore }
 
     public interface IPanel
     {
