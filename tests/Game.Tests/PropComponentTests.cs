@@ -15,7 +15,7 @@ public class PropComponentTests : IDisposable
         "RandomCompassRotationOnStart", "PrefabSpawner", "LightTestHelper", "InteractionParticleTest" };
     readonly List<string> errors = new List<string>();
 
-    public PropComponentTests() => Application.logMessageReceived += collect;
+    public PropComponentTests() => Application.logMessageReceivedThreaded += collect;
 
     void collect(string message, string stackTrace, LogType type)
     {
@@ -25,11 +25,11 @@ public class PropComponentTests : IDisposable
 
     public void Dispose()
     {
-        Application.logMessageReceived -= collect;
+        Application.logMessageReceivedThreaded -= collect;
         foreach (var key in new[] { KeyCode.W, KeyCode.K })
             EngineHost.SetKey(key, false);
         EngineHost.RunFrame();
-        foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>(true))
+        foreach (var go in UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None))
             if (go != null && go.transform.parent == null && go.name.StartsWith(prefix))
                 UnityEngine.Object.DestroyImmediate(go);
     }
@@ -52,7 +52,7 @@ public class PropComponentTests : IDisposable
     }
 
     static GameObject[] clones(string name) =>
-        UnityEngine.Object.FindObjectsOfType<GameObject>(true).Where(g => g.name == prefix + name + "(Clone)").ToArray();
+        UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include, FindObjectsSortMode.None).Where(g => g.name == prefix + name + "(Clone)").ToArray();
 
 
     static bool sameRotation(Transform a, Transform b) => Mathf.Abs(Mathf.DeltaAngle(a.eulerAngles.y, b.eulerAngles.y)) < 0.01f;
