@@ -260,10 +260,10 @@ public unsafe class SaveLoadTests : IDisposable
         GameWorld.mainMenu();
         var logged = new List<string>();
         Application.LogCallback record = (text, trace, type) => logged.Add(text);
-        Application.logMessageReceived += record;
+        Application.logMessageReceivedThreaded += record;
         PiperMain.p.goToLoadGame();
         GameWorld.frames(3);
-        Application.logMessageReceived -= record;
+        Application.logMessageReceivedThreaded -= record;
 
         Assert.Contains("Cannot load save file, no saves available", logged);
     }
