@@ -407,8 +407,9 @@ public class InteractionTests : System.IDisposable
         Prop* first = platformAt(world, new Vector3(0, 0, 3)), second = platformAt(world, new Vector3(3, 0, 3));
         Assert.Equal(second->getHandleToSelf(), first->data.platform.next);
         Assert.Equal(first->getHandleToSelf(), second->data.platform.previous);
-        var strips = props(PropPrototypeId.Platform).Cast<PlatformBehaviour>().OrderBy(p => p.transform.position.x).Select(p => p.strip.activeSelf);
-        Assert.Equal(new[] { false, true }, strips);
+        var strips = props(PropPrototypeId.Platform).Cast<PlatformBehaviour>().OrderBy(p => p.transform.position.x).Select(p => p.strip).ToArray();
+        Assert.Equal(new[] { false, true }, strips.Select(strip => strip.activeSelf));
+        Assert.Equal(Vector3.left, strips[1].transform.forward, new Vec3Comparer());
 
         aim(new Vector3(3, 0.2f, 3));
         Assert.Equal("LMB: extend platform", leftPrompt());
