@@ -277,7 +277,7 @@ public unsafe class InputActionManager
 
     /// <summary>
     /// An end that is not a platform yet gets a new one; then the end's platform follows the
-    /// start's, whose strip leads back to it.
+    /// start's, and the end's strip leads back to the start.
     /// </summary>
     private static void placePlatform(World world, PlacePlatformData data, AllocatorContext allocator)
     {

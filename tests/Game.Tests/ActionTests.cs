@@ -59,14 +59,6 @@ public unsafe class ActionTests
     bool exists(PropPrototypeId id, float x, float z = 0) =>
         new PropNetworkIdentifier { propPrototypeId = id, position = new Vec3f(x, 0, z) }.tryGet(world) != null;
 
-    int allocated<T>(SlabAllocator<T> allocator) where T : unmanaged
-    {
-        int n = 0;
-        for (int i = 0; i < allocator.slabs.size; i++)
-            if (((SlabHeader*)allocator.slabs.get(i))->allocated) n++;
-        return n;
-    }
-
     [Fact]
     public void takingACollectableGivesItsItemsAndRemovesIt()
     {
@@ -387,7 +379,7 @@ public unsafe class ActionTests
     public void aPropIsPlacedForItsCostAndRemovedForItsRefund()
     {
         give(InventoryItemPrototypeId.Obtainium, 60);
-        int nodes = allocated(world.nodes), points = allocated(world.connectionPoints);
+        int nodes = GameWorld.allocated(world.nodes), points = GameWorld.allocated(world.connectionPoints);
 
         actions.add(new PlacePropWithCostData { propPrototypeId = PropPrototypeId.Fabricator, position = new Vector3(1, 0, 0), eulerRotation = new Vector3(0, 90, 0) });
         actions.add(new PlacePropWithCostData { propPrototypeId = PropPrototypeId.Fabricator, position = new Vector3(2, 0, 0) });
@@ -395,7 +387,7 @@ public unsafe class ActionTests
         var placed = new PropNetworkIdentifier { propPrototypeId = PropPrototypeId.Fabricator, position = new Vec3f(1, 0, 0) };
         Assert.True(placed.tryGet(world) != null);
         Assert.Equal(90, placed.tryGet(world)->eulerRotation.y);
-        Assert.Equal(nodes + 1, allocated(world.nodes));
+        Assert.Equal(nodes + 1, GameWorld.allocated(world.nodes));
         Assert.False(exists(PropPrototypeId.Fabricator, 2));
         Assert.Equal(10, count(InventoryItemPrototypeId.Obtainium));
 
@@ -403,8 +395,8 @@ public unsafe class ActionTests
         run();
         Assert.True(placed.tryGet(world) == null);
         Assert.Equal(60, count(InventoryItemPrototypeId.Obtainium));
-        Assert.Equal(nodes, allocated(world.nodes));
-        Assert.Equal(points, allocated(world.connectionPoints));
+        Assert.Equal(nodes, GameWorld.allocated(world.nodes));
+        Assert.Equal(points, GameWorld.allocated(world.connectionPoints));
     }
 
     [Fact]

@@ -69,6 +69,14 @@ public static unsafe class GameWorld
         EngineHost.sceneBuilder = null;
     }
 
+    public static int allocated<T>(SlabAllocator<T> allocator) where T : unmanaged
+    {
+        int n = 0;
+        for (int i = 0; i < allocator.slabs.size; i++)
+            if (((SlabHeader*)allocator.slabs.get(i))->allocated) n++;
+        return n;
+    }
+
     public static ConnectionPoint* point(World world, NodeHandle node, int index) =>
         world.get(world.get(node)->getConnectionPoint(index));
 }

@@ -432,9 +432,6 @@ public class InteractionTests : System.IDisposable
 
     static string modeLabel() => Regex.Match(UnityEngine.UIElements.UIDevice.Show(), @"#mode-label \.hudtext ""([^""]*)""").Groups[1].Value;
 
-    static unsafe int allocatedProps(World world) =>
-        Enumerable.Range(0, world.props.slabs.size).Count(i => world.props.slabs.get(i)->slabHeader.allocated);
-
     [Fact]
     public unsafe void theMoveModeCarriesAMachineWithItsUpgradeTurnedByTheWheelAndDeletesItOnAHeldRightButton()
     {
@@ -443,7 +440,7 @@ public class InteractionTests : System.IDisposable
         world.data.inventory.adjustCount(InventoryItemPrototypeId.PowerCell, 1);
         PiperMain.p.game.inputActionManager.add(new SetPropUpgradeSlotData { prop = new PropNetworkIdentifier(consolidator), index = 0, upgraded = true });
         GameWorld.frames(2);
-        int propCount = allocatedProps(world);
+        int propCount = GameWorld.allocated(world.props);
         press(KeyCode.Alpha0);
         aim(new Vector3(0, 1.5f, 3));
         Assert.Equal("Move", leftPrompt());
@@ -460,7 +457,7 @@ public class InteractionTests : System.IDisposable
         Assert.Equal(43f, moved.transform.eulerAngles.y, 2);
         Assert.True(moved.propHandle.p->getUpgraded(0));
         Assert.Equal(300, moved.propHandle.p->data.itemMaker.maxStored);
-        Assert.Equal(propCount, allocatedProps(world));
+        Assert.Equal(propCount, GameWorld.allocated(world.props));
 
         aim(new Vector3(2, 1.5f, 4));
         hold(KeyCode.Mouse1, 80);

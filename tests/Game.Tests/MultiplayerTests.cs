@@ -304,8 +304,7 @@ public unsafe class MultiplayerTests
     public void everyOtherPlayerGetsAnAvatarWithItsNameAtItsPosition()
     {
         var oldHome = Environment.GetEnvironmentVariable("HOME");
-        Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
-        var world = GameWorld.newGame();
+        var world = InteractionTests.game();
         try
         {
             Slots.assign(world, "Guest", new NetUid(Guid.NewGuid()));
@@ -320,8 +319,7 @@ public unsafe class MultiplayerTests
         }
         finally
         {
-            GameWorld.endGame();
-            Environment.SetEnvironmentVariable("HOME", oldHome);
+            InteractionTests.leaveGame(oldHome);
         }
     }
 

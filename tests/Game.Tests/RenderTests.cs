@@ -229,8 +229,7 @@ public unsafe class RenderTests
     public void pipeSyncerSpawnsOneSplinePerPipeLineEndingWhereItsPointsEnd()
     {
         var oldHome = Environment.GetEnvironmentVariable("HOME");
-        Environment.SetEnvironmentVariable("HOME", PlayerProcess.newHome());
-        var world = GameWorld.newGame();
+        var world = InteractionTests.game();
         var source = prop(world, PropPrototypeId.SourceSpark, Vector3.zero);
         var sphere = prop(world, PropPrototypeId.IntermediatePipeSphere, new Vector3(0, 0, 9));
         NodeLogic.connect(world, point(world, source, 0, 0), point(world, sphere, 0, 0));
@@ -250,8 +249,7 @@ public unsafe class RenderTests
         }
         finally
         {
-            GameWorld.endGame();
-            Environment.SetEnvironmentVariable("HOME", oldHome);
+            InteractionTests.leaveGame(oldHome);
         }
     }
 
