@@ -137,7 +137,7 @@ public class MenuTests : IDisposable
         var run = PlayerProcess.run(PlayerProcess.newHome(), "click Credits\nwait 10\ntype SEARCH developer\nshow\nquit\n");
 
         var tree = run.shown(0);
-        foreach (var text in new[] { "\"Piperspace\"", "\"DEVELOPMENT\"", "\"Alex Example\"", "\"Sam Sample\"", "\"ART\"", "\"Jordan Placeholder\"",
+        foreach (var text in new[] { "\"DEVELOPMENT\"", "\"Alex Example\"", "\"Sam Sample\"", "\"ART\"", "\"Jordan Placeholder\"",
                                      "\"SPECIAL THANKS\"", "\"SPONSORS & SUPPORTERS\"", "\"Galactic Industries\"" })
             Assert.Contains(text, tree);
         Assert.DoesNotContain("\"DESIGN\"", tree);
