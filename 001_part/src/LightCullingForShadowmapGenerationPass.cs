@@ -263,11 +263,6 @@ public static class LightCullingForShadowmapGenerationPass
                 visibleIDs.Add(instanceIDs[i]);
         }
 
-        // An empty result leaves the previous set and sequence in place rather than replacing them
-        // with no visible lights.
-        if (visibleIDs.Count == 0)
-            return;
-
         state.latestProcessedSequence = sequenceNumber;
         state.latestVisibleInstanceIDs = visibleIDs;
     }

@@ -156,7 +156,7 @@ public unsafe class RenderTests
     }
 
     [Fact]
-    public void lightCullingCyclesFourFlagBuffersAndKeepsOnlyTheNewestNonEmptyResult()
+    public void lightCullingCyclesFourFlagBuffersAndKeepsOnlyTheNewestResult()
     {
         var cameraObject = new GameObject("LightCullingCamera");
         var camera = cameraObject.AddComponent<Camera>();
@@ -189,7 +189,7 @@ public unsafe class RenderTests
             Assert.Equal(new[] { (1f, 2f, 3f, 11f), (-4f, 5f, 6f, 22f) }.OrderBy(l => l.Item1),
                 lights.Select(l => (l.x, l.y, l.z, l.radius)).OrderBy(l => l.Item1));
             int nearIndex = lights[0].x == 1 ? 0 : 1;
-            // What the compute shader would find: the near light in frames 1 to 3, the far one in frame 3, none in frame 4.
+            // What the compute shader would find: the near light in frames 1 to 3, the far one in frames 3 and 4.
             uint[] flags(bool nearSeen, bool farSeen)
             {
                 var f = new uint[2];
@@ -200,23 +200,31 @@ public unsafe class RenderTests
             state.visibleFlagsBuffers[0].SetData(flags(true, false));
             state.visibleFlagsBuffers[1].SetData(flags(true, false));
             state.visibleFlagsBuffers[2].SetData(flags(true, true));
-            state.visibleFlagsBuffers[3].SetData(flags(false, false));
+            state.visibleFlagsBuffers[3].SetData(flags(false, true));
             // The readbacks complete on the frame after the one that follows their request.
             EngineHost.RunFrame();
             EngineHost.RunFrame();
-            Assert.Equal(3, state.latestProcessedSequence);
-            Assert.Equal(new HashSet<int> { near.GetInstanceID(), far.GetInstanceID() }, state.latestVisibleInstanceIDs);
+            Assert.Equal(4, state.latestProcessedSequence);
+            Assert.Equal(new HashSet<int> { far.GetInstanceID() }, state.latestVisibleInstanceIDs);
             Assert.All(state.flagsBuffersInFlight, Assert.False);
 
+            // Once the camera sees no light, none is reported visible.
             frame();
             Assert.Equal(5, state.sequenceCounter);
             Assert.Equal(0, state.flagsBufferIndex);
-            state.latestProcessedSequence = 6;
-            state.visibleFlagsBuffers[0].SetData(flags(false, true));
+            state.visibleFlagsBuffers[0].SetData(flags(false, false));
             EngineHost.RunFrame();
             EngineHost.RunFrame();
-            Assert.Equal(new HashSet<int> { near.GetInstanceID(), far.GetInstanceID() }, state.latestVisibleInstanceIDs);
-            Assert.False(state.flagsBuffersInFlight[0]);
+            Assert.Equal(5, state.latestProcessedSequence);
+            Assert.Empty(state.latestVisibleInstanceIDs);
+
+            frame();
+            state.latestProcessedSequence = 7;
+            state.visibleFlagsBuffers[1].SetData(flags(false, true));
+            EngineHost.RunFrame();
+            EngineHost.RunFrame();
+            Assert.Empty(state.latestVisibleInstanceIDs);
+            Assert.False(state.flagsBuffersInFlight[1]);
         }
         finally
         {
