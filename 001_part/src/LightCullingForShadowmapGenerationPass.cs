@@ -252,6 +252,9 @@ public static class LightCullingForShadowmapGenerationPass
             return;
         }
 
+        if (request.hasError)
+            return;
+
         var data = request.GetData<uint>();
         if (data.Length != instanceIDs.Length)
             throw new Exception("fxd up buffer sizing");

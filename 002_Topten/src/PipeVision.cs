@@ -138,6 +138,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
     /// nearest the window centre and within tooltipSelectRadiusPx.
     /// </summary>
     private unsafe void onReadbackComplete(AsyncGPUReadbackRequest request) {
+        if (request.hasError) return;
         var data = request.GetData<Vec4u>();
         // Centre is relative to the read window, not the full screen; the window is already
         // centred on the screen.

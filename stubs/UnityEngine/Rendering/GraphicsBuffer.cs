@@ -111,6 +111,7 @@ namespace UnityEngine.Rendering
 
         public int width => state?.width ?? 0;
         public int height => state?.height ?? 0;
+        public bool hasError => state == null;
 
         // Completes now, running the callback, if it is still pending.
         public void WaitForCompletion() => AsyncGPUReadback.complete(state);
