@@ -428,7 +428,8 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
         // Waits so the buffer is not released while a readback still uses it.
         currentReadbackRequest.WaitForCompletion();
 
-        renderBufferRTHandle.Release();
+        renderBufferRTHandle?.Release();
+        UnityEngine.Object.Destroy(resolveColorsMaterial);
 
         connectionPointSphereBatch.Dispose();
         pipeLinesBatch.Dispose();
