@@ -343,6 +343,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 wireframeBatches.TryGetValue(prop->prototypeId, out wireframeBatch);
                 if (wireframeBatch == null) {
                     wireframeBatch = new WireframeBatch();
+                    wireframeBatch.lineWidthInPx = lineWidthInPx;
                     wireframeBatch.setMesh(prototype.wireframeComplexMesh, prototype.wireframeTriangleMesh);
                     wireframeBatches[prop->prototypeId] = wireframeBatch;
                 }
@@ -350,6 +351,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 wireframeBoxBatches.TryGetValue(prop->prototypeId, out wireframeBatch);
                 if (wireframeBatch == null) {
                     wireframeBatch = new WireframeBatch();
+                    wireframeBatch.lineWidthInPx = lineWidthInPx;
                     wireframeBatch.setMeshFromPropBounds(prototype.bounds);
                     wireframeBoxBatches[prop->prototypeId] = wireframeBatch;
                 }
