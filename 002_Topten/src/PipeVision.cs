@@ -101,8 +101,8 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
 
         using (var builder = renderGraph.AddRasterRenderPass<PassData>("PipeVision renderPipesAndMachines", out var passData)) {
 
-            // First pass writes into the offscreen buffer and shares the camera depth, so outlines
-            // are occluded by scene geometry.
+            // First pass writes into the offscreen buffer and borrows the camera depth, which it
+            // clears, so outlines show through scene geometry.
             builder.SetRenderAttachment(renderBuffer, 0, AccessFlags.ReadWrite);
             builder.SetRenderAttachmentDepth(resourceData.activeDepthTexture, AccessFlags.ReadWrite);
 
