@@ -252,6 +252,9 @@ public static class LightCullingForShadowmapGenerationPass
             return;
         }
 
+        if (request.hasError)
+            return;
+
         var data = request.GetData<uint>();
         if (data.Length != instanceIDs.Length)
             throw new Exception("fxd up buffer sizing");
@@ -262,11 +265,6 @@ public static class LightCullingForShadowmapGenerationPass
             if (data[i] != 0)
                 visibleIDs.Add(instanceIDs[i]);
         }
-
-        // An empty result leaves the previous set and sequence in place rather than replacing them
-        // with no visible lights.
-        if (visibleIDs.Count == 0)
-            return;
 
         state.latestProcessedSequence = sequenceNumber;
         state.latestVisibleInstanceIDs = visibleIDs;

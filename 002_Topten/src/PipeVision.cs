@@ -101,8 +101,8 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
 
         using (var builder = renderGraph.AddRasterRenderPass<PassData>("PipeVision renderPipesAndMachines", out var passData)) {
 
-            // First pass writes into the offscreen buffer and shares the camera depth, so outlines
-            // are occluded by scene geometry.
+            // First pass writes into the offscreen buffer and borrows the camera depth, which it
+            // clears, so outlines show through scene geometry.
             builder.SetRenderAttachment(renderBuffer, 0, AccessFlags.ReadWrite);
             builder.SetRenderAttachmentDepth(resourceData.activeDepthTexture, AccessFlags.ReadWrite);
 
@@ -138,6 +138,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
     /// nearest the window centre and within tooltipSelectRadiusPx.
     /// </summary>
     private unsafe void onReadbackComplete(AsyncGPUReadbackRequest request) {
+        if (request.hasError) return;
         var data = request.GetData<Vec4u>();
         // Centre is relative to the read window, not the full screen; the window is already
         // centred on the screen.
@@ -342,6 +343,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 wireframeBatches.TryGetValue(prop->prototypeId, out wireframeBatch);
                 if (wireframeBatch == null) {
                     wireframeBatch = new WireframeBatch();
+                    wireframeBatch.lineWidthInPx = lineWidthInPx;
                     wireframeBatch.setMesh(prototype.wireframeComplexMesh, prototype.wireframeTriangleMesh);
                     wireframeBatches[prop->prototypeId] = wireframeBatch;
                 }
@@ -349,6 +351,7 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
                 wireframeBoxBatches.TryGetValue(prop->prototypeId, out wireframeBatch);
                 if (wireframeBatch == null) {
                     wireframeBatch = new WireframeBatch();
+                    wireframeBatch.lineWidthInPx = lineWidthInPx;
                     wireframeBatch.setMeshFromPropBounds(prototype.bounds);
                     wireframeBoxBatches[prop->prototypeId] = wireframeBatch;
                 }
@@ -427,7 +430,8 @@ public class PipeVisionRenderPass : ScriptableRenderPass, IDisposable {
         // Waits so the buffer is not released while a readback still uses it.
         currentReadbackRequest.WaitForCompletion();
 
-        renderBufferRTHandle.Release();
+        renderBufferRTHandle?.Release();
+        UnityEngine.Object.Destroy(resolveColorsMaterial);
 
         connectionPointSphereBatch.Dispose();
         pipeLinesBatch.Dispose();
