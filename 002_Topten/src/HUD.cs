@@ -201,7 +201,7 @@ public class ConnectionPointStatusElement : VisualElement
         // Resets to the not-set-false state, so a later SetCorrectness(false) still reapplies the
         // class.
         correctness = false;
-        initialized = true;
+        initialized = false;
     }
 
     public void SetHighlighted(bool highlighted)

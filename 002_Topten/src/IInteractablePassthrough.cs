@@ -36,4 +36,39 @@ public class IInteractablePassthrough : MonoBehaviour, IInteractable
     public GameObject GetGameObject() {
         return target.GetComponent<IInteractable>().GetGameObject();
     }
+
+    public float interactionTime()
+    {
+        return target.GetComponent<IInteractable>().interactionTime();
+    }
+
+    public CrosshairStyle GetCrosshairStyle()
+    {
+        return target.GetComponent<IInteractable>().GetCrosshairStyle();
+    }
+
+    public void StartVisuals()
+    {
+        target.GetComponent<IInteractable>().StartVisuals();
+    }
+
+    public void UpdateVisuals()
+    {
+        target.GetComponent<IInteractable>().UpdateVisuals();
+    }
+
+    public void EndVisuals()
+    {
+        target.GetComponent<IInteractable>().EndVisuals();
+    }
+
+    public void ResetVisuals()
+    {
+        target.GetComponent<IInteractable>().ResetVisuals();
+    }
+
+    public bool IsBeingInteractedWith()
+    {
+        return target.GetComponent<IInteractable>().IsBeingInteractedWith();
+    }
 }

@@ -9,7 +9,7 @@ using UnityEngine.UIElements;
 /// also drives the music state.
 /// </summary>
 public class QuestLogElement : VisualElement {
-    new public class UxmlFactory : UxmlFactory<VisualElements.ToolbarElement> {}
+    new public class UxmlFactory : UxmlFactory<QuestLogElement> {}
 
     Sequence _tween;
     Label heading;

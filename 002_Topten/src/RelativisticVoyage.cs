@@ -266,19 +266,20 @@ public static class RelativisticVoyage
         double vCruise   = Math.Tanh(pCruise) * C;
         double coshCap   = Math.Cosh(pCruise);
 
-        // Despite the name, this is only the acceleration leg from the current speed to the cap.
-        double dAccelAndDecel = CoordDistance(pCurrent, pCruise, acceleration);
+        // Despite the name, this is only the leg from the current speed to the cap: a burn, or a
+        // braking when the ship is already faster than the cap.
+        double dAccelAndDecel = Math.Abs(CoordDistance(pCurrent, pCruise, acceleration));
         double dDecelToRest   = CoordDistance(0.0,      pCruise, acceleration);
         // Positive, because pCap < pPeak makes both burn legs shorter than in the triangle
         // profile.
         double dCruise        = remainingDistance - dAccelAndDecel - dDecelToRest;
 
-        double tAccel   = CoordTime(pCurrent, pCruise, acceleration);
+        double tAccel   = Math.Abs(CoordTime(pCurrent, pCruise, acceleration));
         double tCruise  = dCruise / vCruise;
         double tDecel   = CoordTime(0.0, pCruise, acceleration);
 
         double pShipTotal =
-            ProperTime(pCurrent, pCruise, acceleration) +
+            Math.Abs(ProperTime(pCurrent, pCruise, acceleration)) +
             (dCruise / (vCruise * coshCap)) +
             ProperTime(0.0, pCruise, acceleration);
 
@@ -334,7 +335,7 @@ public static class RelativisticVoyage
         // to this branch.
         if (coordinateTime <= tEndAccel)
         {
-            double speed = SpeedDuringBurn(pCurrent, acceleration, coordinateTime, decelerating: false);
+            double speed = SpeedDuringBurn(pCurrent, acceleration, coordinateTime, decelerating: pCurrent > Rapidity(v.PeakSpeedFraction * C));
             return MakeSample(speed, FlightPhase.Accelerating, coordinateTime);
         }
 
@@ -392,10 +393,10 @@ public static class RelativisticVoyage
 
         if (coordinateTime <= tEndAccel)
         {
-            return DistanceDuringBurn(pCurrent, acceleration, coordinateTime, decelerating: false);
+            return DistanceDuringBurn(pCurrent, acceleration, coordinateTime, decelerating: pCurrent > pPeak);
         }
 
-        double dAccelPhase = CoordDistance(pCurrent, pPeak, acceleration);
+        double dAccelPhase = Math.Abs(CoordDistance(pCurrent, pPeak, acceleration));
 
         if (v.CruisePhaseActive && coordinateTime <= tEndCruise)
         {

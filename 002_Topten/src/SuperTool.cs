@@ -51,6 +51,7 @@ public class SuperTool : InteractionMode
                 FindObjectOfType<InteractionModeSelector>().SkipToMode(mode);
                 return true;
             }
+            break;
         }
 
         // Prompts are only cleared when no mode matched. Otherwise the active sub-mode sets them.

@@ -209,6 +209,15 @@ public class HudTests : IDisposable
     }
 
     [Fact]
+    public void aConnectionRowMadeNeutralTurnsIncorrectWhenToldSo()
+    {
+        var row = new ConnectionPointStatusElement();
+        row.SetNeutral();
+        row.SetCorrectness(false);
+        Assert.Contains("incorrect", row.Q<Label>("status").GetClasses());
+    }
+
+    [Fact]
     public unsafe void eachKindOfThingAimedAtGetsItsOwnTooltipWhichFollowsTheWorld()
     {
         var hud = placeHud();
@@ -485,6 +494,18 @@ public class HudTests : IDisposable
         var braking = RelativisticVoyage.Calculate(burnDistance / 2, cap, a, 0.9 * c);
         Assert.True(braking.ImmediateBraking);
         Assert.Equal(burnDistance, RelativisticVoyage.GetDistanceAtTime(burnDistance / 2, cap, a, 0.9 * c, braking.TimeUntilArrival), 1e-9 * burnDistance);
+    }
+
+    [Fact]
+    public void aShipFasterThanTheCapBrakesToItBeforeItCruises()
+    {
+        double cap = 0.5 * c, start = 0.8 * c;
+        var plan = RelativisticVoyage.Calculate(metres, start, a, cap);
+        double braking = c / a * (Math.Sinh(Math.Atanh(0.8)) - Math.Sinh(capRapidity));
+
+        Assert.Equal(braking, plan.AccelDuration, 1e-6 * braking);
+        Assert.Equal(0.5, RelativisticVoyage.GetSpeedAtTime(metres, start, a, cap, plan.AccelDuration).SpeedFraction, 6);
+        Assert.Equal(metres, RelativisticVoyage.GetDistanceAtTime(metres, start, a, cap, plan.TimeUntilArrival), 1e-9 * metres);
     }
 
     [Fact]

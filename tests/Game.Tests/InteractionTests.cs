@@ -538,6 +538,34 @@ public class InteractionTests : System.IDisposable
     }
 
     [Fact]
+    public void theSuperToolRunsOnlyTheFirstModeWithSomethingUnderTheCursor()
+    {
+        game();
+        // the finger can use it and the move mode could carry it: the finger comes first
+        var both = new GameObject("Both");
+        both.AddComponent<BoxCollider>();
+        both.AddComponent<InteractionTestBody>();
+        both.AddComponent<SuperGrabZone>();
+        both.AddComponent<Animator>();
+        both.transform.position = new Vector3(3, 0.5f, 3);
+        aim(both.transform.position);
+        Assert.Equal("Action one", leftPrompt());
+    }
+
+    [Fact]
+    public void theToolbarSelectsAgainAfterItIsClearedAndRefilledWithFewerItems()
+    {
+        var toolbar = new VisualElements.ToolbarElement();
+        foreach (var name in new[] { "a", "b", "c" })
+            toolbar.AddSelectableElementToArray(new UnityEngine.UIElements.VisualElement { name = name });
+        toolbar.SelectByElementName("c");
+        toolbar.ClearArray();
+        toolbar.AddSelectableElementToArray(new UnityEngine.UIElements.VisualElement { name = "a" });
+        toolbar.SelectByElementName("a");
+        Assert.Contains("selected", toolbar.Q("a").GetClasses());
+    }
+
+    [Fact]
     public void pipeVisionShowsTheTooltipOfThePropItsReadbackPicks()
     {
         game();

@@ -69,13 +69,11 @@ namespace VisualElements
             Add(element);
         }
 
-        /// <summary>
-        /// _selectedIndex is not reset, so it may point past the emptied list.
-        /// </summary>
         public void ClearArray()
         {
             Clear();
             _itemNames.Clear();
+            _selectedIndex = -1;
         }
 
         public int GetElementCount()
