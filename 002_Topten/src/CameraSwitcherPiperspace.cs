@@ -16,7 +16,7 @@ public class CameraSwitcherPiperspace : MonoBehaviour
     
     void Update()
     {
-        if (Input.GetKeyDown(KeyCode.L))
+        if (Input.GetKeyDown(KeyCode.L) && cameras.Count > 0)
         {
             // L cycles to the next camera, wrapping to 0 after the last; K turns all cutscene
             // cameras off.

@@ -147,9 +147,10 @@ public class DebugMenu : MonoBehaviour
                     return;
                 }
 
-                // float.Parse throws on text that is not a number, for example while "1.5" is half
-                // typed.
-                replaySpeed = float.Parse(evt.newValue);
+                // Text that is not a number yet, for example while "-1" is half typed, keeps the
+                // last speed.
+                if (float.TryParse(evt.newValue, out float speed))
+                    replaySpeed = speed;
             });
 
             rightContainer.Add(textField);
@@ -186,8 +187,8 @@ public class DebugMenu : MonoBehaviour
                 // An empty field falls back to the 0.5 second default.
                 if (evt.newValue == null || evt.newValue == "")
                     cutsceneStepSeconds = 0.5f;
-                else
-                    cutsceneStepSeconds = float.Parse(evt.newValue);
+                else if (float.TryParse(evt.newValue, out float step))
+                    cutsceneStepSeconds = step;
             });
 
             rightContainer.Add(textField);

@@ -294,11 +294,13 @@ public class EscapeMenu : MonoBehaviour
         // panel is closed along with hiding its button.
         if (!saveLoadAvailable && activePanel == loadGamePanel) ClosePanel();
 
-        // While a panel is open, OpenPanel has disabled Save. Enabling it here every frame would
-        // undo that.
+        // While a panel is open, OpenPanel has disabled Save and Load, or made Load the Back
+        // toggle. Setting them here every frame would undo that.
         if (activePanel == null)
+        {
             container.Q<Button>("save").SetEnabled(saveLoadEnabled);
-        container.Q<Button>("load").SetEnabled(saveLoadEnabled);
+            container.Q<Button>("load").SetEnabled(saveLoadEnabled);
+        }
 
         // Status indicator
         var valueLabel = container.Q<Label>("status-value");

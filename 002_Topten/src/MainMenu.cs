@@ -196,9 +196,9 @@ public class MainMenu : MonoBehaviour
         if (direction == 0) return;
 
         var focused = container.panel?.focusController?.focusedElement;
-        // Stays -1 when focus is outside the button list, so Down lands on index 0 and Up on the
-        // last button.
-        int currentIndex = -1;
+        // Stays -1 (Down) or 0 (Up) when focus is outside the button list, so Down lands on index 0
+        // and Up on the last button.
+        int currentIndex = direction > 0 ? -1 : 0;
         for (int i = 0; i < allButtons.Count; i++)
             if (allButtons[i] == focused) { currentIndex = i; break; }
 

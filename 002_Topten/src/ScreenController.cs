@@ -126,7 +126,7 @@ public class ScreenController : MonoBehaviour
         
         // Casting to long drops the fractional seconds before the value is read as Unix seconds.
         var time = DateTimeOffset.FromUnixTimeSeconds((long)currentTime);
-        var dateFormat = time.ToString("hh:mm dd/MM/yyyy");
+        var dateFormat = time.ToString("HH:mm dd/MM/yyyy");
         
         var dateTimeElem = doc.rootVisualElement.Q<Label>("shipdate");
         dateTimeElem.text = dateFormat;
