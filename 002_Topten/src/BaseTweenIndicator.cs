@@ -20,11 +20,13 @@ public class BaseTweenIndicator : BaseIndicator
     public Ease ease = Ease.Linear;
 
     protected float progress = 0f;
+    private bool playingWhenDisabled;
 
     public override void Init(bool startingState)
     {
         // The tween is built once and kept paused so later state changes only play it forwards or
-        // backwards.
+        // backwards; a new Init replaces the one an earlier Init built.
+        tween.Kill(false);
         tween = DOTween.To(x => progress = x, 0f, 1f, duration);
         tween.SetDelay(firstTimeDelay);
         tween.SetEase(ease);
@@ -64,11 +66,18 @@ public class BaseTweenIndicator : BaseIndicator
         tween.Kill(false);
     }
 
+    void OnEnable()
+    {
+        if (playingWhenDisabled)
+            tween.Play();
+    }
+
     /// <summary>
-    /// The tween is killed on disable and is only rebuilt by a new Init.
+    /// The tween is paused on disable and plays on when enabled again, or with the next state change.
     /// </summary>
     void OnDisable()
     {
-        tween.Kill(false);
+        playingWhenDisabled = tween.IsPlaying();
+        tween.Pause();
     }
 }

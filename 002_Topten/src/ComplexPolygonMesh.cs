@@ -8,17 +8,16 @@ public class ComplexPolygonMesh
     public List<List<short>> faces = new List<List<short>>();
 
     /// <summary>
-    /// Only lines that start with v or f are read, with fields split on single spaces. Faces keep
-    /// any number of vertices, and indices are stored as short.
+    /// Only vertex and face lines are read, with fields split on single spaces. Faces keep any
+    /// number of vertices, and only their vertex indices are stored, as short.
     /// </summary>
     public void loadFromObjString(string objString)
     {
         var lines = objString.Split('\n');
         foreach (var line in lines)
         {
-            // Any line starting with v is taken as a vertex, so a line starting with vn or vt
-            // would also match here.
-            if (line.StartsWith('v'))
+            // Only "v " lines are vertices; vn and vt lines are skipped.
+            if (line.StartsWith("v "))
             {
                 var parts = line.Split(' ');
                 vertices.Add(new Vector3(float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3])));
@@ -31,7 +30,7 @@ public class ComplexPolygonMesh
                 
                 var parts = line.Split(' ');
                 for (int i=1; i<parts.Length; ++i)
-                    list.Add((short)(int.Parse(parts[i])-1));		// don't know why they're 1-indexed.
+                    list.Add((short)(int.Parse(parts[i].Split('/')[0])-1));		// don't know why they're 1-indexed.
             }
         }
         

@@ -9,6 +9,6 @@ public class ConstantRotateOnAxis : MonoBehaviour
 
     void Update()
     {
-        transform.localEulerAngles += axis * Time.deltaTime;
+        transform.Rotate(axis * Time.deltaTime);
     }
 }

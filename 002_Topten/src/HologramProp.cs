@@ -33,11 +33,11 @@ public class HologramProp : MonoBehaviour
         var instance = Instantiate(hologram, tempParent.transform);
 
         foreach (var a in instance.GetComponentsInChildren<MonoBehaviour>())
-            Destroy(a);
+            DestroyImmediate(a);
 
         var anim = instance.GetComponent<Animator>();
         if (anim != null)
-            Destroy(anim);
+            DestroyImmediate(anim);
 
         // Reparenting happens after the strip-down, so the copy only goes active once it has no
         // behaviours left.

@@ -15,7 +15,7 @@ public class MaterialPropertyContinuousIndicator : BaseContinuousIndicator
         // The comparison uses the raw newState, so a rejected value can still snap progress.
         if (hardRewind)
             if (progress > newState)
-                progress = state; //this just handles what to do if the state is rewinding - hard rewind means progress will start from state
+                progress = lastProgress = state; //this just handles what to do if the state is rewinding - hard rewind means progress will start from state
     }
 
     void Update()

@@ -20,6 +20,8 @@ namespace DG.Tweening
             return t;
         }
 
+        public static bool IsPlaying(this Tween t) => usable(t) && t.isPlaying;
+
         public static void PlayForward(this Tween t)
         {
             if (!usable(t))

@@ -178,6 +178,11 @@ public unsafe class PropVisualTests : IDisposable
         Assert.InRange(motion(shown(door)), 0.4f, 0.6f);
         frames(40);
         Assert.Equal(0, motion(shown(door)));
+        shown(door).gameObject.SetActive(false);
+        shown(door).gameObject.SetActive(true);
+        door->data.door.doorOpen = true;
+        frames(70);
+        Assert.Equal(1, motion(shown(door)));
 
         var shutter = make("Shutter", false);
         var light = make("Light", false);
@@ -281,6 +286,34 @@ public unsafe class PropVisualTests : IDisposable
             new GameObject("Decoration" + i).transform.SetParent(deck.transform);
         deck.AddComponent<RandomDecoration>().MakeRandomSelection();
         Assert.Single(Enumerable.Range(0, 5), i => deck.transform.GetChild(i).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void aRotatorTurnsOnPastUprightAndAGaugeOnHardRewindDropsAtOnce()
+    {
+        var fan = make("Fan");
+        fan.AddComponent<ConstantRotateOnAxis>().axis = new Vector3(90, 0, 0);
+        var gauge = make("Gauge");
+        gauge.AddComponent<MeshRenderer>();
+        var fill = gauge.AddComponent<MaterialPropertyContinuousIndicator>();
+        (fill.hardRewind, fill.propertyName) = (true, "_Fill");
+        fill.SetState(1);
+        for (int i = 0; i < 120; i++)
+            EngineHost.RunFrame();
+        Assert.Equal(-1, (fan.transform.localRotation * Vector3.up).y, 3);
+
+        fill.SetState(0.25f);
+        EngineHost.RunFrame();
+        Assert.Equal(0.25f, (float)typeof(MaterialPropertyContinuousIndicator).GetField("progress", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(fill), 3);
+    }
+
+    [Fact]
+    public void aHologramShowsThePrefabWithoutRunningItsComponents()
+    {
+        EngineHost.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
+        var hologram = make("Hologram").AddComponent<HologramProp>();
+        hologram.SpawnHologram(PropPrototypeId.DoorMaint);
+        Assert.True(hologram.lastHologram.transform.Find("AccessLight").GetComponent<MeshRenderer>().enabled);
     }
 
     [Theory]

@@ -67,7 +67,7 @@ public unsafe class RenderTests
     public void objTextBecomesAWireframeDrawnOnceForEveryPropAdded()
     {
         var complex = new ComplexPolygonMesh();
-        complex.loadFromObjString("# a quad\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0.5\nf 1 2 3 4\n");
+        complex.loadFromObjString("# a quad\nv 0 0 0\nv 1 0 0\nv 1 1 0\nv 0 1 0.5\nvn 0 0 1\nvt 0 1\nf 1/1/1 2//1 3 4\n");
         Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 1, 0), new Vector3(0, 1, -0.5f) }, complex.vertices);
         Assert.Equal(new short[] { 0, 1, 2, 3 }, complex.faces.Single());
 
