@@ -7,15 +7,16 @@ public class BaseSequenceIndicator : BaseIndicator
 
     protected override void SetStateOn(bool skip = false)
     {
+        sequence.Kill(false);
         BuildToSequence();
 
-        // A new sequence is built on every change; the earlier one is replaced but not killed
-        // here.
+        // A new sequence is built on every change; the earlier one is killed first.
         sequence.PlayForward();
     }
 
     protected override void SetStateOff(bool skip = false)
     {
+        sequence.Kill(false);
         BuildFromSequence();
 
         sequence.PlayForward();

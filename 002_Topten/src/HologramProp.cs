@@ -179,6 +179,13 @@ public class HologramProp : MonoBehaviour
         if (lastHologram == null)
             return;
 
+        foreach (var hr in myRenderers)
+        {
+            var meshFilter = hr.GetComponent<MeshFilter>();
+            if (meshFilter != null)
+                Destroy(meshFilter.sharedMesh);
+        }
+
         Destroy(lastHologram);
         lastHologram = null;
     }

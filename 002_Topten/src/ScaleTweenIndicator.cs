@@ -15,9 +15,7 @@ public class ScaleTweenIndicator : BaseSequenceIndicator
   public override void Awake()
   {
     base.Awake();
-    // The scale is read from this object's own transform, while the tweens act on
-    // controlledTransform.
-    this._startLocalScale = this.transform.localScale;
+    this._startLocalScale = this.controlledTransform.localScale;
   }
 
   private void StartScaleToTarget()

@@ -210,6 +210,7 @@ public class WireframeBatch : IDisposable
         triangleMesh.SetVertices(vertices);
         triangleMesh.SetIndices(indices, MeshTopology.Triangles, 0, true);
         setMesh(complexPolygonMesh, triangleMesh);
+        UnityEngine.Object.Destroy(triangleMesh);
     }
 
     public void Dispose()
