@@ -33,11 +33,11 @@ public class HologramProp : MonoBehaviour
         var instance = Instantiate(hologram, tempParent.transform);
 
         foreach (var a in instance.GetComponentsInChildren<MonoBehaviour>())
-            Destroy(a);
+            DestroyImmediate(a);
 
         var anim = instance.GetComponent<Animator>();
         if (anim != null)
-            Destroy(anim);
+            DestroyImmediate(anim);
 
         // Reparenting happens after the strip-down, so the copy only goes active once it has no
         // behaviours left.
@@ -178,6 +178,13 @@ public class HologramProp : MonoBehaviour
     {
         if (lastHologram == null)
             return;
+
+        foreach (var hr in myRenderers)
+        {
+            var meshFilter = hr.GetComponent<MeshFilter>();
+            if (meshFilter != null)
+                Destroy(meshFilter.sharedMesh);
+        }
 
         Destroy(lastHologram);
         lastHologram = null;
