@@ -47,7 +47,13 @@ public class Settings
             var jsonText = System.IO.File.ReadAllText(settingsFilePath);
             j = Topten.JsonKit.Json.Parse<System.Collections.Generic.Dictionary<string, object>>(jsonText);
         }
-        catch {}
+        catch
+        {
+            // A file that is there but can't be read or parsed keeps the defaults and is not
+            // written over.
+            if (System.IO.File.Exists(settingsFilePath))
+                return;
+        }
 
         // Each key is read on its own; a missing, mistyped or bad value keeps the constructor
         // default without affecting other keys.

@@ -30,5 +30,7 @@ public class SettingsTests : IDisposable
         Assert.Equal(text != null && text.EndsWith("}") ? 90f : 60f, settings.fieldOfView);
         Assert.Equal("localhost", settings.lastServerAddress);
         Assert.True(File.Exists(file));
+        if (text != null && !text.EndsWith("}"))
+            Assert.Equal(text, File.ReadAllText(file));
     }
 }
