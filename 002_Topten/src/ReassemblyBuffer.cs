@@ -68,6 +68,10 @@ public class ReassemblyBuffer
       if (header->partCountTotal == 0 || header->partIndex >= header->partCountTotal)
         return;
 
+      // a late chunk of an older packet belongs to none being assembled
+      if (header->packetIndex < currentPacketIndex)
+        return;
+
       // reset if the packetIndex changed or if this is the first time
       if (header->packetIndex > currentPacketIndex || parts == null)
       {
