@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Mirrors every remote player slot in the world data as a spawned avatar; avatars are created on
-/// first sight and reused afterwards, matched by player id.
+/// first sight, reused afterwards, matched by player id, and destroyed once their slot is empty.
 /// </summary>
 public class OtherPlayerSyncer
 {
@@ -92,6 +92,16 @@ public class OtherPlayerSyncer
             // the rotation is a value type.
             rotation.eulerAngles = playerData.rotation;
             playerGameObject.head.transform.rotation = rotation;
+        }
+
+        // An avatar whose id no longer holds a slot is destroyed and dropped from the list.
+        for (var j = livePlayers.Count - 1; j >= 0; j--)
+        {
+            if (data.players.indexOf(livePlayers[j].playerId) != -1)
+                continue;
+
+            UnityEngine.Object.Destroy(livePlayers[j].playerGameObject.gameObject);
+            livePlayers.RemoveAt(j);
         }
     }
 }
