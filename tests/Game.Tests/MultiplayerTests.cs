@@ -269,6 +269,7 @@ public unsafe class MultiplayerTests
         var buffer = new ReassemblyBuffer();
         buffer.addPart(older[0]);
         buffer.addPart(newer[1]);
+        buffer.addPart(older[1]);
         Assert.Null(buffer.tryPopReassembled());
         buffer.addPart(newer[0]);
         var whole = buffer.tryPopReassembled();
@@ -307,6 +308,7 @@ public unsafe class MultiplayerTests
         var world = InteractionTests.game();
         try
         {
+            var withoutGuest = world.save();
             Slots.assign(world, "Guest", new NetUid(Guid.NewGuid()));
             var guestData = world.data.players.get(1);
             guestData.position = new Vec3f(1, 2, 3);
@@ -316,6 +318,11 @@ public unsafe class MultiplayerTests
             var avatar = Assert.Single(PiperMain.p.game.liveListObject.GetComponentsInChildren<OtherPlayerBehaviour>());
             Assert.Equal("Guest", avatar.playerText.textMesh.text);
             Assert.Equal(new Vector3(1, 2, 3), avatar.transform.position);
+
+            // a snapshot in which the slot is empty again, as a client loads it, takes the avatar away
+            world.load(withoutGuest);
+            GameWorld.frames(2);
+            Assert.Empty(PiperMain.p.game.liveListObject.GetComponentsInChildren<OtherPlayerBehaviour>());
         }
         finally
         {
