@@ -50,7 +50,7 @@ public class PacketChunk
 
   public bool checkValid()
   {
-    if (length > maxPacketSize)
+    if (length < 0 || length > maxPacketSize)
       return false;
     uint csum = Crc32.xcrc32(bytes, 0xffffffff);
     byte[] targetCsum = BitConverter.GetBytes(csum);
