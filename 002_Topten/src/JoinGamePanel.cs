@@ -126,6 +126,9 @@ public class JoinGamePanel : MenuViewPanel {
     }
 
     void RefreshFriendsList() {
+        foreach (var avatar in _friendList.Query<VisualElement>(null, "join-friend-avatar").ToList())
+            if (avatar.style.backgroundImage.value.texture != null)
+                Object.Destroy(avatar.style.backgroundImage.value.texture);
         _friendList.Clear();
 
         if (!SteamManagerStatic.initialized) {
