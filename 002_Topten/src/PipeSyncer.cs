@@ -65,7 +65,7 @@ public class PipeSyncer {
 
 	/// <summary>
 	/// Bodies are keyed by connection and pipe type, so changing the type at the same connection
-	/// spawns a new body and the old one leaves on the next sync.
+	/// despawns the old body and spawns a new one in the same sync.
 	/// </summary>
 	struct PipeKey : IEquatable<PipeKey> {
 		public ConnectionPair connection;
@@ -85,7 +85,7 @@ public class PipeSyncer {
 		// Removals are collected first because the dictionary can't be changed while being
 		// enumerated.
 		foreach (KeyValuePair<PipeKey, PipeBody> item in livePipeBodies) {
-			if (!isStillAlive(item.Value)) {
+			if (!isStillAlive(item.Value) || world.get(item.Key.connection.a)->pipeType != item.Key.pipeType) {
 				var inWorldObj = (PipeBody)item.Value;
 				pipeBodyObjectPools[item.Key.pipeType].destroy(inWorldObj);
 				keysToRemove ??= new List<PipeKey>();

@@ -254,6 +254,29 @@ public unsafe class RenderTests
     }
 
     [Fact]
+    public void aPipeBodyIsReplacedWhenItsPipeTypeChanges()
+    {
+        var oldHome = Environment.GetEnvironmentVariable("HOME");
+        var world = InteractionTests.game();
+        var source = prop(world, PropPrototypeId.SourceSpark, Vector3.zero);
+        var sphere = prop(world, PropPrototypeId.IntermediatePipeSphere, new Vector3(0, 0, 9));
+        NodeLogic.connect(world, point(world, source, 0, 0), point(world, sphere, 0, 0));
+        try
+        {
+            GameWorld.frames(1);
+            var normal = PiperMain.p.game.liveListObject.GetComponentsInChildren<PipeBody>().Single();
+            point(world, source, 0, 0)->pipeType = PipeType.Small;
+            point(world, sphere, 0, 0)->pipeType = PipeType.Small;
+            GameWorld.frames(1);
+            Assert.NotSame(normal, PiperMain.p.game.liveListObject.GetComponentsInChildren<PipeBody>().Single());
+        }
+        finally
+        {
+            InteractionTests.leaveGame(oldHome);
+        }
+    }
+
+    [Fact]
     public void cornersAreRoundedAndTheTestSplineRebuildsFromItsPoints()
     {
         var points = new List<Vector3> { new(0, 0, 0), new(0, 0, 0.001f), new(4, 0, 0), new(4, 0, 4) };
