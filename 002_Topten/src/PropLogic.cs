@@ -237,13 +237,13 @@ public static partial class PropLogic
                     }
 
                     // Exact equality: a tick that is skipped because of the early breaks above
-                    // leaves nextMakeTick in the past. Only the first filled input slot is turned
-                    // into output; the next slot is armed again on a later tick.
+                    // leaves nextMakeTick in the past. Only the first slot with input and no output
+                    // yet is turned into output; the next slot is armed again on a later tick.
                     if(prop->data.slotCrafter.nextMakeTick == world.data.currentTick)
                     {
                         for(int j = 0; j < prop->data.slotCrafter.slotCount; j++)
                         {
-                            if(prop->data.slotCrafter.getInput(j))
+                            if(prop->data.slotCrafter.getInput(j) && !prop->data.slotCrafter.getOutput(j))
                             {
                                 prop->data.slotCrafter.setInput(j, false);
                                 prop->data.slotCrafter.setOutput(j, true);

@@ -264,6 +264,22 @@ public unsafe class ActionTests
     }
 
     [Fact]
+    public void aCraftSkipsASlotWhoseOutputIsStillThere()
+    {
+        var source = prop(PropPrototypeId.SourceMatter, 0);
+        var fabricator = id(prop(PropPrototypeId.Fabricator, 4));
+        give(InventoryItemPrototypeId.Obtainium, 100);
+        fabricator.tryGet(world)->data.slotCrafter.setInput(0, true);
+        fabricator.tryGet(world)->data.slotCrafter.setOutput(0, true);
+        actions.add(new PlacePipeData { from = point(source, 0, 0), to = point(fabricator.tryGet(world), 0, 0) });
+        actions.add(new SlotCrafterSlotInteractionData { prop = fabricator, slotIndex = 1 });
+        run(Constants.fabricatorCycleTime + 1);
+        var crafter = fabricator.tryGet(world)->data.slotCrafter;
+        Assert.True(crafter.getInput(0) && crafter.getOutput(0));
+        Assert.True(!crafter.getInput(1) && crafter.getOutput(1));
+    }
+
+    [Fact]
     public void aConsolidatorMakesObtainiumFromFixerFoamAndGivesItUp()
     {
         var source = prop(PropPrototypeId.SourceFlux, 0);
