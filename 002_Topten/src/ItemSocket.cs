@@ -106,7 +106,8 @@ public class ItemSocket : MachinePart, IInteractable, IGetHighlighted {
             .itemType;
         // hasItem is cached here and read by IsInteractable and the latching checks.
         hasItem = prop->getUpgraded(upgradeIndex);
-        filledIndicator.SetState(hasItem, false);
+        if (filledIndicator != null)
+            filledIndicator.SetState(hasItem, false);
         if (couldPutIndicator != null && id != InventoryItemPrototypeId.None) {
             // Shows the socket as usable when it is filled or an item is in the inventory to put
             // in.

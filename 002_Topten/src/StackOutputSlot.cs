@@ -123,13 +123,13 @@ public class StackOutputSlot : MachinePart, IInteractable
 
         // Find the index containing the number and display that instead
         BaseStepIndicator toTurnOn = null;
-        // Keeps only the indicator keyed exactly newMax; otherwise it falls back to the last
-        // entry.
+        // Keeps the indicator with the largest key not above newMax; without one it falls back to
+        // the last entry.
         for (int i = newMax; i > 0; i--)
         {
             if (stackIndicators.ContainsKey(i))
             {
-                if (i < newMax)
+                if (toTurnOn != null)
                     continue;
                 toTurnOn = stackIndicators[i];
             }

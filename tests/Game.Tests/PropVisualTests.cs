@@ -283,6 +283,35 @@ public unsafe class PropVisualTests : IDisposable
         Assert.Single(Enumerable.Range(0, 5), i => deck.transform.GetChild(i).gameObject.activeSelf);
     }
 
+    [Fact]
+    public void aStackSlotShowsTheLargestIndicatorItsMaximumReaches()
+    {
+        var machine = make("Machine");
+        var slot = new GameObject("Slot");
+        slot.transform.SetParent(machine.transform);
+        foreach (var size in new[] { 1, 5, 10 })
+            new GameObject(size.ToString()).AddComponent<BaseStepIndicator>().transform.SetParent(slot.transform);
+        var output = slot.AddComponent<StackOutputSlot>();
+        output.owner = machine;
+        output.resetVisualization();
+        output.SetSlotMaxSize(7);
+        Assert.Equal(new[] { false, true, false }, Enumerable.Range(0, 3).Select(i => slot.transform.GetChild(i).gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void aSocketWithoutAFilledIndicatorStillTakesItsSlotsState()
+    {
+        game();
+        var crate = prop(PropPrototypeId.BoxCrate, 2);
+        frames(1);
+        var socket = shown(crate).GetComponentInChildren<ItemSocket>();
+        socket.filledIndicator = null;
+        socket.latching = true;
+        crate->setUpgraded(0, true);
+        socket.UpdateVisuals();
+        Assert.False(socket.IsInteractable(null));
+    }
+
     [Theory]
     [InlineData(1, 1)]
     [InlineData(13, 7)]
