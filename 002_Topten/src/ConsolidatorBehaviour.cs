@@ -82,7 +82,7 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable {
 			int totalTicks = timeUntilNextTicksCalc * (numLeftInStore - 1) + timeUntilNextTicks;
 			fullText = prop->data.itemMaker.storedCount == prop->data.itemMaker.maxStored
 				? "Output Full"
-				: $"Time until full: {Utils.formatSecondsAsTime((ulong) totalTicks / 60)}";
+				: $"Time until full: {Utils.formatSecondsAsTime((ulong) Mathf.Max(totalTicks, 0) / 60)}";
 		}
 
 		_propTooltip.Q<Label>("full").text = fullText;

@@ -12,8 +12,9 @@ public class PlaceablePipeMidpoint : PlaceableNodeBody{
     public Collider[] GetColliding() {
   SphereCollider sphereCollider = GetComponent<SphereCollider>();
         Vector3 worldCenter = sphereCollider.transform.TransformPoint(sphereCollider.center);
-        // Radius is used as is, without the transform's scale.
-        return Physics.OverlapSphere(worldCenter, sphereCollider.radius);
+        // The radius grows with the largest axis of the transform's scale, as the collider's does.
+        Vector3 scale = sphereCollider.transform.lossyScale;
+        return Physics.OverlapSphere(worldCenter, sphereCollider.radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z))));
     }
 
 }

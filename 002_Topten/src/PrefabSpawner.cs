@@ -10,8 +10,7 @@ public class PrefabSpawner : MonoBehaviour {
 
     public void Generate()
     {
-        // Stops before index 0, so the first child is always kept.
-        for (int i = transform.childCount - 1; i > 0; --i)
+        for (int i = transform.childCount - 1; i >= 0; --i)
         {
             // Destroy is deferred to the end of the frame, so new and old children coexist until
             // then.

@@ -23,7 +23,7 @@ public class SpawnRigidbodyIndicator : BaseIndicator
     Transform transform = this.transform.parent;
     // Up to four ancestors are searched for a Rigidbody; if none is found, any value set in the
     // inspector is kept.
-    for (int index = 0; index < 4; ++index)
+    for (int index = 0; index < 4 && transform != null; ++index)
     {
       Rigidbody component = transform.GetComponent<Rigidbody>();
       if ((UnityEngine.Object) component != (UnityEngine.Object) null)

@@ -108,13 +108,12 @@ public class StackInputSlot : MachinePart, IInteractable
 
         // Find the index containing the number and display that instead
         BaseStepIndicator toTurnOn = null;
-        // The loop ends up picking only the indicator keyed exactly newMax; smaller keys are
-        // skipped.
+        // The loop picks the indicator with the largest key not above newMax.
         for (int i = newMax; i > 0; i--)
         {
             if (stackIndicators.ContainsKey(i))
             {
-                if (i < newMax)
+                if (toTurnOn != null)
                     continue;
                 toTurnOn = stackIndicators[i];
             }

@@ -161,8 +161,7 @@ public class PropComponentTests : IDisposable
         Assert.Equal(meshes, filters.Select(f => f.mesh).Distinct().OrderBy(m => m.name));
 
         var spawner = make("spawner", null, new Vector3(5, 0, 0));
-        var kept = make("kept", spawner.transform);
-        var old = new[] { make("old1", spawner.transform), make("old2", spawner.transform) };
+        var old = new[] { make("old0", spawner.transform), make("old1", spawner.transform), make("old2", spawner.transform) };
         var p = make("P", null, new Vector3(1, 2, 3));
         var q = make("Q", null, new Vector3(0, 0, 7));
         var spawning = spawner.AddComponent<PrefabSpawner>();
@@ -171,9 +170,8 @@ public class PropComponentTests : IDisposable
         spawning.Generate();
         GameWorld.frames(1);
         Assert.All(old, o => Assert.True(o == null));
-        Assert.Equal(7, spawner.transform.childCount);
-        Assert.Same(kept.transform, spawner.transform.GetChild(0));
-        var copies = Enumerable.Range(1, 6).Select(i => spawner.transform.GetChild(i)).ToArray();
+        Assert.Equal(6, spawner.transform.childCount);
+        var copies = Enumerable.Range(0, 6).Select(i => spawner.transform.GetChild(i)).ToArray();
         Assert.Equal(3, copies.Count(c => c.name == prefix + "P(Clone)" && c.position == new Vector3(1, 2, 3)));
         Assert.Equal(3, copies.Count(c => c.name == prefix + "Q(Clone)" && c.position == new Vector3(0, 0, 7)));
         Assert.Empty(errors);
