@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 public class ComplexPolygonMesh
@@ -20,7 +21,8 @@ public class ComplexPolygonMesh
             if (line.StartsWith("v "))
             {
                 var parts = line.Split(' ');
-                vertices.Add(new Vector3(float.Parse(parts[1]), float.Parse(parts[2]), float.Parse(parts[3])));
+                var culture = CultureInfo.InvariantCulture;
+                vertices.Add(new Vector3(float.Parse(parts[1], culture), float.Parse(parts[2], culture), float.Parse(parts[3], culture)));
             }
             else if (line.StartsWith('f'))
             {
