@@ -234,7 +234,7 @@ public unsafe class RenderTests
     }
 
     [Fact]
-    public void pipeSyncerSpawnsOneSplinePerPipeLineEndingWhereItsPointsEnd()
+    public void pipeSyncerSpawnsOneSplinePerPipeLineEndingWhereItsPointsEndAndANewBodyWhenThePipeTypeChanges()
     {
         var oldHome = Environment.GetEnvironmentVariable("HOME");
         var world = InteractionTests.game();
@@ -254,29 +254,13 @@ public unsafe class RenderTests
             Assert.Equal(1, rings.Count(r => r.name.StartsWith("PipeEndRing")));
             Assert.True((rings.Single(r => r.name.StartsWith("PipeEndRing")).position - openEnd).magnitude < 1e-3f);
             Assert.True(rings.Count(r => r.name.StartsWith("PipeRing")) >= 3);
-        }
-        finally
-        {
-            InteractionTests.leaveGame(oldHome);
-        }
-    }
 
-    [Fact]
-    public void aPipeBodyIsReplacedWhenItsPipeTypeChanges()
-    {
-        var oldHome = Environment.GetEnvironmentVariable("HOME");
-        var world = InteractionTests.game();
-        var source = prop(world, PropPrototypeId.SourceSpark, Vector3.zero);
-        var sphere = prop(world, PropPrototypeId.IntermediatePipeSphere, new Vector3(0, 0, 9));
-        NodeLogic.connect(world, point(world, source, 0, 0), point(world, sphere, 0, 0));
-        try
-        {
-            GameWorld.frames(1);
-            var normal = PiperMain.p.game.liveListObject.GetComponentsInChildren<PipeBody>().Single();
+            // A pipe whose type changes gets a new body in place of the old one.
+            var body = PiperMain.p.game.liveListObject.GetComponentsInChildren<PipeBody>().Single();
             point(world, source, 0, 0)->pipeType = PipeType.Small;
             point(world, sphere, 0, 0)->pipeType = PipeType.Small;
             GameWorld.frames(1);
-            Assert.NotSame(normal, PiperMain.p.game.liveListObject.GetComponentsInChildren<PipeBody>().Single());
+            Assert.NotSame(body, PiperMain.p.game.liveListObject.GetComponentsInChildren<PipeBody>().Single());
         }
         finally
         {
