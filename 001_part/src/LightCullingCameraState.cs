@@ -22,8 +22,8 @@ public class LightCullingCameraState : IDisposable
     /// Each slot holds one frame's flags until its async readback completes, so up to four frames
     /// can be in flight.
     /// </summary>
-    public GraphicsBuffer[] visibleFlagsBuffers = new GraphicsBuffer[LightCullingCameraState.FLAGS_BUFFER_COUNT];
-    public bool[] flagsBuffersInFlight = new bool[LightCullingCameraState.FLAGS_BUFFER_COUNT];
+    public GraphicsBuffer[] visibleFlagsBuffers = new GraphicsBuffer[FLAGS_BUFFER_COUNT];
+    public bool[] flagsBuffersInFlight = new bool[FLAGS_BUFFER_COUNT];
     /// <summary>
     /// Starts at -1 so the first advance lands on slot 0.
     /// </summary>
