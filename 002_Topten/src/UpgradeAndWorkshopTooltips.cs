@@ -44,9 +44,9 @@ public class UpgradeTooltip : TooltipElement
 
         // Horizontal divider between the description and the requirement section; it is added even
         // when neither follows.
-        var _ = new VisualElement();
-        _.AddToClassList("tooltip-rule");
-        t.Add(_);
+        var rule = new VisualElement();
+        rule.AddToClassList("tooltip-rule");
+        t.Add(rule);
 
         var itemNeedSection = new VisualElement();
         itemNeedSection.AddToClassList("upgrade-needs-section");
