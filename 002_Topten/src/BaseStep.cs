@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-#nullable disable
 public class BaseStep : MonoBehaviour
 {
   public bool startsFull;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-#nullable disable
 public class BaseStepIndicator : BaseStep
 {
   public List<BaseStepIndicator.IntBaseIndicatorPair> indicators = new List<BaseStepIndicator.IntBaseIndicatorPair>();

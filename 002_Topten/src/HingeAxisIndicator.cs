@@ -1,7 +1,6 @@
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 [RequireComponent(typeof (Rigidbody))]
 [RequireComponent(typeof (HingeJoint))]
 public class HingeAxisIndicator : BaseIndicator
@@ -25,9 +24,9 @@ public class HingeAxisIndicator : BaseIndicator
   public override void Start()
   {
     base.Start();
-    ((Joint) this._joint).axis = this.offAxis;
+    this._joint.axis = this.offAxis;
     this._rigidbody.constraints = RigidbodyConstraints.FreezeRotation;
-    ((Joint) this._joint).connectedMassScale = 0.0f;
+    this._joint.connectedMassScale = 0.0f;
   }
 
   protected override void SetStateOn(bool skip = false)
@@ -35,18 +34,18 @@ public class HingeAxisIndicator : BaseIndicator
     // The skip flag is ignored and false is always passed on.
     base.SetStateOn(false);
     this._rigidbody.constraints = RigidbodyConstraints.None;
-    ((Joint) this._joint).axis = this.onAxis;
+    this._joint.axis = this.onAxis;
   }
 
   protected override void SetStateOff(bool skip = false)
   {
     base.SetStateOff(false);
     this._rigidbody.constraints = RigidbodyConstraints.FreezeRotation;
-    ((Joint) this._joint).axis = this.offAxis;
+    this._joint.axis = this.offAxis;
     // When falseStateRotationReset is set, turning off also snaps the joint back to its identity
     // local rotation.
     if (!this.falseStateRotationReset)
       return;
-    ((Component) this._joint).transform.localRotation = Quaternion.identity;
+    this._joint.transform.localRotation = Quaternion.identity;
   }
 }

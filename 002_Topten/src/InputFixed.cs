@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-
-#nullable disable
 
 /// <summary>
 /// Fixed rate input that can still be used in an async contex
@@ -21,14 +18,14 @@ public static class InputFixed
   {
     // KeyCode values have gaps, so a lookup table marks which indices are real keys and only those
     // are polled.
-    HashSet<int> set = Enumerable.ToHashSet<int>(Enumerable.Cast<int>((IEnumerable) Enum.GetValues(typeof (KeyCode))));
-    InputFixed.maxValue = Enumerable.Max((IEnumerable<int>) set);
-    InputFixed.validKeyCodes = new bool[InputFixed.maxValue + 1];
-    InputFixed.downLatch = new bool[InputFixed.maxValue + 1];
-    InputFixed.currentHeld = new bool[InputFixed.maxValue + 1];
-    InputFixed.wasHeldAtTickStart = new bool[InputFixed.maxValue + 1];
-    for (int index = 0; index <= InputFixed.maxValue; ++index)
-      InputFixed.validKeyCodes[index] = set.Contains(index);
+    HashSet<int> set = Enum.GetValues(typeof(KeyCode)).Cast<int>().ToHashSet();
+    maxValue = set.Max();
+    validKeyCodes = new bool[maxValue + 1];
+    downLatch = new bool[maxValue + 1];
+    currentHeld = new bool[maxValue + 1];
+    wasHeldAtTickStart = new bool[maxValue + 1];
+    for (int index = 0; index <= maxValue; ++index)
+      validKeyCodes[index] = set.Contains(index);
   }
 
   /// <summary>
@@ -37,14 +34,14 @@ public static class InputFixed
   /// </summary>
   public static void accumulateUpdate()
   {
-    for (int index = 0; index <= InputFixed.maxValue; ++index)
+    for (int index = 0; index <= maxValue; ++index)
     {
-      if (InputFixed.validKeyCodes[index])
+      if (validKeyCodes[index])
       {
         KeyCode key = (KeyCode) index;
         if (Input.GetKeyDown(key))
-          InputFixed.downLatch[index] = true;
-        InputFixed.currentHeld[index] = Input.GetKey(key);
+          downLatch[index] = true;
+        currentHeld[index] = Input.GetKey(key);
       }
     }
   }
@@ -55,24 +52,24 @@ public static class InputFixed
   /// </summary>
   public static void update()
   {
-    for (int index = 0; index <= InputFixed.maxValue; ++index)
+    for (int index = 0; index <= maxValue; ++index)
     {
-      InputFixed.wasHeldAtTickStart[index] = InputFixed.currentHeld[index];
-      InputFixed.downLatch[index] = false;
+      wasHeldAtTickStart[index] = currentHeld[index];
+      downLatch[index] = false;
     }
   }
 
   /// <summary>
   /// A key with an enum value outside 0 to maxValue throws here.
   /// </summary>
-  public static bool GetKeyDown(KeyCode key) => InputFixed.downLatch[(int) key];
+  public static bool GetKeyDown(KeyCode key) => downLatch[(int) key];
 
-  public static bool GetKey(KeyCode key) => InputFixed.currentHeld[(int) key];
+  public static bool GetKey(KeyCode key) => currentHeld[(int) key];
 
   public static bool GetKeyUp(KeyCode key)
   {
     // A key is up if it was held at the previous tick and is no longer held now.
-    return InputFixed.wasHeldAtTickStart[(int) key] && !InputFixed.currentHeld[(int) key];
+    return wasHeldAtTickStart[(int) key] && !currentHeld[(int) key];
   }
 
   public static bool GetMouseButtonDown(int button)
@@ -80,18 +77,18 @@ public static class InputFixed
     // Buttons 0 to 6 map to seven consecutive KeyCode values starting at 323; negative values are
     // not checked.
     SUtil.ReleaseAssert(button <= 6, "");
-    return InputFixed.GetKeyDown((KeyCode) (323 + button));
+    return GetKeyDown(KeyCode.Mouse0 + button);
   }
 
   public static bool GetMouseButton(int button)
   {
     SUtil.ReleaseAssert(button <= 6, "");
-    return InputFixed.GetKey((KeyCode) (323 + button));
+    return GetKey(KeyCode.Mouse0 + button);
   }
 
   public static bool GetMouseButtonUp(int button)
   {
     SUtil.ReleaseAssert(button <= 6, "");
-    return InputFixed.GetKeyUp((KeyCode) (323 + button));
+    return GetKeyUp(KeyCode.Mouse0 + button);
   }
 }

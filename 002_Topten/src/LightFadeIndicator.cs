@@ -3,7 +3,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
-#nullable disable
 public class LightFadeIndicator : BaseTweenIndicator
 {
   public float onIntensity = 1f;
@@ -12,7 +11,7 @@ public class LightFadeIndicator : BaseTweenIndicator
   public override void Awake()
   {
     base.Awake();
-    Debug.Assert((UnityEngine.Object) this.GetComponent<Light>() != (UnityEngine.Object) null, "LightFadeIndicator on " + this.gameObject.name + " needs a Light component", (UnityEngine.Object) this.gameObject);
+    Debug.Assert(this.GetComponent<Light>() != null, "LightFadeIndicator on " + this.gameObject.name + " needs a Light component", this.gameObject);
   }
 
   /// <summary>
@@ -23,7 +22,6 @@ public class LightFadeIndicator : BaseTweenIndicator
     if (this.tween == null)
       return;
     // With on 1 and off 0, a progress of 0.3 gives an intensity of 0.3.
-    float num = (float) (((double) this.onIntensity - (double) this.offIntensity) * (double) this.progress + (double) this.offIntensity);
-    this.GetComponent<Light>().intensity = num;
+    this.GetComponent<Light>().intensity = (this.onIntensity - this.offIntensity) * this.progress + this.offIntensity;
   }
 }

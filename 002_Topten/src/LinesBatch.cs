@@ -34,8 +34,7 @@ public class LinesBatch : System.IDisposable
 
     public LinesBatch()
     {
-        Shader lineShader1 = Shader.Find("Custom/LineShader");
-        material = new Material(lineShader1);
+        material = new Material(Shader.Find("Custom/LineShader"));
 
         bufferWithArgs = new GraphicsBuffer(GraphicsBuffer.Target.IndirectArguments, 1, GraphicsBuffer.IndirectDrawIndexedArgs.size);
         bufferWithArgsData = new GraphicsBuffer.IndirectDrawIndexedArgs[1];
@@ -87,10 +86,9 @@ public class LinesBatch : System.IDisposable
         // Color channels in 0..1 go to the top three bytes; the lowest byte stays 0. Example: (1,
         // 0.5, 0) gives 0xFF7F0000.
         uint color_packed = ((uint) (color.x * 255f) << 24) | ((uint) (color.y * 255f) << 16) | ((uint) (color.z * 255f) << 8);
-        uint extraV = (uint) aHandle.real.v;
         Vec4u extra = new Vec4u
         {
-            x = extraV,
+            x = (uint) aHandle.real.v,
             y = aHandle.real._playerIndexAndGeneration,
             z = color_packed
         };

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class MaterialChangeIndicator : BaseIndicator
 {
   /// <summary>
@@ -19,9 +18,9 @@ public class MaterialChangeIndicator : BaseIndicator
   public override void Awake()
   {
     base.Awake();
-    Debug.Assert((UnityEngine.Object) this.target != (UnityEngine.Object) null, "MaterialChangeIndicators require a target with a MeshRenderer");
+    Debug.Assert(this.target != null, "MaterialChangeIndicators require a target with a MeshRenderer");
     this._stateRenderer = this.target.GetComponent<MeshRenderer>();
-    Debug.Assert((UnityEngine.Object) this._stateRenderer != (UnityEngine.Object) null, "MaterialChangeIndicator on " + this.name + " require a target with a MeshRenderer");
+    Debug.Assert(this._stateRenderer != null, "MaterialChangeIndicator on " + this.name + " require a target with a MeshRenderer");
   }
 
   protected override void SetStateOn(bool skip = false)

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-#nullable disable
 public class MaterialChangeStepIndicator : BaseStep
 {
   public Material[] materials;
@@ -10,7 +9,7 @@ public class MaterialChangeStepIndicator : BaseStep
   public void Awake()
   {
     Debug.Assert(this.materials.Length >= 2, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs at least 2 materials");
-    Debug.Assert((UnityEngine.Object) this.target != (UnityEngine.Object) null, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs a target");
+    Debug.Assert(this.target != null, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs a target");
     // maxState follows the material count, so three materials give steps 0 to 2.
     this.maxState = this.materials.Length - 1;
   }

@@ -2,7 +2,6 @@ using System;
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class MeshAndColliderEnableIndicator : MeshEnableIndicator
 {
   public Collider colliderTarget;
@@ -10,7 +9,7 @@ public class MeshAndColliderEnableIndicator : MeshEnableIndicator
   public override void Awake()
   {
     base.Awake();
-    Debug.Assert((UnityEngine.Object) this.colliderTarget != (UnityEngine.Object) null, "MeshAndColliderEnablerIndicator: " + this.gameObject.name + " on " + this.transform.parent.gameObject.name + " has no collider set", (UnityEngine.Object) this.gameObject);
+    Debug.Assert(this.colliderTarget != null, "MeshAndColliderEnablerIndicator: " + this.gameObject.name + " on " + this.transform.parent.gameObject.name + " has no collider set", this.gameObject);
     // Before the first state change, the collider's starting enabled state equals inverted,
     // matching the mesh state that the base Awake sets.
     this.colliderTarget.enabled = this.inverted;

@@ -1,7 +1,6 @@
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class MeshChangeIndicator : BaseIndicator
 {
   public Mesh onMesh;

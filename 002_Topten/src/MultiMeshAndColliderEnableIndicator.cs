@@ -2,7 +2,6 @@ using System;
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class MultiMeshAndColliderEnableIndicator : BaseIndicator
 {
   public GameObject[] targets;
@@ -10,17 +9,17 @@ public class MultiMeshAndColliderEnableIndicator : BaseIndicator
   public override void Awake()
   {
     base.Awake();
-    Debug.Assert(this.targets.Length != 0, "MultiMeshAndColliderEnablerIndicator: " + this.gameObject.name + " on " + this.transform.parent.gameObject.name + " needs targets", (UnityEngine.Object) this.gameObject);
+    Debug.Assert(this.targets.Length != 0, "MultiMeshAndColliderEnablerIndicator: " + this.gameObject.name + " on " + this.transform.parent.gameObject.name + " needs targets", this.gameObject);
     // Each target may have a Collider, a MeshRenderer, both, or neither; only the components
     // present are switched, and a target with neither has no effect.
     foreach (GameObject target in this.targets)
     {
-      Collider component1 = target.GetComponent<Collider>();
-      MeshRenderer component2 = target.GetComponent<MeshRenderer>();
-      if ((UnityEngine.Object) component1 != (UnityEngine.Object) null)
-        component1.enabled = this.inverted;
-      if ((UnityEngine.Object) component2 != (UnityEngine.Object) null)
-        ((Renderer) component2).enabled = this.inverted;
+      Collider targetCollider = target.GetComponent<Collider>();
+      MeshRenderer targetRenderer = target.GetComponent<MeshRenderer>();
+      if (targetCollider != null)
+        targetCollider.enabled = this.inverted;
+      if (targetRenderer != null)
+        targetRenderer.enabled = this.inverted;
     }
   }
 
@@ -31,12 +30,12 @@ public class MultiMeshAndColliderEnableIndicator : BaseIndicator
     // still switched.
     foreach (GameObject target in this.targets)
     {
-      Collider component1 = target.GetComponent<Collider>();
-      MeshRenderer component2 = target.GetComponent<MeshRenderer>();
-      if ((UnityEngine.Object) component1 != (UnityEngine.Object) null)
-        component1.enabled = true;
-      if ((UnityEngine.Object) component2 != (UnityEngine.Object) null)
-        ((Renderer) component2).enabled = true;
+      Collider targetCollider = target.GetComponent<Collider>();
+      MeshRenderer targetRenderer = target.GetComponent<MeshRenderer>();
+      if (targetCollider != null)
+        targetCollider.enabled = true;
+      if (targetRenderer != null)
+        targetRenderer.enabled = true;
     }
   }
 
@@ -45,12 +44,12 @@ public class MultiMeshAndColliderEnableIndicator : BaseIndicator
     base.SetStateOff(false);
     foreach (GameObject target in this.targets)
     {
-      Collider component1 = target.GetComponent<Collider>();
-      MeshRenderer component2 = target.GetComponent<MeshRenderer>();
-      if ((UnityEngine.Object) component1 != (UnityEngine.Object) null)
-        component1.enabled = false;
-      if ((UnityEngine.Object) component2 != (UnityEngine.Object) null)
-        ((Renderer) component2).enabled = false;
+      Collider targetCollider = target.GetComponent<Collider>();
+      MeshRenderer targetRenderer = target.GetComponent<MeshRenderer>();
+      if (targetCollider != null)
+        targetCollider.enabled = false;
+      if (targetRenderer != null)
+        targetRenderer.enabled = false;
     }
   }
 }

@@ -28,9 +28,9 @@ public class OpenableBehavior : PropBehaviour, IDisintegrate
     {
         // Removal is queued as an input action rather than applied here, so it goes through the
         // same path as other player actions.
-        PiperMain.p.game.inputActionManager.add((InputAction) new DisintegrateData()
+        PiperMain.p.game.inputActionManager.add(new DisintegrateData()
         {
-            prop = new PropNetworkIdentifier((PropBehaviour) this)
+            prop = new PropNetworkIdentifier(this)
         });
     }
 

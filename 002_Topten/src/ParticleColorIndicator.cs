@@ -1,7 +1,6 @@
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class ParticleColorIndicator : BaseIndicator
 {
   public ParticleSystem system;
@@ -20,13 +19,13 @@ public class ParticleColorIndicator : BaseIndicator
   {
     base.SetStateOn(false);
     ParticleSystem.MainModule main = this.system.main;
-    main.startColor = (ParticleSystem.MinMaxGradient) this.onColor;
+    main.startColor = this.onColor;
   }
 
   protected override void SetStateOff(bool skip = false)
   {
     base.SetStateOff(false);
     ParticleSystem.MainModule main = this.system.main;
-    main.startColor = (ParticleSystem.MinMaxGradient) this._offColor;
+    main.startColor = this._offColor;
   }
 }

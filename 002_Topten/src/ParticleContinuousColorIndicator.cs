@@ -2,7 +2,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
-#nullable disable
 public class ParticleContinuousColorIndicator : BaseContinuousIndicator
 {
   public Gradient gradient;
@@ -16,6 +15,6 @@ public class ParticleContinuousColorIndicator : BaseContinuousIndicator
     ParticleSystem.MainModule main = this._system.main;
     // The gradient is sampled at the raw newState, so a state of 0 gives the gradient's left
     // colour and 1 its right colour.
-    main.startColor = (ParticleSystem.MinMaxGradient) this.gradient.Evaluate(newState);
+    main.startColor = this.gradient.Evaluate(newState);
   }
 }

@@ -2,7 +2,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
-#nullable disable
 public class ParticleEmissionCountIndicator : BaseContinuousIndicator
 {
   public float minEmission = 1f;
@@ -14,14 +13,14 @@ public class ParticleEmissionCountIndicator : BaseContinuousIndicator
   {
     this._system = this.GetComponent<ParticleSystem>();
     this._variableEmission = this.maxEmission - this.minEmission;
-    Debug.Assert((double) this._variableEmission > 0.0, "ParticleEmissionCountIndicator: maximum emission needs to be higher than minimum emission on " + this.gameObject.name);
+    Debug.Assert(this._variableEmission > 0f, "ParticleEmissionCountIndicator: maximum emission needs to be higher than minimum emission on " + this.gameObject.name);
   }
 
   public override void SetState(float newState)
   {
     base.SetState(newState);
     ParticleSystem.EmissionModule emission = this._system.emission;
-    if ((double) this.state > 0.0)
+    if (this.state > 0f)
     {
       // With min 1 and max 4, a state of 0.5 gives 0.5 * 3 + 1 = 2.5 particles per second.
       emission.rateOverTime = new ParticleSystem.MinMaxCurve(this.state * this._variableEmission + this.minEmission);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-#nullable disable
 public class ParticleMaterialChangeStepIndicator : BaseStep
 {
   public Material[] materials;
@@ -10,7 +9,7 @@ public class ParticleMaterialChangeStepIndicator : BaseStep
   public void Awake()
   {
     Debug.Assert(this.materials.Length >= 2, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs at least 2 materials");
-    Debug.Assert((UnityEngine.Object) this.target != (UnityEngine.Object) null, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs a target");
+    Debug.Assert(this.target != null, "MaterialChangeStepIndicator on " + this.gameObject.name + " needs a target");
     // Same rule as the mesh version: the step index picks the material, and maxState is the last
     // index.
     this.maxState = this.materials.Length - 1;
@@ -18,6 +17,6 @@ public class ParticleMaterialChangeStepIndicator : BaseStep
 
   protected override void UpdateSetStates()
   {
-    ((Component) this.target).GetComponent<Renderer>().material = this.materials[this.state];
+    this.target.GetComponent<Renderer>().material = this.materials[this.state];
   }
 }

@@ -2,7 +2,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
-#nullable disable
 public class ParticleStartSizeIndicator : BaseContinuousIndicator
 {
   private ParticleSystem _system;

@@ -1,7 +1,6 @@
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class ParticleSystemIndicator : BaseIndicator
 {
   public bool loopingParticles = true;
@@ -47,6 +46,6 @@ public class ParticleSystemIndicator : BaseIndicator
   public void SetColor(Color color)
   {
     ParticleSystem.MainModule main = this._particleSystem.main;
-    main.startColor = (ParticleSystem.MinMaxGradient) color;
+    main.startColor = color;
   }
 }

@@ -8,7 +8,7 @@ public class PipeSyncer {
 	Dictionary<PipeKey, PipeBody> livePipeBodies = new();
 
 	Dictionary<PipeType, PipeSplineBehaviour> pipeSplinePrefabs = new();
-	Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>> pipeSplineObjecPools = new();
+	Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>> pipeSplineObjectPools = new();
 	Dictionary<PipeLine, PipeSplineBehaviour> livePipeSplines = new();
 
 	private World world;
@@ -24,7 +24,7 @@ public class PipeSyncer {
 
 			pipeSplinePrefabs[pipeType] = Resources.Load<GameObject>("PipeSplinePrefab" + pipeType).GetComponent<PipeSplineBehaviour>();
 			SUtil.ReleaseAssert(pipeSplinePrefabs[pipeType] != null, "");
-			pipeSplineObjecPools[pipeType] = new GameObjectPool<PipeSplineBehaviour>();
+			pipeSplineObjectPools[pipeType] = new GameObjectPool<PipeSplineBehaviour>();
 		}
 	}
 
@@ -86,7 +86,7 @@ public class PipeSyncer {
 		// enumerated.
 		foreach (KeyValuePair<PipeKey, PipeBody> item in livePipeBodies) {
 			if (!isStillAlive(item.Value) || world.get(item.Key.connection.a)->pipeType != item.Key.pipeType) {
-				var inWorldObj = (PipeBody)item.Value;
+				var inWorldObj = item.Value;
 				pipeBodyObjectPools[item.Key.pipeType].destroy(inWorldObj);
 				keysToRemove ??= new List<PipeKey>();
 				keysToRemove.Add(item.Key);
@@ -127,7 +127,7 @@ public class PipeSyncer {
 		foreach (KeyValuePair<PipeLine, PipeSplineBehaviour> item in livePipeSplines) {
 			if (!isStillAlive(item.Value)) {
 				var inWorldObj = item.Value;
-				pipeSplineObjecPools[item.Key.pipeType].destroy(inWorldObj);
+				pipeSplineObjectPools[item.Key.pipeType].destroy(inWorldObj);
 				keysToRemove ??= new List<PipeLine>();
 				keysToRemove.Add(item.Key);
 			}
@@ -148,7 +148,7 @@ public class PipeSyncer {
 			// An existing spline is never rebuilt here; changes to a live line's points must call
 			// rebuild themselves.
 			if (!livePipeSplines.TryGetValue(key, out liveObject)) {
-				liveObject = pipeSplineObjecPools[key.pipeType].instantiate(pipeSplinePrefabs[key.pipeType]);
+				liveObject = pipeSplineObjectPools[key.pipeType].instantiate(pipeSplinePrefabs[key.pipeType]);
 				livePipeSplines[key] = liveObject;
 				liveObject.transform.SetParent(PiperMain.p.game.liveListObject.transform);
 				liveObject.setup(pipeLine);

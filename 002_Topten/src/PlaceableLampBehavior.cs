@@ -23,9 +23,9 @@ public class PlaceableLampBehavior : PropBehaviour, IAmMovable, IDisintegrate
 
     public void Disintegrate(InteractionMode interactionMode)
     {
-        PiperMain.p.game.inputActionManager.add((InputAction) new DisintegrateData()
+        PiperMain.p.game.inputActionManager.add(new DisintegrateData()
         {
-            prop = new PropNetworkIdentifier((PropBehaviour) this)
+            prop = new PropNetworkIdentifier(this)
         });
     }
 

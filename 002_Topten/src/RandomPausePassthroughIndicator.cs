@@ -2,7 +2,6 @@ using System;
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 /// <summary>
 /// The on state is held back by a random delay and then passed on to the children.
 /// </summary>
@@ -28,7 +27,7 @@ public class RandomPausePassthroughIndicator : BaseIndicator
   {
     // A value of -1 means nothing is pending; the children switch on once the current time has
     // passed the scheduled time.
-    if ((double) this._nextOnEvent <= -1.0 || (double) this._nextOnEvent >= (double) Time.time)
+    if (this._nextOnEvent <= -1f || this._nextOnEvent >= Time.time)
       return;
     // The scheduled time is not reset here, so this call repeats on every frame after it fires.
     this.SetChildrenState(true);

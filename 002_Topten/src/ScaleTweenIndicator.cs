@@ -1,9 +1,6 @@
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
-#nullable disable
 public class ScaleTweenIndicator : BaseSequenceIndicator
 {
   public Transform controlledTransform;
@@ -27,7 +24,7 @@ public class ScaleTweenIndicator : BaseSequenceIndicator
     this.sequence = DOTween.Sequence();
     // Children switch on only after the scale has reached its target; killing the sequence early
     // means they are never switched.
-    this.sequence.Append((Tween) this.controlledTransform.DOScale(this._startLocalScale * this.onScale, this.scaleTime).SetEase<TweenerCore<Vector3, Vector3, VectorOptions>>(this.ease)).AppendCallback((TweenCallback) (() => this.SetChildrenState(true))).Play<Sequence>();
+    this.sequence.Append(this.controlledTransform.DOScale(this._startLocalScale * this.onScale, this.scaleTime).SetEase(this.ease)).AppendCallback(() => this.SetChildrenState(true)).Play();
   }
 
   private void StartScaleToStart()
@@ -35,7 +32,7 @@ public class ScaleTweenIndicator : BaseSequenceIndicator
     if (this.sequence != null)
       this.sequence.Kill();
     this.sequence = DOTween.Sequence();
-    this.sequence.Append((Tween) this.controlledTransform.DOScale(this._startLocalScale, this.scaleTime).SetEase<TweenerCore<Vector3, Vector3, VectorOptions>>(this.ease)).AppendCallback((TweenCallback) (() => this.SetChildrenState(false))).Play<Sequence>();
+    this.sequence.Append(this.controlledTransform.DOScale(this._startLocalScale, this.scaleTime).SetEase(this.ease)).AppendCallback(() => this.SetChildrenState(false)).Play();
   }
 
   protected override void SetStateOn(bool skip = false) => this.StartScaleToTarget();

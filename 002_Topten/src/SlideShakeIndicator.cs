@@ -2,7 +2,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class SlideShakeIndicator : BaseTweenIndicator
 {
   public Transform target;
@@ -23,8 +22,8 @@ public class SlideShakeIndicator : BaseTweenIndicator
       this.tween.Kill(false);
     // The shake is built once with snapping off and then held paused, so the base class controls
     // when it plays.
-    this.tween = (Tween) this.target.DOShakePosition(this.duration, this.shakeStrength, this.vibrato, this.randomness, false, this.fadeOut, this.mode);
-    this.tween.SetDelay<Tween>(this.firstTimeDelay);
-    this.tween.Pause<Tween>();
+    this.tween = this.target.DOShakePosition(this.duration, this.shakeStrength, this.vibrato, this.randomness, false, this.fadeOut, this.mode);
+    this.tween.SetDelay(this.firstTimeDelay);
+    this.tween.Pause();
   }
 }

@@ -2,7 +2,6 @@ using System;
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class SpawnGameObjectIndicator : BaseIndicator
 {
   public GameObject upEdgePrefab;
@@ -12,15 +11,15 @@ public class SpawnGameObjectIndicator : BaseIndicator
   {
     // Each edge spawns its own prefab at this position with no rotation; an unset prefab means no
     // spawn on that edge.
-    if (!((UnityEngine.Object) this.upEdgePrefab != (UnityEngine.Object) null))
+    if (this.upEdgePrefab == null)
       return;
-    UnityEngine.Object.Instantiate((UnityEngine.Object) this.upEdgePrefab, this.transform.position, Quaternion.identity);
+    UnityEngine.Object.Instantiate(this.upEdgePrefab, this.transform.position, Quaternion.identity);
   }
 
   protected override void SetStateOff(bool skip = false)
   {
-    if (!((UnityEngine.Object) this.downEdgePrefab != (UnityEngine.Object) null))
+    if (this.downEdgePrefab == null)
       return;
-    UnityEngine.Object.Instantiate((UnityEngine.Object) this.downEdgePrefab, this.transform.position, Quaternion.identity);
+    UnityEngine.Object.Instantiate(this.downEdgePrefab, this.transform.position, Quaternion.identity);
   }
 }

@@ -2,7 +2,6 @@ using System;
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class SpawnRigidbodyIndicator : BaseIndicator
 {
   public GameObject upEdgePrefab;
@@ -20,35 +19,35 @@ public class SpawnRigidbodyIndicator : BaseIndicator
   public override void Awake()
   {
     base.Awake();
-    Transform transform = this.transform.parent;
+    Transform ancestor = this.transform.parent;
     // Up to four ancestors are searched for a Rigidbody; if none is found, any value set in the
     // inspector is kept.
-    for (int index = 0; index < 4 && transform != null; ++index)
+    for (int index = 0; index < 4 && ancestor != null; ++index)
     {
-      Rigidbody component = transform.GetComponent<Rigidbody>();
-      if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+      Rigidbody body = ancestor.GetComponent<Rigidbody>();
+      if (body != null)
       {
-        this.parentRigidbody = component;
+        this.parentRigidbody = body;
         break;
       }
-      transform = transform.parent;
+      ancestor = ancestor.parent;
     }
   }
 
   protected override void SetStateOn(bool skip = false)
   {
-    if (!((UnityEngine.Object) this.upEdgePrefab != (UnityEngine.Object) null))
+    if (this.upEdgePrefab == null)
       return;
-    GameObject gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.upEdgePrefab, this.transform.position, Quaternion.identity) as GameObject;
+    GameObject spawned = UnityEngine.Object.Instantiate(this.upEdgePrefab, this.transform.position, Quaternion.identity);
     // The spawned object starts with the velocity of the found body. The prefab needs a Rigidbody.
-    gameObject.GetComponent<Rigidbody>().linearVelocity = this.parentRigidbody.linearVelocity;
+    spawned.GetComponent<Rigidbody>().linearVelocity = this.parentRigidbody.linearVelocity;
   }
 
   protected override void SetStateOff(bool skip = false)
   {
-    if (!((UnityEngine.Object) this.downEdgePrefab != (UnityEngine.Object) null))
+    if (this.downEdgePrefab == null)
       return;
-    GameObject gameObject = UnityEngine.Object.Instantiate((UnityEngine.Object) this.downEdgePrefab, this.transform.position, Quaternion.identity) as GameObject;
-    gameObject.GetComponent<Rigidbody>().linearVelocity = this.parentRigidbody.linearVelocity;
+    GameObject spawned = UnityEngine.Object.Instantiate(this.downEdgePrefab, this.transform.position, Quaternion.identity);
+    spawned.GetComponent<Rigidbody>().linearVelocity = this.parentRigidbody.linearVelocity;
   }
 }

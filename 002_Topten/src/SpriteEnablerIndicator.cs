@@ -1,7 +1,6 @@
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class SpriteEnablerIndicator : BaseIndicator
 {
   public SpriteRenderer[] renderers;
@@ -11,14 +10,14 @@ public class SpriteEnablerIndicator : BaseIndicator
     // The sprites are switched before the base handling runs, so they already show the new state
     // when it runs.
     foreach (SpriteRenderer renderer in this.renderers)
-      ((Renderer) renderer).enabled = true;
+      renderer.enabled = true;
     base.SetStateOn(false);
   }
 
   protected override void SetStateOff(bool skip = false)
   {
     foreach (SpriteRenderer renderer in this.renderers)
-      ((Renderer) renderer).enabled = false;
+      renderer.enabled = false;
     base.SetStateOff(false);
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-#nullable disable
 public class StackingIndicator : BaseStep
 {
   public StackingIndicator.IndicatorCollection[] indicatorStack;

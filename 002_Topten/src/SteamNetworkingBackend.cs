@@ -85,13 +85,13 @@ public class SteamNetworkingBackend
 
   public ClientConnection connectByIP(string addressString, ushort port)
   {
-    System.Net.IPAddress address = System.Linq.Enumerable.First<System.Net.IPAddress>((IEnumerable<System.Net.IPAddress>)System.Net.Dns.GetHostAddresses(addressString), x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+    System.Net.IPAddress address = System.Linq.Enumerable.First<System.Net.IPAddress>(System.Net.Dns.GetHostAddresses(addressString), x => x.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
     byte[] addressBytes = address.GetAddressBytes();
     Array.Reverse(addressBytes);
     uint ip = BitConverter.ToUInt32(addressBytes, 0);
-    Steamworks.SteamNetworkingIPAddr a = default(Steamworks.SteamNetworkingIPAddr);
-    a.SetIPv4(ip, port);
-    return new ClientConnection(Steamworks.SteamNetworkingSockets.ConnectByIPAddress(ref a, 0, null));
+    Steamworks.SteamNetworkingIPAddr addr = default(Steamworks.SteamNetworkingIPAddr);
+    addr.SetIPv4(ip, port);
+    return new ClientConnection(Steamworks.SteamNetworkingSockets.ConnectByIPAddress(ref addr, 0, null));
   }
 
   public ClientConnection connectP2P(Steamworks.SteamNetworkingIdentity identity, int virtualPort)

@@ -1,7 +1,6 @@
 using DG.Tweening.Core;
 using UnityEngine;
 
-#nullable disable
 public class TransformRotateIndicator : BaseIndicator
 {
   public Transform target;
@@ -11,7 +10,7 @@ public class TransformRotateIndicator : BaseIndicator
   public override void Awake()
   {
     base.Awake();
-    this._offRotation = ((Component) this.target).transform.localRotation;
+    this._offRotation = this.target.localRotation;
   }
 
   protected override void SetStateOn(bool skip = false)

@@ -3,7 +3,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
-#nullable disable
 public class TranslationIndicator : BaseTweenIndicator
 {
   public Transform target;
