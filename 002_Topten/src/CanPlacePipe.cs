@@ -37,6 +37,6 @@ public static class CanPlacePipe
 
         // The sweep uses half the pipe radius, so it is thinner than the pipe. The mask value is
         // passed through unchanged.
-        return Physics.SphereCastAll(origin:fromPos, radius*0.5f, direction, dist, -20481);
+        return Physics.SphereCastAll(origin:fromPos, radius*0.5f, direction, dist, Constants.LAYER_NORMAL_COLLISION);
     }
 }

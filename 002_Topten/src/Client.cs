@@ -28,7 +28,7 @@ public partial class Client : NetworkManager {
 	private List<BoxStruct<InputAction>> lagCompensationTempActions = new List<BoxStruct<InputAction>>();
 	private int lastActionAppliedForLagCompensationIndex = 0;
 		
-	private byte[] authSecret = new byte[32];
+	private byte[] authSecret = new byte[Constants.MULTIPLAYER_AUTH_KEY_LENGTH];
 	/// <summary>
 	/// Inputs kept for resending until the server acknowledges receipt; only the first 15 go into
 	/// each outgoing packet.
@@ -120,7 +120,7 @@ public partial class Client : NetworkManager {
 		{
 			// Player slots 0 to 31 are copied over the snapshot's basic data; ids not present in
 			// the world are skipped.
-			for (int i = 0; i < 32; i++) {
+			for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++) {
 				BasicPlayerData playerNew = lastPlayerDataListCopy.get(i);
 				int worldI = world.data.players.indexOf(playerNew.id);
 				if (worldI == -1) {
@@ -152,7 +152,7 @@ public partial class Client : NetworkManager {
 			clientPacket[0].lastWorldPacketIndex = (uint) (lastWorldPacketLoaded == uint.MaxValue ? 0 : lastWorldPacketLoaded);
 			clientPacket[0].clientCurrentTick = lastLoadedServerTick;
 			clientPacket[0].playerData = new PlayerData(PiperMain.p.game.playerId, PiperMain.p.game.playerName, PiperMain.p.game.playerObject);
-			for (var i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, 15); i++) {
+			for (var i = 0; i < Math.Min(actionsNotYetReceivedByServer.Count, ClientToServerPacket.maxActions); i++) {
 				clientPacket[0][i] = actionsNotYetReceivedByServer[i].v;
 			}
 			
@@ -218,11 +218,11 @@ public partial class Client : NetworkManager {
 			// convert base64 from url friendly
 			secretBase64 = secretBase64.Replace('_', '/');
 			authSecret = Convert.FromBase64String(secretBase64);
-			SUtil.ReleaseAssert(authSecret.Length == 32);
+			SUtil.ReleaseAssert(authSecret.Length == Constants.MULTIPLAYER_AUTH_KEY_LENGTH);
 			var identity = new CSteamID(ulong.Parse(parts[0]));
-			SteamNetworkingIdentity sop = default;
-			sop.SetSteamID(identity);
-			clientConnection = NetworkingBackend.steam.connectP2P(sop, 1337);
+			SteamNetworkingIdentity hostIdentity = default;
+			hostIdentity.SetSteamID(identity);
+			clientConnection = NetworkingBackend.steam.connectP2P(hostIdentity, 1337);
 			// Publishes the same host string so friends can join through Steam rich presence.
 			Steamworks.SteamFriends.SetRichPresence("connect", $"+connect {host}");
 		}

@@ -82,7 +82,7 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable {
 			int totalTicks = timeUntilNextTicksCalc * (numLeftInStore - 1) + timeUntilNextTicks;
 			fullText = prop->data.itemMaker.storedCount == prop->data.itemMaker.maxStored
 				? "Output Full"
-				: $"Time until full: {Utils.formatSecondsAsTime((ulong) Mathf.Max(totalTicks, 0) / 60)}";
+				: $"Time until full: {Utils.formatSecondsAsTime((ulong) Mathf.Max(totalTicks, 0) / Constants.TICKS_PER_SECOND)}";
 		}
 
 		_propTooltip.Q<Label>("full").text = fullText;
@@ -90,6 +90,6 @@ public class ConsolidatorBehaviour : AnimatedMachineBehaviour, IAmMovable {
 		timeToNextLabel.style.display = productionActive ? DisplayStyle.Flex : DisplayStyle.None;
 		if (!productionActive) return;
 		timeToNextLabel.text =
-			$"Time until next: {Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / 60)}";
+			$"Time until next: {Utils.formatSecondsAsTime((prop->data.itemMaker.nextMakeTick - world.data.currentTick) / Constants.TICKS_PER_SECOND)}";
 	}
 }

@@ -58,9 +58,9 @@ public class DebugMenu : MonoBehaviour
         }
 
         {
-            Button giveItems = new Button() { name = "give_items" };
-            giveItems.text = "Clear Inv";
-            giveItems.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
+            Button clearInventory = new Button() { name = "give_items" };
+            clearInventory.text = "Clear Inv";
+            clearInventory.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
             {
                 // Queued like Give Items; the inventory list is reset only after every count is
                 // zeroed.
@@ -79,20 +79,20 @@ public class DebugMenu : MonoBehaviour
                     uiRoot.Q<InventoryListElement>().ResetElement();
                 });
             });
-            leftContainer.Add(giveItems);
+            leftContainer.Add(clearInventory);
         }
 
         {
-            Button giveItems = new Button() { name = "noclip" };
+            Button noclipButton = new Button() { name = "noclip" };
             // Left blank here because doUpdate rewrites this label every frame while the menu is
             // open.
-            giveItems.text = "";
-            giveItems.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
+            noclipButton.text = "";
+            noclipButton.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
             {
                 FirstPersonController player = PiperMain.p.game.playerObject;
                 player.noclip = !player.noclip;
             });
-            leftContainer.Add(giveItems);
+            leftContainer.Add(noclipButton);
         }
 
         {
@@ -125,7 +125,7 @@ public class DebugMenu : MonoBehaviour
             finishSubstrate.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
             {
                 // Sets the produced total to exactly 1000 rather than adding to it.
-                PiperMain.p.game.world.data.goalData.researchPointsProduced = 1000;
+                PiperMain.p.game.world.data.goalData.researchPointsProduced = Constants.juicePerSubstrate;
             });
             leftContainer.Add(finishSubstrate);
         }
@@ -321,7 +321,7 @@ public class DebugMenu : MonoBehaviour
                 Button slotButt = new Button();
                 slotButt.text = i.ToString();
                 // The loop variable is copied so each button's callback keeps its own slot number.
-                int i2 = i;
+                int slot = i;
                 slotButt.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
                 {
                     string[] tagsToRemove = null;
@@ -331,7 +331,7 @@ public class DebugMenu : MonoBehaviour
                         tagsToRemove = new string[] { };
 
                     PiperMain.p.replayToUse = file.Name;
-                    PiperMain.p.goToReplay(replaySceneName, tagsToRemove, i2, replaySpeed, startRecordingOnLoad);
+                    PiperMain.p.goToReplay(replaySceneName, tagsToRemove, slot, replaySpeed, startRecordingOnLoad);
                 });
                 item.Add(slotButt);
             }
@@ -350,8 +350,8 @@ public class DebugMenu : MonoBehaviour
     /// </summary>
     private void SetUpCutsceneList()
     {
-        VisualElement replaysSection = rightContainer.Q<VisualElement>("cutscenes");
-        replaysSection.Clear();
+        VisualElement cutscenesSection = rightContainer.Q<VisualElement>("cutscenes");
+        cutscenesSection.Clear();
         DirectoryInfo directoryInfo = new DirectoryInfo(Constants.saveGameFolder);
         if (!directoryInfo.Exists)
         {
@@ -362,23 +362,23 @@ public class DebugMenu : MonoBehaviour
         Label label = new Label() { name = "cutsceneheading" };
         label.text = "Cutscene From Save";
         label.AddToClassList("heading");
-        replaysSection.Add(label);
+        cutscenesSection.Add(label);
         foreach (FileInfo file in Files)
         {
             VisualElement item = new VisualElement() { name = file.Name };
             item.AddToClassList("replay-item");
-            replaysSection.Add(item);
+            cutscenesSection.Add(item);
             item.Add(new Label() { text = file.Name });
             for (int i = 0; i < 8; i++)
             {
                 Button slotButt = new Button();
                 slotButt.text = i.ToString();
-                int i2 = i;
+                int slot = i;
                 slotButt.RegisterCallback<MouseUpEvent>((MouseUpEvent evt) =>
                 {
                     // Speed and recording flag are read when the button is clicked, not when the
                     // list is built.
-                    PiperMain.p.goToLoadGame(file.Name, true, cutsceneStepSeconds, i2, startRecordingOnLoad);
+                    PiperMain.p.goToLoadGame(file.Name, true, cutsceneStepSeconds, slot, startRecordingOnLoad);
                 });
                 item.Add(slotButt);
             }

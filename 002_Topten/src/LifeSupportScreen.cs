@@ -40,34 +40,34 @@ public class LifeSupportScreen : ScreenController
         // resumes from this distance rather than from rest.
         startDistance = RelativisticVoyage.MetresToLightYears(
             RelativisticVoyage.GetDistanceAtTime(
-                RelativisticVoyage.LightYearsToMetres(163),
+                RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
                 0,
-                RelativisticVoyage.GravityToMs2(0.005),
+                RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
                 149896229,
-                3405997728
+                Constants.timeAlreadyUnderway
             ));
         // The speed reached at the end of the prior phase becomes the starting speed of the
         // remaining voyage, given as a fraction of light speed.
         startSpeed = RelativisticVoyage.GetSpeedAtTime(
-                RelativisticVoyage.LightYearsToMetres(163),
+                RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
                 0,
-                RelativisticVoyage.GravityToMs2(0.005),
+                RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
                 149896229,
-                3405997728
+                Constants.timeAlreadyUnderway
             ).SpeedFraction;
         
         // Only the remaining distance is planned here, so the prior phase is added back to get the
         // full timeline length.
         var initialResult = RelativisticVoyage.Calculate(
-            RelativisticVoyage.LightYearsToMetres(163 - startDistance),
+            RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
             RelativisticVoyage.C * startSpeed,
-            RelativisticVoyage.GravityToMs2(0.005),
-            RelativisticVoyage.C * 0.5
+            RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
+            RelativisticVoyage.C * Constants.minSpeed
         );
 
-        double totalVoyage = initialResult.TimeUntilArrival + 3405997728;
+        double totalVoyage = initialResult.TimeUntilArrival + Constants.timeAlreadyUnderway;
 
-        double priorDuration = 3405997728;
+        double priorDuration = Constants.timeAlreadyUnderway;
         double accelTime = initialResult.AccelDuration;
         double cruseTime = initialResult.CruiseDuration;
         double decelDuration = initialResult.DecelDuration;
@@ -123,21 +123,21 @@ public class LifeSupportScreen : ScreenController
 
         // Bonuses in 0..1 scale acceleration from 0.005 g up to 0.045 g and the speed cap from
         // 0.5c up to 0.8c.
-        var accelGravity = 0.04 * accelBonus + 0.005;
-        var maxVelocity = 0.3f * maxSpeedBonus + 0.5;
+        var accelGravity = 0.04 * accelBonus + Constants.minAcceleration;
+        var maxVelocity = 0.3f * maxSpeedBonus + Constants.minSpeed;
 
         // Recalculated every frame so that bonus changes move the phase widths and the arrival
         // time at once.
         var result = RelativisticVoyage.Calculate(
-             RelativisticVoyage.LightYearsToMetres(163 - startDistance),
+             RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance - startDistance),
             RelativisticVoyage.C * startSpeed,
             RelativisticVoyage.GravityToMs2(accelGravity),
             RelativisticVoyage.C * maxVelocity
         );
 
-        arrivalTimeStamp = shipLaunchTime + 3405997728 + result.TimeUntilArrival;
+        arrivalTimeStamp = shipLaunchTime + Constants.timeAlreadyUnderway + result.TimeUntilArrival;
         
-        var totalVoyage = result.TimeUntilArrival + 3405997728;
+        var totalVoyage = result.TimeUntilArrival + Constants.timeAlreadyUnderway;
         
         // The phase elements are looked up by the names set in BuildScreen, so renaming them there
         // breaks these queries.
@@ -146,13 +146,11 @@ public class LifeSupportScreen : ScreenController
         var cruiseElem = doc.rootVisualElement.Q<VisualElement>("cruise");
         var decelElem = doc.rootVisualElement.Q<VisualElement>("decel");
 
-        var priorDuration = 3405997728;
+        var priorDuration = Constants.timeAlreadyUnderway;
         var accelTime = result.AccelDuration;
         var cruseTime = result.CruiseDuration;
         var decelDuration = result.DecelDuration;
         
-        // priorDuration is a long here, but dividing by the double total keeps the result
-        // fractional.
         var priorPerc = priorDuration / totalVoyage * 100d;
         var accelPerc = accelTime / totalVoyage * 100d;
         var cruisePerc = cruseTime / totalVoyage * 100d;
@@ -166,7 +164,7 @@ public class LifeSupportScreen : ScreenController
         var shipTimeElem = doc.rootVisualElement.Q<Label>("shipTime");
         var arrvialElem = doc.rootVisualElement.Q<Label>("arrivalTime");
 
-        var totalTime = shipLaunchTime + 3405997728 + result.ShipElapsedTime;
+        var totalTime = shipLaunchTime + Constants.timeAlreadyUnderway + result.ShipElapsedTime;
         
         // arrivalTimeStamp and currentTime both include the prior phase, so the difference is the
         // time left.

@@ -33,7 +33,7 @@ public abstract class NetworkManager : IDisposable
     int playersContainingThisGuidIndex = -1;
     int firstAvailablePlayersIndex = -1;
 
-    for (int i = 0; i < 32; i++)
+    for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
     {
       var player = world.data.players.get(i);
 
@@ -68,7 +68,7 @@ public abstract class NetworkManager : IDisposable
     if (allocatorContextData.playerIndex != -1)
       return;
 
-    for (int i = 0; i < 32; i++)
+    for (int i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
     {
       if (world.data.players.get(i).id == PiperMain.p.game.playerId)
       {

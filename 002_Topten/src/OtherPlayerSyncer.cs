@@ -33,7 +33,7 @@ public class OtherPlayerSyncer
 
         // Scans all 32 player slots each call; empty slots and the local player's own slot never
         // get an avatar.
-        for (var i = 0; i < 32; i++)
+        for (var i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
         {
             var playerData = data.players.get(i);
 

@@ -485,7 +485,7 @@ public class PiperGame : MonoBehaviour
 
             // Find player data for local id or move to first player
             var foundPlayer = false;
-            for (var i = 0; i < 32; i++)
+            for (var i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
             {
                 var pd = world.data.players.get(i);
                 if (pd.id == playerId)
@@ -509,7 +509,7 @@ public class PiperGame : MonoBehaviour
             // Resets the autosave timer so a save is not written immediately after loading.
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
             // The tick count is divided by 60 for seconds, so 10800 ticks reads as 180 seconds.
-            UnityEngine.Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / 60));
+            UnityEngine.Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / Constants.TICKS_PER_SECOND));
             
             if (PiperMain.p.cutsceneOnLoad)
                 cutsceneBuilder = new CutsceneBuilder(PiperMain.p.cutsceneStepSeconds);
@@ -547,7 +547,7 @@ public class PiperGame : MonoBehaviour
             world.data.dirty = true;
 
             lastAutosaveTimeMs = autosaveStopwatch.ElapsedMilliseconds;
-            UnityEngine.Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / 60));
+            UnityEngine.Debug.Log("Current playtime on save: " + Utils.formatSecondsAsTime(world.data.currentTick / Constants.TICKS_PER_SECOND));
         }
         else
         {
@@ -611,7 +611,7 @@ public class PiperGame : MonoBehaviour
     {
         int playerCount = 0;
 
-        for (var i = 0; i < 32; i++)
+        for (var i = 0; i < Constants.MAX_PLAYER_COUNT; i++)
         {
             var playerData = world.data.players.get(i);
 

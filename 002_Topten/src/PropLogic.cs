@@ -39,7 +39,7 @@ public static partial class PropLogic
                 prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                 // The upgrade flag can already be set before setup, so the storage cap is read
                 // from it here rather than assumed to be the base value.
-                prop->data.itemMaker.maxStored = prop->getUpgraded(0) ? 300 : 100;
+                prop->data.itemMaker.maxStored = prop->getUpgraded(0) ? Constants.consolidatorStorage * Constants.consolidatorStorageUpgradeMod : Constants.consolidatorStorage;
                 break;
 
             case PropPrototypeId.Fabricator:
@@ -162,16 +162,16 @@ public static partial class PropLogic
                 // lastOpened 3600 ticks ahead for some types, so the lock clears about 7200 ticks
                 // after the upgrade is applied.
                 case PropPrototypeId.ToolRack or PropPrototypeId.OverheadLocker or PropPrototypeId.OxyRack or PropPrototypeId.LootablePanel or PropPrototypeId.CanisterRack:
-                    if (prop->getUpgraded(0) && world.data.currentTick > prop->data.refreshable.lastOpened + 3600)
+                    if (prop->getUpgraded(0) && world.data.currentTick > prop->data.refreshable.lastOpened + Constants.refreshableAutoCloseTime)
                     {
                         prop->setUpgraded(0, false);
                         prop->data.refreshable.lastOpened = ulong.MaxValue;
                     }
 
                     bool containsUncollected = false;
-                    for (var i2 = 0; i2 < prop->data.refreshable.maxAmount; i2++)
+                    for (var slot = 0; slot < prop->data.refreshable.maxAmount; slot++)
                     {
-                        if (!prop->data.refreshable.getCollected(i2))
+                        if (!prop->data.refreshable.getCollected(slot))
                         {
                             containsUncollected = true;
                             break;
@@ -184,7 +184,7 @@ public static partial class PropLogic
                     if(!prop->getUpgraded(0) && containsUncollected)
                     {
                         if(prop->data.refreshable.nextRefreshTick == ulong.MaxValue)
-                            prop->data.refreshable.nextRefreshTick = world.data.currentTick + 1800ul * (ulong)prop->data.refreshable.amountPerPull;
+                            prop->data.refreshable.nextRefreshTick = world.data.currentTick + (ulong)Constants.respawnTicksPerScrap * (ulong)prop->data.refreshable.amountPerPull;
                     }
                     else
                     {
@@ -196,16 +196,16 @@ public static partial class PropLogic
                     // ticks.
                     if(world.data.currentTick >= prop->data.refreshable.nextRefreshTick && containsUncollected)
                     {
-                        for (var i2 = 0; i2 < prop->data.refreshable.maxAmount; i2++)
+                        for (var slot = 0; slot < prop->data.refreshable.maxAmount; slot++)
                         {
-                            if (!prop->data.refreshable.getCollected(i2))
+                            if (!prop->data.refreshable.getCollected(slot))
                             {
-                                prop->data.refreshable.setCollected(i2, true);
+                                prop->data.refreshable.setCollected(slot, true);
                                 break;
                             }
                         }
 
-                        prop->data.refreshable.nextRefreshTick = world.data.currentTick + 1800ul * (ulong)prop->data.refreshable.amountPerPull;
+                        prop->data.refreshable.nextRefreshTick = world.data.currentTick + (ulong)Constants.respawnTicksPerScrap * (ulong)prop->data.refreshable.amountPerPull;
                     }
                     break;
 
@@ -284,7 +284,7 @@ public static partial class PropLogic
                         int ticks = (int)(1800 / count * 0.8f);
 
                         if(prop->getUpgraded(0))
-                            ticks = (int)((float)ticks * 0.8f);
+                            ticks = (int)(ticks * Constants.consolidatorSpeedUpgradeMod);
                         
                         prop->data.itemMaker.nextMakeTick = (ulong)ticks + world.data.currentTick;
                     }
@@ -311,11 +311,11 @@ public static partial class PropLogic
                 // input point is satisfied. Inputs with fluid None are ignored.
                 case PropPrototypeId.ResearchNode:
                     bool satisfied = prop->getUpgraded(0);
-                    var node2 = world.get(prop->getNode(0));
+                    var researchMainNode = world.get(prop->getNode(0));
 
-                    for(int j = 0; j < node2->connectionPointCount; j++)
+                    for(int j = 0; j < researchMainNode->connectionPointCount; j++)
                     {
-                        var pointInQuestion = world.get(node2->getConnectionPoint(j));
+                        var pointInQuestion = world.get(researchMainNode->getConnectionPoint(j));
 
                         if(pointInQuestion->connectionType == ConnectionPointType.Input && pointInQuestion->staticItemType != FluidPrototypeId.None && !pointInQuestion->satisfied)
                         {
@@ -337,7 +337,7 @@ public static partial class PropLogic
 
         // Both counters tick once every 60 ticks, so the per-second rates are applied once per
         // second of simulated time when running at 60 ticks per second.
-        if(world.data.currentTick % 60 == 0)
+        if(world.data.currentTick % Constants.TICKS_PER_SECOND == 0)
         {
             double decayPerSecond = calculateLifeSupportDecayPerSecond(world);
             world.data.goalData.lifeSupportPointsRemaining -= decayPerSecond;
@@ -348,7 +348,7 @@ public static partial class PropLogic
         }
 
         // Points stop accruing once they reach 1000, but the final step can go past 1000.
-        if(world.data.currentTick % 60 == 0 && world.data.goalData.researchPointsProduced < 1000)
+        if(world.data.currentTick % Constants.TICKS_PER_SECOND == 0 && world.data.goalData.researchPointsProduced < Constants.juicePerSubstrate)
         {
             world.data.goalData.researchPointsProduced += calculateResearchPointsProducedPerSecond(world);
         }
@@ -753,7 +753,7 @@ public static partial class PropLogic
             switch(prop->prototypeId)
             {
                 case PropPrototypeId.Consolidator:
-                    prop->data.itemMaker.maxStored = 300;
+                    prop->data.itemMaker.maxStored = Constants.consolidatorStorage * Constants.consolidatorStorageUpgradeMod;
                     // Resetting the timer makes update() reschedule using the upgraded speed.
                     prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                     break;
@@ -780,7 +780,7 @@ public static partial class PropLogic
                     // Stored items are paid out before the cap drops to 100, so nothing above the
                     // new cap is lost.
                     tryCollectItems(world, prop);
-                    prop->data.itemMaker.maxStored = 100;
+                    prop->data.itemMaker.maxStored = Constants.consolidatorStorage;
                     prop->data.itemMaker.nextMakeTick = ulong.MaxValue;
                     break;
 
@@ -974,18 +974,18 @@ public static partial class PropLogic
     /// <summary>
     /// At most one substrate can be ready at a time; readiness means 1000 research points.
     /// </summary>
-    public static int getAvailableSubstrates(World world) => world.data.goalData.researchPointsProduced >= 1000 ? 1 : 0;
+    public static int getAvailableSubstrates(World world) => world.data.goalData.researchPointsProduced >= Constants.juicePerSubstrate ? 1 : 0;
 
     public static double GetSecondsUntilNextSubstrate(World world)
     {
         // Goes negative once more than 1000 points have accrued.
-        float substratePointsLeft = 1000 - world.data.goalData.researchPointsProduced;
+        float substratePointsLeft = Constants.juicePerSubstrate - world.data.goalData.researchPointsProduced;
         float pointsPerSecond = calculateResearchPointsProducedPerSecond(world);
         return substratePointsLeft / pointsPerSecond;
     }
 
     public static float GetNextSubstrateCompletion(World world)
     {
-        return (float)world.data.goalData.researchPointsProduced / 1000;
+        return world.data.goalData.researchPointsProduced / Constants.juicePerSubstrate;
     }
 }

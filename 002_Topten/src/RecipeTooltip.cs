@@ -50,7 +50,7 @@ public class RecipeTooltip : TooltipElement
             el.AddStatRow("Fluid:", recipe.requiredFluid.ToString());
         // craftTime is counted in sixtieths of a second, so 120 gives 2s and 90 gives 1.5, printed
         // as "2s" by F0.
-        var craftSeconds = recipe.craftTime / 60f;
+        var craftSeconds = recipe.craftTime / (float)Constants.TICKS_PER_SECOND;
         el.AddStatRow("Craft time:", $"{craftSeconds:F0}s");
 
         return el;
@@ -65,13 +65,13 @@ public class RecipeTooltip : TooltipElement
         var row = new VisualElement();
         row.AddToClassList("crafter-recipe-stat");
 
-        var lbl = new Label { name = "stat-label" };
-        lbl.text = label;
-        row.Add(lbl);
+        var statLabel = new Label { name = "stat-label" };
+        statLabel.text = label;
+        row.Add(statLabel);
 
-        var val = new Label { name = "stat-value" };
-        val.text = value;
-        row.Add(val);
+        var statValue = new Label { name = "stat-value" };
+        statValue.text = value;
+        row.Add(statValue);
 
         Add(row);
     }

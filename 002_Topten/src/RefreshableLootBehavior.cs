@@ -45,33 +45,33 @@ public class RefreshableLootBehavior : PropBehaviour
         List<VisualElement> roots = base.createTooltips();
 
         // Time until full
-        Label proui1 = new Label()
+        Label propUiTime = new Label()
         {
             name = "time"
         };
-        proui1.AddToClassList("hudtext");
+        propUiTime.AddToClassList("hudtext");
         // With a capacity of one, "next item" and "full" are the same time, so only one label is
         // shown.
         if ((*propHandle.p).data.refreshable.maxAmount == 1)
-            proui1.style.display = DisplayStyle.None;
-        _propTooltip.extraContent.Add(proui1);
+            propUiTime.style.display = DisplayStyle.None;
+        _propTooltip.extraContent.Add(propUiTime);
 
         // Time until next item
-        Label proui2 = new Label()
+        Label propUiNext = new Label()
         {
             name = "next"
         };
-        proui2.AddToClassList("hudtext");
-        _propTooltip.extraContent.Add(proui2);
+        propUiNext.AddToClassList("hudtext");
+        _propTooltip.extraContent.Add(propUiNext);
 
-        Label proui3 = new Label()
+        Label propUiReady = new Label()
         {
             name = "ready",
             text = "Ready for Collection"
         };
-        proui3.AddToClassList("hudtext");
-        proui3.AddToClassList("correct");
-        _propTooltip.extraContent.Add(proui3);
+        propUiReady.AddToClassList("hudtext");
+        propUiReady.AddToClassList("correct");
+        _propTooltip.extraContent.Add(propUiReady);
         
         return roots;
     }
@@ -109,7 +109,7 @@ public class RefreshableLootBehavior : PropBehaviour
         var itemsMissing = prop->data.refreshable.maxAmount - readyItems;
         // 1800 ticks per unit of amountPerPull, assuming 60 ticks per second as used below. For
         // example, amountPerPull 2 gives 3600 ticks, which is 60 s.
-        var refreshTickTotal = 1800 * prop->data.refreshable.amountPerPull;
+        var refreshTickTotal = Constants.respawnTicksPerScrap * prop->data.refreshable.amountPerPull;
 
         var refreshTick = refreshTickTotal;
         var totalTick = refreshTickTotal * itemsMissing;
@@ -124,7 +124,7 @@ public class RefreshableLootBehavior : PropBehaviour
             totalTick = refreshTick + refreshTickTotal * (itemsMissing - 1);
         }
 
-        propUiTime.text = "Full in " + Utils.formatSecondsAsTime(totalTick / 60);
-        propUiNext.text = "Next item in " + Utils.formatSecondsAsTime(refreshTick / 60);
+        propUiTime.text = "Full in " + Utils.formatSecondsAsTime(totalTick / (int)Constants.TICKS_PER_SECOND);
+        propUiNext.text = "Next item in " + Utils.formatSecondsAsTime(refreshTick / (int)Constants.TICKS_PER_SECOND);
     }
 }

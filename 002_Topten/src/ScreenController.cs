@@ -122,7 +122,7 @@ public class ScreenController : MonoBehaviour
     {
         // Ship time is launch time, plus the prior phase, plus elapsed game seconds at 60 ticks
         // per second.
-        currentTime = shipLaunchTime + 3405997728 + (PiperMain.p.game.world.data.currentTick / 60);
+        currentTime = shipLaunchTime + Constants.timeAlreadyUnderway + (PiperMain.p.game.world.data.currentTick / Constants.TICKS_PER_SECOND);
         
         // Casting to long drops the fractional seconds before the value is read as Unix seconds.
         var time = DateTimeOffset.FromUnixTimeSeconds((long)currentTime);

@@ -58,7 +58,7 @@ public partial class Server : NetworkManager
   ulong lastKnownServerTick = 0;
 
   // random secret for this session, sent only through Steam P2P encrypted tunnels
-  byte[] authSecret = new byte[32];
+  byte[] authSecret = new byte[Constants.MULTIPLAYER_AUTH_KEY_LENGTH];
 
   public Server() : base()
   {

@@ -121,7 +121,7 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour {
     /// finds by name.
     /// </summary>
     public override List<VisualElement> createTooltips() {
-        List<VisualElement> v = base.createTooltips();
+        List<VisualElement> roots = base.createTooltips();
         PropBehaviour.addActiveStatusTooltip(_propTooltip);
         
         {
@@ -149,9 +149,9 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour {
         
         // The recipe panel is only added when RecipeTooltip.Create returns non-null.
         var recipeTooltip = RecipeTooltip.Create(GetCurrentRecipe(propHandle));
-        if (recipeTooltip != null) v.Add(recipeTooltip);
+        if (recipeTooltip != null) roots.Add(recipeTooltip);
         
-        return v;
+        return roots;
     }
 
     public override unsafe void updateTooltips() {
@@ -187,7 +187,7 @@ public class SlotCrafterBehavior : AnimatedMachineBehaviour {
         
         ulong ticksRemaining = (*propHandle.p).data.slotCrafter.nextMakeTick - PiperMain.p.game.world.data.currentTick;
         // Assumes 60 ticks per second, so 90 ticks left shows "Ready in 1.5s".
-        float seconds = (float)ticksRemaining / 60f;
+        float seconds = (float)ticksRemaining / Constants.TICKS_PER_SECOND;
         return $"Ready in {seconds:F1}s";
     }
     #endregion

@@ -48,7 +48,7 @@ public class SystemSync {
     public unsafe void movePropsFromSceneToSystem(World world){
         AllocatorContext c = new AllocatorContext();
         c.data.playerIndex = Constants.SPECTATOR_PLAYER_INDEX;
-        world.data.goalData.researchPointsProduced = 1000f;
+        world.data.goalData.researchPointsProduced = Constants.juicePerSubstrate;
         var props = GameObject.FindObjectsOfType<PropBehaviour>();
         foreach(var p in props){
             var prop=world.get(world.props.allocate(c));
@@ -336,17 +336,17 @@ public class SystemSync {
             // Scans every allocated, unconnected connection point and takes the one within 0.1
             // units of the line's first point, so the pipe joins a prop placed in the loop above.
             // If several are in range, the last match wins.
-            var firstSphere = world.connectionPoints.slabs;
-            for(int j = 0;j<firstSphere.size;j++){
-                var cp = firstSphere.get(j);
+            var pointSlabs = world.connectionPoints.slabs;
+            for(int j = 0;j<pointSlabs.size;j++){
+                var cp = pointSlabs.get(j);
                 if(!cp->slabHeader.allocated) continue;
                 if(cp->connectedTo != null) continue;
                 var p = (Vec3f)cp->getPosition(world);
                 // Line points are offset by the object's position only, so the LineRenderer is
                 // assumed to have no rotation or scale that matters.
                 var p2 = (Vec3f)(lr.transform.position + pointsLR[0]);
-                var o = (p2-p).magnitude;
-                if(o<0.1f){
+                var distance = (p2-p).magnitude;
+                if(distance<0.1f){
                     lastHandle = cp->getHandleToSelf();
                 }
             }
