@@ -185,7 +185,7 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
         if (collectedSystem != null)
             collectedSystem.Play();
         // Progress tweens from 0 to 1 over collectTime with an ease-in curve.
-        tween = DOTween.To(fr, 0, 1f, interactionTime()).SetEase(Ease.InQuad);
+        tween = DOTween.To(setProgress, 0, 1f, interactionTime()).SetEase(Ease.InQuad);
         tween.Play();
         HighlightOff();
     }
@@ -223,7 +223,7 @@ public class CollectablePart : MachinePart, IInteractable, IGetHighlighted, Tool
         main.startColor = progressColor;
     }
 
-    private void fr(float x) => progress = x;
+    private void setProgress(float x) => progress = x;
 
     public bool IsHighlightable(InteractionMode interactionMode) {
         return interactionMode is FingerInteraction;

@@ -134,11 +134,11 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         }
     }
 
-    public void SetMaterial(FluidPrototypeId iType)
+    public void SetMaterial(FluidPrototypeId fluidType)
     {
         if (fluidRenderer == null) return;
 
-        Vector4 color = FluidPrototypes.instance[iType].color; 
+        Vector4 color = FluidPrototypes.instance[fluidType].color; 
         // RGB is doubled for a brighter emission, with alpha forced to 1. For example 0.4 becomes
         // 0.8.
         color.x *= 2;
@@ -154,22 +154,22 @@ public class ConnectionPointBody : MonoBehaviour, TooltipProvider
         fluidRenderer.SetPropertyBlock(contentsBlock, fluidMatIndex);
     }
 
-    public void SetParticleColor(FluidPrototypeId iType)
+    public void SetParticleColor(FluidPrototypeId fluidType)
     {
         // ParticleSystem modules are structs, so the colour must be copied back into
         // main.startColor for it to take effect.
-        var main = outputParticles.main;
-        var startColor = main.startColor;
+        var outputMain = outputParticles.main;
+        var outputStartColor = outputMain.startColor;
 
-        var main2 = inputParticles.main;
-        var startColor2 = main2.startColor;
+        var inputMain = inputParticles.main;
+        var inputStartColor = inputMain.startColor;
         
-        Vector4 color = FluidPrototypes.instance[iType].color;
-        startColor2.color = color;
-        startColor.color = color;
+        Vector4 color = FluidPrototypes.instance[fluidType].color;
+        inputStartColor.color = color;
+        outputStartColor.color = color;
 
-        main.startColor = startColor;
-        main2.startColor = startColor2;
+        outputMain.startColor = outputStartColor;
+        inputMain.startColor = inputStartColor;
     }
 
     public List<VisualElement> createTooltips()

@@ -53,9 +53,9 @@ public class CrewScreen : ScreenController
 			var entry = new VisualElement();
 			entry.AddToClassList("crewbox");
 
-			var heading2 = new Label { text = human };
-			heading2.AddToClassList("small");
-			entry.Add(heading2);
+			var nameLabel = new Label { text = human };
+			nameLabel.AddToClassList("small");
+			entry.Add(nameLabel);
 			
 			var value = new Label { text = "[stored]" };
 			value.AddToClassList("small");

@@ -27,9 +27,9 @@ public class CryogenicsScreen : ScreenController
 		humansStoredLabel.AddToClassList("count");
 		content.Add(humansStoredLabel);
 
-		var label1 = new Label { text = "Humans in storage" };
-		label1.AddToClassList("label");
-		content.Add(label1);
+		var storedCaption = new Label { text = "Humans in storage" };
+		storedCaption.AddToClassList("label");
+		content.Add(storedCaption);
 
 		var spacer = new VisualElement();
 		spacer.AddToClassList("spacer");
@@ -39,9 +39,9 @@ public class CryogenicsScreen : ScreenController
 		humansActiveLabel.AddToClassList("count");
 		content.Add(humansActiveLabel);
 
-		var label2 = new Label { text = "Humans active" };
-		label2.AddToClassList("label");
-		content.Add(label2);
+		var activeCaption = new Label { text = "Humans active" };
+		activeCaption.AddToClassList("label");
+		content.Add(activeCaption);
 	}
 
 	protected override void UpdateScreen ()

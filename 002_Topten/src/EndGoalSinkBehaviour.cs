@@ -76,10 +76,10 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
         {
             // When any substrates are available, particles turn off and the burst and rate below
             // are left unchanged.
-            bool noSubstrates = PropLogic.getAvailableSubstrates(PiperMain.p.game.world) > 0;
-            satisfiedSystem.SetState(!noSubstrates);
+            bool hasSubstrates = PropLogic.getAvailableSubstrates(PiperMain.p.game.world) > 0;
+            satisfiedSystem.SetState(!hasSubstrates);
 
-            if (noSubstrates)
+            if (hasSubstrates)
             {
                 return;
             }
@@ -229,10 +229,10 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
 
         // A null connectedTo means no pipe is attached. Otherwise the pipe's current fluid decides
         // between empty, wrong and connected.
-        bool state = connectionPoint->connectedTo != null;
+        bool pipeAttached = connectionPoint->connectedTo != null;
 
         var conElement = _propTooltip.Q<ConnectionPointStatusElement>(null, "tooltip-omni-input-item");
-        if (state == false)
+        if (pipeAttached == false)
         {
             conElement.msg = "Not Connected";
             conElement.SetCorrectness(false);
@@ -281,11 +281,11 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
 
         UpdateFluidListTooltip(_fluidListTooltip, connectionPoint);
 
-        var tt = PropPrototypes.instance[PropPrototypeId.EndGoalSink].upgradeSlots;
+        var upgradeSlots = PropPrototypes.instance[PropPrototypeId.EndGoalSink].upgradeSlots;
         // The index advances only for slots with an item type, so it matches the order of
         // _upgradeElements.
         int index = 0;
-        foreach (var slot in tt)
+        foreach (var slot in upgradeSlots)
         {
             if (slot.itemType == InventoryItemPrototypeId.None)
             {
@@ -335,13 +335,13 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
         
         foreach (FluidPrototypeId fluid in Constants.goalSinkNodeFluidTypes)
         {
-            int effert = Constants.goalSinkNodeValues[fluid];
+            int effort = Constants.goalSinkNodeValues[fluid];
 
             var conElement = new ConnectionPointStatusElement();
             conElement.AddToClassList("tooltip-fluid-item");
             conElement.direction = "";
             conElement.fluid = fluid.ToString();
-            conElement.msg = $"{effert}";
+            conElement.msg = $"{effort}";
             conElement.SetNeutral();
             parent.Add(conElement);
         }
@@ -353,9 +353,9 @@ public class EndGoalSinkBehaviour : AnimatedMachineBehaviour, IAmMovable
     /// </summary>
     public static unsafe void UpdateFluidListTooltip(TooltipElement tooltip, ConnectionPoint* connectionPoint)
     {
-        bool state = connectionPoint->connectedTo != null;
+        bool pipeAttached = connectionPoint->connectedTo != null;
         FluidPrototypeId flow = FluidPrototypeId.None;
-        if(state)
+        if(pipeAttached)
         {
             flow = PiperMain.p.game.world.get(connectionPoint->connectedTo)->currentItemType;
         }

@@ -43,9 +43,9 @@ public class EngineScreen : ScreenController
 		accelRate.AddToClassList("count");
 		content.Add(accelRate);
 
-		var label1 = new Label { text = "Acceleration" };
-		label1.AddToClassList("label");
-		content.Add(label1);
+		var accelCaption = new Label { text = "Acceleration" };
+		accelCaption.AddToClassList("label");
+		content.Add(accelCaption);
 
 		// Position and speed at the end of the captive journey time under base settings. Later
 		// calculations start from this point, so upgrades only change the rest of the trip.
@@ -74,19 +74,19 @@ public class EngineScreen : ScreenController
 		cruiseETA.AddToClassList("count");
 		content.Add(cruiseETA);
 
-		var label2 = new Label { text = "Time until cruise" };
-		label2.AddToClassList("label");
-		content.Add(label2);
+		var cruiseCaption = new Label { text = "Time until cruise" };
+		cruiseCaption.AddToClassList("label");
+		content.Add(cruiseCaption);
 
 		// Ramps alpha between 0 and 255 every half second, back and forth without end;
 		// UpdateScreen uses it to pick the warning colour.
-		blinkTween = DOTween.To (go, 0, 255, 0.5f)
+		blinkTween = DOTween.To (setAlpha, 0, 255, 0.5f)
 			.SetLoops (-1, LoopType.Yoyo);
 
 		blinkTween.Play();
 	}
 	
-	private void go(float x)
+	private void setAlpha(float x)
 	{
 		this.alpha = x;
 	}
@@ -110,20 +110,20 @@ public class EngineScreen : ScreenController
 			RelativisticVoyage.GravityToMs2(acceleration),
 			RelativisticVoyage.C * cruiseSpeed);
 
-		var td = doc.rootVisualElement.Q<Label> (name: "cruiseETA");
+		var cruiseEtaLabel = doc.rootVisualElement.Q<Label> (name: "cruiseETA");
 		// currentTick / 60 treats 60 ticks as one second; it is integer division if the tick is an
 		// integer.
-		td.text = Utils.formatSecondsAsTime(landingResult.AccelDuration - PiperMain.p.game.world.data.currentTick / 60);
+		cruiseEtaLabel.text = Utils.formatSecondsAsTime(landingResult.AccelDuration - PiperMain.p.game.world.data.currentTick / 60);
 
-		var sr = doc.rootVisualElement.Q<Label> (name: "accelRate");
-		sr.text = RelativisticVoyage.GravityToMs2 (acceleration).ToString ("F4") + " m/s/s";
+		var accelRateLabel = doc.rootVisualElement.Q<Label> (name: "accelRate");
+		accelRateLabel.text = RelativisticVoyage.GravityToMs2 (acceleration).ToString ("F4") + " m/s/s";
 
 		var green = Color.lawnGreen;
 		var red = Color.darkGreen;
 
-		var label1 = doc.rootVisualElement.Q<Label> (name: "accelWarning");
+		var warningLabel = doc.rootVisualElement.Q<Label> (name: "accelWarning");
 		// Switches between the two colours at the midpoint of the tween, giving a blink of about
 		// one second.
-		label1.style.color = new StyleColor (alpha < 125f ? green : red);
+		warningLabel.style.color = new StyleColor (alpha < 125f ? green : red);
 	}
 }

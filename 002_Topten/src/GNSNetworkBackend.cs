@@ -83,11 +83,11 @@ public class GNSNetworkBackend {
 			int sendBufferSize = 100 * 1024 * 1024;
 			int sendLaneSize = 256 * 1024;
 			int recvBufferSize = 100 * 1024 * 1024;
-			gd(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendBufferSize, sendBufferSize);
-			gd(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendRateMin, sendLaneSize);
-			gd(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendRateMax, sendLaneSize);
-			gd(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_RecvBufferSize, recvBufferSize);
-			gd(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_RecvBufferMessages, 10000);
+			setGlobalConfigInt(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendBufferSize, sendBufferSize);
+			setGlobalConfigInt(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendRateMin, sendLaneSize);
+			setGlobalConfigInt(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_SendRateMax, sendLaneSize);
+			setGlobalConfigInt(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_RecvBufferSize, recvBufferSize);
+			setGlobalConfigInt(ESteamNetworkingConfigValue.k_ESteamNetworkingConfig_RecvBufferMessages, 10000);
 		}
 		
 	}
@@ -235,9 +235,9 @@ public class GNSNetworkBackend {
 	/// Sets an Int32 config value at global scope, so it applies to every connection made
 	/// afterwards.
 	/// </summary>
-	private unsafe void gd(ESteamNetworkingConfigValue key, int val) {
+	private unsafe void setGlobalConfigInt(ESteamNetworkingConfigValue key, int value) {
 		// A one-element array gives a pinnable address to pass to native code.
-		int[] arr = {val};
+		int[] arr = {value};
 		fixed (int* ptr = arr) {
 			GameNetworkingSocketsNative.SteamAPI_ISteamNetworkingUtils_SetConfigValue(utils, key, ESteamNetworkingConfigScope.k_ESteamNetworkingConfig_Global, IntPtr.Zero, ESteamNetworkingConfigDataType.k_ESteamNetworkingConfig_Int32, (nint) ptr);
 		}

@@ -187,15 +187,15 @@ public class GameHud : MonoBehaviour
         
         // The prompt icons are loaded from Resources; a missing sprite leaves that prompt without
         // an icon.
-        var sprite = Resources.Load<Sprite>("Glyphs/KeyboardMouse/mouse_left");
-        var sprite2 = Resources.Load<Sprite>("Glyphs/KeyboardMouse/mouse_right");
-        var sprite3 = Resources.Load<Sprite>("Glyphs/KeyboardMouse/mouse_scroll_vertical");
+        var leftClickIcon = Resources.Load<Sprite>("Glyphs/KeyboardMouse/mouse_left");
+        var rightClickIcon = Resources.Load<Sprite>("Glyphs/KeyboardMouse/mouse_right");
+        var scrollWheelIcon = Resources.Load<Sprite>("Glyphs/KeyboardMouse/mouse_scroll_vertical");
         
         // The prompts are found again by these names in the Change*Prompt methods, so the names
         // must stay in step.
-        crosshairLeft.Add(new InteractionPromptElement{name = "prompt-left-click", icon = sprite});
-        crosshairLeft.Add(new InteractionPromptElement{name = "prompt-right-click", icon = sprite2});
-        crosshairLeft.Add(new InteractionPromptElement{name = "prompt-scroll-wheel", icon = sprite3});
+        crosshairLeft.Add(new InteractionPromptElement{name = "prompt-left-click", icon = leftClickIcon});
+        crosshairLeft.Add(new InteractionPromptElement{name = "prompt-right-click", icon = rightClickIcon});
+        crosshairLeft.Add(new InteractionPromptElement{name = "prompt-scroll-wheel", icon = scrollWheelIcon});
     }
 
     /// <summary>
@@ -377,7 +377,7 @@ public class GameHud : MonoBehaviour
     {
         tooltipManager.canTipThroughWalls = canTipThroughWalls;
         tooltipManager.tipViewDistance = tipViewDistance;
-        tooltipManager.currentVisibilityFlagsFlags = tipVisibilityFlags;
+        tooltipManager.currentVisibilityFlags = tipVisibilityFlags;
     }
 
     // Crosshair functions

@@ -15,23 +15,23 @@ public class GameObjectPool<T> where T : MonoBehaviour
     /// </summary>
     public T instantiate(T prefab, Transform parent = null)
     {
-        T obj = null;
+        T instance = null;
 
         if (freeList.Count > 0)
         {
-            obj = freeList[freeList.Count-1];
+            instance = freeList[freeList.Count-1];
             freeList.RemoveAt(freeList.Count-1);
-            obj.gameObject.SetActive(true);
+            instance.gameObject.SetActive(true);
         }
         else
         {
-            obj = Object.Instantiate(prefab);
+            instance = Object.Instantiate(prefab);
         }
         
         // Parent is always reset, including to null, because freed objects sit under the shared
         // free-list holder.
-        obj.transform.SetParent(parent);
-        return obj;
+        instance.transform.SetParent(parent);
+        return instance;
     }
 
     /// <summary>

@@ -18,10 +18,10 @@ public class HabPanel3Behaviour : MultiPartCollectable
     {
         base.updateVisualisation();
 
-        foreach (var i in panelRemovedIndicators)
+        foreach (var indicator in panelRemovedIndicators)
         {
             // Every indicator follows the same part, part 0.
-            i.SetState(this.propHandle.p->data.multiPart.getCollected(0));
+            indicator.SetState(this.propHandle.p->data.multiPart.getCollected(0));
         }
 
         int openness = 0;
@@ -44,11 +44,11 @@ public class HabPanel3Behaviour : MultiPartCollectable
     public override unsafe void resetVisualisation(bool isNewlyPlacedByPlayer)
     {
         base.resetVisualisation(isNewlyPlacedByPlayer);
-        foreach (var i in panelRemovedIndicators)
+        foreach (var indicator in panelRemovedIndicators)
         {
             bool state = this.propHandle.p->data.multiPart.getCollected(0);
             // Init receives the inverse of the collected state.
-            i.Init(!state);
+            indicator.Init(!state);
         }
         doorAccessIndicator.Init();
 

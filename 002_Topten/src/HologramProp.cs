@@ -58,15 +58,15 @@ public class HologramProp : MonoBehaviour
             // green and red never recolour them.
             if (r.gameObject.name == "Arrow")
             {
-                var materials1 = new List<Material>();
-                r.GetMaterials(materials1);
+                var arrowMaterials = new List<Material>();
+                r.GetMaterials(arrowMaterials);
 
-                for (var i = 0; i < materials1.Count; i++)
+                for (var i = 0; i < arrowMaterials.Count; i++)
                 {
-                    materials1[i] = arrowMaterial;
+                    arrowMaterials[i] = arrowMaterial;
                 }
 
-                r.SetMaterials(materials1);
+                r.SetMaterials(arrowMaterials);
             }
             else
             {
@@ -117,7 +117,7 @@ public class HologramProp : MonoBehaviour
         var newVertices = new List<Vector3>(sourceVertices.Length);
         // The UV list is kept only if the source has UVs; otherwise the welded mesh has none.
         List<Vector2> newUvs = sourceUvs.Length != 0 ? new List<Vector2>(sourceVertices.Length) : null;
-        var map1 = new Dictionary<Vector3, int>(sourceVertices.Length);
+        var indexByPosition = new Dictionary<Vector3, int>(sourceVertices.Length);
 
         for (var i = 0; i < sourceVertices.Length; i++)
         {
@@ -126,10 +126,10 @@ public class HologramProp : MonoBehaviour
             var key = QuantizeVertex(sourceVertices[i]);
 
             int index;
-            if (!map1.TryGetValue(key, out index))
+            if (!indexByPosition.TryGetValue(key, out index))
             {
                 index = newVertices.Count;
-                map1[key] = index;
+                indexByPosition[key] = index;
                 newVertices.Add(sourceVertices[i]);
                 newUvs?.Add(i < sourceUvs.Length ? sourceUvs[i] : Vector2.zero);
             }

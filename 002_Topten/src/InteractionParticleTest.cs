@@ -9,7 +9,7 @@ public class InteractionParticleTest : MonoBehaviour
     float progress = 0;
     public float interactionTime = 1;
     public ParticleSystem system;
-    void gr(float x) => progress = x;
+    void setProgress(float x) => progress = x;
 
     Tween tween;
     public bool invertMesh = false;
@@ -58,7 +58,7 @@ public class InteractionParticleTest : MonoBehaviour
         system.Play();
         // Progress runs linearly from 0 to 1 over interactionTime and drives emission rate and
         // colour.
-        tween = DOTween.To(gr, 0, 1, interactionTime).SetEase(Ease.Linear);
+        tween = DOTween.To(setProgress, 0, 1, interactionTime).SetEase(Ease.Linear);
         tween.Play();
     }
 

@@ -88,17 +88,17 @@ public class JourneyScreen : ScreenController
 		remainingShipTime.AddToClassList("count");
 		content.Add(remainingShipTime);
 
-		var label1 = new Label { text = "Remaining ship time" };
-		label1.AddToClassList("label");
-		content.Add(label1);
+		var remainingShipTimeCaption = new Label { text = "Remaining ship time" };
+		remainingShipTimeCaption.AddToClassList("label");
+		content.Add(remainingShipTimeCaption);
 
 		var arrivalTime = new Label { name = "arrivalTime", text = "4,999,999,999" };
 		arrivalTime.AddToClassList("count");
 		content.Add(arrivalTime);
 
-		var label2 = new Label { text = "Time until arrival" };
-		label2.AddToClassList("label");
-		content.Add(label2);
+		var arrivalTimeCaption = new Label { text = "Time until arrival" };
+		arrivalTimeCaption.AddToClassList("label");
+		content.Add(arrivalTimeCaption);
 
 		// Overwritten on each update with a value that also includes the captive time.
 		arrivalTimeStamp = shipLaunchTime + landingResult.ShipElapsedTime;
@@ -156,13 +156,13 @@ public class JourneyScreen : ScreenController
 			shipLaunchTime + Constants.timeAlreadyUnderway +
 			landingResult.ShipElapsedTime;
 
-		var tp = doc.rootVisualElement.Q<Label> (name: "arrivalTime");
+		var arrivalTimeLabel = doc.rootVisualElement.Q<Label> (name: "arrivalTime");
 		// arrivalTimeStamp and currentTime both include the captive time, so the difference is the
 		// time left.
-		tp.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime);
+		arrivalTimeLabel.text = Utils.formatSecondsAsTime(arrivalTimeStamp - currentTime);
 		
-		var ts = doc.rootVisualElement.Q<Label> (name: "shipTime");
-		ts.text =
+		var shipTimeLabel = doc.rootVisualElement.Q<Label> (name: "shipTime");
+		shipTimeLabel.text =
 			Utils.formatSecondsAsTime(landingResult.ShipElapsedTime - PiperMain.p.game.world.data.currentTick / 60);
 	}
 }

@@ -21,7 +21,7 @@ public unsafe class LevelGeneratorSystem {
         // Recursive depth-first carve from each cell into unvisited neighbours, which gives a
         // spanning tree where all cells are connected. The recursion can reach one call per cell,
         // so large maps can overflow the stack.
-        void gx(int x, int y) {
+        void carve(int x, int y) {
             // mark as visited
             map.get(x, y)->visited = true;
 
@@ -52,12 +52,12 @@ public unsafe class LevelGeneratorSystem {
                     // Opens the wall before recursing, so the new cell is always reachable from
                     // the one before it.
                     setOpen(x, y, d, true);
-                    gx(newX, newY);
+                    carve(newX, newY);
                 }
             }
         }
 
-        gx(0, 0);
+        carve(0, 0);
 
         draw();
         
@@ -67,9 +67,9 @@ public unsafe class LevelGeneratorSystem {
         // later opened; outer edge walls stay closed.
         for (int y = 0; y < map.height - 1; y++) {
             for (int x = 0; x < map.width - 1; x++) {
-                var i = map.get(x, y);
-                if (!i->openBottom) totalPathsRemaining++;
-                if (!i->openRight) totalPathsRemaining++;
+                var cell = map.get(x, y);
+                if (!cell->openBottom) totalPathsRemaining++;
+                if (!cell->openRight) totalPathsRemaining++;
             }
         }
 

@@ -81,8 +81,8 @@ public class LoadGamePanel : MenuViewPanel
             if (header.Length < 16) return "—";
             // The play-time value is the 8-byte unsigned integer at byte offset 8, which is why at
             // least 16 bytes are required.
-            ulong playTimeSecs = System.BitConverter.ToUInt64(header, 8);
-            double seconds = playTimeSecs / 60.0;
+            ulong playTimeTicks = System.BitConverter.ToUInt64(header, 8);
+            double seconds = playTimeTicks / 60.0;
             return Utils.formatSecondsAsTime(seconds);
         }
         catch (System.Exception)

@@ -104,14 +104,14 @@ public partial class PipeInteraction: InteractionMode
     {
         // Meshes are refreshed after InnerUpdate so this frame's positions are drawn, and only
         // while this mode is active.
-        bool b = InnerUpdate();
+        bool actionTaken = InnerUpdate();
         if (selfActive)
         {
             temporaryPipeBody.refreshMesh();
             for (int i = 0; i < altPathHolograms.Length; i++)
                 altPathHolograms[i].refreshMesh();
         }
-        return b;
+        return actionTaken;
     }
 
     public override bool ObjectOfInterestUnderCursor()

@@ -120,8 +120,8 @@ public class PipeSplineBehaviour : MonoBehaviour {
 		// Fluid colour is doubled to drive emission above 1, with alpha forced to 1.
 		emissionColor.x *= 2; emissionColor.y *= 2; emissionColor.z *= 2; emissionColor.w = 1.0f;
 
-		var rendereres = GetComponentsInChildren<MeshRenderer>();
-		foreach (var renderer in rendereres) {
+		var renderers = GetComponentsInChildren<MeshRenderer>();
+		foreach (var renderer in renderers) {
 			renderer.GetPropertyBlock(contentsBlock);
 			contentsBlock.SetFloat("_ScrollSpeed", scrollDir);
 			contentsBlock.SetVector("_EmissionColor", emissionColor);

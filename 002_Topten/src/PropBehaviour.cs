@@ -133,13 +133,13 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
 
         if (includeHeader)
         {
-            Label proui2 = new Label
+            Label inputsHeader = new Label
             {
                 text = "Inputs:"
             };
-            proui2.AddToClassList("hudtext");
-            proui2.AddToClassList("tooltip-section-header");
-            tooltip.Add(proui2);
+            inputsHeader.AddToClassList("hudtext");
+            inputsHeader.AddToClassList("tooltip-section-header");
+            tooltip.Add(inputsHeader);
         }
 
         for (int i = 0; i < node->connectionPointCount; ++i)
@@ -192,13 +192,13 @@ public abstract class PropBehaviour : MonoBehaviour, TooltipProvider
             var sep = new VisualElement();
             sep.AddToClassList("tooltip-rule");
             tooltip.Add(sep);
-            Label proui3 = new Label
+            Label outputsHeader = new Label
             {
                 text = "Outputs:"
             };
-            proui3.AddToClassList("hudtext");
-            proui3.AddToClassList("tooltip-section-header");
-            tooltip.Add(proui3);
+            outputsHeader.AddToClassList("hudtext");
+            outputsHeader.AddToClassList("tooltip-section-header");
+            tooltip.Add(outputsHeader);
 
             for (int i = 0; i < node->connectionPointCount; ++i)
             {

@@ -429,7 +429,7 @@ public class PropPrototypes
         /// Each upgrade() ... build() block increments this counter, so slots added in the same
         /// block share a group number. Groups are numbered 0, 1, 2 in declaration order.
         /// </summary>
-        public int nextSlateGroup = 0;
+        public int nextSlotGroup = 0;
 
         public Builder(PropPrototypeId id)
         {
@@ -552,7 +552,7 @@ public class PropPrototypes
             }
         }
 
-        internal struct F
+        internal struct BoundsAccumulator
         {
             public PropBounds bounds;
         }
@@ -563,22 +563,22 @@ public class PropPrototypes
         /// </summary>
         private PropBounds calculateBounds(GameObject initialItem)
         {
-            F f;
-            f.bounds = PropBounds.initial();
+            BoundsAccumulator accumulator;
+            accumulator.bounds = PropBounds.initial();
             if(prototype.wireframeTriangleMesh != null)
             {
                 checkMesh(prototype.wireframeTriangleMesh);
                 for (int i = 0; i < prototype.wireframeTriangleMesh.vertices.Length; i++)
                 {
                     var pos = prototype.wireframeTriangleMesh.vertices[i];
-                    f.bounds.expand(pos);
+                    accumulator.bounds.expand(pos);
                 }
-                return f.bounds;
+                return accumulator.bounds;
             }
             else
             {
-                iterateChildren(initialItem, ref f);
-                return f.bounds;
+                iterateChildren(initialItem, ref accumulator);
+                return accumulator.bounds;
             }
         }
 
@@ -586,7 +586,7 @@ public class PropPrototypes
         {
         }
 
-        internal static void iterateChildren(GameObject item, ref F f)
+        internal static void iterateChildren(GameObject item, ref BoundsAccumulator accumulator)
         {
             // An inactive object skips its whole subtree, so disabled children never widen the
             // bounds.
@@ -604,12 +604,12 @@ public class PropPrototypes
                     // TransformPoint gives world space, which matches prop space only because the
                     // temporary instance sits at the identity transform under a new parent.
                     var pos = item.transform.TransformPoint(meshFilter.sharedMesh.vertices[i]);
-                    f.bounds.expand(pos);
+                    accumulator.bounds.expand(pos);
                 }
             }
 
             foreach (Transform t in item.transform)
-                iterateChildren(t.gameObject, ref f);
+                iterateChildren(t.gameObject, ref accumulator);
         }
     }
 
@@ -631,7 +631,7 @@ public class PropPrototypes
             {
                 itemType = itemType,
                 desc = desc,
-                group = builder.nextSlateGroup,
+                group = builder.nextSlotGroup,
                 itemQuantity = quantity,
                 upgradeName = upgradeName,
                 researchId = researchId,
@@ -644,7 +644,7 @@ public class PropPrototypes
         /// </summary>
         public PropPrototypes.Builder build()
         { 
-            builder.nextSlateGroup++;
+            builder.nextSlotGroup++;
             return builder;
         }
     }

@@ -73,11 +73,11 @@ public class ReplayPlayer : IDisposable {
     }
 
     public unsafe bool update(World world, List<BoxStruct<InputAction>> inputActions) {
-        int n1 = read(sizeof(PlayerDataList));
+        int bytesRead = read(sizeof(PlayerDataList));
         // Zero bytes at a frame boundary mean end of file and return false. A partial frame fails
         // the assert.
-        if (n1 == 0) return false;
-        SUtil.ReleaseAssert(n1 == sizeof(PlayerDataList));
+        if (bytesRead == 0) return false;
+        SUtil.ReleaseAssert(bytesRead == sizeof(PlayerDataList));
         fixed (byte* p1 = tempBuffer) {
             fixed (PlayerDataList* p2 = playerDataList) {
                 NativeFuncs.memcpy((IntPtr)p2, (IntPtr)p1, sizeof(PlayerDataList));

@@ -28,13 +28,13 @@ public class ResearchNodeBehaviour : PropBehaviour
     {
         base.resetVisualisation(isNewlyPlacedByPlayer);
 
-        var abodies = GetComponentsInChildren<ConnectionPointBody>(true);
-        foreach (var i in abodies)
+        var bodies = GetComponentsInChildren<ConnectionPointBody>(true);
+        foreach (var body in bodies)
         {
-            bool bShow = i.getConnectionPoint()->staticItemType != FluidPrototypeId.None;
+            bool bShow = body.getConnectionPoint()->staticItemType != FluidPrototypeId.None;
             // Hides the holder of each connection point that has no fluid type, so only used ports
             // are visible.
-            i.transform.parent.gameObject.SetActive(bShow);
+            body.transform.parent.gameObject.SetActive(bShow);
         }
 
         activeIndicator.Init(true);

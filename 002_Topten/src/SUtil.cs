@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 public class SUtil
 {
-    public static void ReleaseAssert(bool val, string message = "")
+    public static void ReleaseAssert(bool condition, string message = "")
     {
-        if (!val)
+        if (!condition)
         {
             // This throws even in release builds. The message is appended only when it is
             // non-empty.
@@ -22,9 +22,9 @@ public class SUtil
     /// <summary>
     /// This currently behaves the same as ReleaseAssert. It is not compiled out.
     /// </summary>
-    public static void DebugAssert(bool val, string message = "")
+    public static void DebugAssert(bool condition, string message = "")
     {
-        if (!val)
+        if (!condition)
             throw new Exception("assertion failed" + (message.Length == 0 ? "" : ": " + message));
     }
 

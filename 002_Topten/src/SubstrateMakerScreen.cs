@@ -126,8 +126,8 @@ public class SubstrateMakerScreen : ScreenController
         progressRing.Q<Label>("percent").text = $"{Mathf.RoundToInt(Mathf.Clamp01(progress) * 100)}%";
 
         // Effort count
-        int prog = PropLogic.calculateEffortProvided(world, PropLogic.SubstrateHandle(world));
-        effortCount.text = $"{prog}";
+        int effort = PropLogic.calculateEffortProvided(world, PropLogic.SubstrateHandle(world));
+        effortCount.text = $"{effort}";
 
         // Time until completion
         float seconds = (float)PropLogic.GetSecondsUntilNextSubstrate(world);

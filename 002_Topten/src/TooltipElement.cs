@@ -7,7 +7,7 @@ public class TooltipElement : VisualElement {}
 public class TooltipManagerElement : VisualElement {
     readonly List<VisualElement> currentTooltips = new();
     TooltipProvider previousTooltipProvider;
-    public TooltipVisibilityFlags currentVisibilityFlagsFlags = TooltipVisibilityFlags.Normal;
+    public TooltipVisibilityFlags currentVisibilityFlags = TooltipVisibilityFlags.Normal;
     public bool canTipThroughWalls = false;
     public float tipViewDistance = 5;
 
@@ -45,10 +45,10 @@ public class TooltipManagerElement : VisualElement {
 
     public void pipeVisionUpdate () {
         var ct = pipeVision.createOrUpdateTooltip();
-        var viejo = currentTooltips.Count > 0 ? currentTooltips[0] : null;
+        var shownTooltip = currentTooltips.Count > 0 ? currentTooltips[0] : null;
         // Pipe vision shows at most one tooltip and replaces it only when a different element
         // comes back.
-        if (viejo != ct) {
+        if (shownTooltip != ct) {
             ClearAll();
             if (ct != null){
                 Add(ct);
@@ -101,15 +101,15 @@ public class TooltipManagerElement : VisualElement {
     }
 
     TooltipProvider getTooltipProviderUnderCrosshair() {
-        var c = PiperMain.p.game.playerObject;
-        if (c.raycastHitsCount == 0) return null;
-        var h = c.raycastHits[0];
-        if (h.distance > tipViewDistance) return null;
+        var player = PiperMain.p.game.playerObject;
+        if (player.raycastHitsCount == 0) return null;
+        var hit = player.raycastHits[0];
+        if (hit.distance > tipViewDistance) return null;
         // skip if not on the right layer
-        if (1 << h.collider.gameObject.layer == 64) return null;
+        if (1 << hit.collider.gameObject.layer == Constants.LAYER_TERRAIN) return null;
         // skip if not TooltipProvider
-        if (h.collider.GetComponent<TooltipProvider>() == null) return null;
-        return h.collider.GetComponent<TooltipProvider>();
+        if (hit.collider.GetComponent<TooltipProvider>() == null) return null;
+        return hit.collider.GetComponent<TooltipProvider>();
     }
 
     public void ClearTooltip() {

@@ -8,7 +8,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
     public HologramObject highlight;
 
     //Data
-    private bool allowedVisable = false;
+    private bool allowedVisible = false;
     public float upgradeTime = 1f;
 
     //Visual elements
@@ -32,22 +32,22 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
     {
         // Reads the slot rules from the owner prop's prototype. upgradeIndex must be a valid index
         // into that prototype's upgradeSlots.
-        UpgradeSlotPrototype prot = PropPrototypes.instance[owner.GetComponent<PropBehaviour>().PropPrototypeId].upgradeSlots[upgradeIndex];
-        if (prot.researchId != ResearchId.None)
+        UpgradeSlotPrototype slot = PropPrototypes.instance[owner.GetComponent<PropBehaviour>().PropPrototypeId].upgradeSlots[upgradeIndex];
+        if (slot.researchId != ResearchId.None)
         {
-            if (!PiperMain.p.game.world.data.researchData.getUnlocked(prot.researchId))
+            if (!PiperMain.p.game.world.data.researchData.getUnlocked(slot.researchId))
             {
-                Constants.researchDescriptions.TryGetValue(prot.researchId, out var data);
+                Constants.researchDescriptions.TryGetValue(slot.researchId, out var data);
                 // Falls back to the enum name when the research has no description entry.
-                return "Requires research: " + (data?.name ?? prot.researchId.ToString());
+                return "Requires research: " + (data?.name ?? slot.researchId.ToString());
             }
         }
-        if (prot.itemType == InventoryItemPrototypeId.None)
+        if (slot.itemType == InventoryItemPrototypeId.None)
             return "";
-        string itemName = InventoryItemPrototypes.instance[prot.itemType].name;
+        string itemName = InventoryItemPrototypes.instance[slot.itemType].name;
         // Needs at least itemQuantity of the item in inventory. The items are not removed here.
-        if (PiperMain.p.game.world.data.inventory.getCount(prot.itemType) < prot.itemQuantity)
-            return string.Format("Need {0}x {1}", prot.itemQuantity, itemName);
+        if (PiperMain.p.game.world.data.inventory.getCount(slot.itemType) < slot.itemQuantity)
+            return string.Format("Need {0}x {1}", slot.itemQuantity, itemName);
         return "";
 
     }
@@ -94,7 +94,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
         if (addSystem == null) return;
         addSystem.Play();
         // Drives progress linearly from 0 to 1 over upgradeTime seconds.
-        tween = DOTween.To(fv, 0, 1, interactionTime()).SetEase(Ease.Linear);
+        tween = DOTween.To(setProgress, 0, 1, interactionTime()).SetEase(Ease.Linear);
         tween.Play();
     }
     public void EndVisuals()
@@ -115,19 +115,19 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
     public unsafe void UpdateVisuals()
     {
         // Hides the part once its slot is upgraded, even while visibility is allowed.
-        gameObject.SetActive(allowedVisable && !owner.GetComponent<PropBehaviour>().propHandle.p->getUpgraded((int)upgradeIndex));
+        gameObject.SetActive(allowedVisible && !owner.GetComponent<PropBehaviour>().propHandle.p->getUpgraded(upgradeIndex));
         if (addSystem == null) return;
         var emission = addSystem.emission;
         // Emission rises from 0 to 1000 per second over the interaction.
         emission.rateOverTime = progress * 1000f;
-        var inittialColor = addSystem.main;
+        var main = addSystem.main;
         // Hue goes from 0 to 120 as progress goes from 0 to 1; at halfway it is hue 60.
-        var newcol = Utils.HSVToRGB(progress * 120, 1, 1);
-        newcol.a = 0.5f;
-        inittialColor.startColor = newcol;
+        var color = Utils.HSVToRGB(progress * 120, 1, 1);
+        color.a = 0.5f;
+        main.startColor = color;
 
     }
-    private void fv(float x) => progress = x;
+    private void setProgress(float x) => progress = x;
 
     void OnDisable()
     {
@@ -138,7 +138,7 @@ public class UpgradeAddPart : MachinePart, IInteractable, IGetHighlighted
 
     public void SetAllowVisibility(bool state)
     {
-        allowedVisable = state;
+        allowedVisible = state;
         UpdateVisuals();
     }
 
