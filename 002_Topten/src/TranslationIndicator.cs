@@ -1,6 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 using UnityEngine;
 
 public class TranslationIndicator : BaseTweenIndicator
@@ -16,7 +14,7 @@ public class TranslationIndicator : BaseTweenIndicator
     this._offPosition = this.target.position;
     // Auto-kill is off, so the base class can play the paused tween forward and back any number of
     // times.
-    this.tween = ((Tween) this.target.DOMove(this._offPosition + this.onOffset, this.duration).SetEase<TweenerCore<Vector3, Vector3, VectorOptions>>(this.ease)).SetDelay<Tween>(this.firstTimeDelay).SetAutoKill<Tween>(false);
-    this.tween.Pause<Tween>();
+    this.tween = this.target.DOMove(this._offPosition + this.onOffset, this.duration).SetEase(this.ease).SetDelay(this.firstTimeDelay).SetAutoKill(false);
+    this.tween.Pause();
   }
 }
