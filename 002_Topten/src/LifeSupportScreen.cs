@@ -43,7 +43,7 @@ public class LifeSupportScreen : ScreenController
                 RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
                 0,
                 RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
-                149896229,
+                RelativisticVoyage.C * Constants.minSpeed,
                 Constants.timeAlreadyUnderway
             ));
         // The speed reached at the end of the prior phase becomes the starting speed of the
@@ -52,7 +52,7 @@ public class LifeSupportScreen : ScreenController
                 RelativisticVoyage.LightYearsToMetres(Constants.originalTripDistance),
                 0,
                 RelativisticVoyage.GravityToMs2(Constants.minAcceleration),
-                149896229,
+                RelativisticVoyage.C * Constants.minSpeed,
                 Constants.timeAlreadyUnderway
             ).SpeedFraction;
         
